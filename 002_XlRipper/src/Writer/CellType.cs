@@ -1,0 +1,7 @@
+namespace XlRipper.Writer
+{
+    public enum CellType
+    {
+        Empty, Number, String, Boolean
+    }
+}

@@ -1,0 +1,1088 @@
+using Sumo.GUI.Basic;
+using Sumo.GUI.Basic.CategoryViewers;
+using Sumo.GUI.Basic.Drawingboards;
+using Sumo.GUI.Basic.InputFields;
+using Sumo.GUI.Basic.Panels;
+using Sumo.GUI.Basic.ToolTips;
+using Sumo.GUI.Panels.PlantConfiguration.Commands;
+using Sumo.GUI.SVGSupport;
+using Sumo.Logic.Plants;
+using Sumo.Logic.Projects;
+using Sumo.Logic.Projects.V1;
+using Sumo.Support.Conversion;
+using Sumo.Support.DataManipulation;
+using Sumo.Support.EventArguments;
+using Sumo.Support.Logging;
+using Sumo.Support.Undomanager;
+using SumoGUITools;
+using SumoGUITools.Support;
+using AlriBex.Support;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace Sumo.GUI.Panels.PlantConfiguration
+{
+	// Token: 0x0200097A RID: 2426
+	internal class DrawingBoard : SumoTabPanel
+	{
+		// Token: 0x06002B2D RID: 11053 RVA: 0x0000BD44 File Offset: 0x00009F44
+		public DrawingBoard()
+		{
+			this.InitializeComponent();
+			this.fp.SetControls(this.pn_left, this.pn_right, this.tc_puoptions, this.pn_table);
+			this.fp.SplitterMoved.RegisterPermanent(new EventHandler<EventArgs>(this.fp_SplitterMoved));
+			this.tc_puoptions.TabSelected.RegisterPermanent(new EventHandler<int>(this.tc_puoptions_TabSelected));
+			this.pn_puselect.AttributeClicked.RegisterPermanent(new EventHandler<DoubleStringEventArgs>(this.pn_puselect_AttributeClicked));
+			this.pn_left.VerticalScrollBar.Show();
+			this.lb_elementlist.BringToFront();
+			this.cv_toolbox.BringToFront();
+			this.pn_left.VerticalScrollBar.ValueChanged.RegisterPermanent(new EventHandler<EventArgs>(this.VerticalScrollBar_Scroll));
+			this.pn_left.VerticalScrollBar.AttachedToControl = this.cv_toolbox;
+			this.pn_left.VerticalScrollBar.SmallChange = 20f;
+			this.cv_toolbox.ObjectClick.RegisterPermanent(new EventHandler<ObjectSelectedEventArgs>(this.UnitSelected));
+			// Content height changes also reach the resize handler, so the scroll range follows
+			// categories being opened or closed.
+			this.cv_toolbox.EstimatedHeightChanged.RegisterPermanent(new EventHandler<EventArgs>(this.pn_left_Resize));
+			this.ApplyManualOptions();
+			HoverFocusHelper.RegisterControl(this.cv_toolbox, null);
+			HoverFocusHelper.RegisterControl(this.pn_puselect, null);
+			HoverFocusHelper.RegisterBreaker(this.rtb_notes);
+			this.rtb_notes.LostFocus += new EventHandler(this.rtb_notes_LostFocus);
+		}
+
+		// Token: 0x170014DC RID: 5340
+		// (get) Token: 0x06002B2E RID: 11054 RVA: 0x0000BF93 File Offset: 0x0000A193
+		// (set) Token: 0x06002B2F RID: 11055 RVA: 0x0000BF9B File Offset: 0x0000A19B
+		public bool NotesChanged { get; set; }
+
+		// Token: 0x06002B30 RID: 11056 RVA: 0x00104E84 File Offset: 0x00103084
+		internal void ApplyManualOptions()
+		{
+			bool @bool = GSE.Settings.INI.GetBoolean("Configure_ShowManualOptions", false);
+			// The manual tab appears when the INI setting asks for it, or when the shown unit was
+			// not chosen automatically.
+			bool flag = this._elementinfoshown != null && !this._elementinfoshown.AutoChosenPU;
+			bool flag2 = @bool || flag;
+			if (flag2)
+			{
+				// The tabs are rebuilt only when the count is wrong. pn_locals is always index 0
+				// and pn_puselect index 1, and other methods select tabs by these indexes.
+				if (this.tc_puoptions.TabPages.Count != 2)
+				{
+					this.tc_puoptions.TabPages.Clear();
+					this.tc_puoptions.TabPages.Add(this.pn_locals);
+					this.tc_puoptions.TabPages.Add(this.pn_puselect);
+				}
+			}
+			else
+			{
+				if (this.tc_puoptions.TabPages.Count != 1)
+				{
+					this.tc_puoptions.TabPages.Clear();
+					this.tc_puoptions.TabPages.Add(this.pn_locals);
+				}
+			}
+		}
+
+		// Token: 0x06002B31 RID: 11057 RVA: 0x00104F3C File Offset: 0x0010313C
+		private void pn_left_Resize(object sender, EventArgs e)
+		{
+			try
+			{
+				GSE.Logger.LogDebug("GUI_OPERATION", "RESIZE: plant configuration pn_left");
+				// The scroll range is content height minus visible height, never below 0. For
+				// example, an estimated 600 with a toolbox height of 210 gives 390.
+				float num = this.cv_toolbox.EstimatedHeight - (float)this.cv_toolbox.Height;
+				bool flag = num < 0f;
+				if (flag)
+				{
+					num = 0f;
+				}
+				// After a shrink, an offset past the new maximum is pulled back. The scrollbar and
+				// toolbox are updated together so they stay in step.
+				bool flag2 = num < this.pn_left.VerticalScrollBar.Value;
+				if (flag2)
+				{
+					this.pn_left.VerticalScrollBar.Value = num;
+					this.cv_toolbox.ScrollUp = num;
+				}
+				this.pn_left.VerticalScrollBar.PreferredMaximum = num;
+				this.pn_left.VerticalScrollBar.ViewArea = (float)this.cv_toolbox.Height;
+				this.pn_left.VerticalScrollBar.Refresh();
+			}
+			catch (Exception ex)
+			{
+				GSE.Logger.LogError("GUI_OPERATION", "Resize Error");
+				GSE.Logger.LogException(ex);
+				SumoMessageBox.Show("Resize error occured. Please send the log to help@vendor.example (logs are found at View->Directories->Logs)");
+			}
+		}
+
+		// Token: 0x06002B32 RID: 11058 RVA: 0x0000BFA4 File Offset: 0x0000A1A4
+		private void VerticalScrollBar_Scroll(object sender, EventArgs e)
+		{
+			ToolTipWindow.HideToolTip();
+			// The cast drops the fractional part of the scroll value.
+			this.cv_toolbox.ScrollUp = (int)this.pn_left.VerticalScrollBar.Value;
+			this.cv_toolbox.Refresh();
+		}
+
+		// Token: 0x06002B33 RID: 11059 RVA: 0x0000BFD9 File Offset: 0x0000A1D9
+		private void DrawingBoard_VisibleChanged(object sender, EventArgs e)
+		{
+			// When shown again, the scroll range and the splitter positions are taken back from
+			// the project.
+			bool flag = this.Visible && this._table != null;
+			if (flag)
+			{
+				this.pn_left_Resize(this, null);
+				this.fp.VerticalSplit = (float)this._table.Project.VerticalSplitterPercentagle;
+				this.fp.HorizontalSplit = (float)this._table.Project.HorizontalSplitterPercentagle;
+			}
+		}
+
+		// Token: 0x06002B34 RID: 11060 RVA: 0x0010509C File Offset: 0x0010329C
+		private Bitmap BitmapStr(string text)
+		{
+			Bitmap bitmap = new Bitmap(50, 50);
+			Size size = TextRenderer.MeasureText(text, GUIUtility.CaptionFont);
+			Graphics graphics = Graphics.FromImage(bitmap);
+			// The text is centred in the 50x50 bitmap. A 30x12 text is drawn at (10, 19).
+			graphics.DrawString(text, GUIUtility.CaptionFont, new SolidBrush(Color.Black), (float)(25 - size.Width / 2), (float)(25 - size.Height / 2));
+			return bitmap;
+		}
+
+		private void rtb_notes_LostFocus(object sender, EventArgs e)
+		{
+			// The notes are pushed to the note form whenever the editor loses focus.
+			GSE.NoteForm.SetText(this.rtb_notes.Rtf, true);
+		}
+
+		public void ConnectBDBToPanel(BasicDrawingBoard drawingBoard)
+		{
+			bool flag = drawingBoard == null;
+			if (!flag)
+			{
+				// Only the first board passed in is kept. Later calls reuse it.
+				bool flag2 = this.pn == null;
+				if (flag2)
+				{
+					this.pn = drawingBoard;
+				}
+				// A board already inside pn_right is not set up again, so the drag handlers are
+				// never attached twice.
+				bool flag3 = this.pn_right.Contains(this.pn);
+				if (!flag3)
+				{
+					this.pn.AllowBasicUnitSelect = true;
+					this.pn.WarnEmptyPorts = true;
+					this.pn.AllowMoveElements = true;
+					this.pn.AllowPopupPanels = false;
+					this.pn.AllowRectangleUnitSelect = true;
+					this.pn.EnablePlantModifiers(true);
+					this.pn.TabIndex = 4;
+					this.pn.SetScrollBars(this.pn_right.HorizontalScrollBar, this.pn_right.VerticalScrollBar);
+					this.pn_right.Controls.Add(this.pn);
+					this.pn.BringToFront();
+					this.pn.Focus();
+					this.pn_ActivateDragDrop();
+				}
+			}
+		}
+
+		public void DisconnectBDBFromPanel()
+		{
+			bool flag = this.pn != null && this.pn_right.Contains(this.pn);
+			if (flag)
+			{
+				// The handlers are detached here so that a later ConnectBDBToPanel does not stack
+				// a second set.
+				this.pn.DragEnter -= new DragEventHandler(this.pn_DragEnter);
+				this.pn.DragDrop -= new DragEventHandler(this.pn_DragDrop);
+				this.pn.DragOver -= new DragEventHandler(this.pn_DragOver);
+				this.pn.DragLeave -= new EventHandler(this.pn_DragLeave);
+				this.pn_right.Controls.Remove(this.pn);
+			}
+		}
+
+		// Token: 0x06002B36 RID: 11062 RVA: 0x0010511C File Offset: 0x0010331C
+		private void pn_ActivateDragDrop()
+		{
+			bool flag = this.pn != null;
+			if (flag)
+			{
+				this.pn.AllowDrop = true;
+				this.pn.DragEnter += new DragEventHandler(this.pn_DragEnter);
+				this.pn.DragDrop += new DragEventHandler(this.pn_DragDrop);
+				this.pn.DragOver += new DragEventHandler(this.pn_DragOver);
+				this.pn.DragLeave += new EventHandler(this.pn_DragLeave);
+			}
+		}
+
+		// Token: 0x06002B37 RID: 11063 RVA: 0x001051B4 File Offset: 0x001033B4
+		private void pn_DragOver(object sender, DragEventArgs e)
+		{
+			bool flag = this._unitDraggedOntoTheBoard != null;
+			if (flag)
+			{
+				Point p = this.pn.PointToClient(new Point(e.X, e.Y));
+				PointF pointF = this.pn.PlantView.TableCoords(p.X, p.Y);
+				this.pn.PlantView.Selected = this._unitDraggedOntoTheBoard;
+				this.pn.MsCreate_UnitMove(pointF);
+				this.pn.Refresh();
+			}
+		}
+
+		// Token: 0x06002B38 RID: 11064 RVA: 0x00105248 File Offset: 0x00103448
+		private void pn_DragLeave(object sender, EventArgs e)
+		{
+			bool flag = this._unitDraggedOntoTheBoard != null;
+			if (flag)
+			{
+				this._table.CancelAddingUnit(this._unitDraggedOntoTheBoard);
+				UndoManager.Instance.FinishGroupCommandExecution();
+				// Finish closes the group opened in pn_DragEnter, so the single Undo then reverts
+				// the AddUnit and every move made during the drag as one step. DropRedoCommand
+				// then discards that step, so redo cannot bring back a unit that was never
+				// dropped. Keep this order.
+				UndoManager.Instance.Undo(null);
+				UndoManager.Instance.DropRedoCommand(null);
+			}
+			Cursor.Show();
+			this.pn.MsCreate_UnitDropped();
+			this._unitDraggedOntoTheBoard = null;
+		}
+
+		// Token: 0x06002B39 RID: 11065 RVA: 0x001052BC File Offset: 0x001034BC
+		private void UnitSelected(object sender, ObjectSelectedEventArgs e)
+		{
+			// The unit is loaded from the palette before dragging starts. If that fails, the drag
+			// never begins.
+			bool flag = !this._table.UnitPalette.EnsureLoad((ProcUnit)e.Object);
+			if (flag)
+			{
+				SumoMessageBox.Show(this._lang.Translate("@ERROR_DRAWINGBOARD_IO_CANNOTLOADUNIT", new string[0]), this._lang.Translate("@ERROR_GUI_TITLE", new string[0]), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			}
+			else
+			{
+				bool flag2 = this.pn != null;
+				if (flag2)
+				{
+					// DoDragDrop blocks until the drag ends. The payload must be an
+					// ObjectSelectedEventArgs, because pn_DragEnter asks only for that type and
+					// ignores anything else.
+					this.pn.DoDragDrop(this.cv_toolbox.Selected, DragDropEffects.Move);
+				}
+			}
+		}
+
+		// Token: 0x06002B3A RID: 11066 RVA: 0x00105358 File Offset: 0x00103558
+		private void pn_DragEnter(object sender, DragEventArgs e)
+		{
+			// Once a drag is in progress, a repeated DragEnter is ignored, so a second group is
+			// never opened on top of the first.
+			bool flag = this._unitDraggedOntoTheBoard != null;
+			if (!flag)
+			{
+				ObjectSelectedEventArgs objectSelectedEventArgs = (ObjectSelectedEventArgs)e.Data.GetData(typeof(ObjectSelectedEventArgs));
+				bool flag2 = objectSelectedEventArgs != null;
+				if (flag2)
+				{
+					// The group must be open before CreateUnit runs, so that AddUnit is recorded
+					// inside it and pn_DragLeave or pn_DragDrop can close it.
+					UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
+					// CreateUnit reads this field as the palette prototype to copy. The next
+					// assignment then replaces it with the placed instance that later drag events
+					// move.
+					this._unitDraggedOntoTheBoard = (ProcUnit)objectSelectedEventArgs.Object;
+					e.Effect = DragDropEffects.Move;
+					Cursor.Hide();
+					this._unitDraggedOntoTheBoard = this.CreateUnit(new Point(e.X, e.Y));
+					this.pn.Focus();
+				}
+			}
+		}
+
+		// Token: 0x06002B3B RID: 11067 RVA: 0x001053E4 File Offset: 0x001035E4
+		private void pn_DragDrop(object sender, DragEventArgs e)
+		{
+			bool flag = this._unitDraggedOntoTheBoard != null;
+			if (flag)
+			{
+				// When the group is not accepted, the board keeps no selected unit.
+				bool flag2 = !UndoManager.Instance.FinishGroupCommandExecution();
+				if (flag2)
+				{
+					this.pn.PlantView.Selected = null;
+				}
+				this._unitDraggedOntoTheBoard = null;
+				this.pn.Focus();
+			}
+			this.pn.MsCreate_UnitDropped();
+			Cursor.Show();
+		}
+
+		// Token: 0x06002B3C RID: 11068 RVA: 0x00105458 File Offset: 0x00103658
+		private ProcUnit CreateUnit(Point p)
+		{
+			bool flag = this.pn != null;
+			ProcUnit result;
+			if (flag)
+			{
+				Point point = this.pn.PointToClient(p);
+				PointF pointF = this.pn.PlantView.TableCoords(point.X, point.Y);
+				ProcUnit procUnit = this._table.AddUnit(this._unitDraggedOntoTheBoard, true);
+				this.pn.PlantView.Selected = procUnit;
+				this.pn.PlantView.ClearUnitSelection();
+				this.pn.PlantView.AddUnitToSelection(procUnit);
+				bool flag2 = procUnit == null;
+				if (flag2)
+				{
+					result = null;
+				}
+				else
+				{
+					// The unit is centred on the pointer. A pointer at (100, 80) with a 40x20 unit
+					// gives Left 80 and Top 70.
+					procUnit.Left = pointF.X - procUnit.Width / 2f;
+					procUnit.Top = pointF.Y - procUnit.Height / 2f;
+					this.pn.Refresh();
+					this.table_SelectionChanged(this, EventArgs.Empty);
+					result = procUnit;
+				}
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+
+		public void Init(Logic.Plants.WorkingTable table)
+		{
+			this._table = table;
+			this._lang.AddControl(this.lb_elementlist, LanguageSupport.ControlText, "@TR_DRAWINGBOARD_LABEL_ELEMENTLIST");
+			this._lang.AddControl(this.lb_notes, LanguageSupport.ControlText, "@TR_DRAWINGBOARD_LABEL_NOTES");
+			this._lang.AddControl(this.pn_locals, LanguageSupport.ControlText, "@TR_DRAWINGBOARD_BUTTON_AUTO");
+			this._lang.AddControl(this.pn_puselect, LanguageSupport.ControlText, "@TR_DRAWINGBOARD_BUTTON_MANUAL");
+			bool flag = this._table.Project != null;
+			if (flag)
+			{
+				this.fp.HorizontalSplit = (float)this._table.Project.HorizontalSplitterPercentagle;
+				this.fp.VerticalSplit = (float)this._table.Project.VerticalSplitterPercentagle;
+			}
+			this._categoryClosed.Clear();
+			// Only this category is preset to open. The state of all others starts unknown after
+			// Init.
+			this._categoryClosed["10 Bioreactors"] = false;
+		}
+
+		// Token: 0x06002B3D RID: 11069 RVA: 0x00105554 File Offset: 0x00103754
+		public void FillCategoryViewer(params ProcUnitType[] args)
+		{
+			// The open or closed state is recorded before Clear drops the categories, then put
+			// back after Sort. Categories with no recorded state keep their default.
+			foreach (KeyValuePair<string, Category> keyValuePair in this.cv_toolbox.Categories)
+			{
+				this._categoryClosed[keyValuePair.Key] = keyValuePair.Value.Closed;
+			}
+			this.cv_toolbox.Clear();
+			int num = 1;
+			foreach (ProcUnitType wantedType in args)
+			{
+				foreach (MultiProcessUnit multiProcessUnit in UnitPalette.Instance().MultiPUs.Values)
+				{
+					ProcUnit defaultPrototype = multiProcessUnit.DefaultPrototype;
+					bool flag = defaultPrototype != null && defaultPrototype.Shared.MultiPU.ProcUnitType == wantedType;
+					if (flag)
+					{
+						// num is the thumbnail scale. At 1, a 40x30 prototype gives a 40x30
+						// bitmap.
+						Bitmap bitmap = new Bitmap((int)defaultPrototype.Width * num, (int)defaultPrototype.Height * num);
+						Graphics graphics = Graphics.FromImage(bitmap);
+						// Only the last image is left in place while the thumbnail is painted. The
+						// full list is restored right after PaintRec.
+						List<PUImageEntry> list = defaultPrototype.Shared.Images.ToList<PUImageEntry>();
+						defaultPrototype.Shared.Images.Clear();
+						bool flag2 = list.Count > 0;
+						if (flag2)
+						{
+							defaultPrototype.Shared.Images.Add(list[list.Count - 1]);
+						}
+						ProcUnit.PUPaintOptions option = ProcUnit.PUPaintOptions.Envless;
+						// A proxy file equal to this sentinel makes the thumbnail paint with the
+						// Errorous option.
+						bool flag3 = defaultPrototype.Shared.ProxyForFile == "_FAILED_";
+						if (flag3)
+						{
+							option |= ProcUnit.PUPaintOptions.Errorous;
+						}
+						defaultPrototype.PaintRec(graphics, bitmap.Width / 2, bitmap.Height / 2, bitmap.Width, bitmap.Height, num, option);
+						graphics.Dispose();
+						defaultPrototype.Shared.Images.Clear();
+						defaultPrototype.Shared.Images.AddRange(list);
+						this.cv_toolbox.AddObject(defaultPrototype, bitmap, defaultPrototype.Shared.MultiPU.CompName, defaultPrototype.Shared.Category);
+					}
+				}
+			}
+			this.cv_toolbox.Sort();
+			foreach (KeyValuePair<string, Category> keyValuePair2 in this.cv_toolbox.Categories)
+			{
+				bool flag4 = !this._categoryClosed.ContainsKey(keyValuePair2.Key);
+				bool flag5 = !flag4;
+				if (flag5)
+				{
+					keyValuePair2.Value.Closed = this._categoryClosed[keyValuePair2.Key];
+				}
+			}
+		}
+
+		// Token: 0x06002B3E RID: 11070 RVA: 0x001058D0 File Offset: 0x00103AD0
+		internal void table_SelectionChanged(object sender, EventArgs e)
+		{
+			// The options scroll is reset only when a different unit is selected, not on a refresh
+			// of the same one.
+			bool flag = this._elementinfoshown != this.pn.PlantView.Selected;
+			if (flag)
+			{
+				this.pn_puselect.VerticalScrollBar.Value = 0f;
+			}
+			this._elementinfoshown = this.pn.PlantView.Selected;
+			// When the global "Energy" attribute is off, pipe units are treated as no selection
+			// and get no options panel.
+			bool flag2 = this._elementinfoshown != null && !this._table.GetGlobalAttributeValue("Energy") && UnitPalette.Instance().IsPipeUnit(this._elementinfoshown);
+			if (flag2)
+			{
+				this._elementinfoshown = null;
+			}
+			bool flag3 = this._elementinfoshown != null;
+			if (flag3)
+			{
+				bool flag4 = !this.pn.PlantView.Selected.AutoChosenPU;
+				bool flag5 = false;
+				// A unit with no GUI groups has nothing to choose automatically. It is forced to
+				// the manual tab and the auto tab is disabled.
+				bool flag6 = this.pn.PlantView.Selected != null && this.pn.PlantView.Selected.Shared.MultiPU.ModelBased.GUIGroups.Count == 0;
+				if (flag6)
+				{
+					flag5 = true;
+					flag4 = true;
+				}
+				this.ApplyManualOptions();
+				// Index 1 is the manual tab. It exists only after ApplyManualOptions, which is why
+				// that call comes first.
+				this.tc_puoptions.SelectTab(flag4 ? 1 : 0, true);
+				this.pn_locals.Enabled = !flag5;
+			}
+			else
+			{
+				this.pn_puselect.Clear();
+				this.pn_locals.Enabled = true;
+				this.ApplyManualOptions();
+			}
+			this.tc_puoptions.RefreshButtons();
+			this.pn.Focus();
+		}
+
+		// Token: 0x06002B3F RID: 11071 RVA: 0x0000C014 File Offset: 0x0000A214
+		protected override void OnTabPanelEntered()
+		{
+			// Selection events are handled only while this tab is active. OnTabPanelLeft removes
+			// the handler, and the call below syncs the panel at once.
+			DrawingBoard._debug_test = this.pn.PlantView;
+			this.pn.PlantView.SelectionChanged.RegisterPermanent(new EventHandler<EventArgs>(this.table_SelectionChanged));
+			this.table_SelectionChanged(this, EventArgs.Empty);
+		}
+
+		// Token: 0x06002B40 RID: 11072 RVA: 0x0000C053 File Offset: 0x0000A253
+		protected override void OnTabPanelLeft()
+		{
+			this.pn.PlantView.SelectionChanged.Unregister(new EventHandler<EventArgs>(this.table_SelectionChanged));
+		}
+
+		// Token: 0x06002B41 RID: 11073 RVA: 0x00007A2D File Offset: 0x00005C2D
+		public void ClearControl()
+		{
+		}
+
+		// Token: 0x06002B42 RID: 11074 RVA: 0x00007A2D File Offset: 0x00005C2D
+		public void ObjectXML(IStringBuilder sbuilder, string tab)
+		{
+		}
+
+		// Token: 0x06002B43 RID: 11075 RVA: 0x00105A34 File Offset: 0x00103C34
+		public void FromXML(XmlNode node)
+		{
+			foreach (object obj in node.ChildNodes)
+			{
+				XmlNode xmlNode = (XmlNode)obj;
+				bool flag = xmlNode.Name == "srtdefinition";
+				if (flag)
+				{
+					GSE.PlantWide.FromXML(node);
+				}
+			}
+		}
+
+		// Token: 0x06002B44 RID: 11076 RVA: 0x00105AAC File Offset: 0x00103CAC
+		public void SaveNote(BasicProject project, string filename, bool rtf)
+		{
+			try
+			{
+				string path = Path.Combine(project.ProjectDataPath, filename);
+				if (rtf)
+				{
+					// RichTextBox must be accessed on its UI thread, so calls from other threads
+					// are marshalled.
+					bool invokeRequired = base.InvokeRequired;
+					if (invokeRequired)
+					{
+						base.Invoke(new MethodInvoker(delegate
+						{
+							this.rtb_notes.SaveFile(path);
+						}));
+					}
+					else
+					{
+						this.rtb_notes.SaveFile(path);
+					}
+				}
+				else
+				{
+					using (StreamWriter streamWriter = new StreamWriter(path))
+					{
+						streamWriter.Write(this.rtb_notes.Text);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				GSE.Logger.LogException(ex);
+				// If saving fails, the note text is put on the clipboard so it is not lost.
+				ClipboardWrapper.SetText(this.rtb_notes.Text);
+				SumoMessageBox.Show(LanguageSupport.Instance().Translate("@ERROR_NOTES_UNABLETOSAVENOTES", new string[0]), LanguageSupport.Instance().Translate("@ERROR_GUI_TITLE", new string[0]), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			}
+		}
+
+		// Token: 0x06002B45 RID: 11077 RVA: 0x00105BAC File Offset: 0x00103DAC
+		public bool LoadNote(BasicProject project, string filename, bool rtf)
+		{
+			bool result;
+			try
+			{
+				string text = Path.Combine(project.ProjectDataPath, filename);
+				bool flag = SumoFileHandler.Exists(text);
+				if (flag)
+				{
+					using (StreamReader streamReader = new StreamReader(text))
+					{
+						string txt = streamReader.ReadToEnd();
+						// Invoke waits for the UI thread, so the text is in the box before the
+						// method returns true.
+						GSE.MainForm.Invoke(new MethodInvoker(delegate
+						{
+							bool flag2 = rtf;
+							if (flag2)
+							{
+								this.rtb_notes.Rtf = txt;
+							}
+							else
+							{
+								this.rtb_notes.Text = txt;
+							}
+						}));
+					}
+					result = true;
+					return result;
+				}
+			}
+			catch (Exception e)
+			{
+				GSE.Logger.LogException(e);
+				project.ErrorManager.AddError(BasicErrorTypes.Warning, LanguageSupport.Instance().Translate("@PROJECTISSUE_UNABLETOLOADNOTES", new string[0]), LanguageSupport.Instance().Translate("@PROJECTISSUE_UNABLETOLOADNOTES_SUGGESTION", new string[0]), 0, null, null);
+			}
+			// A missing file returns false without reporting anything. A read failure also returns
+			// false and adds a project warning.
+			result = false;
+			return result;
+		}
+
+		// Token: 0x06002B46 RID: 11078 RVA: 0x0000C091 File Offset: 0x0000A291
+		private void fp_SplitterMoved(object sender, EventArgs e)
+		{
+			// Every splitter move writes both positions to the project, so the layout is kept per
+			// project.
+			this._table.Project.VerticalSplitterPercentagle = this.fp.VerticalSplit;
+			this._table.Project.HorizontalSplitterPercentagle = this.fp.HorizontalSplit;
+		}
+
+		// Token: 0x06002B47 RID: 11079 RVA: 0x00105C64 File Offset: 0x00103E64
+		public void DPIChanged(object sender, DPIChangedEventArgs e)
+		{
+			// The base sizes are multiplied by the DPI scale. At 1.5, GridSize becomes 42.
+			this.cv_toolbox.CategorySpace = 20f * Constants.DPI.DPIScale;
+			this.cv_toolbox.ItemSize = 24f * Constants.DPI.DPIScale;
+			this.cv_toolbox.GridSize = 28f * Constants.DPI.DPIScale;
+			this.tc_puoptions.ButtonHeight = (int)(16f * Constants.DPI.DPIScale);
+			this.rtb_formatter.Height = (int)(20f * Constants.DPI.DPIScale);
+		}
+
+		// Token: 0x06002B48 RID: 11080 RVA: 0x00105D18 File Offset: 0x00103F18
+		private void AttributeClicked_Manual(DoubleStringEventArgs e)
+		{
+			ProcUnit procUnit = UnitPalette.Instance().Units[e.Msg2];
+			List<ICommand> list = new List<ICommand>();
+			foreach (ProcUnit procUnit2 in this.pn.PlantView.SelectedUnits)
+			{
+				// Only units of the same multi-unit that are not already this variant are
+				// switched.
+				bool flag = procUnit2.Shared.MultiPU == procUnit.Shared.MultiPU && procUnit2.Shared.CompName != procUnit.Shared.CompName;
+				if (flag)
+				{
+					list.Add(new ChangeProcessUnitCommand(this._table.Project, procUnit2, procUnit, false));
+				}
+			}
+			// No group is opened when nothing would change, so empty undo steps are never
+			// recorded. Grouping makes the whole multi-unit change undo in one step.
+			bool flag2 = list.Count > 0;
+			if (flag2)
+			{
+				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
+				foreach (ChangeProcessUnitCommand cmd in list)
+				{
+					UndoManager.Instance.Execute(cmd);
+				}
+				UndoManager.Instance.FinishGroupCommandExecution();
+			}
+		}
+
+		// Token: 0x06002B49 RID: 11081 RVA: 0x00105E58 File Offset: 0x00104058
+		private void AttributeClicked_Attribute(DoubleStringEventArgs e)
+		{
+			List<ICommand> list = new List<ICommand>();
+			// The new value is the opposite of the primary selected unit's value. Every selected
+			// unit that has the attribute is set to it. If the primary is true, all of them become
+			// false.
+			bool flag = !this.pn.PlantView.Selected.Attributes.PULevelAttributes[e.Msg2].Value;
+			foreach (ProcUnit procUnit in this.pn.PlantView.SelectedUnits)
+			{
+				bool flag2 = procUnit.Attributes.PULevelAttributes.ContainsKey(e.Msg2) && procUnit.Attributes.PULevelAttributes[e.Msg2].Value != flag;
+				if (flag2)
+				{
+					list.Add(new ChangeAttribute(procUnit, e.Msg2, flag));
+				}
+			}
+			bool flag3 = list.Count > 0;
+			if (flag3)
+			{
+				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
+				foreach (ICommand cmd in list)
+				{
+					UndoManager.Instance.Execute(cmd);
+				}
+				UndoManager.Instance.FinishGroupCommandExecution();
+			}
+		}
+
+		// Token: 0x06002B4A RID: 11082 RVA: 0x00105FAC File Offset: 0x001041AC
+		private void AttributeClicked_GUIGroup(DoubleStringEventArgs e)
+		{
+			List<ICommand> list = new List<ICommand>();
+			foreach (ProcUnit procUnit in this.pn.PlantView.SelectedUnits)
+			{
+				// Only units of the same component as the primary selection get the option.
+				bool flag = procUnit.Shared.CompName == this.pn.PlantView.Selected.Shared.CompName && procUnit.ModelBased.GUIGroups[e.Msg1].Selected.Symbol != e.Msg2;
+				if (flag)
+				{
+					list.Add(new ChangePUOption(this._table.Project, procUnit, e));
+				}
+			}
+			bool flag2 = list.Count > 0;
+			if (flag2)
+			{
+				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
+				foreach (ICommand cmd in list)
+				{
+					UndoManager.Instance.Execute(cmd);
+				}
+				UndoManager.Instance.FinishGroupCommandExecution();
+			}
+		}
+
+		// Token: 0x06002B4B RID: 11083 RVA: 0x0010612C File Offset: 0x0010432C
+		private void AttributeClicked_AttributeGroup(DoubleStringEventArgs e)
+		{
+			// Msg1 carries a three-character "__/" prefix before the attribute group name.
+			string agname = e.Msg1.Substring(3);
+			List<ICommand> list = new List<ICommand>();
+			// With units selected but no primary selection, the first selected unit becomes
+			// primary, because the loop compares against it.
+			bool flag = this.pn.PlantView.Selected == null && this.pn.PlantView.SelectedUnits.Any<ProcUnit>();
+			if (flag)
+			{
+				this.pn.PlantView.Selected = this.pn.PlantView.SelectedUnits.First<ProcUnit>();
+			}
+			foreach (ProcUnit procUnit in this.pn.PlantView.SelectedUnits)
+			{
+				bool flag2 = procUnit.Shared.CompName == this.pn.PlantView.Selected.Shared.CompName && procUnit.Attributes.AttributeGroups[agname].Selected.Symbol != e.Msg2;
+				if (flag2)
+				{
+					list.Add(new ChangeAttributeGroupSelection(procUnit, agname, e.Msg2, this._elementinfoshown.AutoChosenPU));
+				}
+			}
+			bool flag3 = list.Count > 0;
+			if (flag3)
+			{
+				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
+				foreach (ICommand cmd in list)
+				{
+					UndoManager.Instance.Execute(cmd);
+				}
+				UndoManager.Instance.FinishGroupCommandExecution();
+			}
+		}
+
+		// Token: 0x06002B4C RID: 11084 RVA: 0x001062E4 File Offset: 0x001044E4
+		private void pn_puselect_AttributeClicked(object sender, DoubleStringEventArgs e)
+		{
+			// Msg1 selects the kind of change. Any value not matched here is treated as a GUI
+			// group name.
+			bool flag = e.Msg1 == "__Manual";
+			if (flag)
+			{
+				this.AttributeClicked_Manual(e);
+			}
+			else
+			{
+				bool flag2 = e.Msg1 == "__Attributes";
+				if (flag2)
+				{
+					this.AttributeClicked_Attribute(e);
+				}
+				else
+				{
+					bool flag3 = e.Msg1.StartsWith("__/");
+					if (flag3)
+					{
+						this.AttributeClicked_AttributeGroup(e);
+					}
+					else
+					{
+						this.AttributeClicked_GUIGroup(e);
+					}
+				}
+			}
+			// The options panel is rebuilt from the new state after any change.
+			this.table_SelectionChanged(this, EventArgs.Empty);
+			this.pn.PleaseRefresh();
+		}
+
+		// Token: 0x06002B4D RID: 11085 RVA: 0x00106370 File Offset: 0x00104570
+		private void tc_puoptions_TabSelected(object sender, int e)
+		{
+			bool flag = this._elementinfoshown == null;
+			if (!flag)
+			{
+				bool flag2 = this.tc_puoptions.SelectedIndex == 0;
+				if (flag2)
+				{
+					bool flag3 = this.pn.PlantView.Selected != null;
+					if (flag3)
+					{
+						this._elementinfoshown = this.pn.PlantView.Selected;
+						bool autoChosenPU = this.pn.PlantView.Selected.AutoChosenPU;
+						// Returning to the auto tab with a manually chosen unit picks a prototype
+						// again from the table and applies it through the undo manager.
+						if (!autoChosenPU)
+						{
+							Dictionary<string, Attribute<string>> chosenAttributes;
+							ProcUnit prototype = this._elementinfoshown.ModelBased.ChoosePrototype(this._table, out chosenAttributes);
+							UndoManager.Instance.Execute(new ChangeProcessUnitCommand(this._table.Project, this._elementinfoshown, prototype, true));
+						}
+					}
+					// SelectPU may reset scrolling, so the position is saved and restored around
+					// it.
+					float value = this.pn_puselect.VerticalScrollBar.Value;
+					this.pn_puselect.SelectPU(this.pn.PlantView.Selected, this.pn.PlantView.SelectedUnits, false);
+					// Tab 1 hosts pn_puselect directly. Going back to the auto tab puts it under
+					// pn_locals again.
+					this.pn_locals.Controls.Add(this.pn_puselect);
+					this.pn_puselect.VerticalScrollBar.Value = value;
+				}
+				else
+				{
+					float value2 = this.pn_puselect.VerticalScrollBar.Value;
+					this.pn_puselect.SelectPU(this.pn.PlantView.Selected, this.pn.PlantView.SelectedUnits, true);
+					this.pn_puselect.VerticalScrollBar.Value = value2;
+				}
+				this.pn.PleaseRefresh();
+			}
+		}
+
+		// Token: 0x06002B4E RID: 11086 RVA: 0x0000C0CF File Offset: 0x0000A2CF
+		private void rtb_notes_TextChanged(object sender, EventArgs e)
+		{
+			// This also fires for text set by LoadNote and SetNoteRtf.
+			this.NotesChanged = true;
+		}
+
+		// Token: 0x06002B4F RID: 11087 RVA: 0x0000C0D8 File Offset: 0x0000A2D8
+		public string GetNoteRtf()
+		{
+			return this.rtb_notes.Rtf;
+		}
+
+		// Token: 0x06002B50 RID: 11088 RVA: 0x0000C0E5 File Offset: 0x0000A2E5
+		public void SetNoteRtf(string rtf)
+		{
+			this.rtb_notes.Rtf = rtf;
+		}
+
+		// Token: 0x06002B51 RID: 11089 RVA: 0x0000C0F4 File Offset: 0x0000A2F4
+		protected override void Dispose(bool disposing)
+		{
+			bool flag = disposing && this.components != null;
+			if (flag)
+			{
+				this.components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		// Token: 0x06002B52 RID: 11090 RVA: 0x00106590 File Offset: 0x00104790
+		private void InitializeComponent()
+		{
+			this.fp = new FourPanelControl();
+			this.tc_puoptions = new DyPanelTC();
+			this.pn_table = new DyPanel();
+			this.rtb_notes = new RichTextBox();
+			this.lb_notes = new Label();
+			this.rtb_formatter = new RTBFormatter();
+			this.pn_left = new DyPanel();
+			this.cv_toolbox = new CategoryViewer();
+			this.lb_elementlist = new Label();
+			this.pn_locals = new DyPanel();
+			this.pn_puselect = new PUSelectPanel();
+			this.pn_right = new DyPanel();
+			this.fp.SuspendLayout();
+			this.pn_table.SuspendLayout();
+			this.pn_left.SuspendLayout();
+			this.pn_locals.SuspendLayout();
+			this.SuspendLayout();
+			this.fp.BackColor = Color.White;
+			this.fp.Controls.Add(this.pn_table);
+			this.fp.Controls.Add(this.tc_puoptions);
+			this.fp.Controls.Add(this.pn_left);
+			this.fp.Controls.Add(this.pn_right);
+			this.fp.Dock = DockStyle.Fill;
+			this.fp.HorizontalSplit = 0.5f;
+			this.fp.Location = new Point(0, 0);
+			this.fp.Margin = new Padding(4);
+			this.fp.MinSize = 50;
+			this.fp.Name = "fp";
+			this.fp.Size = new Size(933, 492);
+			this.fp.TabIndex = 2;
+			this.fp.VerticalSplit = 0.5f;
+			this.tc_puoptions.AllowReorder = false;
+			this.tc_puoptions.BackColor = Color.White;
+			this.tc_puoptions.ButtonHeight = 20;
+			this.tc_puoptions.ButtonLineRightMargin = 0;
+			this.tc_puoptions.FirstButtonX = 0;
+			this.tc_puoptions.Location = new Point(10, 251);
+			this.tc_puoptions.Name = "tc_puoptions";
+			this.tc_puoptions.Padding = new Padding(0, 20, 0, 0);
+			this.tc_puoptions.Size = new Size(451, 231);
+			this.tc_puoptions.TabButtonStyle = TabButtonStyle.Stretch;
+			this.tc_puoptions.TabIndex = 3;
+			this.tc_puoptions.TitleMargin = 2f;
+			this.pn_table.AutoVertical = false;
+			this.pn_table.BackColor = Color.White;
+			this.pn_table.Controls.Add(this.rtb_notes);
+			this.pn_table.Controls.Add(this.lb_notes);
+			this.pn_table.Controls.Add(this.rtb_formatter);
+			this.pn_table.ITCPage_Color = Color.White;
+			this.pn_table.Location = new Point(471, 251);
+			this.pn_table.Margin = new Padding(4);
+			this.pn_table.Name = "pn_table";
+			this.pn_table.ShowScrollbars = false;
+			this.pn_table.Size = new Size(452, 231);
+			this.pn_table.TabIndex = 0;
+			this.rtb_notes.Dock = DockStyle.Fill;
+			this.rtb_notes.Location = new Point(0, 51);
+			this.rtb_notes.Name = "rtb_notes";
+			this.rtb_notes.Size = new Size(452, 180);
+			this.rtb_notes.TabIndex = 2;
+			this.rtb_notes.Text = "";
+			this.rtb_notes.TextChanged += new EventHandler(this.rtb_notes_TextChanged);
+			this.lb_notes.AutoSize = true;
+			this.lb_notes.BackColor = Color.White;
+			this.lb_notes.Dock = DockStyle.Top;
+			this.lb_notes.Font = new Font("Calibri", 9.75f, FontStyle.Regular, GraphicsUnit.Point, 238);
+			this.lb_notes.ForeColor = Color.Navy;
+			this.lb_notes.Location = new Point(0, 30);
+			this.lb_notes.Margin = new Padding(4, 0, 4, 0);
+			this.lb_notes.Name = "lb_notes";
+			this.lb_notes.Size = new Size(49, 21);
+			this.lb_notes.TabIndex = 4;
+			this.lb_notes.Text = "notes";
+			this.rtb_formatter.BackColor = Color.White;
+			this.rtb_formatter.Dock = DockStyle.Top;
+			this.rtb_formatter.Location = new Point(0, 0);
+			this.rtb_formatter.Name = "rtb_formatter";
+			this.rtb_formatter.RichTextBox = this.rtb_notes;
+			this.rtb_formatter.Size = new Size(452, 30);
+			this.rtb_formatter.TabIndex = 1;
+			this.rtb_formatter.Visible = false;
+			this.pn_left.AutoVertical = false;
+			this.pn_left.BackColor = Color.White;
+			this.pn_left.Controls.Add(this.cv_toolbox);
+			this.pn_left.Controls.Add(this.lb_elementlist);
+			this.pn_left.Controls.Add(this.pn_locals);
+			this.pn_left.ITCPage_Color = Color.White;
+			this.pn_left.Location = new Point(10, 10);
+			this.pn_left.Margin = new Padding(4);
+			this.pn_left.Name = "pn_left";
+			this.pn_left.ShowScrollbars = false;
+			this.pn_left.Size = new Size(451, 231);
+			this.pn_left.TabIndex = 0;
+			this.pn_left.Resize += new EventHandler(this.pn_left_Resize);
+			this.cv_toolbox.CategorySpace = 24f;
+			this.cv_toolbox.Dock = DockStyle.Fill;
+			this.cv_toolbox.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold);
+			this.cv_toolbox.GridSize = 40f;
+			this.cv_toolbox.ItemSize = 36f;
+			this.cv_toolbox.LanguageComponent = "DRAWINGBOARD";
+			this.cv_toolbox.Location = new Point(0, 21);
+			this.cv_toolbox.Margin = new Padding(5);
+			this.cv_toolbox.Name = "cv_toolbox";
+			this.cv_toolbox.ScrollUp = 0f;
+			this.cv_toolbox.Selected = null;
+			this.cv_toolbox.Size = new Size(451, 210);
+			this.cv_toolbox.TabIndex = 2;
+			this.lb_elementlist.AutoSize = true;
+			this.lb_elementlist.BackColor = Color.White;
+			this.lb_elementlist.Dock = DockStyle.Top;
+			this.lb_elementlist.Font = new Font("Calibri", 9.75f, FontStyle.Regular, GraphicsUnit.Point, 238);
+			this.lb_elementlist.ForeColor = Color.Navy;
+			this.lb_elementlist.Location = new Point(0, 0);
+			this.lb_elementlist.Margin = new Padding(4, 0, 4, 0);
+			this.lb_elementlist.Name = "lb_elementlist";
+			this.lb_elementlist.Size = new Size(92, 21);
+			this.lb_elementlist.TabIndex = 3;
+			this.lb_elementlist.Text = "element list";
+			this.pn_locals.AutoVertical = false;
+			this.pn_locals.BackColor = Color.White;
+			this.pn_locals.Controls.Add(this.pn_puselect);
+			this.pn_locals.ITCPage_Color = Color.White;
+			this.pn_locals.Location = new Point(10, 251);
+			this.pn_locals.Margin = new Padding(4);
+			this.pn_locals.Name = "pn_locals";
+			this.pn_locals.ShowScrollbars = false;
+			this.pn_locals.Size = new Size(451, 231);
+			this.pn_locals.TabIndex = 0;
+			this.pn_puselect.AutoHorizontal = true;
+			this.pn_puselect.AutoHorizontalVal = 0;
+			this.pn_puselect.AutoVertical = true;
+			this.pn_puselect.AutoVerticalVal = 0;
+			this.pn_puselect.BackColor = Color.White;
+			this.pn_puselect.Dock = DockStyle.Fill;
+			this.pn_puselect.ITCPage_Color = Color.White;
+			this.pn_puselect.Location = new Point(0, 0);
+			this.pn_puselect.Manual = false;
+			this.pn_puselect.Name = "pn_puselect";
+			this.pn_puselect.ShowScrollbars = true;
+			this.pn_puselect.Size = new Size(451, 231);
+			this.pn_puselect.TabIndex = 2;
+			this.pn_right.AutoVertical = false;
+			this.pn_right.BackColor = Color.White;
+			this.pn_right.ITCPage_Color = Color.White;
+			this.pn_right.Location = new Point(471, 10);
+			this.pn_right.Margin = new Padding(4);
+			this.pn_right.Name = "pn_right";
+			this.pn_right.ShowScrollbars = true;
+			this.pn_right.Size = new Size(452, 231);
+			this.pn_right.TabIndex = 0;
+			base.AutoScaleDimensions = new SizeF(8f, 16f);
+			base.AutoScaleMode = AutoScaleMode.Font;
+			base.BackColor = Color.FromArgb(0, 0, 0, 0);
+			base.Controls.Add(this.fp);
+			base.Margin = new Padding(4);
+			base.Name = "DrawingBoard";
+			base.Size = new Size(933, 492);
+			base.VisibleChanged += new EventHandler(this.DrawingBoard_VisibleChanged);
+			this.fp.ResumeLayout(false);
+			this.pn_table.ResumeLayout(false);
+			this.pn_table.PerformLayout();
+			this.pn_left.ResumeLayout(false);
+			this.pn_left.PerformLayout();
+			this.pn_locals.ResumeLayout(false);
+			base.ResumeLayout(false);
+		}
+
+		// Token: 0x04001C7A RID: 7290
+		private BasicDrawingBoard pn;
+
+		// Token: 0x04001C7B RID: 7291
+		private Logic.Plants.WorkingTable _table;
+
+		// Token: 0x04001C7C RID: 7292
+		private ProcUnit _elementinfoshown;
+
+		// Token: 0x04001C7D RID: 7293
+		public static PlantView _debug_test;
+
+		// Token: 0x04001C7E RID: 7294
+		private ProcUnit _unitDraggedOntoTheBoard;
+
+		// Token: 0x04001C7F RID: 7295
+		private IContainer components;
+
+		// Token: 0x04001C80 RID: 7296
+		private DyPanel pn_table;
+
+		// Token: 0x04001C81 RID: 7297
+		private DyPanel pn_left;
+
+		// Token: 0x04001C82 RID: 7298
+		internal CategoryViewer cv_toolbox;
+
+		// Token: 0x04001C84 RID: 7300
+		private Label lb_elementlist;
+
+		// Token: 0x04001C85 RID: 7301
+		private DyPanel pn_right;
+
+		// Token: 0x04001C86 RID: 7302
+		private DyPanel pn_locals;
+
+		// Token: 0x04001C87 RID: 7303
+		private FourPanelControl fp;
+
+		// Token: 0x04001C88 RID: 7304
+		private PUSelectPanel pn_puselect;
+
+		// Token: 0x04001C89 RID: 7305
+		private DyPanelTC tc_puoptions;
+
+		// Token: 0x04001C8A RID: 7306
+		private RichTextBox rtb_notes;
+
+		// Token: 0x04001C8B RID: 7307
+		private RTBFormatter rtb_formatter;
+
+		// Token: 0x04001C8C RID: 7308
+		private Label lb_notes;
+
+		// Token: 0x04001C8D RID: 7309
+		private readonly LanguageSupport _lang = LanguageSupport.Instance();
+
+		// Token: 0x04001C8E RID: 7310
+		private readonly Dictionary<string, bool> _categoryClosed = new Dictionary<string, bool>();
+	}
+}

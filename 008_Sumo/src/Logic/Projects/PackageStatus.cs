@@ -1,0 +1,7 @@
+namespace Sumo.Logic.Projects
+{
+    /// <summary>
+    /// The state of making a project package.
+    /// </summary>
+    enum PackageStatus{ Packing, Succeeded, Failed}
+}
