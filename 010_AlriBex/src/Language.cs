@@ -98,6 +98,16 @@ namespace AlriBex
             }
         }
 
+        /// <summary>
+        /// Makes the named language column current; an unknown name leaves the current one.
+        /// </summary>
+        public static void SetLanguage(string lang)
+        {
+            int index = Langs == null ? -1 : Array.IndexOf(Langs, lang);
+            if (index > 0)
+                CurrentIndex = index;
+        }
+
         public static List<string> GetLanguages()
         {
             return _dict.Keys.ToList<string>();

@@ -28,7 +28,7 @@ namespace AlriBex
                     return _unit;
                 else
                 {
-                    if (Owner.ModelLoaded < SumoAPI_State.SumoAPI_State_Opened)
+                    if (Owner.ModelLoaded < ModelLoadedStatus.Loaded)
                         return "?";
 
                     _unit = Owner.GetUnit(this);

@@ -14,9 +14,21 @@ namespace AlriBex.Support
         private string _installationPath;
         private string _buildPath;
         public string InstallPath { get { return _installationPath; } }
+        public string BuildPath { get { return _buildPath; } }
 
         public string WorkingDirectory { get { return INI.GetString("WorkingDirectory", ""); } }
         public string LicensePath { get; set; }
+
+        /// <summary>
+        /// Remembers a newly applied licence file; with registry settings it is stored where
+        /// LoadFromRegistry reads it back.
+        /// </summary>
+        public void SetLicensePath(string path)
+        {
+            LicensePath = path;
+            if (!string.IsNullOrEmpty(RegistryPrefixHKCU))
+                Microsoft.Win32.Registry.SetValue(RegistryPrefixHKCU + "PATHS", "License", path);
+        }
         public string LogDirectory { get { return Path.Combine(WorkingDirectory, "Logs"); } }
         public string TempDirectory { get { return Path.Combine(WorkingDirectory, ".tmp"); } }
         public string CacheDirectory { get { return Path.Combine(WorkingDirectory, ".cache"); } }

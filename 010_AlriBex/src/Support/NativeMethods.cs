@@ -74,6 +74,11 @@ namespace AlriBex.Support
         public const int EM_SETTEXTMODE = WM_USER + 89;
         public const int EM_GETTEXTMODE = WM_USER + 90;
 
+        public static void SetTextRichness(IntPtr handle, bool rich)
+        {
+            SendMessage(handle, EM_SETTEXTMODE, (IntPtr)(rich ? TM_RICHTEXT : TM_PLAINTEXT), IntPtr.Zero);
+        }
+
         [DllImport("kernel32", CharSet = CharSet.Unicode, SetLastError = true)]
         static extern int GetShortPathName(string longPath, StringBuilder shortPath, int bufSize);
 

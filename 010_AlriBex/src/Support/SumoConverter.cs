@@ -105,6 +105,12 @@ namespace AlriBex.Support
             }
         }
 
+        /// <summary>
+        /// The texts shown for true and false; the main program sets them in its language.
+        /// </summary>
+        public static string TrueString { get; set; } = "True";
+        public static string FalseString { get; set; } = "False";
+
         public static bool ToBool(string data)
         {
             if (string.IsNullOrEmpty(data))

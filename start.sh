@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Start one of the programs: ./start.sh PROGRAM [ARGS]
+# PROGRAM: sumo, install, addoninstaller, modelchecker, callemex. Build first: bash .ci/run
+set -u
+here=$(cd "$(dirname "$0")" && pwd)
+prog=${1:-}; shift || true
+case "$prog" in
+  *) echo "usage: ./start.sh PROGRAM [ARGS]   (PROGRAM: see README)"; exit 2 ;;
+esac
+export MONO_IOMAP=all
+if [ -z "${DISPLAY:-}" ]; then
+  exec xvfb-run -a mono "$exe" "$@"
+fi
+exec mono "$exe" "$@"
