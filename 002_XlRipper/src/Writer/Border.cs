@@ -5,6 +5,10 @@ namespace XlRipper.Writer
 {
     public class Border
     {
+        // the style names of the xlsx format, in the order of LineStyle
+        static readonly string[] _styleNames = { "thin", "dashed", "dotted", "dashDot", "dashDotDot", "medium", "mediumDashed",
+            "mediumDashDot", "mediumDashDotDot", "hair", "double", "slantDashDot", "thick", "none" };
+
         /// <summary>
         /// Gets identifier of the border
         /// </summary>
@@ -69,7 +73,7 @@ namespace XlRipper.Writer
             }
 
             sw.StartXmlTagWithParameters(name);
-            sw.AddXmlParameter("style", line.Style.ToString().Substring(3));
+            sw.AddXmlParameter("style", _styleNames[(int)line.Style]);
             sw.FinishStartXmlTagOpen();
 
             sw.StartXmlTagWithParameters("color");

@@ -2,7 +2,7 @@ namespace XlRipper.Writer
 {
     public enum LineStyle
     {
-        LS_thin, LS_dashed, LS_dotted, LS_dashDot, LS_dashDotDot, LS_medium, LS_mediumDashed,
-        LS_mediumDashDot, LS_mediumDashDotDot, LS_hair, LS_double, LS_slantDashDot, LS_thick,
+        THIN, DASHED, DOTTED, DASHDOT, DASHDOTDOT, MEDIUM, MEDIUMDASHED,
+        MEDIUMDASHDOT, MEDIUMDASHDOTDOT, HAIR, DOUBLE, SLANTDASHDOT, THICK, NONE,
     }
 }

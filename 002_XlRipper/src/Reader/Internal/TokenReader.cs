@@ -5,13 +5,13 @@ namespace XlRipper.Reader.Internal
 {
     static class TokenReader
     {
-        static int Tokenize(char[] buffer, int start)
+        static int Tokenize(char[] buffer, int start, int length)
         {
-            for (int i = start; i < buffer.Length; i++)
+            for (int i = start; i < length; i++)
                 if (buffer[i] == '>' || buffer[i] == '<')
                     return i;
 
-            return buffer.Length;
+            return length;
         }
 
         public static string GetAttribute(string str, string attribute)
@@ -39,9 +39,9 @@ namespace XlRipper.Reader.Internal
 
                 while (i < length)
                 {
-                    int n = Tokenize(buffer, i);
+                    int n = Tokenize(buffer, i, length);
 
-                    if (n < buffer.Length) // Si es una etiqueta
+                    if (n < length) // Si es una etiqueta
                     {
                         var tok = str + new string(buffer, i, n-i);
                         action(tok, buffer[n]=='>');
@@ -49,7 +49,7 @@ namespace XlRipper.Reader.Internal
                     }
                     else // Si no es una etiqueta (final del array)
                     {
-                        str += new string(buffer, i, buffer.Length - i);
+                        str += new string(buffer, i, length - i);
                     }
 
                     i = n + 1;
