@@ -26,6 +26,11 @@ namespace ProcessCodeLexer
 
         private static HashSet<string> specialFunctionKeywords = new HashSet<string>()
             { "Exempt", "Only", "Exists", "Model", "ModelExcluded", "sum", "mul", "ToSumoSymbol", "Section", "SumTo" };
+
+        public Rule(string source) : this(source, null, null)
+        {
+        }
+
         public Rule(string source, IList<SumoCode> attributes, GroupedList<SumoCode> handlings) : base(source)
         {
             this.attributes = attributes;

@@ -1,4 +1,3 @@
-using DocumentFormat.OpenXml.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Ionic.Crc;
@@ -8,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Utl;
 
 namespace ProcessCodeReader

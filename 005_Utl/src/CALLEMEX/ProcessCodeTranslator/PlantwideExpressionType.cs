@@ -1,5 +1,3 @@
-using DocumentFormat.OpenXml;
-
 namespace CALLEMEX.ProcessCodeTranslator
 {
 	public enum PlantwideExpressionType

@@ -1,0 +1,9 @@
+namespace ProcessCodeLexer
+{
+    public enum ExpansionStatus
+    {
+        None,
+        NotFound,
+        Expanded
+    }
+}

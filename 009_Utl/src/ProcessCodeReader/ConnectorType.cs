@@ -1,0 +1,8 @@
+namespace ProcessCodeReader
+{
+    public enum ConnectorType
+    {
+        Input,
+        Output
+    }
+}
