@@ -397,11 +397,13 @@ namespace AlriBex {
 
 
         /// <summary>
-        /// The finalizer also frees the library. Only the first call has any effect.
+        /// The finalizer also frees the library, without logging: the logger may already be
+        /// finalized then. Only the first call has any effect.
         /// </summary>
         protected virtual void Dispose(bool disposing) {
             if (!disposedValue) {
-                FreeCore();
+                if (disposing) FreeCore();
+                else if (pDll != IntPtr.Zero) NativeMethods.FreeLibrary(pDll);
                 disposedValue = true;
             }
         }
@@ -489,14 +491,14 @@ namespace AlriBex {
 
         /// <summary>
         /// BeforeCommandSent fires before sending, even if the send later throws. The byte array is
-        /// pinned only for the duration of the call, so the engine must not keep the pointer. An
-        /// empty command yields a zero-length array, which fixed turns into a null pointer.
+        /// pinned only for the duration of the call, so the engine must not keep the pointer. The
+        /// engine reads a NUL-terminated string, so every string passed to it ends with "\0".
         /// </summary>
         public void CSumo_Command_Send(string command) {
             BeforeCommandSent.Invoke(this, command);
             unsafe {
                 
-                fixed (byte* ptr = _encoding.GetBytes(command)) {
+                fixed (byte* ptr = _encoding.GetBytes(command + "\0")) {
                     _logger.LogDebug("SUMOCORE", "Send command: " + command);
                     csumo_command_send(_corehandle, (IntPtr)ptr);
                 }
@@ -509,7 +511,7 @@ namespace AlriBex {
         public void CSumo_Command_Send_Blocking(string command) {
             BeforeCommandSent.Invoke(this, command);
             unsafe {
-                fixed (byte* ptr = _encoding.GetBytes(command)) {
+                fixed (byte* ptr = _encoding.GetBytes(command + "\0")) {
                     _logger.LogDebug("SUMOCORE", "Send command: " + command);
                     csumo_command_send_blocking(_corehandle, (IntPtr)ptr);
                 }
@@ -565,7 +567,7 @@ namespace AlriBex {
         /// The returned string is released through csumo_free_array unless it is empty.
         /// </summary>
         public unsafe string CSumo_Var_Get(string var) {
-            fixed (byte* ptr = _encoding.GetBytes(var)) {
+            fixed (byte* ptr = _encoding.GetBytes(var + "\0")) {
                 IntPtr temp = csumo_var_get(_corehandle, (IntPtr)ptr);
                 return PtrToString(temp, true);
             }
@@ -589,7 +591,7 @@ namespace AlriBex {
         /// as in CSumo_Var_Get.
         /// </summary>
         public unsafe string CSumo_Model_Get_Variable_Info_Unit(string variable) {
-            fixed (byte* ptr = _encoding.GetBytes(variable)) {
+            fixed (byte* ptr = _encoding.GetBytes(variable + "\0")) {
                 IntPtr temp = csumo_model_get_variable_info_unit(_corehandle, (IntPtr)ptr);
                 return PtrToString(temp, true);
             }
@@ -634,7 +636,7 @@ namespace AlriBex {
         }
 
         public unsafe void CSumo_Set_Initial_Mode(string mode) {
-            fixed (byte* ptr = _encoding.GetBytes(mode)) {
+            fixed (byte* ptr = _encoding.GetBytes(mode + "\0")) {
                 _logger.LogDebug("SUMOCORE", "Setting core initial mode: "+mode+" ...");
                 csumo_set_initial_mode(_corehandle, (IntPtr)ptr);
                 _logger.LogDebug("SUMOCORE", "Core mode set");
@@ -648,7 +650,7 @@ namespace AlriBex {
             return string.Empty;
         }
         unsafe int CSumo_Model_Load(string model) {
-            fixed (byte* ptr = _encoding.GetBytes(model)) {
+            fixed (byte* ptr = _encoding.GetBytes(model + "\0")) {
                 _logger.LogDebug("SUMOCORE", "Loading model: "+model+" ...");
                 int ret = csumo_model_load(_corehandle, (IntPtr)ptr);
                 _logger.LogDebug("SUMOCORE", "Modelloading return value: "+ret);
@@ -675,7 +677,7 @@ namespace AlriBex {
         /// Only an engine result of exactly 1 counts as valid.
         /// </summary>
         public unsafe bool CSumo_License_Is_Valid(string fileName) {
-            fixed (byte* ptr = _encoding.GetBytes(fileName)) {
+            fixed (byte* ptr = _encoding.GetBytes(fileName + "\0")) {
                 _logger.LogDebug("SUMOCORE", "Checking license file: " + fileName);
                 bool ret = csumo_license_is_valid(_corehandle, (IntPtr)ptr) == 1 ? true : false;
                 _logger.LogDebug("SUMOCORE", "License valid:" + (ret ? "Yes" : "No"));
@@ -716,7 +718,7 @@ namespace AlriBex {
         }
 
         public unsafe int CSumo_License_Update_Dongle(string filename) {
-            fixed (byte* ptr = _encoding.GetBytes(filename)) {
+            fixed (byte* ptr = _encoding.GetBytes(filename + "\0")) {
                 return csumo_license_update_dongle(_corehandle, (IntPtr)ptr);
             }
         }
@@ -781,7 +783,7 @@ namespace AlriBex {
         }
 
         unsafe string CSumo_Var_Get_Dimension_Variables(string name) {
-            fixed (byte* ptr = _encoding.GetBytes(name)) {
+            fixed (byte* ptr = _encoding.GetBytes(name + "\0")) {
                 PtrToStrList(csumo_var_get_dimension_variables(_corehandle, (IntPtr)ptr, '|'), 124);
                 return "";
             }
@@ -816,7 +818,7 @@ namespace AlriBex {
                         var.Type = (CType_e)ptr[nIndex];
                         var.ArrayIndex = pos[nIndex];
                         if (var.Type == CType_e.REALARRAY) {
-                            fixed (byte* ptr1 = _encoding.GetBytes(var.FullName)) {
+                            fixed (byte* ptr1 = _encoding.GetBytes(var.FullName + "\0")) {
                                 // The array size is looked up by full name, so it must be the
                                 // namespaced name.
                                 var.Size = csumo_var_get_pvtarray_size(_corehandle, (IntPtr)ptr1);

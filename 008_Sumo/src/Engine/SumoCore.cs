@@ -241,7 +241,7 @@ namespace Sumo.Engine
 
             // The fixed block pins the byte array only until the native call returns. Native code
             // cannot rely on this pointer afterwards.
-            fixed (byte* c = _encoding.GetBytes(command))
+            fixed (byte* c = _encoding.GetBytes(command + "\0"))
             {
                 GSE.Logger.LogDebug("CORE_COMMUNICATION", "Send command: " + command);
                 this.csumo_command_send(_corehandle, new IntPtr(c));
@@ -258,7 +258,7 @@ namespace Sumo.Engine
 
             // The array is pinned as in CSumo_Command_Send. For a blocking send it stays pinned
             // until the core has responded and the call returns.
-            fixed (byte* c = _encoding.GetBytes(command))
+            fixed (byte* c = _encoding.GetBytes(command + "\0"))
             {
 
                 GSE.Logger.LogDebug("CORE_COMMUNICATION", "Send command: " + command);
@@ -401,7 +401,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (byte* c = _encoding.GetBytes(var))
+                fixed (byte* c = _encoding.GetBytes(var + "\0"))
                 {
                     // With free = true, the native string is released after its bytes are copied,
                     // but only when the decoded text is non-empty.
@@ -432,7 +432,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (byte* c = this._encoding.GetBytes(variable))
+                fixed (byte* c = this._encoding.GetBytes(variable + "\0"))
                 {
                     // The unit string is copied and then released the same way as in
                     // CSumo_Var_Get.
@@ -490,7 +490,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (byte* c = this._encoding.GetBytes(mode))
+                fixed (byte* c = this._encoding.GetBytes(mode + "\0"))
                 {
                     GSE.Logger.LogDebug("CORE_COMMUNICATION", "Setting core initial mode: " + mode + " ...");
                     this.csumo_set_initial_mode(_corehandle, new IntPtr(c));
@@ -515,7 +515,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (byte* c = this._encoding.GetBytes(model))
+                fixed (byte* c = this._encoding.GetBytes(model + "\0"))
                 {
                     GSE.Logger.LogDebug("CORE_COMMUNICATION", "Loading model: " + model + " ...");
                     // Native code returns 0 on success. InitModel treats any other value as a load
@@ -543,7 +543,7 @@ namespace Sumo.Engine
             unsafe
             {
 
-                fixed (byte* c = this._encoding.GetBytes(fileName))
+                fixed (byte* c = this._encoding.GetBytes(fileName + "\0"))
                 {
                     GSE.Logger.LogDebug("CORE_COMMUNICATION", "Checking license file: " + fileName);
                     // Only a native return of exactly 1 counts as valid. Any other value gives
@@ -597,7 +597,7 @@ namespace Sumo.Engine
             unsafe
             {
 
-                fixed (byte* c = this._encoding.GetBytes(filename))
+                fixed (byte* c = this._encoding.GetBytes(filename + "\0"))
                 {
                     return this.csumo_license_update_dongle(_corehandle, new IntPtr(c));
                 }
@@ -689,7 +689,7 @@ namespace Sumo.Engine
 
         private unsafe List<string> CSumo_Var_Get_Dimension_Variables(string name)
         {
-            fixed (byte* c = this._encoding.GetBytes(name))
+            fixed (byte* c = this._encoding.GetBytes(name + "\0"))
             {
                 // Returns the dimension variables for an array variable, split on '|'.
                 // FillVariableDictionary uses only the first entry.
