@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using AlriBex.Support;
+using Sumo.GUI.Basic.ToolTips;
 
 namespace SumoGUITools.Controls
 {

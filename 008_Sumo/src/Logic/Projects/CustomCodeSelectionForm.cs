@@ -71,8 +71,8 @@ namespace Sumo.Logic.Projects
 			foreach (SumoTreeNode stn in stv.Root.Children)
 			{
 				// Only fully checked nodes are cleared. Inconsistent ones keep their state.
-				if (stn.Checked == SumoCheckState.Checked)
-					stn.Checked = SumoCheckState.Unchecked;
+				if (stn.Checked == SumoCheckState.True)
+					stn.Checked = SumoCheckState.False;
 			}
 			this.Refresh();
 		}
@@ -81,8 +81,8 @@ namespace Sumo.Logic.Projects
 		{
 			foreach( SumoTreeNode stn in stv.Root.Children)
 			{
-				// InconsistentCheck nodes are never returned.
-				if ( stn.Checked == SumoCheckState.Checked)
+				// Mixed nodes are never returned.
+				if ( stn.Checked == SumoCheckState.True)
 				{
 					SelectedCode.Add(stn.Tag as CustomCodeFileInfo);
 				}
@@ -113,7 +113,7 @@ namespace Sumo.Logic.Projects
 			{
 				SumoTreeNode stn = new SumoTreeNode();
 				stn.Text = item.Item1;
-				stn.Checked = item.Item2 ? SumoCheckState.Checked : SumoCheckState.Unchecked;
+				stn.Checked = item.Item2 ? SumoCheckState.True : SumoCheckState.False;
 				// The Tag is the text itself, not a CustomCodeFileInfo.
 				stn.Tag = item.Item1;
 				stv.Root.AddChildren(stn);
@@ -129,7 +129,7 @@ namespace Sumo.Logic.Projects
 				// Shown as the process code folder name joined with the file name, for example "A"
 				// and "b.txt" give "A\b.txt".
 				stn.Text = item.ProcessCodeInfo == null ? item.File :System.IO.Path.Combine( System.IO.Path.GetFileName(item.ProcessCodeInfo.Path), item.File);
-				stn.Checked = item.Selected ? SumoCheckState.Checked : SumoCheckState.Unchecked;
+				stn.Checked = item.Selected ? SumoCheckState.True : SumoCheckState.False;
 				stv.Root.AddChildren(stn);
 			}
 		}
@@ -149,19 +149,19 @@ namespace Sumo.Logic.Projects
 				if ( item.ProcessCodeInfo == null)
 				{
 					stn.Text = item.File;
-					stn.Checked = item.Selected ? SumoCheckState.Checked : SumoCheckState.Unchecked;
+					stn.Checked = item.Selected ? SumoCheckState.True : SumoCheckState.False;
 				}
 				else if ( item.ProcessCodeInfo == target_pci)
 				{
 					string info = item.Attached.LastWriteTimeUtc > item.Original.LastWriteTimeUtc ? "newer" : "older";
 					stn.Text = string.Format( "{0} ({1}: {2} vs {3})", item.File, info, item.Attached.LastWriteTimeUtc, item.Original.LastWriteTimeUtc);
-					stn.Checked = SumoCheckState.Unchecked;
+					stn.Checked = SumoCheckState.False;
 				}
 				else
 				{
 					stn.Text = item.File + " (" + System.IO.Path.GetFileName(item.ProcessCodeInfo.Path) + ")";
 					stn.Color = SumoGUITools.ColorTheme.ErrorBrush.Color;
-					stn.Checked = SumoCheckState.InconsistentCheck;
+					stn.Checked = SumoCheckState.Mixed;
 				}
 				stv.Root.AddChildren(stn);
 			}
