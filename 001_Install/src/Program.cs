@@ -15,13 +15,14 @@ namespace Install
         private static void Main(string[] args)
         {
 
-			// "config" consumes the next argument; if it is last, args[i+1] throws.
+			// "config" consumes the next argument; as the last argument it is ignored.
 			for (int i = 0; i < args.Length; i++)
 			{
 				switch (args[i])
 				{
 					case "config":
-						Utility.CommandConfig = args[i+1];
+						if (i + 1 < args.Length)
+							Utility.CommandConfig = args[i+1];
 						i++;
 						break;
 					case "uninstall":
@@ -44,7 +45,7 @@ namespace Install
 
 		/// <summary>
 		/// Referenced DLLs are loaded from embedded resources named after the assembly with dots
-		/// turned to underscores.
+		/// turned to underscores; a name with no such resource gives null.
 		/// </summary>
 		private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
 		{
@@ -57,7 +58,8 @@ namespace Install
 				return null;
 
 			ResourceManager rm = new ResourceManager($"{nameof(Install)}.Properties.Resources", Assembly.GetExecutingAssembly());
-			return Assembly.Load((byte[]) rm.GetObject(name));
+			byte[] dll = (byte[]) rm.GetObject(name);
+			return dll == null ? null : Assembly.Load(dll);
 		}
 	}
 }

@@ -24,12 +24,12 @@ static class Utility
     // Where to get the installed data.
     public const string MainVersion = "26";
     public const string VersionNumber = "26.1.1";
-    public const string AppDataVersion = "Dynamizu" + MainVersion;
-    public const string RegistryVersion = "Dynamizu" + MainVersion;
+    public const string AppDataVersion = "Calsatia" + MainVersion;
+    public const string RegistryVersion = "Calsatia" + MainVersion;
     /// <summary>
-    /// Accepts only a bare drive root such as "C:", "C:\" or "C:/".
+    /// Accepts only a bare drive root such as "C:", "C:\" or "C:/", or the root "/".
     /// </summary>
-    static Regex AsciiDrive = new Regex(@"^[a-zA-Z]\:[\\/]?$");
+    static Regex AsciiDrive = new Regex(@"^([a-zA-Z]\:[\\/]?|/)$");
     /// <summary>
     /// Allows only ASCII letters, digits, '-' and '_' in each folder name. A space or a dot is
     /// rejected too, so "Program Files" fails on its space.
@@ -242,12 +242,16 @@ static class Utility
         bool eqps = false;
         foreach (Process p in Process.GetProcesses())
         {
+          string name;
+          // A process that ended since the list was taken has no name to read any more.
+          try { name = p.ProcessName; }
+          catch (InvalidOperationException) { continue; }
           // Lower-casing and stripping '_' and ' ' let spaced or underscored variants match. For
           // example, "Dynamizu_Network License Server" becomes "dynamizunetworklicenseserver".
-          string lower = p.ProcessName.ToLowerInvariant().Replace("_", "").Replace(" ", "");
+          string lower = name.ToLowerInvariant().Replace("_", "").Replace(" ", "");
           if (lower == "sumonetworklicenseserver" || lower == "sumonetworklicenseservice" || lower == "sumocontainerlicenseservice"
             || lower == "dynamizunetworklicenseserver" || lower == "dynamizunetworklicenseservice" || lower == "dynamizucontainerlicenseservice"
-            || p.ProcessName == me)
+            || name == me)
           {
             continue;
           }
@@ -294,9 +298,9 @@ static class Utility
       string hive = all ? "HKEY_LOCAL_MACHINE" : "HKEY_CURRENT_USER";
       string key = string.Format(@"Software\Zenlania\{0}", Utility.RegistryVersion);
 
-      // Registry.GetValue takes a full key name that starts with the hive. Path.Combine joins the
-      // parts with '\', the registry separator. The value INST is read from the PATHS subkey.
-      return DConv.ToSafeString(Registry.GetValue(Path.Combine(Path.Combine(hive, key), @"PATHS"), "INST", null), null);
+      // Registry.GetValue takes a full key name that starts with the hive and '\'. The value INST
+      // is read from the PATHS subkey.
+      return DConv.ToSafeString(Registry.GetValue(Path.Combine(hive + "\\" + key, @"PATHS"), "INST", null), null);
     }
 
     /// <summary>

@@ -156,7 +156,7 @@ namespace Install.Pages
 			var folder = Path.Combine(Environment.GetFolderPath(p), "Zenlania", "Dynamizu26");
 
 			Directory.CreateDirectory(folder);
-			CreateShortcut(Path.Combine(Utility.GetShortName(folder), "Dynamizu26.lnk"), installPath, "Dynamizu26.exe");
+			CreateShortcut(Path.Combine(Utility.GetShortName(folder), "Dynamizu26.lnk"), installPath, "Sumo.exe");
 		}
 
 		static void CreateShortcut(string shortcutAddress, string installPath, string target)
@@ -205,20 +205,22 @@ namespace Install.Pages
 				return;
 			}
 
-			string UNINST_BASE_KEY = string.Format(@"Software\Zenlania\{0}", "Dynamizu26");
+			string UNINST_BASE_KEY = string.Format(@"Software\Zenlania\{0}", Utility.RegistryVersion);
 			string UNINST_KEY = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0}", "Dynamizu26");
 			string CLASS_KEY = @"Software\Classes";
 			string uninstallLocation = Path.Combine(PathPage.Instance.InstallPath, "uninstall.exe");
+			// The uninstaller is this program, with its config, under the name the key registers.
+			File.Copy(Application.ExecutablePath, uninstallLocation, true);
+			File.Copy(Application.ExecutablePath + ".config", uninstallLocation + ".config", true);
 			string baseRegistry = InstallTypePage.Instance.AllInstall ? "HKEY_LOCAL_MACHINE" : "HKEY_CURRENT_USER";
-			// Path.Combine joins the hive name and subkey with backslashes, which is the full
-			// key-name form Registry.SetValue expects.
-			string baseKey = Path.Combine(baseRegistry, UNINST_BASE_KEY);
+			// Registry.SetValue expects the full key name: the hive name, '\' and the subkey.
+			string baseKey = baseRegistry + "\\" + UNINST_BASE_KEY;
 
 			Registry.SetValue(baseKey, "InstallLocation", PathPage.Instance.InstallPath, RegistryValueKind.String);
 			Registry.SetValue(Path.Combine(baseKey, "PATHS"), "INST", PathPage.Instance.InstallPath, RegistryValueKind.String);
 			Registry.SetValue(Path.Combine(baseKey, @"Core"), "buildPath", PathPage.Instance.InstallPath, RegistryValueKind.String);
 
-			string uninstKey = Path.Combine(baseRegistry, UNINST_KEY);
+			string uninstKey = baseRegistry + "\\" + UNINST_KEY;
 
 			Registry.SetValue(uninstKey, "DisplayName", "Dynamizu26", RegistryValueKind.String);
 			Registry.SetValue(uninstKey, "DisplayIcon", string.Format("\"{0}\"", uninstallLocation));
@@ -229,7 +231,7 @@ namespace Install.Pages
 			// install_size is in bytes, and the division gives kilobytes for EstimatedSize.
 			Registry.SetValue(uninstKey, "EstimatedSize", install_size / 1024, RegistryValueKind.DWord);
 
-			string classBaseKey = Path.Combine(baseRegistry, CLASS_KEY);
+			string classBaseKey = baseRegistry + "\\" + CLASS_KEY;
 
 			Registry.SetValue(Path.Combine(classBaseKey, ".mizu"), "", "Dynamizu.Project", RegistryValueKind.String);
 			Registry.SetValue(Path.Combine(classBaseKey, ".mmizu"), "", "Dynamizu.Project.Mail", RegistryValueKind.String);
@@ -239,15 +241,15 @@ namespace Install.Pages
 
 			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project"), "", "Dynamizu Project File", RegistryValueKind.String);
 			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "mizu_icon.ico"), RegistryValueKind.String);
-			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project", "shell", "open", "command"), "", string.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Dynamizu26.exe")), RegistryValueKind.String);
+			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project", "shell", "open", "command"), "", string.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Sumo.exe")), RegistryValueKind.String);
 
 			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Mail"), "", "Dynamizu Project File for Email", RegistryValueKind.String);
 			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Mail", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "mmizu_icon.ico"), RegistryValueKind.String);
-			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Mail", "shell", "open", "command"), "", string.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Dynamizu26.exe")), RegistryValueKind.String);
+			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Mail", "shell", "open", "command"), "", string.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Sumo.exe")), RegistryValueKind.String);
 
 			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Custom"), "", "Dynamizu Project File with Custom Code", RegistryValueKind.String);
 			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Custom", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "mizu_icon.ico"), RegistryValueKind.String);
-			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Custom", "shell", "open", "command"), "", string.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Dynamizu26.exe")), RegistryValueKind.String);
+			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.Project.Custom", "shell", "open", "command"), "", string.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Sumo.exe")), RegistryValueKind.String);
 
 			Registry.SetValue(Path.Combine(classBaseKey, ".epc"), "", "Dynamizu.ProcessCode.Encrypted", RegistryValueKind.String);
 			Registry.SetValue(Path.Combine(classBaseKey, "Dynamizu.ProcessCode.Encrypted"), "", "Encrypted Dynamizu Process Code", RegistryValueKind.String);
@@ -275,7 +277,7 @@ namespace Install.Pages
 					ProcessStartInfo startRegasmProcess = new ProcessStartInfo()
 					{
 						Arguments = string.Format(@"""{0}"" /tlb: ""{1}"" /codebase",
-									Path.Combine(PathPage.Instance.InstallPath, @"CALLEMEX26.dll"), Path.Combine(PathPage.Instance.InstallPath, @"CALLEMEX26.tlb")),
+									Path.Combine(PathPage.Instance.InstallPath, @"CALLEMEX.exe"), Path.Combine(PathPage.Instance.InstallPath, @"CALLEMEX.tlb")),
 						FileName = Path.Combine(regasmFolder, "regasm.exe"),
 						CreateNoWindow = true,
 						UseShellExecute = false
