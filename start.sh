@@ -5,6 +5,7 @@ set -u
 here=$(cd "$(dirname "$0")" && pwd)
 prog=${1:-}; shift || true
 case "$prog" in
+  addoninstaller) exe="$here/006_Sumo/bin/Debug/net48/AddonInstaller.exe" ;;
   install) exe="$here/001_Install/bin/Debug/net48/Install.exe" ;;
   *) echo "usage: ./start.sh PROGRAM [ARGS]   (PROGRAM: see README)"; exit 2 ;;
 esac

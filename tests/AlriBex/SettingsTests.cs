@@ -87,7 +87,7 @@ namespace Tests.AlriBex
             Assert.Equal(new[] { "", "ProcessCode1", "ProcessCode2" }, settings.ProcessCodes.Select(p => p.INIKey));
             Assert.Equal(Path.Combine(settings.BuildPath, "Process code"), settings.ProcessCodes[0].Path);
             Assert.Equal(ProcessCodeSource.Custom, settings.ProcessCodes[1].Source);
-            Assert.Equal(ProcessCodeSource.Install, settings.ProcessCodes[2].Source);
+            Assert.Equal(ProcessCodeSource.AddOn, settings.ProcessCodes[2].Source);
             Assert.False(settings.ProcessCodes[2].Active);
         }
     }

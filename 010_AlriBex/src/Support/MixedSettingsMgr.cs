@@ -133,10 +133,10 @@ namespace AlriBex.Support
             {
                 var value = INI.GetString(key, "");
 
-                // A folder containing "addon" counts as installed code, any other as custom.
+                // A folder containing the "addon" manifest is an installed add-on, any other custom code.
                 ProcessCodes.Add(new ProcessCodeInfo(key, value,
                                     INI.GetBoolean(key + "_Active", true),
-                                    SumoFileHandler.Exists(Path.Combine(value, "addon")) ? ProcessCodeSource.Install : ProcessCodeSource.Custom));
+                                    SumoFileHandler.Exists(Path.Combine(value, "addon")) ? ProcessCodeSource.AddOn : ProcessCodeSource.Custom));
 
                 suffix++;
                 key = string.Format("ProcessCode{0}", suffix);

@@ -223,7 +223,7 @@ namespace Sumo.GUI.Main
 				// entry's Tag keeps the path for mi_openaddon_Click.
 				foreach(var pc in GSE.Settings.ProcessCodes)
 				{
-					if(pc.Source == ProcessCodeSource.FileSystem && pc.Active)
+					if(pc.Source == ProcessCodeSource.AddOn && pc.Active)
 					{
 						ToolStripMenuItem tsmi = new ToolStripMenuItem(Path.GetFileNameWithoutExtension(pc.Path));
 						tsmi.Tag = pc.Path;

@@ -25,7 +25,7 @@ namespace Sumo.Plugins.AddonUninstaller
 			// The add-on list is read once, at construction, so add-ons that change later only
 			// show up after a restart.
 			foreach (ProcessCodeInfo pc in GSE.Settings.ProcessCodes) {
-				if (pc.Source == ProcessCodeSource.Standalone && pc.Active) {
+				if (pc.Source == ProcessCodeSource.AddOn && pc.Active) {
 					ToolStripMenuItem mi = new ToolStripMenuItem(Path.GetFileNameWithoutExtension(pc.Path));
 					mi.Tag = pc.Path;
 					mi.Click += mi_deleteaddon_Click;
