@@ -6,6 +6,7 @@ here=$(cd "$(dirname "$0")" && pwd)
 prog=${1:-}; shift || true
 case "$prog" in
   addoninstaller) exe="$here/006_Sumo/bin/Debug/net48/AddonInstaller.exe" ;;
+  callemex) exe="$here/005_Utl/bin/Debug/net48/CALLEMEX.exe" ;;
   install) exe="$here/001_Install/bin/Debug/net48/Install.exe" ;;
   *) echo "usage: ./start.sh PROGRAM [ARGS]   (PROGRAM: see README)"; exit 2 ;;
 esac

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ProcessCodeReader;
+using SumoModelTranslator;
 
 namespace ProcessCodeTranslator.Events
 {
