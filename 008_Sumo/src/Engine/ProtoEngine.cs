@@ -1,26 +1,12 @@
-using GSE = Sumo.GlobalSingletonEntry;
-using CoreSpace;
 using Microsoft.CSharp;
-using Sumo.Conversion;
-using Sumo.Logging;
-using Sumo.Project;
-using Sumo.SIMULATE;
-using Sumo.Simulation_Panel;
 using Sumo.Support;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Logging;
-using Sumo.UI;
-using Sumo.VariableList;
-using EditorBase;
-using GUIToolkit;
-using PCT_Utilities;
 using SumoOpc;
-using SumoOpc.Internals;
 using AlriBex;
 using AlriBex.Support;
-using AlriBex.Window;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -34,10 +20,8 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Utl;
 using Ionic.Zip;
-using Sumo.Logic.Nodes;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Plants;
-using Sumo.Logic.AsyncIO;
 namespace Sumo.Engine
 {
     internal class ProtoEngine
@@ -323,10 +307,10 @@ namespace Sumo.Engine
             // initial run refers to "Init".
             CurrentMeta = new SimRunMeta(new List<string> { "Init" }, 0);
             GSE.Logger.LogDebug("ENGINE", string.Format("Loading model ... ({0})",modelFilePath));
-            RetVal retval = Core.InitModel(modelFilePath, true);
+            InitModelReturnVal retval = Core.InitModel(modelFilePath, true);
             // On failure all four load events are still raised with a failure flag so listeners
             // waiting on any stage are released.
-            if (retval != RetVal.OK)
+            if (retval != InitModelReturnVal.OK)
             {
                 GSE.Logger.LogDebug("ENGINE", "Model loading failed");
                 BeforeModelLoaded.Invoke(this, new ModelLoadedArgs(Core, false));

@@ -24,7 +24,7 @@ namespace Sumo.Engine
                     return _unit;
                 // Before a model is loaded, "?" is returned and nothing is cached, so a later read
                 // still asks the provider.
-                if (GSE.Engine.Core.ModelLoaded < ModelLoaded.Loaded)
+                if (GSE.Engine.Core.ModelLoaded < ModelLoadedStatus.Loaded)
                     return "?";
                 _unit = _proxy.GetUnit(this);
                 _unitfilled = true;
@@ -60,7 +60,7 @@ namespace Sumo.Engine
             if (Type != CType_e.REALARRAY)
                 return 1;
 
-            if (GSE.Engine.Core.ModelLoaded < ModelLoaded.Loaded)
+            if (GSE.Engine.Core.ModelLoaded < ModelLoadedStatus.Loaded)
                 return 1;
 
             try

@@ -31,7 +31,7 @@ namespace Sumo.Engine
             {
                 // The translated nickname is used only when that setting is on and an engine
                 // variable is attached. Otherwise the raw symbol is shown.
-                if (SumoSettings.GUISettings.VariableIdentifier == VariableIdentifier.NicknameDescription && ReferredVariable != null)
+                if (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Name && ReferredVariable != null)
                 { 
                     return LanguageSupport.Instance().TranslateEntryWithDefault(ReferredVariable.FormattedName, ReferredVariable.FormattedName);
                 }

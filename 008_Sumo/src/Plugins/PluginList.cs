@@ -9,7 +9,6 @@ using Sumo.Plugins.ModelChecker;
 using Sumo.Plugins.OpcUa;
 using Sumo.Plugins.PUConverter;
 using Sumo.Plugins.RecycleChecker;
-using Sumo.Plugins.Statistics;
 using Sumo.Plugins.Testing;
 using Sumo.Plugins.XmlDebugger;
 

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using Sumo.GSE;
+using static Sumo.GSE;
 using Sumo.Translation;
 using system = Sumo.Logic.Projects.V1;
 using Sumo.Support.DataManipulation;

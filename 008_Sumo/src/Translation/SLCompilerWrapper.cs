@@ -5,10 +5,10 @@ using System.Threading;
 using Utl;
 using AlriBex.Support;
 using Sumo.Support.Conversion;
+using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Logging;
 using Sumo.Translation.Interfaces;
-using Sumo.Engine.Management;
 using System.Text;
 using System.Collections.Concurrent;
 

@@ -1,7 +1,6 @@
 using System;
 using Utl;
 using System.Linq;
-using GSE.App;
 using Sumo.Support.EventArguments;
 using AlriBex.Support;
 using System.IO;
@@ -10,18 +9,15 @@ using Sumo.Support.Conversion;
 using ProcessCodeTranslator;
 using ProcessCodeReader;
 using ProcessCodeTranslator.Events;
+using SumoModelTranslator;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using Sumo.Logic.Plants;
 using Sumo.Plugins;
 using Sumo.Logic.Projects;
-using Sumo.Support.ProcessEx.Files;
-using Sumo.Logic.OVL;
 using Microsoft.VisualBasic;
 using Microsoft.SqlServer.Server;
 using System.Security.Policy;
-using PCT;
-using PCT.CallGraphAlgorithms;
 
 namespace Sumo.Translation
 {
@@ -476,7 +472,7 @@ namespace Sumo.Translation
                     foreach (var i in cons)
                     {
                         var st = new SumoCode();
-                        var empty = (i.CType == ProcessCodeReader.ConnectorType.Input ? "EmptyInput" : "EmptyOutput") + i.Phase;
+                        var empty = (i.CType == ConIO.Inp ? "EmptyInput" : "EmptyOutput") + i.Phase;
                         // A port with no placeholder component for its direction and phase is left
                         // unconnected without any message.
                         if (!_table.UnitPalette.Units.ContainsKey(empty))
@@ -496,7 +492,7 @@ namespace Sumo.Translation
                         // The placeholder connection's symbol is the owner's name joined directly
                         // to the port name, and its far end is the placeholder's "empty" port.
                         st.SetProperty("Symbol", i.Owner.CalculatedSumoName + i.OriginalName);
-                        if (i.CType == ProcessCodeReader.ConnectorType.Input)
+                        if (i.CType == ConIO.Inp)
                         {
                             st.SetProperty("To", string.Format("{0}..{1}", i.Owner.CalculatedSumoName, i.OriginalName));
                             st.SetProperty("From", string.Format("{0}_{1}_{2}..{3}", new object[]

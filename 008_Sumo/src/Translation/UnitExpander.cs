@@ -14,9 +14,6 @@ using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
 using Sumo.Support.DataManipulation;
 using Sumo.GUI.Basic.EquationDefinitions;
-using Sumo.Logic.ReactionEquations;
-using Sumo.Initialization;
-using Sumo.Logic.Units;
 
 namespace Sumo.Translation 
 {

@@ -1,4 +1,4 @@
-using Sumo.Support.Conversion.UnitConverter;
+using static Sumo.Support.Conversion.UnitConverter;
 using System.Drawing;
 
 namespace Sumo.GUI.Charts

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Sumo.GSE;
+using static Sumo.GSE;
 using Sumo.Support.DataManipulation;
 using SumoGUITools;
 

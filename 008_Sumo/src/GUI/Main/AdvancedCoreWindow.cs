@@ -1,9 +1,6 @@
 using Sumo.Engine;
-using Sumo.Logic.Projects.Operations;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
-using Sumo.Support.Logic;
-using Sumo.Support.Model;
 using AlriBex.Support;
 using System;
 using System.Linq;

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.IO;
 using System.Media;
 
-using Microsoft.VisualBasic;
 using AlriBex;
 using AlriBex.Support;
 using System.ComponentModel;
@@ -19,7 +18,6 @@ using Sumo.Logic.Plants;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.Dialogs;
 using Sumo.GUI.Basic.Drawingboards;
-using Sumo.GUI.Basic.UniteylablLibraries;
 using Sumo.GUI.Charts;
 using Sumo.GUI.Panels.PlantConfiguration;
 using Sumo.GUI.Panels.PlantConfiguration.Commands;
@@ -38,7 +36,6 @@ using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Undomanager;
 using Sumo.Logic.SystemCodes.Commands;
-using Sumo.GUI.Basic.DialogForms;
 using AlriBex.Support;
 using Sumo.GUI.Basic.VariableTrees;
 

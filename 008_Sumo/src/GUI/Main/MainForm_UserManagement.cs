@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Sumo.GSE;
+using static Sumo.GSE;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
@@ -710,8 +710,8 @@ namespace Sumo.GUI.Main
         {
             NoLicenseWindow.Show("@TR_LICENSE_EXTENDLICENSE", tb_machinecode.Text, true);
 
-            // An Error result after the licence dialog closes the main window.
-            if (Sumo.GSE.License.Result == Engine.LicenseTypeResult.Error)
+            // A closed licence after the licence dialog closes the main window.
+            if (Sumo.GSE.License.Result == Engine.LicenseTypeResult.Close)
             {
                 this.Close();
             }

@@ -1,7 +1,4 @@
-using PCT;
 using Sumo.Engine;
-using Sumo.GUI.Main.Tabs;
-using Sumo.Project;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
 using System;
@@ -190,7 +187,7 @@ namespace Sumo.GUI.Main
 			var confidential = DateTime.Now.Year * 303 + DateTime.Now.Month * 1314 + DateTime.Now.Day * 53424;
 			GSE.Engine.Core.CGUIValidation(confidential);
 			GSE.License.ApplyLicense(file, newLicense);
-			if (GSE.License.ErrorCode == LicenseResult.LR_Okay)
+			if (GSE.License.ErrorCode == LicenseResult.LR_Success)
 			{
 				if (newLicense)
 				{

@@ -11,7 +11,6 @@ using AlriBex.Support;
 
 using SumoGUITools.Controls;
 using Sumo.Support.DataManipulation;
-using Sumo.Logic.Utilities;
 
 namespace Sumo.GUI.Main
 {

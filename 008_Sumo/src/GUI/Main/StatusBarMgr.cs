@@ -1,13 +1,10 @@
 using System;
-using GSE;
+using static Sumo.GSE;
 using Sumo.Support.EventArguments;
 using System.Windows.Forms;
 using Sumo.Logic;
-using SumoOpc.BaseStructures;
 using Sumo.Support.DataManipulation;
 using Sumo.Engine;
-using Sumo.Support.Model;
-using Sumo.Support.Model.VariableTree;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
 

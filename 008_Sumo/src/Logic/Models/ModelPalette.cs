@@ -1,5 +1,3 @@
-using Sumo.GUI.Elements;
-using Sumo.Logic.ExcelManipulation;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Sumo.UI;
 using Sumo.Support.DataManipulation;
 
 namespace Sumo.Logic.Plants

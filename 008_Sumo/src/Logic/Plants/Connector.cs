@@ -181,7 +181,7 @@ internal class Connector
     }
 
     ///<summary>Calculate the absolute position of the connector.<summary>
-    public PointF GetAbsolutePosition(float cx, float cy, float w, float h, int rotates, bool mirrorH, bool mirrorV)
+    public PointF GetAbsolutePosition(float cx, float cy, float w, float h, int rotates = 0, bool mirrorH = false, bool mirrorV = false)
     {
       PointF ret;
       ret = new PointF();

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Drawing;
-using Sumo.UI;
 using AlriBex.Support;
 using Sumo.Support.DataManipulation;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Sumo.Logic.Models;
-using WELLANO.CalcServer;
 using Sumo.Support.DataManipulation;
 using Sumo.Plugins;
 using System.Globalization;
@@ -253,7 +252,7 @@ namespace Sumo.Logic.Plants
                     }
                     catch (Exception e)
                     {
-                        WELLANO.Logger.LogException(e);
+                        GSE.Logger.LogException(e);
                     }
                 }
             }
@@ -280,7 +279,7 @@ namespace Sumo.Logic.Plants
                 ProcUnit unit = WTable.Units[OwnerUnit];
                 // Unit parameters are refreshed before the lookup, so a symbol added by expansion
                 // can be found.
-                WELLANO.UnitExpander.UpdateUnitParameters(WTable, unit);
+                GSE.UnitExpander.UpdateUnitParameters(WTable, unit);
                 SymbolCompatibilty = PluginList.PUConverter.GetSymbol(parameter, unit.Parameters.ParameterBySymbol);
                 if (SymbolCompatibilty != null)
                 {
@@ -292,7 +291,7 @@ namespace Sumo.Logic.Plants
 
             if (param == null && nameSpace == WTable.Plantwide)
             {
-                WELLANO.UnitExpander.UpdatePlantwideParameters(WTable);
+                GSE.UnitExpander.UpdatePlantwideParameters(WTable);
                 if (WTable.Plantwide.Parameters.ParameterBySymbol.ContainsKey(header))
                 {
                     param = WTable.Plantwide.Parameters.ParameterBySymbol[parameter];
@@ -300,7 +299,7 @@ namespace Sumo.Logic.Plants
                     // lookups take the plantwide branch.
                     OwnerUnit = -1;
                     OwnerModel = null;
-                    SymbolCompatibilty = new PUConverter.SymbolCompatibilty(parameter, parameter, "", "");
+                    SymbolCompatibilty = new Sumo.Plugins.PUConverter.SymbolCompatibilty(parameter, parameter, "", "");
                     ParameterSymbol = WTable.Plantwide.Parameters.ParameterBySymbol[header].Symbol;
                     UnitConversion = new UnitConverter.Conversion(WTable.Plantwide.Parameters.ParameterBySymbol[header].Unit, WTable.Plantwide.Parameters.ParameterBySymbol[header].Unit, "", 1.0);
                 }
@@ -453,7 +452,7 @@ namespace Sumo.Logic.Plants
                 // table belongs to.
                 if (TableOwnerUnit != OwnerUnit)
                 {
-                    puPrefix = WELLANO.WorkingTable.Units[OwnerUnit].VisibleName + "..";
+                    puPrefix = GSE.WorkingTable.Units[OwnerUnit].VisibleName + "..";
                 }
                 return puPrefix + (ParameterSymbol.EndsWith("[]") ? ParameterSymbol.Replace("[]", string.Format("[{0}]", ArrayIndex.ToString())) : ParameterSymbol);
             }
@@ -560,7 +559,7 @@ namespace Sumo.Logic.Plants
             {
                 return double.NaN;
             }
-            return (_dateTimes[index] - WELLANO.Simulate.StartTime).TotalMilliseconds;           
+            return (_dateTimes[index] - GSE.Simulate.StartTime).TotalMilliseconds;           
         }
 
         public override string GetVisualString(int index)

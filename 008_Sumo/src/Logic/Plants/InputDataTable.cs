@@ -19,7 +19,7 @@ namespace Sumo.Logic.Plants
         public string Name { get; set; }
         public string LastError { get; set; }
 
-        public  Sumo.Support.InterpolationType Interpolation { get; set; }
+        public  InterpolationType Interpolation { get; set; }
         public bool Cycle { get; set; }
         public long CycleStartMs { get; set; }
         public long CycleTimeMs { get; set; }
@@ -55,7 +55,7 @@ namespace Sumo.Logic.Plants
 
         public InputDataTable(Sumo.Logic.Projects.V1.BasicProject project)
         {
-            this.Interpolation = Sumo.Support.InterpolationType.None;
+            this.Interpolation = InterpolationType.None;
             this.Filename = string.Empty;
             this.Enabled = true;
             this.ModelError = false;
@@ -70,10 +70,10 @@ namespace Sumo.Logic.Plants
             string cyc = "";
             switch (Interpolation)
             {
-                case Support.InterpolationType.Linear:
+                case InterpolationType.Linear:
                     inter = " -interpolation linear";
                     break;
-                case Support.InterpolationType.Cubic:
+                case InterpolationType.Cubic:
                     inter = " -interpolation cubic";
                     break;
             }
@@ -143,7 +143,7 @@ namespace Sumo.Logic.Plants
                     string prev = "";
                     // With interpolation on, every row is written as it comes and no synthetic
                     // zero row is needed, so firstzero starts as already satisfied.
-                    bool firstzero = Interpolation != Support.InterpolationType.None;
+                    bool firstzero = Interpolation != InterpolationType.None;
                     string lastNeg = "";
                     // Time is read from Columns[0], while values come from usedCols starting at
                     // index 1, which assumes the time column is the first used column.
@@ -166,7 +166,7 @@ namespace Sumo.Logic.Plants
                         // Without interpolation the engine holds each value until the next row.
                         // Negative-time rows are dropped, but the last one is kept as the state at
                         // zero, and a repeated line is written only once.
-                        if (Interpolation == Support.InterpolationType.None)
+                        if (Interpolation == InterpolationType.None)
                         {
                             if (time < 0)
                             {

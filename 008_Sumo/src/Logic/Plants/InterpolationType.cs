@@ -3,5 +3,5 @@ namespace Sumo.Logic.Plants
 	/// <summary>
 	/// MaxIT is the same as Cubic, which is the highest type.
 	/// </summary>
-	enum InterpolationType { None, Linear, Cubic, MaxIT = Cubic };
+	enum InterpolationType { None, Linear, Cubic, MaxIT = Cubic, Last };
 }

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using WELLANO.CalcServer;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Conversion;
 using Sumo.Logic.Models;
 using Sumo.Plugins;
 using System.Windows.Forms;
 using System.Xml;
-using WELLANO;
+using static Sumo.GSE;
 using AlriBex.Support;
 
 namespace Sumo.Logic.Plants
@@ -53,7 +52,7 @@ namespace Sumo.Logic.Plants
         {
             expandedHandling = new Dictionary<string,Attribute<string>>();
             Logic.Models.Model m = table.GlobalModel;            
-            foreach (KeyValuePair<string, Support.Conversion.Attribute<bool>> pair in pu.Attributes.PULevelAttributes)
+            foreach (KeyValuePair<string, Attribute<bool>> pair in pu.Attributes.PULevelAttributes)
             {
                 if (pair.Value.Rule_Required)
                 {
@@ -71,13 +70,13 @@ namespace Sumo.Logic.Plants
                 }
             }
 
-            foreach (KeyValuePair<string, Support.Conversion.Attribute<string>> pair in pu.Attributes.CustomSVHandling)
+            foreach (KeyValuePair<string, Attribute<string>> pair in pu.Attributes.CustomSVHandling)
             {
                 IEnumerable<ProcessCodeReader.SumoCode> list = UnitExpander.ExpandExpression(pair.Value.Symbol, table, pu);
                 foreach (ProcessCodeReader.SumoCode code in list)
                 {
                     string Symbol = code.GetProperty("Symbol");
-                    expandedHandling[Symbol] = new Support.Conversion.Attribute<string>(Symbol, pair.Value.Name, pair.Value.Value);
+                    expandedHandling[Symbol] = new Attribute<string>(Symbol, pair.Value.Name, pair.Value.Value);
                     expandedHandling[Symbol].Rule_Constant = pair.Value.Rule_Constant;
                     // Symbols produced by expansion, rather than the literal one, are always
                     // treated as if-exists, so a missing expanded state variable does not
@@ -301,7 +300,7 @@ namespace Sumo.Logic.Plants
 
                     if (!retVal)
                     {
-                        WELLANO.Logger.LogDebug("PROJECT", "PU group missing: '" + groupName + "'");
+                        GSE.Logger.LogDebug("PROJECT", "PU group missing: '" + groupName + "'");
                         continue;
                     }
                 }
@@ -313,7 +312,7 @@ namespace Sumo.Logic.Plants
                     aKey = PluginList.PUConverter.ResolveKey(aKey, group.Values.Keys);
                     if (!group.Values.ContainsKey(aKey))
                     {
-                        WELLANO.Logger.LogDebug("PROJECT", "PU option missing from '" + groupName + "': '" + aKey + "'");
+                        GSE.Logger.LogDebug("PROJECT", "PU option missing from '" + groupName + "': '" + aKey + "'");
                         retVal = false;
                     }
                     else

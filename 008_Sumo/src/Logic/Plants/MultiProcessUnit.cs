@@ -7,8 +7,6 @@ using AlriBex.Support;
 
 
 using Sumo.Logic.Projects;
-using Sumo.Logic.Wizards;
-using Sumo.Logic.ControlPrograms;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.DataManipulation.BinaryLogic;

@@ -340,11 +340,12 @@ namespace Sumo.Logic.Plants
             _inputstart = _outputstart = 9;
             // The elbow takes X from whichever end faces vertically and Y from the one facing
             // horizontally; _pInp, _pOut and _point all start as that same point.
-            _pInp = new Vector2D(Math.Abs(_dInp.Y) * Input.AbsPos.X + Math.Abs(_dOut.Y) * Output.AbsPos.X, Math.Abs(_dInp.X) * Input.AbsPos.Y + Math.Abs(_dOut.X) * Output.AbsPos.Y).AssignTo(out _pOut).AssignTo(out _point);
+            _pInp = new Vector2D(Math.Abs(_dInp.Y) * Input.AbsPos.X + Math.Abs(_dOut.Y) * Output.AbsPos.X, Math.Abs(_dInp.X) * Input.AbsPos.Y + Math.Abs(_dOut.X) * Output.AbsPos.Y);
+            _pOut = _point = _pInp;
             var t = (_pOut - Output.AbsPos);
             t.SetLength(1);
             // If the elbow lies behind the output connector, the direct L would double back on it.
-            if (Vector2D.Null.CloseEnough(t + _dOut))
+            if (Vector2D.Null.CloseEnough(t + _dOut, 0.1f))
             {
                 PaintCornerReversed(gr, zoom, selected);
                 return;
@@ -357,7 +358,7 @@ namespace Sumo.Logic.Plants
                 return;
             }
             t.SetLength(1);
-            if (Vector2D.Null.CloseEnough(t + _dInp))
+            if (Vector2D.Null.CloseEnough(t + _dInp, 0.1f))
             {
                 PaintCornerReversed(gr, zoom, selected);
                 return;

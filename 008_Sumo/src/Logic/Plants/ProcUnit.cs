@@ -1,4 +1,4 @@
-using GSE;
+using static Sumo.GSE;
 using Sumo.GUI.Basic.EquationDefinitions;
 using Sumo.Translation;
 using System;
@@ -8,7 +8,7 @@ using System.Drawing.Drawing2D;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
-using Sumo.Plugins.PluginList;
+using static Sumo.Plugins.PluginList;
 using Sumo.Logic.Models;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
@@ -488,7 +488,7 @@ namespace Sumo.Logic.Plants
 					incrementalmark++;
 				}
                 ControlOwnership ctype = ControlData.IsControlled();
-                if(ctype != ControlOwnership.Inactive)
+                if(ctype != ControlOwnership.NotOwned)
                 {
                     ImageCache.DrawImage(
                         gr, 

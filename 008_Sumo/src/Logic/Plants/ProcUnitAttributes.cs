@@ -42,7 +42,7 @@ namespace Sumo.Logic.Plants
             foreach (AttributeGroup ag in AttributeGroups.Values)
             {
                 if (ag.Values.ContainsKey(key))
-                    return ag.Rule_GUIGroup ? AttributePresent.AsAttributeGUIGroup : AttributePresent.AsAttributeGroup;
+                    return ag.Rule_GUIGroup ? AttributePresent.InGUIGroup : AttributePresent.InAttributeGroup;
             }
             // Table comes from the unit's parent and may be null, in which case global defaults
             // are skipped.

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Drawing;
-using Sumo.UI;
 
 namespace Sumo.Logic.Plants
 {

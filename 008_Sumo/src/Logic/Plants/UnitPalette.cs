@@ -1,6 +1,3 @@
-using Sumo.Logic.ExpressionRuleChecker.Langs.SQL;
-using Sumo.Logic.Model.Handling;
-using Sumo.Logic.Plants.DrawingBoard.GUIElements;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.DataManipulation.BinaryLogic;
@@ -11,15 +8,13 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using GSE.GUI;
 using Utl;
-using GSE;
+using static Sumo.GSE;
 
 using Conv = Sumo.Support.Conversion.DConv;
 using SumoGUITools.Support;
 using SumoOpc;
 
-using PCT;
 using ProcessCodeReader;
 using Sumo.Support.Logging;
 using AlriBex.Support;

@@ -10,10 +10,8 @@ using System.Drawing;
 
 using AlriBex.Support;
 
-using Sumo.Support.Conversion.Serialization;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Equations;
 
 using Sumo.Engine;
 using Sumo.Logic;
@@ -27,11 +25,9 @@ using Sumo.Support.Undomanager;
 using Sumo.Logic.Plants.Commands;
 using Sumo.GUI.Panels.PlantConfiguration.Commands;
 using Sumo.Plugins;
-using Sumo.Support.DataManipulation.SCSEditor;
 using Sumo.Support.Logging;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Panels.Simulation;
-using Sumo.GUI.Panels.Simulation.Predictive;
 using Sumo.Support.EventArguments;
 
 namespace Sumo.Logic.Plants
@@ -1285,7 +1281,7 @@ namespace Sumo.Logic.Plants
       return pu;
     }
 
-    public Pipe LoadPipeFromNode(Dictionary<Int32, ProcUnit> units, XmlNode node, bool loadID)
+    public Pipe LoadPipeFromNode(Dictionary<Int32, ProcUnit> units, XmlNode node, bool loadID = false)
     {
       int inputid = -1;
       int outputid = -1;

@@ -23,7 +23,7 @@ namespace Sumo.Logic.Projects
         /// <param name="suggestion"> The suggestion. </param>
         /// <param name="priority"> The priority. </param>
         public void AddError(BasicErrorTypes type, string error,
-            string suggestion, int priority)
+            string suggestion, int priority = 0)
         {
             _errorsList.Add(new BasicError(type, error, suggestion, priority));
         }

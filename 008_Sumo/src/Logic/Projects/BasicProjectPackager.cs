@@ -104,7 +104,7 @@ namespace Sumo.Logic.Projects
 
                                     string fullname = file.FullName.ToLowerInvariant();
                                     Console.WriteLine("Processing file: " + file.Name + " with userNaming: " + content);
-                                    if (_saveType == SaveType.ForMessage)
+                                    if (_saveType == SaveType.Debug)
                                     {
                                         zip.AddFile(file.FullName, "").FileName = content;
                                     }

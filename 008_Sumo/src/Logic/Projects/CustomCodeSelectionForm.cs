@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using SumoGUITools.Controls;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Management;
 using AlriBex.Support;
 using static SumoGUITools.Controls.SumoCheckStateExtender;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 
 namespace Sumo.Logic.Projects
 {

@@ -25,6 +25,9 @@ using SumoGUITools;
 using SumoGUITools.LightControls;
 using AlriBex.Support;
 using XlRipper.Writer;
+using TimeChart = Sumo.GUI.Charts.Timecharts.CustomCharts.TimeChart;
+using CommonColors = Sumo.Support.DataManipulation.SumoSettings.CommonColors;
+using DPI = Sumo.Support.DataManipulation.Constants.DPI;
 
 namespace Sumo.Logic.Projects
 {

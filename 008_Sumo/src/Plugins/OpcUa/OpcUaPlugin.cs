@@ -11,7 +11,6 @@ using Sumo.Logic.Projects.V1;
 using Sumo.Plugins.Interfaces;
 using Sumo.Support.Conversion;
 using Sumo.Support.EventArguments;
-using Sumo.Support.Exceptions;
 using SumoOpc;
 using AlriBex.Support;
 

@@ -7,10 +7,8 @@ using System.Reflection;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Models;
 using Sumo.Logic.Plants;
-using Sumo.Logic.Results;
 
 using Sumo.Support.Conversion;
-using Sumo.Support.Exceptions;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 

@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Models;
 using Sumo.Logic.Plants;
-using Sumo.Logic.Results;
 
 using Sumo.Support.Conversion;
-using Sumo.Support.Exceptions;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 
@@ -91,7 +89,7 @@ namespace Sumo.Plugins.RecycleChecker
                     case "inline ph control": controlph = true; break;
                 }
                 // Any attribute state other than the default counts as the unit being volumeless.
-                if (pu.Attributes.IsAttributePresent("Volumeless") != default(AttributeState)) volumeless = true;
+                if (pu.Attributes.IsAttributePresent("Volumeless") != default(AttributePresent)) volumeless = true;
             }            
 
             //Equation Criteria

@@ -6,7 +6,7 @@ using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 using AlriBex.Support;
-using GSE;
+using static Sumo.GSE;
 
 namespace Sumo.Support.Conversion
 {
@@ -280,7 +280,7 @@ namespace Sumo.Support.Conversion
         /// </summary>
         /// <param name="filename">The filename for which the MD5 is needed</param>
         /// <returns>The MD5 sum</returns>
-        public static string MD5ofFile(string filename)
+        public static string MD5ofFile(this string filename)
         {
             try
             {
@@ -352,7 +352,7 @@ namespace Sumo.Support.Conversion
         /// </summary>
         /// <param name="col">The color to convert</param>
         /// <returns>HEX representation of the color</returns>
-        public static string ColorToHex4(Color col)
+        public static string ColorToHex4(this Color col)
         {
             // The output is always 8 uppercase hex digits in the order AARRGGBB, which is the
             // order HexToColor reads.

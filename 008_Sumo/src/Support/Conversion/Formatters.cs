@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using GSE;
+using static Sumo.GSE;
 
 namespace Sumo.Support.Conversion
 {

@@ -59,7 +59,7 @@ namespace Sumo.Support.Conversion
             return Translate(exclude_array, "_") + array;
         }
 
-        public static string Translate(string human, string unknownchar = "_")
+        public static string Translate(this string human, string unknownchar = "_")
         {
             // Null and empty input both give an empty string.
             if (string.IsNullOrEmpty(human))
@@ -109,10 +109,18 @@ namespace Sumo.Support.Conversion
         }
 
         /// <summary>
+        /// The first of the given characters stands for the unknown ones.
+        /// </summary>
+        public static string Translate(string human, string[] unknownchars)
+        {
+            return Translate(human, unknownchars[0]);
+        }
+
+        /// <summary>
         /// A leading connector name followed by ".." is swapped for that connector's piped name,
         /// and any further "..." prefix is kept as a path part of the name.
         /// </summary>
-        public static string SumoName(ProcUnit owner, string param, bool paramns)
+        public static string SumoName(ProcUnit owner, string param, bool paramns = false)
         {
             string actualparam = param;
             string connstart = "";

@@ -8,7 +8,7 @@ using Sumo.Logic.Projects;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using AlriBex.Support;
-using static ProcessCodeReader;
+using ProcessCodeReader;
 
 namespace Sumo.Support.Conversion
 {

@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Sumo.Logic.SystemCodes;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 using AlriBex.Support;
-using static ProcessCodeReader;
+using ProcessCodeReader;
 
 namespace Sumo.Support.Conversion
 {
@@ -399,7 +399,7 @@ namespace Sumo.Support.Conversion
 
                 List<KeyValuePair<string, string>> trans_temporal = new List<KeyValuePair<string, string>>();
                 List<Match> matches = new List<Match>();
-                foreach (Match m in CALLEMEX.LanguageReplacer.Matches(original))
+                foreach (Match m in DataManipulation.Constants.CALLEMEX.LanguageReplacer.Matches(original))
                 {
                     matches.Add(m);
                 }

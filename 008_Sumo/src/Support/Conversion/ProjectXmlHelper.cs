@@ -7,7 +7,7 @@ using AlriBex.Support;
 
 namespace Sumo.Support.Conversion
 {
-    internal class ProjectXmlHelper
+    internal static class ProjectXmlHelper
     {
         /// <summary>
         /// Writes the opening tag without "&gt;", so attributes can follow before the caller closes
@@ -37,7 +37,7 @@ namespace Sumo.Support.Conversion
         /// The key and value are HTML-encoded, so quotes and angle brackets in values do not break
         /// the attribute.
         /// </summary>
-        public static void AddXmlParam(IStringBuilder sbuild, string key, string value)
+        public static void AddXmlParam(this IStringBuilder sbuild, string key, string value)
         {
             sbuild.Append(" ");
             sbuild.Append(HttpUtility.HtmlEncode(key));
@@ -71,7 +71,7 @@ namespace Sumo.Support.Conversion
             return defaultvalue;
         }
 
-        public static string ReadParamString(XmlNode node, string key, string defaultvalue)
+        public static string ReadParamString(this XmlNode node, string key, string defaultvalue)
         {
             if (node.Attributes == null || node.Attributes[key] == null)
             {
@@ -80,7 +80,7 @@ namespace Sumo.Support.Conversion
             return node.Attributes[key].Value;
         }
 
-        public static int ReadParamInt(XmlNode node, string key, int defaultvalue)
+        public static int ReadParamInt(this XmlNode node, string key, int defaultvalue)
         {
             if (node.Attributes == null || node.Attributes[key] == null)
             {
@@ -108,7 +108,7 @@ namespace Sumo.Support.Conversion
             return node.Attributes[key].Value.ToBool();
         }
 
-        public static double ReadParamDouble(XmlNode node, string key, double defaultvalue)
+        public static double ReadParamDouble(this XmlNode node, string key, double defaultvalue = 0)
         {
             if (node.Attributes == null ||
                 node.Attributes[key] == null)

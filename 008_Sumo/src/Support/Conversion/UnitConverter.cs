@@ -7,14 +7,6 @@ using System.Windows.Forms;
 namespace Sumo.Support.Conversion
 {
 
-    interface IUnitConverter
-    {
-        List<string> GetAvailableConversions(string nativeunit);
-        bool CanConvert(string nativeunit, string tounit);
-
-        string CurrentUnitSystem { get; set; }
-    }
-
     /// <summary>
     /// Registry of conversions from an in-code (native) unit to display units, indexed both by
     /// target unit and by unit system.
@@ -158,7 +150,7 @@ namespace Sumo.Support.Conversion
         /// Returns null when no mapping exists. Identity and "?" requests get a fresh Factor=1
         /// conversion instead of a registered one.
         /// </summary>
-        public Conversion GetConversion(string nativeUnit, string targetUnit)
+        public Conversion GetConversion(string nativeUnit, string targetUnit = "!!SystemDefault!!")
         {
             if (nativeUnit == "?")
             {

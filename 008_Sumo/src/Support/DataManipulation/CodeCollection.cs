@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
-using IonSerializer;
-using GSE;
+using static Sumo.GSE;
 
 namespace Sumo.Support.DataManipulation
 {

@@ -154,8 +154,13 @@ namespace Sumo.Support.DataManipulation {
             // Out: new EMF+ metafile
             using(Graphics graphics = Graphics.FromHwnd(IntPtr.Zero)) {
                 // The screen device context is used only as a reference device for the new
-                // metafile.
-                return new Metafile(graphics.GetHdc(), EmfType.EmfPlusOnly);
+                // metafile, and is released before the graphics is disposed.
+                IntPtr hdc = graphics.GetHdc();
+                try {
+                    return new Metafile(hdc, EmfType.EmfPlusOnly);
+                } finally {
+                    graphics.ReleaseHdc(hdc);
+                }
             }
         }
 

@@ -93,7 +93,7 @@ namespace Sumo.Support.DataManipulation
         /// <param name="tablename">Name of the table</param>
         /// <param name="condition">If the condition is null the if code will be interpreted as an else if</param>
         /// <returns></returns>
-        public static ProcessCodeReader.SumoCode CreateSumoIfBlock(string op, string tablename, string codeloc, string condition)
+        public static ProcessCodeReader.SumoCode CreateSumoIfBlock(string op, string tablename, string codeloc, string condition = null)
         {
             // The "$type" of "Partial if block" marks this as a piece of an if chain rather than a
             // whole calculation line.

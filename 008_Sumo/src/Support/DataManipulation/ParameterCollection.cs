@@ -1,4 +1,3 @@
-using PCT;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;

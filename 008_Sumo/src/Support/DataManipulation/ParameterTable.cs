@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Sumo.Support.Conversion;
 using AlriBex.Support;
-using PCT.Extensions;
 
 namespace Sumo.Support.DataManipulation {
 	#region Classes

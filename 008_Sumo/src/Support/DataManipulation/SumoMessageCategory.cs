@@ -2,18 +2,6 @@ using Sumo.Logic.Projects;
 
 namespace Sumo.Support.DataManipulation {
 	/// <summary>
-	/// Categories of messages shown to the user; None marks a message with no specific category.
-	/// </summary>
-	enum SumoMessageCategory {
-		None,
-		CommError,
-		ExpandIssue,
-		NewSoftwareVersion,
-		AddLicense,
-		TooMuchEffort
-	}
-
-	/// <summary>
 	/// Immutable message with an optional suggestion and a severity.
 	/// </summary>
 	class SumoMessage {

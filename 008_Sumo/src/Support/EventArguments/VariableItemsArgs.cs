@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Sumo.Engine;
-using Sumo.Logic.Benchmarking;
 
 namespace Sumo.Support.EventArguments
 {

@@ -27,16 +27,16 @@ namespace Sumo.Support.Logging
                     string line;
                     while ((line = sr.ReadLine()) != null)
                     {
-                        // The whole line is lower-cased, so both the paths and the hashes are
-                        // compared in lower case.
-                        var parts = line.ToLowerInvariant().Split('\t');
-                        if (parts[0].Contains("process code"))
+                        // The paths keep their case for the file checks; the section name, "dir"
+                        // and the hashes are compared in lower case.
+                        var parts = line.Split('\t');
+                        if (parts[0].ToLowerInvariant().Contains("process code"))
                         {
                             // The IKnowWhatIAmDoing setting skips the existence and checksum
                             // checks, but the entries are still recorded.
                             if (!iknwowwhatiamdoing)
                             {
-                                if (parts[1] == "dir")
+                                if (parts[1].ToLowerInvariant() == "dir")
                                 {
                                     if (!System.IO.Directory.Exists(parts[0]))
                                         Errors.Add(Conversion.LanguageSupport.Instance().Translate("@ERROR_INIT_DIRECTORYMISSING", parts[0]));

@@ -1,9 +1,10 @@
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using Sumo.Support.DataManipulation;
+using Sumo.Support.Undomanager;
 
-namespace Sumo.Support.Undomanager
+namespace Sumo.Logic.Projects
 {
     /// <summary>
     ///     A Class to encapsule UndoableCommand that modify plant. It implements InContext(object context)
@@ -32,7 +33,7 @@ namespace Sumo.Support.Undomanager
         /// </returns>
         public override bool InContext(object context)
         {
-            if (context == UndoManager.PlantModifyingCommand || context == UndoManager.ProjectModifyingCommand) { return true; }
+            if (context == Constants.UndoManager.PlantModifyingCommand || context == Constants.UndoManager.ProjectModifyingCommand) { return true; }
             return base.InContext(context);
         }
     }

@@ -131,7 +131,7 @@ namespace Sumo.Support.Undomanager
             State = UndoState.Inactive;
         }
 
-        public void Undo(object context)
+        public void Undo(object context = null)
         {
             // Core must be set here, unlike in Execute, which allows it to be null.
             var license = Core.CSumo_License_Is_Active();

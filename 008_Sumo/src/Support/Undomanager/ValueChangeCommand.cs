@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using Sumo.Support.DataManipulation;
 
 namespace Sumo.Support.Undomanager
 {
@@ -80,7 +80,7 @@ namespace Sumo.Support.Undomanager
         public override bool InContext(object context)
         {
             if(_context.Contains(context)) { return true; }
-            if (context == UndoManager.ProjectModifyingCommand) { return true; }
+            if (context == Constants.UndoManager.ProjectModifyingCommand) { return true; }
             return base.InContext(context);
         }
 

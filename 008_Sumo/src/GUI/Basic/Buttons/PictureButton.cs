@@ -150,7 +150,7 @@ namespace Sumo.GUI.Basic.Buttons
             }
             catch (Exception ex)
             {
-                WELLANO.Logger.LogException(ex);
+                GSE.Logger.LogException(ex);
             }
         }
 

@@ -3,7 +3,6 @@ using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Basic.ScrollBars;
 using Sumo.GUI.Charts.Popups;
 using Sumo.GUI.Charts.Tables;
-using Sumo.GUI.Controls;
 using Sumo.Logic.Plants;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
@@ -26,7 +25,6 @@ using System.Xml;
 using ProcessCodeReader;
 using Sumo.GUI.Basic.ToolTips;
 using SumoGUITools.Support;
-using Sumo.Support.ExtensionClasses;
 using AlriBex.Support;
 
 #endregion
@@ -1371,7 +1369,7 @@ namespace Sumo.GUI.Basic.Drawingboards
 
                             if (_mpos.Y >= pc.Top + pc.Height && _mpos.Y <= pc.Top + pc.Height + 20)
                             {
-                                if (pc.CustomParameters.Count > 0 || pc.ShowManualMark || pc.InputData.Count > 0 || conOwner != ControlOwnership.Unused || pc.PlantwideOwner != null && !_table.GetGlobalAttributeValue("Energy") && pc.PlantwideOwner.Chart.RootElement.RequiresEnergy())
+                                if (pc.CustomParameters.Count > 0 || pc.ShowManualMark || pc.InputData.Count > 0 || conOwner != ControlOwnership.NotOwned || pc.PlantwideOwner != null && !_table.GetGlobalAttributeValue("Energy") && pc.PlantwideOwner.Chart.RootElement.RequiresEnergy())
                                 {
                                     string message = "";
                                     if (pc.ShowManualMark)
@@ -1635,7 +1633,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 {
                     string shortKey = key2.Key;
                     //replace shortnames by longnames
-                    if (SumoSettings.GUISettings.VariableIdentifier == IdentifierChoice.Human)
+                    if (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Name)
                     {
                         // In Human mode, C++ symbols are shown as parameter names, then
                         // translated, with the key itself as the fallback.
@@ -2601,7 +2599,7 @@ namespace Sumo.GUI.Basic.Drawingboards
             // SameAsPrev is silently ignored; any other rejection shows a translated warning whose
             // key is built from the result name.
             AllowedNameResult r = _table.AllowedName(newname, unit);
-            if (r == AllowedNameResult.OK) //Can change it
+            if (r == AllowedNameResult.Valid) //Can change it
                 UndoManager.Instance.Execute(new ChangeUnitNameCommand(_table.Project, unit, newname));
             else if (r != AllowedNameResult.SameAsPrev)
                 Warning.Invoke(this, new StringEventArgs(LanguageSupport.Instance().Translate("@ERROR_DRAWINGBOARD_INVALIDNAME_" + r.ToString().ToUpperInvariant(), newname)));
@@ -2616,7 +2614,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 if (unit.Label != tb_rolling.GetText(1))
                 {
                     AllowedNameResult r = _table.AllowedLabel(tb_rolling.GetText(1), unit.Identifier);
-                    if (r == AllowedNameResult.OK) //Can change it
+                    if (r == AllowedNameResult.Valid) //Can change it
                         UndoManager.Instance.Execute(new ChangeUnitLabelCommand(_table.Project, unit, tb_rolling.GetText(1)));
                     else
                         Warning.Invoke(this, new StringEventArgs(LanguageSupport.Instance().Translate("@ERROR_DRAWINGBOARD_INVALIDLABEL_" + r.ToString().ToUpperInvariant(), tb_rolling.GetText(1))));
@@ -2634,7 +2632,7 @@ namespace Sumo.GUI.Basic.Drawingboards
         public void ChangePipeName(Pipe pipe, string newname)
         {
             AllowedNameResult r = _table.AllowedName(newname, pipe);
-            if (r == AllowedNameResult.OK) //Can change it
+            if (r == AllowedNameResult.Valid) //Can change it
                 UndoManager.Instance.Execute(new ChangePipeNameCommand(_table.Project, pipe, newname, _table.GlobalModel));
             else if (r != AllowedNameResult.SameAsPrev)
                 Warning.Invoke(this, new StringEventArgs(LanguageSupport.Instance().Translate("@ERROR_DRAWINGBOARD_INVALIDNAME_" + r.ToString().ToUpperInvariant(), newname)));
@@ -2647,7 +2645,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 if (pipe.Label != tb_rolling.GetText(1))
                 {
                     AllowedNameResult r = _table.AllowedLabel(tb_rolling.GetText(1), pipe.Identifier);
-                    if (r == AllowedNameResult.OK) //Can change it
+                    if (r == AllowedNameResult.Valid) //Can change it
                         UndoManager.Instance.Execute(new ChangePipeLabelCommand(_table.Project, pipe, tb_rolling.GetText(1)));
                     else
                         Warning.Invoke(this, new StringEventArgs(LanguageSupport.Instance().Translate("@ERROR_DRAWINGBOARD_INVALIDLABEL_" + r.ToString().ToUpperInvariant(), tb_rolling.GetText(1))));

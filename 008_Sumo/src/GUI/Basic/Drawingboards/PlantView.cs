@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Sumo.GUI.Charts.Popups;
 using Sumo.Logic.Plants;
-using Sumo.Logic.Plants.Classes;
 using Sumo.Logic.Plants.Commands;
 using Sumo.Support;
 using Sumo.Support.Conversion;
@@ -703,13 +702,13 @@ namespace Sumo.GUI.Basic.Drawingboards
                     var ulstid = pu.Name;
                     pu.Name = HumanToAsciiConversion.Translate(pu.Shared.CompName, "");
                     var ss = _table.AllowedName(ulstid, pu);
-                    if (ss != AllowedNameResult.Yes &&
+                    if (ss != AllowedNameResult.Valid &&
                         ss != AllowedNameResult.SameAsPrev &&
                         ss != AllowedNameResult.ProcUnitName &&
                         ss != AllowedNameResult.PipeName)
                         ulstid = pu.Name;
 
-                    while (_table.AllowedName(ulstid + "_" + nc, pu) != AllowedNameResult.Yes)
+                    while (_table.AllowedName(ulstid + "_" + nc, pu) != AllowedNameResult.Valid)
                         ++nc;
 
                     pu.Name = ulstid + "_" + nc;
@@ -730,12 +729,12 @@ namespace Sumo.GUI.Basic.Drawingboards
                                 // base.
                                 pipe.Name = "pipe";
                                 ss = _table.AllowedName(ulstid, pipe);
-                                if (ss != AllowedNameResult.Yes &&
+                                if (ss != AllowedNameResult.Valid &&
                                     ss != AllowedNameResult.SameAsPrev &&
                                     ss != AllowedNameResult.ProcUnitName &&
                                     ss != AllowedNameResult.PipeName)
                                     ulstid = pipe.Name;
-                                while (_table.AllowedName(ulstid + "_" + nc, pipe) != AllowedNameResult.Yes)
+                                while (_table.AllowedName(ulstid + "_" + nc, pipe) != AllowedNameResult.Valid)
                                     ++nc;
                                 pipe.Name = ulstid + "_" + nc;
                             }

@@ -5,12 +5,10 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Linq;
 using System.Windows.Forms;
-using static GSE.DPIHandler;
 using Sumo.GUI.Basic.EquationDefinitions.Commands;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.ToolTips;
-using Sumo.Logic.Plants.Controllers;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
@@ -23,7 +21,6 @@ using Sumo.GUI.Basic.ScrollBars;
 using Sumo.Logic.Plants;
 using System.Text;
 using System.Xml;
-using Sumo.Logic.Selectors;
 using Constants = Sumo.Support.DataManipulation.Constants;
 using Timer = System.Threading.Timer;
 using Sumo.Engine;
@@ -159,7 +156,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions
 
             hscroll.AttachedToControl = this;
 
-            InnerMargin = DPIRatio * 20;
+            InnerMargin = SumoSettings.GUISettings.DPIHandler.DPIRatio * 20;
 
             VariableChoices = new List<VariableChoices>();
 
@@ -958,8 +955,8 @@ namespace Sumo.GUI.Basic.EquationDefinitions
         public void PlaceVariableChoices(DyScrollArea tab)
         {
             _underInit = true;
-            int marginx = (int)(DPIRatio * 30);
-            int marginy = (int)(DPIRatio * 5);
+            int marginx = (int)(SumoSettings.GUISettings.DPIHandler.DPIRatio * 30);
+            int marginy = (int)(SumoSettings.GUISettings.DPIHandler.DPIRatio * 5);
             // The tab is cleared and filled again. Only entries marked Visible get controls
             // placed.
             tab.Controls.Clear();

@@ -2,7 +2,6 @@ using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Basic.Panels;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Expressions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -4,7 +4,7 @@ using Sumo.GUI.Basic.Buttons;
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using WELLANO;
+using static Sumo.GSE;
 using System.IO;
 using AlriBex.Support;
 using System.Web;
@@ -54,7 +54,7 @@ namespace Sumo.GUI.Basic.InputFields
         {
             if (e.Data.GetDataPresent("FileNameW"))
             {
-                var dropDir = Path.Combine(MainForm.CurrentProject.ProjectDataPath, "Attachments");
+                var dropDir = Path.Combine(Sumo.GUI.Main.MainForm.CurrentProject.ProjectDataPath, "Attachments");
                 var data = (string[])e.Data.GetData("FileNameW");
 
                 for (int i = 0; i < data.Length; i++)
@@ -83,7 +83,7 @@ namespace Sumo.GUI.Basic.InputFields
 
             if(link.StartsWith("file:///Attachments/"))
             {
-                link = link.Replace("file:///Attachments/", string.Format("file:///{0}/Attachments/", MainForm.CurrentProject.ProjectDataPath));
+                link = link.Replace("file:///Attachments/", string.Format("file:///{0}/Attachments/", Sumo.GUI.Main.MainForm.CurrentProject.ProjectDataPath));
             }
 
             Process.Start("explorer.exe", HttpUtility.UrlDecode(link));

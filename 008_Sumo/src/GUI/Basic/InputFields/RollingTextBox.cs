@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using Sumo.GUI.Basic.Menu.Forms;
 
 using System.Drawing;
 using Sumo.Support.DataManipulation;

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Sumo.Support.DataManipulation;
 using Sumo.GUI.Basic.ScrollBars;
 using AlriBex.Support;
-using GSE;
+using static Sumo.GSE;
 
 namespace Sumo.GUI.Basic.Panels
 {

@@ -1,4 +1,4 @@
-using GSE;
+using static Sumo.GSE;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using AlriBex.Support;

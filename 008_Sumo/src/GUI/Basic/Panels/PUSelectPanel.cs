@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Linq;
 
 // Project
-using Sumo.GUI.Basic.Flowsheets;
 using Sumo.GUI.Basic.ToolTips;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;

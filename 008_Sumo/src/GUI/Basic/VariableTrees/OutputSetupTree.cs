@@ -536,7 +536,7 @@ namespace Sumo.GUI.Basic.VariableTrees
 
         public void OnQuickJump(string jumper)
         {
-            if (GSE.Engine.Core.ModelLoaded < ModelState.InputDone)
+            if (GSE.Engine.Core.ModelLoaded < ModelLoadedStatus.Initialized)
                 return;
 
             // A jump leaves the search trees for the full view. For the raw view, SwitchToView is

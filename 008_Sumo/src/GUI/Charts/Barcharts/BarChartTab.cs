@@ -10,7 +10,6 @@ using Sumo.GUI.Charts.Barcharts.CustomCharts;
 using Sumo.Support.Undomanager;
 using Sumo.GUI.Charts.Barcharts.Commands;
 using System.Xml;
-using Sumo.Tareas;
 using Sumo.Support;
 
 namespace Sumo.GUI.Charts.Barcharts

@@ -3,9 +3,7 @@ using Sumo.Engine;
 using Sumo.Engine.Interfaces;
 using AlriBex;
 using Sumo.Support.Conversion;
-using Sumo.Structures;
 using SumoGUITools.LightControls;
-using Sumo.GUI.Charts.Common;
 
 
 namespace Sumo.GUI.Charts.ObjFuns

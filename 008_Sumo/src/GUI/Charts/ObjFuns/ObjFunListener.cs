@@ -1,12 +1,9 @@
 using System;
 using Sumo.Engine;
 using Sumo.Engine.Interfaces;
-using Sumo.Structures;
 using Sumo.Support.Conversion;
 
 using AlriBex;
-using AlriBex.IO.StreamReader.MatlabMatReader;
-using Sumo.Engine.Simulation;
 
 namespace Sumo.GUI.Charts.ObjFuns
 {

@@ -167,7 +167,7 @@ namespace Sumo.GUI.Charts.Popups
 			else
 				symboldef = string.Format("{0}{1}dummy", HumanToAsciiConversion.SumoName(unit), "__");
 
-			Variable dummy = VariableItem.Create(null, GSE.WorkingTable, symboldef, 0, this.GetVariableContext());
+			VariableItem dummy = VariableItem.Create(null, GSE.WorkingTable, symboldef, 0, this.GetVariableContext());
 			return dummy.ComputeColumnName();
 			}
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml;
 using SumoGUITools;
 using SumoGUITools.Support;
-using SumoOpc.Variables;
 using AlriBex.Support;
 using Sumo.GUI.Basic.Drawingboards;
 using Sumo.GUI.Basic.ScrollBars;
@@ -165,9 +164,9 @@ namespace Sumo.GUI.Charts.SankeyCharts
             }
             string symbol;
             string tochange = SankeySymbol;
-            // When names are shown as SumoName, the label takes the formatted name of the last
+            // When variables are shown by name, the label takes the formatted name of the last
             // pipe that has a matching variable; otherwise it shows the raw symbol.
-            if (SumoSettings.GUISettings.VariableIdentifier == VariableIdentifier.SumoName && GSE.Engine.Core.Variables != null)
+            if (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Name && GSE.Engine.Core.Variables != null)
             {
                 foreach (Pipe pipe in GSE.WorkingTable.Pipes.Values)
                 {
@@ -663,7 +662,7 @@ namespace Sumo.GUI.Charts.SankeyCharts
 
                 foreach (ProcUnit pu in GSE.WorkingTable.Units.Values)
                 {
-                    if (pu.Shared.MultiPU.ProcUnitType == ProcUnitType.Normal)
+                    if (pu.Shared.MultiPU.ProcUnitType == ProcUnitType.Regular)
                     {
                         DrawArrow(gr, pu, zoom);
                     }

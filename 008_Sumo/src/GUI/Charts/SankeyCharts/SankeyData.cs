@@ -1,15 +1,7 @@
-using GSE.Containers;
-using GSE.Plants;
-using GSE.SimulationData;
-using Sumo.GUI.Charts.TimeCharts;
 using Sumo.Logic.Plants;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
-using Sumo.Support.ModelData;
-using Sumo.Support.Units;
-using Sumo.Support.Units.Enums;
-using SumoGUITools.Eventing;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

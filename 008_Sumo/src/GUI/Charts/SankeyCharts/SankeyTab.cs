@@ -1,9 +1,4 @@
-using GSE.Containers;
-using GSE.EngineHandling;
-using GSE.Logic.Compiler;
 using Sumo.Engine;
-using Sumo.Logic.Components.Class;
-using Sumo.Support.ConstantValues.Names;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;

@@ -8,7 +8,6 @@ using System.Drawing.Drawing2D;
 using System.Windows;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using Sumo.Support.DataManipulation;
-using Sumo.Logic.Graphical;
 using Sumo.Support;
 
 namespace Sumo.GUI.Charts.Timecharts

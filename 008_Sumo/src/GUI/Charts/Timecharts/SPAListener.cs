@@ -7,7 +7,6 @@ using Sumo.GUI.Charts.Timecharts;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Conversion;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
-using Sumo.Runner;
 using Sumo.Engine.Interfaces;
 using Sumo.Engine;
 

@@ -1,5 +1,4 @@
 using AlriBex.Support;
-using Sumo.Support.Serializers;
 using Sumo.GUI.Charts.Styles;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using Sumo.GUI.Charts.Timecharts.Commands;
@@ -9,8 +8,6 @@ using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using Sumo.Support.Undomanager;
-using Sumo.GUI.ScreenControllers.CopyPaste;
-using Sumo.GUI.ScreenControllers.Main;
 using Sumo.Engine;
 using Sumo.Engine.Interfaces;
 using System;

@@ -8,14 +8,11 @@ using System.Xml;
 
 using Sumo.Engine;
 using Sumo.Support;
-using Sumo.Support.ConstantSpace;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Logging;
-using Sumo.Support.Serialization;
 using Sumo.Support.Undomanager;
-using Sumo.GUI.Factory;
 using Sumo.GUI.Charts.Timecharts.Commands;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using Sumo.Logic.Plants;
@@ -48,7 +45,7 @@ namespace Sumo.GUI.Charts.Timecharts
 		/// </summary>
 		public override System.Drawing.Image ITCPage_Icon
 		{
-			get{return DataManipulation.ImageCache.TimeChart;}
+			get{return ImageCache.TimeChart;}
 		}
 
 		public TimeChartTab(double stoptime) : base("time")
@@ -321,7 +318,7 @@ namespace Sumo.GUI.Charts.Timecharts
 					{
 						if (line.Reference != null)
 						{
-							writer.Write("\t" + (SumoSettings.GUISettings.VariableIdentifier == GuiSettings.eVariableIdentifier.FormattedName ? line.FormattedName : line.Reference.FullName));
+							writer.Write("\t" + (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Name ? line.FormattedName : line.Reference.FullName));
 
 							iterators[validCount++] = line.Points.Start;
 

@@ -9,7 +9,6 @@ using System.Xml;
 using System.Reflection;
 using Sumo.Engine;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Licensing;
 using Sumo.Support.Undomanager;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using AlriBex.Support;

@@ -13,7 +13,6 @@ using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.GUI.Basic.TableViews.MatrixView;
 using Sumo.GUI.Basic.TableViews.ParameterDescriptors;
 using Sumo.GUI.Panels.InputConfiguration.Commands;
-using Sumo.Logging;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
@@ -21,14 +20,12 @@ using Sumo.Support;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
-using Sumo.Support.FileSupport;
 using Sumo.Support.Logging;
 using Sumo.Support.Undomanager;
 using SumoGUITools.Support;
 using AlriBex.Support;
 using GUIUtility = SumoGUITools.GUIUtility;
 using System.Linq;
-using Sumo.Support.DataManipulation.Rules;
 
 namespace Sumo.GUI.Panels.InputConfiguration
 {

@@ -5,7 +5,6 @@ using System.Drawing.Text;
 using System.Windows.Forms;
 using DPoint = System.Drawing.Point;
 
-using Sumo.GUI.Basic.Charts.SeriesProviders;
 using Sumo.GUI.Basic.CategoryViewers;
 using Sumo.GUI.Basic.Panels;
 using Sumo.Logic.Plants;

@@ -4,7 +4,6 @@ using Sumo.GUI.Charts;
 using Sumo.GUI.Charts.Popups;
 using Sumo.GUI.Charts.Tables;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.IO;
 
 namespace Sumo.GUI.Panels.OutputConfiguration
 {

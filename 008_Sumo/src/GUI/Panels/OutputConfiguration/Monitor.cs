@@ -8,7 +8,6 @@ using Sumo.GUI.Charts.Popups;
 using Sumo.GUI.Charts.SankeyCharts;
 using Sumo.GUI.Charts.Tables;
 using Sumo.GUI.Charts.Timecharts;
-using Sumo.GUI.Panels.HistoryConfiguration;
 using Sumo.GUI.Panels.OutputConfiguration.Commands;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects.V1;
@@ -24,13 +23,11 @@ using Sumo.Support.Conversion;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.Buttons;
 using Sumo.Engine;
-using Sumo.GUI.Charts.PlotHelpers;
-using Sumo.Logic.Units;
 using Sumo.Support.Undomanager;
 using AlriBex.Support;
 using SumoGUITools.Support;
 using System.IO;
-using Sumo.Support.DataManipulation.Constants;
+using DPI = Sumo.Support.DataManipulation.Constants.DPI;
 
 namespace Sumo.GUI.Panels.OutputConfiguration
 {
@@ -560,12 +557,12 @@ namespace Sumo.GUI.Panels.OutputConfiguration
                                 {
                                     // Cells are indexed [column, variable]. Each value is
                                     // converted from the imported unit to the row's in-code unit,
-                                    // and a NaN is marked as an error cell rather than a result.
+                                    // and a NaN is marked as a cell without value rather than a number.
                                     row.Cells[columnsCds[col]].Value = UnitConverter.MasterInstance.ToInCode(idtm.Cells[col, vari],
                                         idtm.Units[vari], row.InCodeUnit);
                                     row.Cells[columnsCds[col]].Type = double.IsNaN(idtm.Cells[col, vari])
-                                        ? CType_e.Error
-                                        : CType_e.Result;
+                                        ? CType_e.NumOfTypes
+                                        : CType_e.REAL;
                                 }
                             }
 

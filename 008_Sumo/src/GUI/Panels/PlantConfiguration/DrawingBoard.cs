@@ -5,7 +5,6 @@ using Sumo.GUI.Basic.InputFields;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.ToolTips;
 using Sumo.GUI.Panels.PlantConfiguration.Commands;
-using Sumo.GUI.SVGSupport;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;

@@ -1,4 +1,3 @@
-using Sumo.GUI.Basic.AbstractTypes;
 using Sumo.GUI.Basic.Buttons;
 using Sumo.GUI.Basic.Drawingboards;
 using Sumo.GUI.Basic.EquationDefinitions;
@@ -6,7 +5,6 @@ using Sumo.GUI.Basic.EquationDefinitions.Commands;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Panels.PlantWide.Commands;
-using Sumo.Logger;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;

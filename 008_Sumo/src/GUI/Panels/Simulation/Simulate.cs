@@ -9,15 +9,12 @@ using System.IO;
 
 
 using Sumo.GUI.Basic.Drawingboards;
-using Sumo.Drawingboard.UserModified;
 using Sumo.GUI.Charts;
-using Sumo.Logic.Projects.Data;
 using Sumo.Support.Conversion;
 using Sumo.GUI.Basic.Panels;
 using Sumo.Logic.Plants;
 using Sumo.GUI.Basic.Buttons;
 using Sumo.Support.Logging;
-using Sumo.GUI.Basic.TableViews.InputTables;
 using Sumo.GUI.Basic.InputFields;
 using Sumo.Support.DataManipulation;
 using Sumo.Logic.Optimization;
@@ -31,7 +28,6 @@ using Sumo.Engine.Interfaces;
 using Sumo.GUI.Basic.ProgressBars;
 using Sumo.GUI.Panels.InputConfiguration.Commands;
 using Sumo.Support.EventArguments;
-using Sumo.GUI.Panels.OutputSetup.Commands;
 using System.Xml;
 using SumoGUITools.Support;
 using Sumo.GUI.Charts.Timecharts;
@@ -673,7 +669,7 @@ namespace Sumo.GUI.Panels.Simulation
                         SetButtonState(SimButtonsState.ReadyForSimulation);
                     }
 
-                    if (UndoManager.Instance.State == UndoManager.UndoManagerState.Ready && GSE.Project != null)
+                    if (UndoManager.Instance.State == UndoState.Inactive && GSE.Project != null)
                         UndoManager.Instance.Execute(new CommandChangeStopTime(
                             GSE.Project, _lastStopTime, _lastStopUnit, tb_stopTime.Text, cb_stunit.SelectedIndex, tb_stopTime, cb_stunit, "@TR_SIMULATE_LABEL_CHANGE_STOP_TIME_COMMAND"));
 
@@ -704,7 +700,7 @@ namespace Sumo.GUI.Panels.Simulation
             {
                 try
                 {
-                    if (UndoManager.Instance.State == UndoManager.UndoManagerState.Ready && GSE.Project != null)
+                    if (UndoManager.Instance.State == UndoState.Inactive && GSE.Project != null)
                         UndoManager.Instance.Execute(new CommandChangeStopTime(
                             GSE.Project, _lastDataComm, _lastDataUnit, tb_dataComm.Text, cb_dcunit.SelectedIndex, tb_dataComm, cb_dcunit, "@TR_SIMULATE_LABEL_CHANGE_DATA_COMM_COMMAND"));
 

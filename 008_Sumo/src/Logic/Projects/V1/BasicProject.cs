@@ -142,17 +142,17 @@ namespace Sumo.Logic.Projects.V1
                 // project-modifying command runs.
                 var lastexecuted = UndoManager.Instance.GetLastExecutedInContext(UndoManagerPayload.ProjectModifyingCommand);
 
-                WELLANO.Logger.LogDebug("GUI_OPERATION", $"Last saved: {_lastsaved?.Message() ?? "(null)"}\nLast executed: {lastexecuted?.Message() ?? "(null)"}");
+                GSE.Logger.LogDebug("GUI_OPERATION", $"Last saved: {_lastsaved?.Message() ?? "(null)"}\nLast executed: {lastexecuted?.Message() ?? "(null)"}");
 
                 // if notes changed, we want to mark it dirty (to save)
-                if (WELLANO.PlantSetup.NotesChanged)
+                if (GSE.PlantSetup.NotesChanged)
                 {
-                    WELLANO.Logger.LogDebug("GUI_OPERATION", "Notes changed, save required");
+                    GSE.Logger.LogDebug("GUI_OPERATION", "Notes changed, save required");
                     return true;
                 }
                 if (_lastsaved != lastexecuted)
                 {
-                    WELLANO.Logger.LogDebug("GUI_OPERATION", "Save required");
+                    GSE.Logger.LogDebug("GUI_OPERATION", "Save required");
                     return true;
                 }
 
@@ -173,7 +173,7 @@ namespace Sumo.Logic.Projects.V1
                     // Marking saved also clears the notes flag. Otherwise the notes check above
                     // would keep the project dirty.
                     _lastsaved = UndoManager.Instance.GetLastExecutedInContext(UndoManagerPayload.ProjectModifyingCommand);
-                    WELLANO.PlantSetup.NotesChanged = false;
+                    GSE.PlantSetup.NotesChanged = false;
                 }
             }
         }
@@ -241,8 +241,8 @@ namespace Sumo.Logic.Projects.V1
         public BasicProject()
 		{
 			Version = "1";
-			HorizontalSplitterPercentagle = WELLANO.Settings.INI.GetFloat("Default_HSplitter", 0f);
-			VerticalSplitterPercentagle = WELLANO.Settings.INI.GetFloat("Default_VSplitter", 0f);
+			HorizontalSplitterPercentagle = GSE.Settings.INI.GetFloat("Default_HSplitter", 0f);
+			VerticalSplitterPercentagle = GSE.Settings.INI.GetFloat("Default_VSplitter", 0f);
 			_lastsaved = null;
 		}
 
@@ -250,9 +250,9 @@ namespace Sumo.Logic.Projects.V1
 		{
 			// CHANGE: The plant was modified; since there's no automatic mechanism that checks whether a model has been built,
 			//         lets do it here whenever the plant is modified.
-			if (WELLANO.Engine.IsModelLoaded)
+			if (GSE.Engine.IsModelLoaded)
 			{
-				WELLANO.Engine.UnloadModel();
+				GSE.Engine.UnloadModel();
 			}
 			PlantModified.Invoke(this, EventArgs.Empty);
 		}
@@ -268,7 +268,7 @@ namespace Sumo.Logic.Projects.V1
 
             if (string.IsNullOrEmpty(projectDataPath))
             {
-                ProjectDataPath = WELLANO.Settings.CreateNewTempDirectory();
+                ProjectDataPath = GSE.Settings.CreateNewTempDirectory();
             }
             else
             {
@@ -283,7 +283,7 @@ namespace Sumo.Logic.Projects.V1
 
 		protected virtual void InitProject()
 		{
-			Plant = WELLANO.WorkingTable;
+			Plant = GSE.WorkingTable;
 			// CHANGE: Create a document instead of new working table.
 			Plant.NewDocument(this);
 
@@ -352,10 +352,10 @@ namespace Sumo.Logic.Projects.V1
                 Sumo.GUI.Basic.Drawingboards.PlantView.ExportPlantImage(Path.Combine(GetSavingPath(), "plant.png"), false, 300, PlantView.PlantImageType.Normal);
 
                 // to export plant image at a size specified by user
-                string filename = WELLANO.CommandLineArguments.ExtraImage;
+                string filename = GSE.CommandLineArguments.ExtraImage;
                 if (!string.IsNullOrEmpty(filename))
                 {
-                    PlantView.ExportPlantImage(Path.Combine(GetSavingPath(), filename), false, WELLANO.CommandLineArguments.ExtraImageSize, PlantView.PlantImageType.HighRes);
+                    PlantView.ExportPlantImage(Path.Combine(GetSavingPath(), filename), false, GSE.CommandLineArguments.ExtraImageSize, PlantView.PlantImageType.HighRes);
                     // includedFiles must be non-null whenever an extra image name is given on the
                     // command line.
                     includedFiles.Add(filename);
@@ -375,7 +375,7 @@ namespace Sumo.Logic.Projects.V1
             catch (Exception e)
             {
                 _saver = null;
-                WELLANO.Logger.LogException(e);
+                GSE.Logger.LogException(e);
                 throw;
             }
             finally
@@ -396,7 +396,7 @@ namespace Sumo.Logic.Projects.V1
 
 		private void _saver_SaveFinished(object sender, SaveEventArgs e)
 		{
-			WELLANO.Logger.LogDebug("SAVE", "_saver_SaveFinished: " + e.Succeed + " " + e.Retry);
+			GSE.Logger.LogDebug("SAVE", "_saver_SaveFinished: " + e.Succeed + " " + e.Retry);
 
 
 			// Forwarded for every attempt, including failed ones that will be retried.
@@ -419,7 +419,7 @@ namespace Sumo.Logic.Projects.V1
 
 		public void Ev_LoadingEvent(String msg, Int32 progress)
 		{
-			WELLANO.Logger.LogDebug("PROJECT", $"Loading Event: {msg} - {progress}");
+			GSE.Logger.LogDebug("PROJECT", $"Loading Event: {msg} - {progress}");
 
 			LoadingEvent.Invoke(this, new ProgressEventArgs(msg, progress));
 		}
@@ -469,8 +469,8 @@ namespace Sumo.Logic.Projects.V1
 			}
 			catch (Exception e1)
 			{
-				WELLANO.Logger.LogError("PROJECT", $"Error while copying plant wide code file from: {filePath} to {GetPlantWideCodeFilePathInvariant()}. Reason: {e1.Message}");
-				WELLANO.Logger.LogException(e1);
+				GSE.Logger.LogError("PROJECT", $"Error while copying plant wide code file from: {filePath} to {GetPlantWideCodeFilePathInvariant()}. Reason: {e1.Message}");
+				GSE.Logger.LogException(e1);
 				// CHANGE: Handle situation where file opening fails.
 				PlantwideMD5 = "";
 			}
@@ -482,7 +482,7 @@ namespace Sumo.Logic.Projects.V1
 
 			// change the current directory to the install path to allow deleting the folder
 			// with the files in it, as the folder is the one that needs deleting
-			Directory.SetCurrentDirectory(WELLANO.Settings.InstallPath);
+			Directory.SetCurrentDirectory(GSE.Settings.InstallPath);
 
 			// At most three delete attempts, with 100 ms of sleep after each failure, including
 			// the last. A folder that does not exist ends the loop at once.
@@ -499,12 +499,12 @@ namespace Sumo.Logic.Projects.V1
 				}
 				catch (Exception e)
 				{
-					WELLANO.Logger.LogException(e);
+					GSE.Logger.LogException(e);
 					// CHANGE: Add some wait time because reason of failure may be that files have just been
 					//         created by a loader and the file handles have not yet been closed.
 					retry++;
-					if (retry < 3) { WELLANO.Logger.LogDebug("PROJECT", $"Close project failed. Retry ({retry}) in 0.1 sec"); }
-					else { WELLANO.Logger.LogDebug("PROJECT", $"Close project failed. No more retries"); }
+					if (retry < 3) { GSE.Logger.LogDebug("PROJECT", $"Close project failed. Retry ({retry}) in 0.1 sec"); }
+					else { GSE.Logger.LogDebug("PROJECT", $"Close project failed. No more retries"); }
 					System.Threading.Thread.Sleep(100);
 				}
 			}

@@ -10,8 +10,6 @@ using Sumo.Engine;
 using Sumo.Plugins;
 using Sumo.GUI.Charts;
 using Sumo.GUI.Charts.Tables;
-using Sumo.Support.Enums;
-using Sumo.UpdateSystem;
 using AlriBex.Support;
 using SumoGUITools;
 using Sumo.GUI.Charts.Timecharts;
@@ -22,6 +20,7 @@ using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Conversion;
 using Sumo.Support.Undomanager;
+using Sumo.Logic.SystemCodes;
 
 namespace Sumo.Logic.Projects.V1
 {
@@ -65,7 +64,7 @@ namespace Sumo.Logic.Projects.V1
             string relative = "";
 
             // Determine relative location
-            foreach (ProcessCodeInfo activeProcessCode in WELLANO.Settings.ProcessCodes)
+            foreach (ProcessCodeInfo activeProcessCode in GSE.Settings.ProcessCodes)
             {
                 if (activeProcessCode.Active)
                 {
@@ -156,11 +155,11 @@ namespace Sumo.Logic.Projects.V1
             }
 
             //Save storages first
-            if (WELLANO.Engine.IsModelLoaded)
+            if (GSE.Engine.IsModelLoaded)
             {
                 // The storages are written into the project data folder before anything else, and
                 // only while a model is loaded.
-                WELLANO.Engine.Core.CSumo_Command_Send_Blocking("savestorages \"" + project.ProjectDataPath + @"/storages""");
+                GSE.Engine.Core.CSumo_Command_Send_Blocking("savestorages \"" + project.ProjectDataPath + @"/storages""");
             }
 
             string seccode = "";
@@ -173,7 +172,7 @@ namespace Sumo.Logic.Projects.V1
                 seccode = project.Plant.SavePlantXML(project.GetPlantFilePath(), autosave ? project.AutoSaveProjectDataPath : project.ProjectDataPath, includedFiles);
             }
 
-            if (WELLANO.License.DTT && savetype != SaveType.Email && WELLANO.Engine.IsModelLoaded)
+            if (GSE.License.DTT && savetype != SaveType.Email && GSE.Engine.IsModelLoaded)
             {
                 // The JSON export is written only for a DTT licence, a non-email save and a loaded
                 // model.
@@ -240,7 +239,7 @@ namespace Sumo.Logic.Projects.V1
 
         void _packager_CreateArchiveFinished(object sender, SaveEventArgs e)
         {
-            WELLANO.Logger.LogDebug("SAVE", string.Format("_packager_CreateArchiveFinished: {0} {1}", e.Succeed, e.Retry));
+            GSE.Logger.LogDebug("SAVE", string.Format("_packager_CreateArchiveFinished: {0} {1}", e.Succeed, e.Retry));
             SaveFinished.Invoke(this, e);
             // The handler stays registered only while a failed save is due to be retried.
             if (e.Succeed || !e.Retry)
@@ -286,7 +285,7 @@ namespace Sumo.Logic.Projects.V1
                 ProjectXmlHelper.AddXmlParam(fb, "Version", project.Version);
                 // The flag is true when no model is loaded; on load it sets IsPlantModified, so
                 // the plant is rebuilt.
-                ProjectXmlHelper.AddXmlParam(fb, "NeedsRebuild", (!WELLANO.Engine.IsModelLoaded).ToString());
+                ProjectXmlHelper.AddXmlParam(fb, "NeedsRebuild", (!GSE.Engine.IsModelLoaded).ToString());
                 ProjectXmlHelper.AddXmlParam(fb, "UnitSystem", UnitConverter.MasterInstance.CurrentUnitSystem);
                 ProjectXmlHelper.AddXmlParam(fb, "ShowPipeNames", SumoSettings.WorkingTableSettings.ShowPipeNames.ToString());
                 ProjectXmlHelper.AddXmlParam(fb, "ShowUnitNames", SumoSettings.WorkingTableSettings.ShowProcUnitNames.ToString());
@@ -303,7 +302,7 @@ namespace Sumo.Logic.Projects.V1
 
                 ProjectXmlHelper.StartXmlTag("  ", fb, "SimRunMetas");
                 fb.Append(">\n");
-                foreach (SimRunMeta srm in WELLANO.Simulate.Runs)
+                foreach (SimRunMeta srm in GSE.Simulate.Runs)
                 {
                     ProjectXmlHelper.StartXmlTag(fb, "runmeta");
                     ProjectXmlHelper.AddXmlParam(fb, "id", srm.ID.ToString());
@@ -332,20 +331,20 @@ namespace Sumo.Logic.Projects.V1
                 fb.Append("<Layout>\n");
 
 
-                WELLANO.PlantSetup.ObjectXML(fb, "");
-                WELLANO.ModelSetup.ObjectXML(fb, "");
-                WELLANO.PlantWide.ObjectXML(fb, "");
+                GSE.PlantSetup.ObjectXML(fb, "");
+                GSE.ModelSetup.ObjectXML(fb, "");
+                GSE.PlantWide.ObjectXML(fb, "");
 
-				WELLANO.InputSetup.ObjectXML(fb,"");
-				WELLANO.OutputSetup.ObjectXML(fb, "");
-				WELLANO.Simulate.ObjectXML(fb,"");
+				GSE.InputSetup.ObjectXML(fb,"");
+				GSE.OutputSetup.ObjectXML(fb, "");
+				GSE.Simulate.ObjectXML(fb,"");
 
-				WELLANO.DrawingBoard.ObjectXML(fb, "");
+				GSE.DrawingBoard.ObjectXML(fb, "");
 
                 // The notes are always saved as rtf under the fixed name, whatever language is in
                 // use.
-                WELLANO.PlantSetup.SaveNote(project, "notes.rtf", true);
-                WELLANO.ScriptForm.SaveNote(project, "userscript.txt", false);
+                GSE.PlantSetup.SaveNote(project, "notes.rtf", true);
+                GSE.ScriptForm.SaveNote(project, "userscript.txt", false);
 
                 fb.Append("<Splitters");
                 ProjectXmlHelper.AddXmlParam(fb, "HorizontalPerc", SumoConverter.ToString(project.HorizontalSplitterPercentagle));
@@ -355,7 +354,7 @@ namespace Sumo.Logic.Projects.V1
                 fb.Append("</Layout>\n");
 
                 //model options
-                foreach (ModelOptionTable modelopt in WELLANO.SystemCode.ModelOptions.List)
+                foreach (ModelOptionTable modelopt in GSE.SystemCode.ModelOptions.List)
                 {
                     fb.Append("<ModelOptions ");
                     ProjectXmlHelper.AddXmlParam(fb, "name", modelopt.Name);
@@ -415,7 +414,7 @@ namespace Sumo.Logic.Projects.V1
                 SumoSettings.WorkingTableSettings.PipeLabelVisible = ProjectXmlHelper.ReadParamBool(xml.ChildNodes[0], "LabelVisible", true);
 
                 // The plant must be loaded before the layout nodes, which refer to it.
-                project.Plant = WELLANO.WorkingTable;
+                project.Plant = GSE.WorkingTable;
 
                 project.Ev_LoadingEvent("Loading Plant", 45);
 
@@ -442,7 +441,7 @@ namespace Sumo.Logic.Projects.V1
                             LanguageSupport.Instance().Translate("@PROJECTISSUES_SUMOVERSION_NONE"),
                             LanguageSupport.Instance().Translate("@PROJECTISSUES_SUMOVERSION_SUGGESTION"), 100);
                     }
-                    else if (sumoVersion != WELLANO.CommandLineArguments.NoChange)
+                    else if (sumoVersion != GSE.CommandLineArguments.NoChange)
                     {
                         project.ErrorManager.AddError(BasicErrorTypes.Main,
                             LanguageSupport.Instance().Translate("@PROJECTISSUES_SUMOVERSION_OTHER", sumoVersion),
@@ -467,51 +466,51 @@ namespace Sumo.Logic.Projects.V1
                 string localeaddon = LanguageSupport.Instance().Translate("@CULTUREINFO");
                 // Tries a note for the current language first, then the plain rtf note, then the
                 // older text note; only the first one found is loaded.
-                if (WELLANO.PlantSetup.LoadNote(project, "notes-" + localeaddon + ".rtf", true))
+                if (GSE.PlantSetup.LoadNote(project, "notes-" + localeaddon + ".rtf", true))
                 {
-                    WELLANO.NoteForm.LoadNote(project, "notes-" + localeaddon + ".rtf", true);
+                    GSE.NoteForm.LoadNote(project, "notes-" + localeaddon + ".rtf", true);
                 }
-                else if (WELLANO.PlantSetup.LoadNote(project, "notes.rtf", true))
+                else if (GSE.PlantSetup.LoadNote(project, "notes.rtf", true))
                 {
-                    WELLANO.NoteForm.LoadNote(project, "notes.rtf", true);
+                    GSE.NoteForm.LoadNote(project, "notes.rtf", true);
                 }
-                else if (WELLANO.PlantSetup.LoadNote(project, "notes.txt", false))
+                else if (GSE.PlantSetup.LoadNote(project, "notes.txt", false))
                 {
-                    WELLANO.NoteForm.LoadNote(project, "notes.txt", false);
+                    GSE.NoteForm.LoadNote(project, "notes.txt", false);
                 }
 
-                WELLANO.ScriptForm.LoadNote(project, "userscript.txt", false);
+                GSE.ScriptForm.LoadNote(project, "userscript.txt", false);
 
                 //layout
                 XmlNode drawingBoardNode = xml.SelectSingleNode("SumoProject/Layout/DrawingBoard");
                 if (drawingBoardNode != null)
                 {
                     // This runs on the plant setup control's thread.
-                    WELLANO.PlantSetup.Invoke((MethodInvoker)delegate
+                    GSE.PlantSetup.Invoke((MethodInvoker)delegate
                     {
-                        WELLANO.PlantSetup.FromXML(drawingBoardNode);
+                        GSE.PlantSetup.FromXML(drawingBoardNode);
                     });
                 }
 
                 XmlNode modelSetupNode = xml.SelectSingleNode("SumoProject/Layout/ModelSetup");
                 if (modelSetupNode != null)
                 {
-                    WELLANO.ModelSetup.FromXML(modelSetupNode);
+                    GSE.ModelSetup.FromXML(modelSetupNode);
                 }
 
                 XmlNode plantWideNode = xml.SelectSingleNode("SumoProject/Layout/PlantWide");
                 if (plantWideNode != null)
                 {
-                    if (WELLANO.PlantWide.InvokeRequired)
+                    if (GSE.PlantWide.InvokeRequired)
                     {
-                        WELLANO.PlantWide.Invoke((MethodInvoker)delegate
+                        GSE.PlantWide.Invoke((MethodInvoker)delegate
                         {
-                            WELLANO.PlantWide.FromXML(plantWideNode);
+                            GSE.PlantWide.FromXML(plantWideNode);
                         });
                     }
                     else
                     {
-                        WELLANO.PlantWide.FromXML(plantWideNode);
+                        GSE.PlantWide.FromXML(plantWideNode);
                     }
                 }
                 
@@ -523,19 +522,19 @@ namespace Sumo.Logic.Projects.V1
                 XmlNode inputSetupNode = xml.SelectSingleNode("SumoProject/Layout/InputSetup");
                 if (inputSetupNode != null)
                 {
-                    WELLANO.InputSetup.FromXML(inputSetupNode);
+                    GSE.InputSetup.FromXML(inputSetupNode);
                 }
 
                 XmlNode outputSetupNode = xml.SelectSingleNode("SumoProject/Layout/OutputSetup");
                 if (outputSetupNode != null)
                 {
-                    WELLANO.OutputSetup.FromXML(outputSetupNode);
+                    GSE.OutputSetup.FromXML(outputSetupNode);
                 }
 
                 XmlNode basicDBNode = xml.SelectSingleNode("SumoProject/Layout/basicdrawingboard");
                 if (basicDBNode != null)
                 {
-                    WELLANO.DrawingBoard.FromXML(basicDBNode);
+                    GSE.DrawingBoard.FromXML(basicDBNode);
                 }
 
                 XmlNode paneNode = xml.SelectSingleNode("SumoProject/Layout/Splitters");
@@ -566,12 +565,12 @@ namespace Sumo.Logic.Projects.V1
                             // Both the table name and the value are mapped to current symbols; a
                             // name or value that cannot be mapped throws, and the catch below
                             // reports it.
-                            modeloptiontablename = PluginList.PUConverter.GetAttribute(modeloptiontablename, WELLANO.SystemCode.ModelOptions.Tables.Keys).ToSymbol;
-                            tableValue = PluginList.PUConverter.GetAttribute(tableValue, WELLANO.SystemCode.ModelOptions.Tables[modeloptiontablename].Table.Keys).ToSymbol;
+                            modeloptiontablename = PluginList.PUConverter.GetAttribute(modeloptiontablename, GSE.SystemCode.ModelOptions.Tables.Keys).ToSymbol;
+                            tableValue = PluginList.PUConverter.GetAttribute(tableValue, GSE.SystemCode.ModelOptions.Tables[modeloptiontablename].Table.Keys).ToSymbol;
 
                             // The change goes through the undo manager as a command, so it follows
                             // the same path as a user change.
-                            UndoManager.Instance.Execute(new Sumo.Logic.SystemCodes.Commands.ChangeModelOptionCommand(project, WELLANO.SystemCode.ModelOptions.Tables[modeloptiontablename], WELLANO.SystemCode.ModelOptions.Tables[modeloptiontablename].Table[tableValue]));
+                            UndoManager.Instance.Execute(new Sumo.Logic.SystemCodes.Commands.ChangeModelOptionCommand(project, GSE.SystemCode.ModelOptions.Tables[modeloptiontablename], GSE.SystemCode.ModelOptions.Tables[modeloptiontablename].Table[tableValue]));
                         }
                         catch (Exception)
                         {
@@ -594,9 +593,9 @@ namespace Sumo.Logic.Projects.V1
                 }
 
                 project.Ev_LoadingEvent("Loading Charts", 48);
-                if (WELLANO.OutputSetup.InvokeRequired)
+                if (GSE.OutputSetup.InvokeRequired)
                 {
-                    WELLANO.OutputSetup.Invoke((MethodInvoker)delegate
+                    GSE.OutputSetup.Invoke((MethodInvoker)delegate
                     {
                         LoadCharts(xml, project);
                     });
@@ -610,14 +609,14 @@ namespace Sumo.Logic.Projects.V1
                 XmlNode simulateNode = xml.SelectSingleNode("SumoProject/Layout/Simulate");
                 if (simulateNode != null)
                 {
-                    WELLANO.Simulate.FromXML(simulateNode);
+                    GSE.Simulate.FromXML(simulateNode);
                 }
 
                 return true;
             }
             catch (Exception ex)
             {
-                WELLANO.Logger.LogException(ex);
+                GSE.Logger.LogException(ex);
                 throw;
             }
         }
@@ -643,15 +642,15 @@ namespace Sumo.Logic.Projects.V1
                         string varname = ProjectXmlHelper.ReadParamString(n, "highlight", "");
                         if (!String.IsNullOrEmpty(varname))
                         {
-                            VariableItem variable = VariableItem.Create(WELLANO.Engine, WELLANO.WorkingTable, varname, (int)VariableTypes.S, null);
+                            VariableItem variable = VariableItem.Create(GSE.Engine, GSE.WorkingTable, varname, (int)VariableTypes.S, null);
                             meta.HighlightedVariable = variable;
                             meta.HighlightedMax = ProjectXmlHelper.ReadParamDouble(n, "hmax", 100);
                             meta.HighlightedMin = ProjectXmlHelper.ReadParamDouble(n, "hmin", 0);
                         }
                         meta.UpdateID(ProjectXmlHelper.ReadParamInt(n, "id", 0));
-                        WELLANO.Simulate.Runs.Add(meta);
+                        GSE.Simulate.Runs.Add(meta);
                         // After the loop the engine's current run is the last run read.
-                        WELLANO.Engine.CurrentMeta = meta;
+                        GSE.Engine.CurrentMeta = meta;
                     }
                 }
             }
@@ -673,18 +672,18 @@ namespace Sumo.Logic.Projects.V1
                             timecharttab.FromXML(n);
                             // Time-based charts are scaled to the current stop time only when it
                             // is positive.
-                            if (WELLANO.Simulate.StopTime > 0)
+                            if (GSE.Simulate.StopTime > 0)
                             {
-                                timecharttab.Scale(WELLANO.Simulate.StopTime, "dynamic");
+                                timecharttab.Scale(GSE.Simulate.StopTime, "dynamic");
                             }
                             project.Results.Outputs.Add(timecharttab);
                             break;
                         case "xycharttab":
                             XYChartTab xychartTab = new XYChartTab(10);
                             xychartTab.FromXML(n);
-                            if (WELLANO.Simulate.StopTime > 0)
+                            if (GSE.Simulate.StopTime > 0)
                             {
-                                xychartTab.Scale(WELLANO.Simulate.StopTime, "dynamic");
+                                xychartTab.Scale(GSE.Simulate.StopTime, "dynamic");
                             }
                             project.Results.Outputs.Add(xychartTab);
                             break;

@@ -4,7 +4,6 @@ using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
 using System.Collections.Generic;
-using GSE = Sumo.Logic.Plants.Simulation.GenericSimulationEngine;
 
 namespace Sumo.GUI.Basic.Drawingboards.Commands
 {

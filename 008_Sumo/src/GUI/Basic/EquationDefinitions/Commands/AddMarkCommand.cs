@@ -1,17 +1,11 @@
 using System.Collections.Generic;
-using Sumo.GUI.Core;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.Support.Undomanager;
 using Sumo.Support.Conversion;
-using Sumo.Logic.Scenarios;
-using Sumo.Simulation;
-using Sumo.Simulation.GSXEngine;
-using Sumo.Logic.Control;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Logic;
-using Sumo.GUI.Basic.UnitVisual;
 
 namespace Sumo.GUI.Basic.EquationDefinitions.Commands
 {

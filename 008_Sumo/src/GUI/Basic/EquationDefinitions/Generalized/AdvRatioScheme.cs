@@ -2,7 +2,6 @@ using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Undomanager;
 using System.Drawing;
-using Args = Sumo.Support.Undomanager.PropertyCommandArgs<Sumo.Logic.Plants.ProcUnit>;
 using Comm = Sumo.GUI.Basic.EquationDefinitions.Commands;
 
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized

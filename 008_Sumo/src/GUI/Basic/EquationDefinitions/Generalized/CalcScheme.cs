@@ -1,15 +1,10 @@
-using Sumo.GUI.Tools.Simulation;
 using Sumo.Logic.Plants;
-using Sumo.Logic.Plants.Connectors;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Undomanager;
-using Sumo.Support.Undomanager.Commands;
-using Sumo.Support.Undomanager.Commands.ManipulateSumoProperties;
 using Sumo.Translation;
 using System;
 using System.Drawing;
-using Args = Sumo.Support.Undomanager.PropertyCommandArgs<Sumo.Logic.Plants.ProcUnit>;
 using Comm = Sumo.GUI.Basic.EquationDefinitions.Commands;
 
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
@@ -171,7 +166,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                         // A tab rename is copied to the unit label only if the label is allowed;
                         // otherwise the tab title goes back to the current label, so title and
                         // label stay the same.
-                        if (GSE.WorkingTable.AllowedLabel(com.Tab.Title, root.Controller.Target.Unit.Identifier) == Logic.Plants.NameAllowed.NoProblem)
+                        if (GSE.WorkingTable.AllowedLabel(com.Tab.Title, root.Controller.Target.Unit.Identifier) == Logic.Plants.AllowedNameResult.Valid)
                         {
                             root.Controller.Target.Unit.Label = com.Tab.Title;
                         }

@@ -1,16 +1,12 @@
-using Sumo.GUI.Tools.Simulation;
 using Sumo.Logic.Plants;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Undomanager;
-using Sumo.Support.Undomanager.Commands;
-using Sumo.Support.Undomanager.Commands.ManipulateSumoProperties;
 using Sumo.Translation;
 using AlriBex.Support;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Args = Sumo.Support.Undomanager.PropertyCommandArgs<Sumo.Logic.Plants.ProcUnit>;
 
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
 {
@@ -307,7 +303,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                     var root = com.Tab.Chart.RootElement as EqController;
                     if (root.Controller != null) // Will always be the case, because it is showing a PlantWide tab
                     {
-                        if (GSE.WorkingTable.AllowedLabel(com.Tab.Title, root.Controller.Target.Unit.Identifier) == Logic.Plants.NameAllowed.NoProblem)
+                        if (GSE.WorkingTable.AllowedLabel(com.Tab.Title, root.Controller.Target.Unit.Identifier) == Logic.Plants.AllowedNameResult.Valid)
                         {
                             root.Controller.Target.Unit.Label = com.Tab.Title;
                         }

@@ -1,6 +1,5 @@
 using Sumo.Logic.Plants;
 using System;
-using GSE = Sumo.GUI.Basic;
 using System.Xml;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
@@ -455,7 +454,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                     }
                     if (_table.IsPlantwide(pu))
                     {
-                        foreach (var p in Sumo.GUI.Basic.GSE.PlantWide.GetEquationPages())
+                        foreach (var p in GSE.PlantWide.GetEquationPages())
                         {
                             // A plantwide match returns without running the array or static
                             // checks.

@@ -6,10 +6,8 @@ using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using Sumo.Support.Undomanager;
 using Sumo.Translation;
-using Sumo.Translation.Model;
 using System.Collections.Generic;
 using System.Linq;
-using GSE = Sumo.GUI.Basic;
 
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
 {

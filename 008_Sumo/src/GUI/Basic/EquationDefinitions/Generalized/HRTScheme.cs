@@ -2,19 +2,13 @@ using System;
 using System.Drawing;
 using Sumo.Translation;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
-using Sumo.GUI.Basic.ScenDefinitions;
-using Sumo.GUI.Basic.UnitVisual;
-using Sumo.GUI.Core;
-using Sumo.GUI.Core.Visual;
 using Sumo.Logic;
-using Sumo.Logic.Control;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Undomanager;
-using Sumo.Support.Variables;
 
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
 {

@@ -1,6 +1,5 @@
 using Sumo.Support.DataManipulation;
 using System.Drawing;
-using Sumo.Support.Variables;
 using Sumo.Logic.Projects.V1;
 using Sumo.Logic;
 using Sumo.Logic.Plants;

@@ -4,7 +4,6 @@ using Sumo.Logic.Plants;
 using Sumo.Logic.Projects.V1;
 using Sumo.Logic;
 using Sumo.Support.Conversion;
-using Sumo.Support.Variables;
 
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 using Sumo.GUI.Basic.TableViews;
 
 namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors

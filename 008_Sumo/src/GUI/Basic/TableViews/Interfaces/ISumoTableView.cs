@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Sumo.Support.DataManipulation;
-using Sumo.GUI.PGrids;
 using Sumo.Support.EventArguments;
 using AlriBex.Support;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Sumo.Engine;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 using System.Drawing;
 using Sumo.Support.DataManipulation;
 using Sumo.GUI.Charts.Tables;

@@ -23,7 +23,7 @@ namespace Sumo.GUI.Basic.TableViews.OutputDescriptors
             {
                 switch (SumoSettings.GUISettings.VariableIdentifier)
                 {
-                    case VariableIdentifier_e.Name:
+                    case SumoSettings.VarIdentifier_e.Name:
                         return "@TR_TABLEVIEW_HEADER_NAME";
                     default:
                         return "@TR_TABLEVIEW_HEADER_SYMBOL";

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Sumo.Support.Conversion;
 using Sumo.GUI.Basic.TableViews.Interfaces;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 
 namespace Sumo.GUI.Basic.TableViews.OutputDescriptors
 {

@@ -1,6 +1,6 @@
 using System;
 using Sumo.GUI.Basic.TableViews.Interfaces;
-using Sumo.Support.DataManipulation.Constants;
+using Sumo.Support.DataManipulation;
 using Sumo.Support.Conversion;
 using System.Globalization;
 

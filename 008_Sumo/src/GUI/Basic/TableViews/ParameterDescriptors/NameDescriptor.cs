@@ -1,7 +1,7 @@
 using Sumo.GUI.Basic.TableViews.Interfaces;
 using AlriBex.Support;
 using System.Windows.Forms;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 
@@ -26,7 +26,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
             {
                 switch (SumoSettings.GUISettings.VariableIdentifier)
                 {
-                    case VariableIdentifier_e.Name:
+                    case SumoSettings.VarIdentifier_e.Name:
                         return "@TR_TABLEVIEW_HEADER_NAME";
                     default:
                         return "@TR_TABLEVIEW_HEADER_SYMBOL";
@@ -39,7 +39,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
         {
             switch (SumoSettings.GUISettings.VariableIdentifier)
             {
-                case VariableIdentifier_e.Name:
+                case SumoSettings.VarIdentifier_e.Name:
                     return LanguageSupport.Instance().TranslateEntryWithDefault(parameter.Name, parameter.Name);
                 default:
                     return parameter.Symbol;
@@ -50,7 +50,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
         {
             switch (SumoSettings.GUISettings.VariableIdentifier)
             {
-                case VariableIdentifier_e.Name:
+                case SumoSettings.VarIdentifier_e.Name:
                     return parameter.Symbol;
                 default:
                     return LanguageSupport.Instance().TranslateEntryWithDefault(parameter.Name, parameter.Name);

@@ -1,6 +1,5 @@
 using Sumo.Engine;
 using Sumo.GUI.Basic.TableViews.OutputDescriptors;
-using Sumo.Logic.Helpers;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;

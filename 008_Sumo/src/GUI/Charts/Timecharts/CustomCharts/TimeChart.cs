@@ -6,7 +6,6 @@ using Sumo.Support.DataManipulation;
 using System.IO;
 using System.Drawing.Drawing2D;
 using System.Text;
-using AlterFunction = Sumo.Engine.AlterFunction;
 using Sumo.Engine;
 
 namespace Sumo.GUI.Charts.Timecharts.CustomCharts

@@ -3,7 +3,7 @@ using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Constants;
+using UndoManager = Sumo.Support.DataManipulation.Constants.UndoManager;
 using System.Collections.Generic;
 using Sumo.GUI.Basic.TableViews;
 using Sumo.Engine;
