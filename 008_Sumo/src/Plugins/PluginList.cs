@@ -7,9 +7,11 @@ using Sumo.Plugins.DMQClient;
 using Sumo.Plugins.Interfaces;
 using Sumo.Plugins.ModelChecker;
 using Sumo.Plugins.OpcUa;
+using Sumo.Plugins.PRITAVIK;
 using Sumo.Plugins.PUConverter;
 using Sumo.Plugins.RecycleChecker;
 using Sumo.Plugins.Testing;
+using Sumo.Plugins.VariableFilter;
 using Sumo.Plugins.XmlDebugger;
 
 namespace Sumo.Plugins
@@ -47,6 +49,8 @@ namespace Sumo.Plugins
 			Plugins.Add(new ModelCheckerMain());
 			JSONExporter = new JSONExporter.JSONExporterMain();
 			Plugins.Add(JSONExporter);
+			Plugins.Add(new VariableFilterMain());
+			Plugins.Add(new PRITAVIKMain());
 
 			// The unattended load-build-save runner is registered only when the hit-and-run
 			// command-line switch is set.

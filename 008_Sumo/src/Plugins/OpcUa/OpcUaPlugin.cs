@@ -97,7 +97,7 @@ namespace Sumo.Plugins.OpcUa
       },
       new ComboItem
       {
-        Value       = (int) DataType.Float,
+        Value       = (int) DataType.Single,
         DisplayName = "FLOAT"
       },
       new ComboItem
@@ -749,7 +749,7 @@ namespace Sumo.Plugins.OpcUa
           {
             case (int) DataType.Double:
               return Convert.ToDouble(value);
-            case (int) DataType.Float:
+            case (int) DataType.Single:
               return Convert.ToSingle(value);
             case (int) DataType.SByte:
               return Convert.ToSByte(value);
@@ -828,7 +828,7 @@ namespace Sumo.Plugins.OpcUa
           {
             case (int) DataType.Double:
               return tvalues;
-            case (int)DataType.Float:
+            case (int)DataType.Single:
             {
               var units = new float[tvalues.Length];
               for (int i = 0; i < units.Length; i++)

@@ -85,8 +85,9 @@ namespace Sumo.Plugins.PRITAVIK
         /// with their own XML. Input tables are saved by name. Added chart lines and columns are
         /// saved by chart identifier and title. Load finds each of them again by these names.
         /// </summary>
-        public void Save(string directory)
+        public void Save(string directory, HashSet<string> includedFiles)
         {
+            includedFiles.Add("Plugin_Database.xml");
             FileBuilder file = new FileBuilder(Path.Combine(directory, "Plugin_Database.xml"));
             file.Append("<DatabaseMain>\n");
 
@@ -105,7 +106,7 @@ namespace Sumo.Plugins.PRITAVIK
             {
                 file.Append("  ");
                 ProjectXmlHelper.StartXmlTag(file, "LineAddedToChart");
-                ProjectXmlHelper.AddXmlParam(file, "Chart", item.Key.Identifier.ToString());
+                ProjectXmlHelper.AddXmlParam(file, "Chart", item.Key.UniqueIdentifier.ToString());
                 ProjectXmlHelper.AddXmlParam(file, "Line", item.Value.FormattedName);
                 file.Append("/>\n");
             }
@@ -114,7 +115,7 @@ namespace Sumo.Plugins.PRITAVIK
             {
                 file.Append("  ");
                 ProjectXmlHelper.StartXmlTag(file, "ColumnAddedToBarchart");
-                ProjectXmlHelper.AddXmlParam(file, "Chart", item.Key.Identifier.ToString());
+                ProjectXmlHelper.AddXmlParam(file, "Chart", item.Key.UniqueIdentifier.ToString());
                 ProjectXmlHelper.AddXmlParam(file, "Line", item.Value.Name);
                 file.Append("/>\n");
             }
@@ -123,7 +124,7 @@ namespace Sumo.Plugins.PRITAVIK
             {
                 file.Append("  ");
                 ProjectXmlHelper.StartXmlTag(file, "ColumnAddedToTable");
-                ProjectXmlHelper.AddXmlParam(file, "Chart", item.Key.Identifier.ToString());
+                ProjectXmlHelper.AddXmlParam(file, "Chart", item.Key.UniqueIdentifier.ToString());
                 ProjectXmlHelper.AddXmlParam(file, "Line", item.Value.Title);
                 file.Append("/>\n");
             }
@@ -156,7 +157,7 @@ namespace Sumo.Plugins.PRITAVIK
         OutputTab GetChartTabById(int id)
         {
             foreach (OutputTab tab in GSE.OutputSetup.GetChartTabs().TabPages)
-                if (tab.Identifier == id)
+                if (tab.UniqueIdentifier == id)
                     return tab;
             return null;
         }
@@ -325,7 +326,7 @@ namespace Sumo.Plugins.PRITAVIK
                 {
                     Parameter origparam = entry.Model.Parameters.ParameterBySymbol[parametername];
                     if (entry.ProcessUnit != null) //custom parameter
-                        entry.Parameter = entry.ProcessUnit.CustomParameters[origparam] = origparam.Clone();
+                        entry.Parameter = entry.ProcessUnit.CustomParameters[origparam] = origparam.Clone(entry.ProcessUnit);
                     else
                         entry.Parameter = origparam;
                 }
@@ -359,6 +360,7 @@ namespace Sumo.Plugins.PRITAVIK
             string[] columns = line.Split('\t');
             line = reader.ReadLine();
             string[] units = line.Split('\t'); //this can happen, no checks are possible
+            dynamicentry.TimeUnit = units[0];
 
             string modelname = _project.Plant.GlobalModel.Name;
 
@@ -482,7 +484,7 @@ namespace Sumo.Plugins.PRITAVIK
                         if (!double.IsNaN(modifiedvalue))
                         {
                             if (UnitConverter.MasterInstance.GetAvailableConversions(entry.Parameter.Unit).Contains(units[i]))
-                                entry.NewValue = SumoConverter.ToString(UnitConverter.MasterInstance.ToNative(modifiedvalue, units[i], entry.Parameter.Unit));
+                                entry.NewValue = SumoConverter.ToString(UnitConverter.MasterInstance.ToInCode(modifiedvalue, units[i], entry.Parameter.Unit));
                             else
                             {
                                 TextBroadcaster.Broadcast(this, new SumoMessage(SumoMessageCategory.Other, LanguageSupport.Instance().Translate("@ERROR_DATABASE_UNITCONVERSION", file, columns[i], units[i], entry.Parameter.Unit), LanguageSupport.Instance().Translate("@ERROR_DATABASE_UNITCONVERSION_SUGGESTION"), BasicErrorTypes.Error));
@@ -523,7 +525,7 @@ namespace Sumo.Plugins.PRITAVIK
                             // An unknown unit in a time-series row throws an exception, which
                             // abandons the whole file. A fixed-value row only skips the cell.
                             if (UnitConverter.MasterInstance.GetAvailableConversions(dynamicentrycolumn.Parameter.Unit).Contains(units[i]))
-                                dynamicentrycolumn.Values.Add(UnitConverter.MasterInstance.ToNative(val, units[i], dynamicentrycolumn.Parameter.Unit));
+                                dynamicentrycolumn.Values.Add(UnitConverter.MasterInstance.ToInCode(val, units[i], dynamicentrycolumn.Parameter.Unit));
                             else
                                 throw new FormatException($"Unit conversion error in \'{file}\': \'{columns[i]}\' - cannot convert {units[i]} to {dynamicentrycolumn.Parameter.Unit}");
                         }
@@ -644,11 +646,11 @@ namespace Sumo.Plugins.PRITAVIK
                         double modifiedvalue = SumoConverter.ToDouble(valuesinline[i]);
                         if (!double.IsNaN(modifiedvalue))
                         {
-                            if (UnitConverter.MasterInstance.GetAvailableConversions(var.Unit).Contains(units[i]))
-                                entry.Value = SumoConverter.ToString(UnitConverter.MasterInstance.ToNative(modifiedvalue, units[i], var.Unit));
+                            if (UnitConverter.MasterInstance.GetAvailableConversions(var.InCodeUnit).Contains(units[i]))
+                                entry.Value = SumoConverter.ToString(UnitConverter.MasterInstance.ToInCode(modifiedvalue, units[i], var.InCodeUnit));
                             else
                             {
-                                TextBroadcaster.Broadcast(this, new SumoMessage(SumoMessageCategory.Other, LanguageSupport.Instance().Translate("@ERROR_DATABASE_UNITCONVERSION", file, columns[i], units[i], var.Unit), LanguageSupport.Instance().Translate("@ERROR_DATABASE_UNITCONVERSION_SUGGESTION"), BasicErrorTypes.Error));
+                                TextBroadcaster.Broadcast(this, new SumoMessage(SumoMessageCategory.Other, LanguageSupport.Instance().Translate("@ERROR_DATABASE_UNITCONVERSION", file, columns[i], units[i], var.InCodeUnit), LanguageSupport.Instance().Translate("@ERROR_DATABASE_UNITCONVERSION_SUGGESTION"), BasicErrorTypes.Error));
                                 continue;
                             }
                         }
@@ -682,10 +684,10 @@ namespace Sumo.Plugins.PRITAVIK
                         // exception and stops the whole file.
                         if (double.IsNaN(val))
                             throw new FormatException(string.Format("File: {0} Unable to add non-number dynamics data for ({1};{2})", file, val1, valuesinline[i]));
-                        if (UnitConverter.MasterInstance.GetAvailableConversions(var.Unit).Contains(units[i]))
-                            entry.TimedValues.Add(new KeyValuePair<double, double>(val1, UnitConverter.MasterInstance.ToNative(val, units[i], var.Unit)));
+                        if (UnitConverter.MasterInstance.GetAvailableConversions(var.InCodeUnit).Contains(units[i]))
+                            entry.TimedValues.Add(new KeyValuePair<double, double>(val1, UnitConverter.MasterInstance.ToInCode(val, units[i], var.InCodeUnit)));
                         else
-                            throw new FormatException($"Unit conversion error in \'{file}\': \'{columns[i]}\' - cannot convert {units[i]} to {var.Unit}");
+                            throw new FormatException($"Unit conversion error in \'{file}\': \'{columns[i]}\' - cannot convert {units[i]} to {var.InCodeUnit}");
                     }
                 }
             }
@@ -720,13 +722,13 @@ namespace Sumo.Plugins.PRITAVIK
                         continue;
                     foreach (StaticOutputEntry entry in _outputentries[fullname].Values)
                     {
-                        if (entry.ArrayIndex != col.ArrayIndex)
+                        if (entry.ArrayIndex != col.Reference.ArrayIndex)
                             continue;
 
                         // The column is created lazily, so a simulated column with no measured
                         // rows gets no empty partner column.
                         if (targetcol == null)
-                            targetcol = table.Chart.AddColumn("Measured " + col.Reference.ComputeColumnName(-1), null, col.ArrayIndex);
+                            targetcol = table.Chart.AddColumn("Measured " + col.Reference.ComputeColumnName(), null);
 
                         row.Cells[targetcol] = new OutputCell();
                         row.Cells[targetcol].Type = CType_e.REAL;
@@ -742,8 +744,7 @@ namespace Sumo.Plugins.PRITAVIK
         }
 
         /// <summary>
-        /// This follows the same rules as UpgradeTable, but for bar chart columns and rows. The
-        /// title here is built with col.ArrayIndex, while the table title uses -1.
+        /// This follows the same rules as UpgradeTable, but for bar chart columns and rows.
         /// </summary>
         void UpgradeBarchart(BarChartTab barchart)
         {
@@ -766,11 +767,11 @@ namespace Sumo.Plugins.PRITAVIK
                         continue;
                     foreach (StaticOutputEntry entry in _outputentries[fullname].Values)
                     {
-                        if (entry.ArrayIndex != col.ArrayIndex)
+                        if (entry.ArrayIndex != col.Reference.ArrayIndex)
                             continue;
 
                         if (targetcol == null)
-                            targetcol = barchart.Chart.AddColumn("Measured " + col.Reference.ComputeColumnName(col.ArrayIndex), null, col.ArrayIndex);
+                            targetcol = barchart.Chart.AddColumn("Measured " + col.Reference.ComputeColumnName(), null);
 
                         row.Cells[targetcol] = SumoConverter.ToDouble(entry.Value);
                     }
@@ -791,19 +792,19 @@ namespace Sumo.Plugins.PRITAVIK
         /// </summary>
         void UpgradeTimeChart(TimeChartTab timechart)
         {
-            TimeChart chart = timechart.Chart;
+            var chart = timechart.Chart;
             List<TimeLine> oldlines = new List<TimeLine>();
             oldlines.AddRange(chart.Chart.TimeLines);
             bool lck = chart.Chart.Locked;
             chart.Chart.Locked = false;
             foreach (TimeLine timeline in oldlines)
             {
-                if (timeline.Reference == null || !_dynamicoutputentries.ContainsKey(timeline.Reference.FullName) || !_dynamicoutputentries[timeline.Reference.FullName].ContainsKey(timeline.ArrayIndex))
+                if (timeline.Reference == null || !_dynamicoutputentries.ContainsKey(timeline.Reference.FullName) || !_dynamicoutputentries[timeline.Reference.FullName].ContainsKey(timeline.Reference.ArrayIndex))
                     continue;
 
-                TimeLine newtimeline = chart.AddMeasuredParameter("Measured " + timeline.FormattedName);
+                TimeLine newtimeline = chart.AddMeasuredParameter("Measured " + timeline.FormattedName, timeline.UnitConversion);
                 newtimeline.Color = timeline.Color;
-                foreach (KeyValuePair<double, double> point in _dynamicoutputentries[timeline.Reference.FullName][timeline.ArrayIndex].TimedValues)
+                foreach (KeyValuePair<double, double> point in _dynamicoutputentries[timeline.Reference.FullName][timeline.Reference.ArrayIndex].TimedValues)
                 {
                     chart.Chart.AddDataPoint(newtimeline, new PointD(point.Key, point.Value), false);
                 }
