@@ -8,7 +8,7 @@ using SumoGUITools;
 using SumoGUITools.Support;
 using AlriBex.Support;
 using Sumo.GUI.Basic.ToolTips;
-using Sumo.GUI.Panels.Simulation.Simulate;
+using static Sumo.GUI.Panels.Simulation.Simulate;
 using Sumo.Properties;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
@@ -87,7 +87,7 @@ namespace Sumo.GUI.Basic.Buttons
         public void OnSimulationStateChanged(SimButtonsState state)
         {
             _state = state;
-            if (state == SimButtonsState.Disabled)
+            if (state == SimButtonsState.NoModel)
             {
                 Enabled = false;
                 return;

@@ -296,7 +296,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             else if (hovered && tabControl.HoverPoint.Y < e.ButtonPos.Height / 2)
                 constantsState = DySelected.Hovered;
             else
-                constantsState = DySelected.None;
+                constantsState = DySelected.Normal;
 
             DySelected dynamicsState;
             if (Dynamics)
@@ -304,7 +304,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             else if (hovered && tabControl.HoverPoint.Y > e.ButtonPos.Height / 2)
                 dynamicsState = DySelected.Hovered;
             else
-                dynamicsState = DySelected.None;
+                dynamicsState = DySelected.Normal;
 
             tabControl.DrawDoubleButton(constantsTitle, dynamicsTitle, constantsState, dynamicsState, e);
             e.CustomDraw = true;
@@ -467,7 +467,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
         {
             // Clicks are handled only when no drag is active or while moving units; other drag
             // states leave the selection alone.
-            if (pn.DraggingState == Basic.Drawingboards.DragEnum.NoDrag || pn.DraggingState == Basic.Drawingboards.DragEnum.PrepareUnitMove || pn.DraggingState == Basic.Drawingboards.DragEnum.UnitMove || pn.DraggingState == Basic.Drawingboards.DragEnum.PrepareUnitMoveDisabled)
+            if (pn.DraggingState == Basic.Drawingboards.DragEnum.None || pn.DraggingState == Basic.Drawingboards.DragEnum.PrepareUnitMove || pn.DraggingState == Basic.Drawingboards.DragEnum.UnitMove || pn.DraggingState == Basic.Drawingboards.DragEnum.PrepareUnitMoveDisabled)
             {
                 PointF pf = pn.PlantView.TableCoords(e.X, e.Y);
 

@@ -364,7 +364,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
             #region Drop_Unit_Or_Conn
             // Hit priority is connector, then unit, then pipe. Only the first one found is
             // dragged.
-            if (pn.DraggingState == DragEnum.NONE ||
+            if (pn.DraggingState == DragEnum.None ||
                     pn.DraggingState == DragEnum.PrepareUnitMoveDisabled)
             {
                 // A double-click opens unit dialogs, so no drag is started.
@@ -536,7 +536,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
                             for (int col = 0; col < idtm.Headers.Length; ++col)
                             {
                                 idtm.Headers[col] += " (Measured)";
-                                columnsCds[col] = tab.Chart.AddColumn(idtm.Headers[col]);
+                                columnsCds[col] = tab.Chart.AddColumn(idtm.Headers[col], null);
                             }
                             for (int vari = 0; vari < idtm.Symbols.Length; ++vari)
                             {

@@ -604,7 +604,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			catch (Exception e)
 			{
 				GSE.Logger.LogException(e);
-				project.ErrorManager.AddError(BasicErrorTypes.Warning, LanguageSupport.Instance().Translate("@PROJECTISSUE_UNABLETOLOADNOTES", new string[0]), LanguageSupport.Instance().Translate("@PROJECTISSUE_UNABLETOLOADNOTES_SUGGESTION", new string[0]), 0, null, null);
+				project.ErrorManager.AddError(BasicErrorTypes.Warning, LanguageSupport.Instance().Translate("@PROJECTISSUE_UNABLETOLOADNOTES", new string[0]), LanguageSupport.Instance().Translate("@PROJECTISSUE_UNABLETOLOADNOTES_SUGGESTION", new string[0]), 0);
 			}
 			// A missing file returns false without reporting anything. A read failure also returns
 			// false and adds a project warning.

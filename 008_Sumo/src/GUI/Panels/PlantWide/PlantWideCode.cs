@@ -418,7 +418,7 @@ namespace Sumo.GUI.Panels.PlantWide
 
       // Double clicks are ignored. A connector under the cursor wins over a unit. A
       // multi-selection is dragged as a whole.
-      if ((this.pn.DraggingState == DragEnum.NotDragging) || (this.pn.DraggingState == DragEnum.PrepareUnitMoveDisabled)) {
+      if ((this.pn.DraggingState == DragEnum.None) || (this.pn.DraggingState == DragEnum.PrepareUnitMoveDisabled)) {
         if (e.Clicks == 2)
         {
           return;

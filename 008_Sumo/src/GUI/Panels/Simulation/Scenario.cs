@@ -411,7 +411,7 @@ namespace Sumo.GUI.Panels.Simulation
                 }
                 if (entryxml.Name == "objfuntab")
                 {
-                    _ = ObjFunTab.FromXML(entryxml);
+                    ObjFunTab.FromXML(entryxml);
                 }
 
             }

@@ -1599,7 +1599,7 @@ namespace Sumo.GUI.Panels.Simulation
                 _engine.Core.CSumo_Command_Send(DTT_StartCommand);
             }
 
-            GSE.ScriptForm.SaveNote(GSE.Project, "userscript.txt");
+            GSE.ScriptForm.SaveNote(GSE.Project, "userscript.txt", false);
             _engine.Core.CSumo_Command_Send(string.Format("execute \"{0}\"", Path.Combine(GSE.Project.ProjectDataPath, "userscript.txt")));
             if (coloringScenario) this.tc_scenarios.RefreshButtons();
         }
