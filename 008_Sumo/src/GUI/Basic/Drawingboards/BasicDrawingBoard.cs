@@ -3229,10 +3229,10 @@ namespace Sumo.GUI.Basic.Drawingboards
             {
                 string local = parameter.GetProperty("Symbol");
                 string param = HumanToAsciiConversion.SumoName(conn, local, false);
-                // Only variables of type Initial are copied, keyed by their local symbol so they
-                // can be pasted onto another unit.
+                // Only plain values are copied, keyed by their local symbol so they can be
+                // pasted onto another unit's initial values.
                 if (GSE.Engine.Variables.ContainsKey(param))
-                    if (GSE.Engine.Variables[param].Type == SumoVariable.VariableType.Initial)
+                    if (GSE.Engine.Variables[param].Type == Sumo.Engine.CType_e.REAL)
                     {
                         string value = GSE.Engine.Core.CSumo_Var_Get(param);
                         ProjectXmlHelper.StartXmlTag("  ", data, "parameter");

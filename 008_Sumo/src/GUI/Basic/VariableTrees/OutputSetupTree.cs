@@ -1,5 +1,6 @@
 using Sumo.Engine;
 using Sumo.GUI.Basic.Buttons;
+using Sumo.GUI.Basic.Dialogs;
 using Sumo.Logic.Plants;
 using Sumo.Support;
 using Sumo.Support.Conversion;

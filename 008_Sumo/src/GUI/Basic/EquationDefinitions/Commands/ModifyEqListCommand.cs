@@ -59,7 +59,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Commands
             _sum.Elements.AddRange(_new);
             // TargetChanged gets the list that was replaced, so listeners can compare the old and
             // new contents; undo passes the new list in the same role.
-            _sum.TargetChanged(_sum, _old);
+            _sum.TargetChanged.Invoke(_sum, _old);
         }
         
         /// <summary>
@@ -69,7 +69,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Commands
         {
             _sum.Elements.Clear();
             _sum.Elements.AddRange(_new);
-            _sum.TargetChanged(_sum, _old);
+            _sum.TargetChanged.Invoke(_sum, _old);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Commands
         {
             _sum.Elements.Clear();
             _sum.Elements.AddRange(_old);
-            _sum.TargetChanged(_sum, _new);
+            _sum.TargetChanged.Invoke(_sum, _new);
         }
 
         /// <summary>

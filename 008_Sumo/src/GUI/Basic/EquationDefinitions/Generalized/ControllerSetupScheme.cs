@@ -295,9 +295,9 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                     }
                 }
             }
-            else if (e.Command is Panels.PlantWide.Commands.RenamePlantwideTabCommand)
+            else if (e.Command is Sumo.GUI.Panels.PlantWide.Commands.RenamePlantwideTabCommand)
             {
-                Panels.PlantWide.Commands.RenamePlantwideTabCommand com = e.Command as Panels.PlantWide.Commands.RenamePlantwideTabCommand;
+                Sumo.GUI.Panels.PlantWide.Commands.RenamePlantwideTabCommand com = e.Command as Sumo.GUI.Panels.PlantWide.Commands.RenamePlantwideTabCommand;
                 if (com.Tab.Chart.Scheme == (this as IEqScheme).RegName)
                 {
                     var root = com.Tab.Chart.RootElement as EqController;

@@ -22,7 +22,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
 
         public GeneralEquationTab CreateEq(BasicProject project, string name)
         {
-            GeneralEquationTab tab = new Generalized.GeneralEquationTab(project, name);
+            GeneralEquationTab tab = new GeneralEquationTab(project, name);
 
             tab.Chart.EquationTableName = "@TR_OUTPUTSETUP_DISPLAYTREE_FLOWDEP"; 
 
