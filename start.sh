@@ -7,6 +7,7 @@ prog=${1:-}; shift || true
 case "$prog" in
   addoninstaller) exe="$here/006_Sumo/bin/Debug/net48/AddonInstaller.exe" ;;
   callemex) exe="$here/005_Utl/bin/Debug/net48/CALLEMEX.exe" ;;
+  modelchecker) exe="$here/007_ModelChecker/bin/Debug/net48/ModelChecker.exe" ;;
   install) exe="$here/001_Install/bin/Debug/net48/Install.exe" ;;
   *) echo "usage: ./start.sh PROGRAM [ARGS]   (PROGRAM: see README)"; exit 2 ;;
 esac

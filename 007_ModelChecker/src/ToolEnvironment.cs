@@ -1,6 +1,7 @@
 using ModelChecker.Pages;
 using SumoGUITools.Controls;
 using AlriBex.Support;
+using System;
 
 namespace ModelChecker
 {
@@ -20,8 +21,16 @@ namespace ModelChecker
             Tool = tool;
             Settings = new MixedSettingsMgr();
             // Settings are loaded before any page is built, so each page constructor can read them
-            // through this environment.
-            Settings.LoadFromRegistry("Zalbedex");
+            // through this environment: the main program's registry install, or without one the
+            // program's own folder as the installation.
+            try
+            {
+                Settings.LoadFromRegistry("Calsatia26");
+            }
+            catch (Exception)
+            {
+                Settings.LoadFromCommonSense("Calsatia26");
+            }
             // Every page gets this instance while it is still being constructed, so a page
             // constructor must not touch pages created after it.
             Init = new InitPage(this);

@@ -1,6 +1,7 @@
 using ProcessCodeReader;
 using ProcessCodeTranslator;
 using ProcessCodeTranslator.Events;
+using SumoModelTranslator;
 using AlriBex.Support;
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,7 @@ namespace ModelChecker
             }
         }
 
-        public string Translate(Plant plant, SumoLogger sumoLogger, HashSet<string> searchPaths, string puName, string xmlGeneratedPah, string cacheDir="", string installCacheDir="")
+        public string Translate(Plant plant, SumoLogger sumoLogger, HashSet<string> searchPaths, string puName, string xmlGeneratedPah, string cacheDir="", string installCacheDir="", Pages.InitPage.PHandIS pHFlag = Pages.InitPage.PHandIS.PH_OFF_IS_OFF)
         {
             // Progress bands: parsing 0 to 50, model code 50 to 65, aliasing 65 to 95, XML 95 to
             // 100; for example XML step 2 of 4 gives 95 + 0.5 * 5 = 97.5.
@@ -65,12 +66,13 @@ namespace ModelChecker
 
                 List<SumoCode> globalAttributes = new List<SumoCode>();
                 // Only the symbols of the selected combination are registered, each with default
-                // False; the true/false values in the combination are not applied here.
+                // False but pH and IS, which follow the pH/IS flag; the true/false values in the
+                // combination are not applied here.
                 foreach (var pair in plant.GlobalAttributes[plant.GlobalAttrIndex])
                 {
                     SumoCode sumoCode = new SumoCode();
                     sumoCode.SetProperty("Symbol", pair.Key);
-                    sumoCode.SetProperty("Default", "False");
+                    sumoCode.SetProperty("Default", pair.Key == "pH" && pHFlag != Pages.InitPage.PHandIS.PH_OFF_IS_OFF || pair.Key == "IS" && pHFlag == Pages.InitPage.PHandIS.PH_ON_IS_ON ? "True" : "False");
                     globalAttributes.Add(sumoCode);
                 }
 

@@ -722,9 +722,9 @@ namespace ModelChecker.Pages
 
         private void Form1_DragDrop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent("FileNameW")) //is it a file?
+            if (e.Data.GetDataPresent(DataFormats.FileDrop)) //is it a file?
             {
-                string[] files = (string[])e.Data.GetData("FileNameW");
+                string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 foreach (string droppedfile in files)
                 {
                     // Only the first .xlsm file in the drop is used, and drops are disabled
@@ -747,9 +747,9 @@ namespace ModelChecker.Pages
 
         private void Form1_DragEnter(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent("FileNameW")) //is it a file?
+            if (e.Data.GetDataPresent(DataFormats.FileDrop)) //is it a file?
             {
-                string[] files = (string[])e.Data.GetData("FileNameW");
+                string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 foreach (string droppedfile in files)
                 {
                     if (droppedfile.ToLowerInvariant().EndsWith(".xlsm"))
@@ -845,7 +845,7 @@ namespace ModelChecker.Pages
 
                             // Custom PU path button settings
                             var customPUbuttonWidthSize = SumoGUITools.GUIUtility.GetSize(_env.Form, 2, Language.Entry("CUSTOMPUPATH_BROWSE")).Width;
-                            Font buttonEntryFont = SumoGUITools.GUIUtility.GetFont(_env.Form, 2);
+                            System.Drawing.Font buttonEntryFont = SumoGUITools.GUIUtility.GetFont(_env.Form, 2);
 
                             if (settingOn)
                             {

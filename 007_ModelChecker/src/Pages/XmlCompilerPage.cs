@@ -212,12 +212,12 @@ namespace ModelChecker.Pages
               DateTime.Now.Month * 1307
               +
               DateTime.Now.Day * 52712;
-            _ = sumoCore.CGUIValidation(n);
+            sumoCore.CGUIValidation(n);
             _ = sumoCore.CSumo_License_Is_Valid(_env.Settings.LicensePath);
 
             var ret = sumoCore.InitModel(dllpath, true);
             // On failure the lists and value properties keep whatever an earlier run left in them.
-            if (ret != InitModelReturnVal.Ok)
+            if (ret != InitModelReturnVal.OK)
             {
                 return;
             }
