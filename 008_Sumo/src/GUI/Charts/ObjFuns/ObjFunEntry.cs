@@ -216,7 +216,7 @@ static class ObjFunError
 {
     //This class parameterizes the total error as a combination of a function for the points in a series
     //and a function for the difference between two values in a single point
-    public static bool Find(string name, out (string, ObjFunSeriesError, ObjFunIndividualError) output)
+    public static bool Find(string name, out (string MasterError, ObjFunSeriesError SerieError, ObjFunIndividualError IndividualError) output)
     {
         for (int i = 0; i < Options.Count; i++)
             if (Options[i].Item1 == name)
@@ -229,7 +229,7 @@ static class ObjFunError
         output = Options[0];
         return false;
     }
-    public static List<(string, ObjFunSeriesError, ObjFunIndividualError)> Options = new List<(string, ObjFunSeriesError, ObjFunIndividualError)>()
+    public static List<(string MasterError, ObjFunSeriesError SerieError, ObjFunIndividualError IndividualError)> Options = new List<(string, ObjFunSeriesError, ObjFunIndividualError)>()
     {
         ("@TR_OBJFUN_MIXEDERROR_RELSQUAREDIFF", ObjFunSeriesError.RootAvg, ObjFunIndividualError.RelSquaredDiff),
         ("@TR_OBJFUN_MIXEDERROR_ABSSQUAREDIFF", ObjFunSeriesError.RootAvg, ObjFunIndividualError.SquaredDiff),

@@ -741,7 +741,7 @@ namespace Sumo.GUI.Charts.ObjFuns
 					var rtimeTab = GSE.Project.ChartIDStore.GetOutputTab(outputTab) as TimeChartTab;
 					if (rtimeTab != null)
 					{
-						TimeChart tm = rtimeTab.Chart.Chart;
+						Timecharts.CustomCharts.TimeChart tm = rtimeTab.Chart.Chart;
 						if (outputLineTab >= 0 && outputLineTab < tm.TimeLines.Count)
 						{
 							ofe.TargetLine = (rtimeTab, tm.TimeLines[outputLineTab]);

@@ -430,7 +430,7 @@ namespace Sumo.GUI.Charts.SankeyCharts
             if (GSE.Engine.IsModelLoaded && GSE.Engine.Core.Variables.ContainsKey(variableName))
             {
                 Engine.Variable variable = GSE.Engine.Core.Variables[variableName];
-                if (variable.Type == SumoOpc.Variables.VariableType.VariableDouble)
+                if (variable.Type == Engine.CType_e.REAL)
                 {
                     val = GSE.Engine.GetCurrentValue(variable.FullName);
                     try

@@ -127,7 +127,7 @@ namespace Sumo.GUI.Charts.SankeyCharts
                 diff.SetLength(1f);
 
                 // If the end already lies straight along the start direction, no bend is needed.
-                if (!Start.Dir.CloseEnough(diff))
+                if (!Start.Dir.CloseEnough(diff, 0.1f))
                 {
                     var rotDiff = diff.Right();
                     var rotStart = Start.Dir.Right();

@@ -1932,37 +1932,37 @@ namespace Sumo.GUI.Charts.Tables
 			this._mpos = e.Location;
 			switch ( this._state )
 			{
-				case TableContainer.TableState.ColumnHeaderSelect:
+				case TableState.ColumnHeaderSelect:
 					this.MsMove_ColumnHeaderSelect( e );
 					break;
 
-				case TableContainer.TableState.ColumnDrag:
+				case TableState.ColumnDrag:
 					this.MsMove_ColumnDrag( e );
 					break;
 
-				case TableContainer.TableState.ColumnLineDrag:
-				case TableContainer.TableState.NameColumnLineDrag:
-				case TableContainer.TableState.UnitColumnLineDrag:
+				case TableState.ColumnLineDrag:
+				case TableState.NameColumnLineDrag:
+				case TableState.UnitColumnLineDrag:
 					this.MsMove_ColumnLineDrag( e );
 					break;
 
-				case TableContainer.TableState.HeaderRowLineDrag:
+				case TableState.HeaderRowLineDrag:
 					this.MsMove_HeaderRowLineDrag( e );
 					break;
 
-				case TableContainer.TableState.CellSelect:
+				case TableState.CellSelect:
 					this.MsMove_CellSelect( e );
 					break;
 
-				case TableContainer.TableState.RowHeaderSelect:
+				case TableState.RowHeaderSelect:
 					this.MsMove_RowHeaderSelect( e );
 					break;
 
-				case TableContainer.TableState.RowDrag:
+				case TableState.RowDrag:
 					this.MsMove_RowDrag( e );
 					break;
 
-				case TableContainer.TableState.None:
+				case TableState.None:
 					this.MsMove_None( e );
 					break;
 			}
@@ -1972,7 +1972,7 @@ namespace Sumo.GUI.Charts.Tables
 
 		private void MsUp_ColumnDrag(MouseEventArgs e)
 		{
-			_state = TableContainer.TableState.None;
+			_state = TableState.None;
 			this.Redraw = true;
 			int id = this._dragIndex;
 

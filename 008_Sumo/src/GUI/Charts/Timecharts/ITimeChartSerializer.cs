@@ -8,11 +8,11 @@ namespace Sumo.GUI.Charts.Timecharts
         /// <summary>
         /// By default, saveAllX is false, so only part of the x values are written.
         /// </summary>
-        void Save(TimeChart chart, BasicProject project, string filename, bool saveAllX = false);
+        void Save(CustomCharts.TimeChart chart, BasicProject project, string filename, bool saveAllX = false);
 
         /// <summary>
         /// The xmulti value scales the x values as they are read.
         /// </summary>
-        void Load(TimeChart chart, BasicProject project, string filename, double xmulti);
+        void Load(CustomCharts.TimeChart chart, BasicProject project, string filename, double xmulti);
     }
 }

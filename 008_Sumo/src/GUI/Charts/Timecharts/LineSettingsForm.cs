@@ -14,13 +14,13 @@ namespace Sumo.GUI.Charts.Timecharts
     /// </summary>
     class LineSettingsForm : Form
     {
-        TimeChart _chart = null;
-        TimeChart _appliedchart = null;
+        CustomCharts.TimeChart _chart = null;
+        CustomCharts.TimeChart _appliedchart = null;
 
         bool _loaded = false;
         TimeLine _currentLine = null;
 
-        public TimeChart ModifiedChart
+        public CustomCharts.TimeChart ModifiedChart
         {
             get { return _chart; }
         }
@@ -32,7 +32,7 @@ namespace Sumo.GUI.Charts.Timecharts
             this.Icon = ImageCache.Icon;
         }
 
-        public void ApplyChart(TimeChart chart, TimeLine selectedtimeline = null)
+        public void ApplyChart(CustomCharts.TimeChart chart, TimeLine selectedtimeline = null)
         {
             _appliedchart = chart;
             // All edits go to the clone, so the chart passed in is not changed by this form. The
@@ -47,8 +47,8 @@ namespace Sumo.GUI.Charts.Timecharts
             // point styles
             cb_pointstyle.Items.Clear();
             // The handlers convert between combo index and PointStyle with a plain cast, so this
-            // list must keep the enum order starting at Square. NotDefined is left out.
-            for (PointStyle i = PointStyle.Square; i < PointStyle.NotDefined; i++)
+            // list must keep the enum order starting at Square. Max is left out.
+            for (PointStyle i = PointStyle.Square; i < PointStyle.Max; i++)
                 cb_pointstyle.Items.Add(i.ToString());
 
             // lines

@@ -86,10 +86,10 @@ namespace Sumo.GUI.Charts.Timecharts
 
         protected override Sumo.Engine.Interfaces.IVariablesListener GetNewVariableListener(TimeLine tl)
         {
-            // The listener is told to keep only steady-state points when the x axis is the
-            // steady-state iteration counter, and to drop them otherwise.
+            // The listener keeps every steady-state point when the x axis is the steady-state
+            // iteration counter, and only the latest one otherwise.
             return new XYListener(this, tl
-                , Chart.SumoNameXAxle.FullName == "Sumo__CompositeIterations_SteadyState" ? ListenerSteadyBehav.OnlySteadyState : ListenerSteadyBehav.NoSteadyState);
+                , Chart.SumoNameXAxle.FullName == "Sumo__CompositeIterations_SteadyState" ? ListenerSteadyBehav.Normal : ListenerSteadyBehav.FirstPoint);
         }
 
         public override void ObjectXML(IStringBuilder sbuilder, string tab, string datPath)

@@ -85,6 +85,8 @@ namespace Sumo.GUI.Panels.OutputConfiguration
             tlp_buttons.Rows.Add(new DyLayoutRow(bt_piechart, 32));
             tlp_buttons.Rows.Add(new DyLayoutRow(bt_barchart, 32));
             tlp_buttons.Rows.Add(new DyLayoutRow(bt_sankey, 32));
+            tlp_buttons.Rows.Add(new DyLayoutRow(bt_spa, 32));
+            tlp_buttons.Rows.Add(new DyLayoutRow(bt_blocksankey, 32));
 
 
             tc.PagesReordered.RegisterPermanent(tc_PagesReordered);

@@ -5,6 +5,8 @@ using Sumo.Support.Conversion;
 
 namespace Sumo.GUI.Charts.Timecharts.Commands
 {
+    using TimeChart = CustomCharts.TimeChart;
+
     /// <summary>
     /// Undoable copy of axis, format, colour and per-series style settings onto the target chart.
     /// </summary>

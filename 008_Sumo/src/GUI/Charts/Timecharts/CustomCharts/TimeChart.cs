@@ -40,7 +40,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
 		Color _backColor = Color.White;
 		Color _foreColor = Color.Black;
 		Point _splitCount = new Point(10,10);
-		AlterFunction _alterfunction = Engine.AlterFunction.AsIs;
+		AlterFunction _alterfunction = AlterFunction.Identity;
 
 		LastDrawedPointing _ldp = new LastDrawedPointing();
 
@@ -312,9 +312,9 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
 					if (AutoYMax_Right)
 						this.MaxY_Right = double.NegativeInfinity;
 
-					if (AutoXMin != AutoMode.Off)
+					if (AutoXMin != AutoMode.None)
 						_mins.X = 0;
-					if (AutoXMax != AutoMode.Off)
+					if (AutoXMax != AutoMode.None)
 						_maxs.X = double.NegativeInfinity;
 					SetMax();
 				}
@@ -438,9 +438,9 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
 				_mins.Y = double.PositiveInfinity;
 			if(AutoYMax)
 				_maxs.Y = double.NegativeInfinity;
-			if (AutoXMin != AutoMode.Off)
+			if (AutoXMin != AutoMode.None)
 				_mins.X = double.PositiveInfinity;
-			if (AutoXMax != AutoMode.Off)
+			if (AutoXMax != AutoMode.None)
 				_maxs.X = double.NegativeInfinity;
 
 			_fast = false;
