@@ -99,7 +99,11 @@ namespace Sumo.GUI.Main
 
         private void LoadingForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing only hides the form, so ShowLoadingProject can show the same instance again.
+            // Closing a modal form only hides it, and ends its ShowDialog, which gives the other
+            // windows back; a modeless one (the splash of a test run) is hidden here. Either way
+            // ShowLoadingProject can show the same instance again.
+            if (Modal)
+                return;
             this.Hide();
             e.Cancel = true;
         }
@@ -141,8 +145,9 @@ namespace Sumo.GUI.Main
             
             if (newProgress == 100)
             {
-                // Hiding the modal form returns from ShowDialog in ShowLoadingProject.
-                this.Hide();
+                // Closing the modal form (which only hides it) returns from ShowDialog in
+                // ShowLoadingProject.
+                Close();
                 return;
             }
 

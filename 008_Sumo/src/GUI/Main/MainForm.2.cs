@@ -80,6 +80,7 @@ namespace Sumo.GUI.Main
                 // and its translations in the same column order as GetLanguages.
                 AlriBex.Language.Init(
                     (@"code" + "\t" + languages + 
+                    "\nCULTUREINFO" + "\t" + string.Join("\t", LanguageSupport.Instance().GetLangLine("@CULTUREINFO", "en")) +
                     "\nChart colors" + "\t" + string.Join("\t", LanguageSupport.Instance().GetLangLine("@TR_COLORDIALOG_CHART", "@TR_COLORDIALOG_CHART")) +
                     "\nOther colors" + "\t" + string.Join("\t", LanguageSupport.Instance().GetLangLine("@TR_COLORDIALOG_OTHER", "@TR_COLORDIALOG_OTHER")) +
                     "\nRandom colors" + "\t" + string.Join("\t", LanguageSupport.Instance().GetLangLine("@TR_COLORDIALOG_RANDOM", "TR_COLORDIALOG_RANDOM")) +

@@ -276,7 +276,7 @@ namespace Sumo.GUI.Main
             if (_currentProject != null)
             {
 
-                if ((GSE.Engine.IsRunning) || (this._currentProject.IsProjectModified))
+                if ((GSE.Engine.IsRunning) || (_currentProject.IsProjectModified))
                 {
                     // Demo licences are never asked to save. They fall through to the reset below.
                     if (GSE.License.Result != LicenseTypeResult.Demo)

@@ -446,7 +446,8 @@ namespace Sumo.GUI.Main
                             }
 
                         List<string> recent = LoadRecentProjects();
-                        _welcome.FillRecentProjects(recent);
+                        if (recent != null)
+                            _welcome.FillRecentProjects(recent);
                         Load_Recent_List_With_Context_Menu();
                         #endregion Finish
 

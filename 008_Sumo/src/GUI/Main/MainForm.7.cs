@@ -4,14 +4,8 @@ using System.Windows.Forms;
 
 namespace Sumo.GUI.Main
 {
-    internal class MainForm : Form
+    internal partial class MainForm : Form
     {
-        public bool Initialized;
-        private IContainer components;
-        private Panels.OutputConfiguration.Monitor monitor;
-        private ToolStripMenuItem mi_variablename;
-        private ToolStripMenuItem mi_variablesymbol;
-
         private void mi_variablesymbol_Click(object sender, EventArgs e) {
             Sumo.Support.DataManipulation.SumoSettings.GUISettings.VariableIdentifier = Sumo.Support.DataManipulation.SumoSettings.VarIdentifier_e.Symbol;
             this.monitor.vtree.cb_search.SelectedIndex = 2;

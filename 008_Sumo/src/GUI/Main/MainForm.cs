@@ -51,7 +51,6 @@ namespace Sumo.GUI.Main
 		private TrackBar _zoombar = new TrackBar();
 		private ExampleCollection _examples = new ExampleCollection();
 		private StatusBarMgr _statusMgr;
-		bool _nozoombackfeed = false;
 
 		AdvancedCoreWindow form_acw = new AdvancedCoreWindow();
 		NoteForm form_notes = new NoteForm(true);
@@ -74,7 +73,6 @@ namespace Sumo.GUI.Main
 		private const long _mega = 1048576L;
 		private bool _nocompile_forced;
 		private bool _autosavemissed;
-		private int _st_time;
 
 		private LinkedList<AutoSaveInfo> _autosaves = new LinkedList<AutoSaveInfo>();
 		private string _autosavedir = "";

@@ -89,7 +89,7 @@ namespace Sumo.GUI.Main
                 return;
             }
 
-            SumoLib sumolib = _table.GlobalModel;
+            Logic.Models.Model sumolib = _table.GlobalModel;
 
             // A null global model is shown as "none".
             lb_model.Text = sumolib == null ? "none" : sumolib.Name;

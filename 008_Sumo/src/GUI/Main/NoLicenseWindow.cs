@@ -80,14 +80,17 @@ namespace Sumo.GUI.Main
 		}
 
 		/// <summary>
-		/// Closing is turned into hiding so the shared instance stays usable for later calls to
-		/// Show and CheckLicense.
+		/// The shared instance stays usable for later calls to Show and CheckLicense: closing the
+		/// modal window only hides it, and ends its ShowDialog, which gives the other windows back;
+		/// any other close is turned into hiding.
 		/// </summary>
 		private void NoLicenseWindow_FormClosing(object sender, FormClosingEventArgs e)
 		{
+			this.DialogResult = DialogResult.Cancel;
+			if (Modal)
+				return;
 			Hide();
 			e.Cancel = true;
-			this.DialogResult = DialogResult.Cancel;
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Sumo.GUI.Main
 		/// <summary>
 		/// Raised with true when the editor gains focus and false when it loses it.
 		/// </summary>
-		public Event<bool> FocusChanged = new Event<bool>(newOnlyArgs: true);
+		public Event<bool> FocusChanged = new Event<bool>(true);
 
 		private bool _loaded;
 
@@ -39,7 +39,7 @@ namespace Sumo.GUI.Main
 		{
 			InitializeComponent();
 			base.Icon = ImageCache.Icon;
-			rtb.SetRichness(rich: true);
+			rtb.SetRichness(true);
 			InitEvents();
 		}
 
@@ -66,12 +66,12 @@ namespace Sumo.GUI.Main
 
 		private void OnGotFocus(object sender, EventArgs e)
 		{
-			FocusChanged.Invoke(sender, onlyArgs: true);
+			FocusChanged.Invoke(sender, true);
 		}
 
 		private void OnLostFocus(object sender, EventArgs e)
 		{
-			FocusChanged.Invoke(sender, onlyArgs: false);
+			FocusChanged.Invoke(sender, false);
 		}
 
 		public string GetText()

@@ -141,7 +141,7 @@ namespace Sumo.Support.DataManipulation {
         private static Image ImageFromResource(Bitmap resource) {
             // due to a bug in GDI+ issues with 4-bit indexed images, the PNG format is no longer used
             // so convert resource to a legacy format, i.e., EMF
-            Metafile mf = NewMetafile();
+            Metafile mf = NewMetafile(new Rectangle(0, 0, resource.Width, resource.Height));
             using(Graphics g = Graphics.FromImage(mf)) {
                 g.DrawImage(resource, new Rectangle(0, 0, resource.Width, resource.Height));
             }
@@ -149,15 +149,15 @@ namespace Sumo.Support.DataManipulation {
             return mf;
         }
 
-        private static Metafile NewMetafile() {
-            // In:  none
+        private static Metafile NewMetafile(Rectangle frame) {
+            // In:  the frame, in pixels
             // Out: new EMF+ metafile
             using(Graphics graphics = Graphics.FromHwnd(IntPtr.Zero)) {
                 // The screen device context is used only as a reference device for the new
                 // metafile, and is released before the graphics is disposed.
                 IntPtr hdc = graphics.GetHdc();
                 try {
-                    return new Metafile(hdc, EmfType.EmfPlusOnly);
+                    return new Metafile(hdc, frame, MetafileFrameUnit.Pixel, EmfType.EmfPlusOnly);
                 } finally {
                     graphics.ReleaseHdc(hdc);
                 }

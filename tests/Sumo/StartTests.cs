@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Sumo;
+using Sumo.Engine;
+using Sumo.GUI.Main;
+using Xunit;
+
+namespace Tests.Sumo
+{
+    /// <summary>
+    /// M0: Program.Main as ./start.sh sumo runs it (-noinstall demo.dynlic sumo.ini), in an
+    /// application domain of its own whose base is the test output, which holds the install
+    /// folder the build copies beside Sumo.exe. The program keeps its state in statics (GSE, the
+    /// undo manager, the unit palette), so a start that has ended is not repeated in the test
+    /// domain.
+    /// </summary>
+    public class StartTests : IDisposable
+    {
+        readonly string _root = Path.Combine(Path.GetTempPath(), "sumostart" + Guid.NewGuid().ToString("N"));
+        readonly string _config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        readonly string _install = Path.GetDirectoryName(typeof(Program).Assembly.Location) + Path.DirectorySeparatorChar;
+
+        public StartTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_root, "config", "Zenlania", "Calsatia26"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _config);
+            Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// Runs Program.Main and answers the licence window: the machine code, then demo,
+        /// licence server and dongle (each refused by the core stand-in), then Close.
+        /// </summary>
+        public class Start : MarshalByRefObject
+        {
+            public string[] Run(string[] args)
+            {
+                var result = new List<string>();
+                bool busy = false;
+                EventHandler idle = (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is NoLicenseWindow) && !(f is LoadingForm)).ToList())
+                    {
+                        result.Add("box");
+                        box.Close();
+                    }
+                    var window = Application.OpenForms.OfType<NoLicenseWindow>().FirstOrDefault(w => w.Visible);
+                    if (busy || window == null)
+                        return;
+                    busy = true;
+                    Func<string, Button> button = name => (Button)window.Controls.Find(name, true).Single();
+                    result.Add("initialized " + GSE.MainForm.Initialized + ", system code " + (GSE.SystemCode != null));
+                    button("bt_obtain").PerformClick();
+                    result.Add("machine code " + (window.Controls.Find("tb_mic", true).Single().Text == GSE.Engine.Core.CSumo_License_Machine_Identification_Code()));
+                    foreach (string name in new[] { "bt_demo", "bt_apply", "bt_network", "bt_connect", "bt_dongle" })
+                    {
+                        button(name).PerformClick();
+                        if (name != "bt_apply" && name != "bt_network")
+                            result.Add(name + " " + GSE.License.Result);
+                    }
+                    button("bt_close").PerformClick();
+                };
+                Application.Idle += idle;
+                Program.Main(args);
+                result.Add("ended " + GSE.MainForm.IsDisposed + " " + GSE.License.Result);
+                return result.ToArray();
+            }
+        }
+
+        [Fact]
+        public void LicenceWindowRefusesEveryChoiceAndClosingItEndsTheProgram()
+        {
+            string ini = Path.Combine(_root, "sumo.ini");
+            File.WriteAllLines(ini, new[] { "WorkingDirectory = " + Path.Combine(_root, "work"), "Default_Language = English" });
+            AppDomain domain = AppDomain.CreateDomain("Sumo", null, new AppDomainSetup { ApplicationBase = _install });
+            var start = (Start)domain.CreateInstanceAndUnwrap(typeof(Start).Assembly.FullName, typeof(Start).FullName);
+            string[] result = null;
+            var thread = new Thread(() => result = start.Run(new[] { "-noinstall", Path.Combine(_install, "demo.dynlic"), ini })) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the program did not end");
+            AppDomain.Unload(domain);
+
+            Assert.Equal(new[] {
+                "initialized True, system code True", "machine code True",
+                "box", "bt_demo " + LicenseTypeResult.Close,
+                "box", "bt_connect " + LicenseTypeResult.Close,
+                "box", "bt_dongle " + LicenseTypeResult.Close,
+                "ended True " + LicenseTypeResult.Close }, result);
+        }
+    }
+}
