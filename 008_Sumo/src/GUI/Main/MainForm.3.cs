@@ -592,7 +592,7 @@ namespace Sumo.GUI.Main
             {
                 // This setting starts a second instance with "-new" instead of closing the current
                 // project.
-                Process.Start(new ProcessStartInfo { FileName = Application.ExecutablePath, Arguments = "-new" });
+                Process.Start(new ProcessStartInfo { FileName = Application.ExecutablePath, Arguments = "-new" + GSE.CommandLineArguments.NoInstallArguments });
             }
             else
             {

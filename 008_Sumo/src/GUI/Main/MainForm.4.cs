@@ -134,7 +134,7 @@ namespace Sumo.GUI.Main
                     // this attachment check instead of prompting again in a loop. The current form
                     // then clears the modified flag so Close does not ask to save, and shuts down.
                     info.Arguments = string.Format("\"{0}\" -size {1} {2} {3} {4} {5} -ignorecustomattachments",
-                        path, Left, Top, Width, Height, (int)WindowState);
+                        path, Left, Top, Width, Height, (int)WindowState) + GSE.CommandLineArguments.NoInstallArguments;
                     System.Diagnostics.Process.Start(info);
                     this.Invoke(new MethodInvoker(() => { _currentProject.IsProjectModified = false; Close(); }));
                     return;

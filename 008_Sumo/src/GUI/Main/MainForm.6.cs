@@ -637,7 +637,7 @@ namespace Sumo.GUI.Main
             {
                 ProcessStartInfo si = new ProcessStartInfo();
                 si.FileName = Application.ExecutablePath;
-                si.Arguments = string.Format("\"{0}\" -size {1} {2} {3} {4} {5}", e.Message, Left, Top, Width, Height, (int)WindowState);
+                si.Arguments = string.Format("\"{0}\" -size {1} {2} {3} {4} {5}", e.Message, Left, Top, Width, Height, (int)WindowState) + GSE.CommandLineArguments.NoInstallArguments;
 
                 Process.Start(si);
                 return;

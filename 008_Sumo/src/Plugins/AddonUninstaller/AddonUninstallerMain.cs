@@ -141,7 +141,7 @@ namespace Sumo.Plugins.AddonUninstaller
 			Application.Exit();
 			// The current instance is asked to exit before the new process is started from the
 			// same executable.
-			Process.Start(new ProcessStartInfo() { FileName = Application.ExecutablePath });
+			Process.Start(new ProcessStartInfo() { FileName = Application.ExecutablePath, Arguments = GSE.CommandLineArguments.NoInstallArguments });
 		}
 
 		public void Dispose() { }

@@ -30,6 +30,11 @@ namespace Sumo.Support.Initialization
 
         public bool NoRegistry { get; set; }
 
+        /// <summary>
+        /// The -noinstall switch as given, so that a relaunch finds the same installation.
+        /// </summary>
+        public string NoInstallArguments => NoRegistry ? string.Format(" -noinstall \"{0}\" \"{1}\"", LicenseOverride, IniOverride) : "";
+
         public string DMQQueue { get; set; } = "";
 
         public bool TestHasSteady { get; set; }
