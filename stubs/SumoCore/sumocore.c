@@ -14,7 +14,7 @@ enum { REAL, INT, BOOL, STRING, REALARRAY }; /* type codes, as SumoCore reads th
 typedef int (*cb_t)(void *);
 /* own: the variable that holds the value; an alias shares its original's type, position and value. */
 typedef struct { char *name, *unit, *dim; int type, pos, own; } var_t;
-typedef struct cmd { char *text; struct cmd *next; } cmd_t;
+typedef struct cmd { char *text; int blocking; struct cmd *next; } cmd_t;
 typedef struct store { char *name, **vals; int64_t time; struct store *next; } store_t;
 
 typedef struct {
@@ -363,9 +363,10 @@ static void *session(void *arg) {
             c->done++;
             pthread_cond_broadcast(&c->cv);
             pthread_mutex_unlock(&c->mu);
+            /* A blocking command's messages go to its caller, on the caller's thread. */
+            if (!cmd->blocking) notify(c);
             free(cmd->text);
             free(cmd);
-            notify(c);
         } else if (c->running) {
             pthread_mutex_unlock(&c->mu);
             step(c);
@@ -383,7 +384,7 @@ static void *session(void *arg) {
 }
 
 /* With no session thread a command runs at once on the caller's thread, and so does a blocking
- * command sent from inside a callback. */
+ * command sent from inside a callback; a queued blocking command's messages come to its caller. */
 static void post(core_t *c, const char *text, int blocking) {
     pthread_mutex_lock(&c->mu);
     if (!c->alive || (blocking && pthread_equal(pthread_self(), c->thread))) {
@@ -396,12 +397,14 @@ static void post(core_t *c, const char *text, int blocking) {
     }
     cmd_t *cmd = calloc(1, sizeof *cmd);
     cmd->text = copy(text);
+    cmd->blocking = blocking;
     if (c->tail) c->tail->next = cmd; else c->head = cmd;
     c->tail = cmd;
     long ticket = ++c->sent;
     pthread_cond_broadcast(&c->cv);
     while (blocking && c->alive && c->done < ticket) pthread_cond_wait(&c->cv, &c->mu);
     pthread_mutex_unlock(&c->mu);
+    if (blocking) notify(c);
 }
 
 static void join(core_t *c) {

@@ -388,6 +388,8 @@ namespace Sumo.GUI.Main
             if(_currentProject != null)
                 _currentProject.Close();
             _currentProject = null;
+            // The old project's handlers go before a new project registers its own.
+            AlriBex.Support.EventHandling.ClearProject();
 
             // The rest touches controls, so it runs on the UI thread.
             if (InvokeRequired)
@@ -415,8 +417,6 @@ namespace Sumo.GUI.Main
                 }
                 _zoombar.Value = 0;
             }
-
-            AlriBex.Support.EventHandling.ClearProject();
 
             return true;
         }

@@ -1585,11 +1585,14 @@ namespace Sumo.Logic.Plants
               if (p.Disabled)
                 continue;
               // Parameters whose name ends in "_0" are sent on every start, with their value
-              // forced on a cold start; all others only on a cold start.
+              // forced on a cold start; all others only on a cold start. Either way the parameter
+              // gets its engine name, which later edits and scenarios are sent under.
               if (fn.EndsWith("_0"))
                 InitParameter(fb, core, p, fn, scstype == SCSType.ColdStart, false);
               else if (scstype == SCSType.ColdStart)
                 InitParameter(fb, core, p, fn, false, false);
+              else
+                p.SumoName = fn;
             }
           }
 

@@ -132,7 +132,7 @@ namespace Sumo.Plugins.Testing
 				FIO.SumoFileHandler.CreateLocalDirectory(_outputpath, false);
 
 			// With no single file given, each direct subfolder of the input path is one test case
-			// and every file in it ending in "sumo" is queued; files directly in the input path
+			// and every file in it ending in "mizu" is queued; files directly in the input path
 			// are not picked up.
 			if (string.IsNullOrEmpty(_single))
 			{
@@ -141,7 +141,7 @@ namespace Sumo.Plugins.Testing
 				foreach (DirectoryInfo directory in subfolders.GetDirectories())
 				{
 					nSubFolders++;
-					foreach (FileInfo file in directory.GetFiles("*sumo"))
+					foreach (FileInfo file in directory.GetFiles("*mizu"))
 						_sumofiles.Add(new SumoTestFileEntry(file.FullName, directory.Name));
 				}
 				GSE.Logger.LogInfo("TESTING", string.Format("Input directory: {0} {1} files in {2} directories", _inputpath, _sumofiles.Count, nSubFolders));

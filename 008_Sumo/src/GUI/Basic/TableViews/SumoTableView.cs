@@ -151,10 +151,11 @@ namespace Sumo.GUI.Basic.TableViews
 			set
 			{
 				// Moves the subscription from the old converter to the new one, so a replaced
-				// converter no longer refreshes this table.
+				// converter no longer refreshes this table. The table outlives the projects shown
+				// in it, so the subscription does too.
 				if (_unitconverter != null) _unitconverter.CurrentUnitSystemChanged.Unregister(UnitConverter_CurrentSystemChanged);
 				_unitconverter = value;
-				if (_unitconverter != null) _unitconverter.CurrentUnitSystemChanged.RegisterProject(UnitConverter_CurrentSystemChanged);
+				if (_unitconverter != null) _unitconverter.CurrentUnitSystemChanged.RegisterPermanent(UnitConverter_CurrentSystemChanged);
 			}
 		}
 

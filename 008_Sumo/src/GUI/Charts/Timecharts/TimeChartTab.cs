@@ -353,8 +353,10 @@ namespace Sumo.GUI.Charts.Timecharts
 						// Row time and day come from the first exported line only; every other
 						// column is assumed to share its X values, so lines with differing samples
 						// misalign.
-						DateTime dt = GSE.Simulate.LastSimulation.StartTime.AddDays(iterators[0].Value.X);
-						writer.Write(dt.ToString("yyyy.MM.dd HH:mm:ss.fff") + "\t" + AlriBex.Support.SumoConverter.ToString(iterators[0].Value.X));
+						// Points hold the time in ms; the file gives it in days.
+						double day = iterators[0].Value.X / Sumo.Support.DataManipulation.Constants.UnitConversion.DAY_TO_MS;
+						DateTime dt = GSE.Simulate.LastSimulation.StartTime.AddDays(day);
+						writer.Write(dt.ToString("yyyy.MM.dd HH:mm:ss.fff") + "\t" + AlriBex.Support.SumoConverter.ToString(day));
 
 						for (int j = 0; j < validCount; j++)
 						{

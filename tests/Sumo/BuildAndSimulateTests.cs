@@ -1,0 +1,320 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Sumo;
+using Sumo.GUI.Basic.Panels;
+using Sumo.GUI.Main;
+using Sumo.Engine;
+using Sumo.GUI.Charts.ObjFuns;
+using Sumo.GUI.Charts.Timecharts;
+using Sumo.GUI.Panels.InputConfiguration.Commands;
+using Sumo.Plugins;
+using Sumo.Support.DataManipulation;
+using Sumo.Support.EventArguments;
+using Sumo.Support.Undomanager;
+using SumoXMLDebugger;
+using Xunit;
+
+namespace Tests.Sumo
+{
+    /// <summary>
+    /// A job that goes through the main window's panels as the user does: tab switches through
+    /// MainForm's own handler, private handlers by reflection, the message pane read back.
+    /// </summary>
+    public abstract class PanelJob : SumoJob
+    {
+        /// <summary>
+        /// Runs job T as SumoJob.Start does, less one error libgdiplus raises when Mono paints the
+        /// status bar's message button disabled (it has no colour-matrix image drawing).
+        /// </summary>
+        public static string[] Outcome<T>() where T : SumoJob
+        {
+            return Start<T>().Where(r => !r.EndsWith("[GDI+ status: NotImplemented]")).ToArray();
+        }
+
+        private protected static void Enter(MainForm form, DyTabNames tab, bool top = true)
+        {
+            form.tc_TabPageSelected(form, new DyTabPageSelectedEventArgs(new Point(), (int)tab, form.tc.SelectedTabIndex, top));
+            form.tc.SelectedTabIndex = (int)tab;
+        }
+
+        protected static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        protected static T Field<T>(object target, string field)
+        {
+            return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
+        }
+
+        /// <summary>The messages the message pane holds, as "category type text".</summary>
+        private protected static List<string> Messages(MainForm form)
+        {
+            var pane = Field<object>(form, "_errorpanel");
+            lock (Field<List<SumoMessage>>(pane, "_messages"))
+                return Field<List<SumoMessage>>(pane, "_messages").Select(m => m.Category + " " + m.MessageType + " " + m.Message).ToList();
+        }
+
+        /// <summary>Enters Simulate, which builds the plant, and waits until the core has initialised it.</summary>
+        private protected static bool BuildAndLoad(MainForm form)
+        {
+            Enter(form, DyTabNames.Simulate);
+            return WaitFor(() => GSE.Engine.IsModelLoaded && GSE.Engine.Initialized);
+        }
+    }
+
+    public class BuildAndSimulateTests
+    {
+        /// <summary>
+        /// M7: entering Input, Monitor or Simulate builds a changed plant: the translator writes
+        /// the model XML, the compiler stand-in compiles it and the core stand-in loads it; the
+        /// XML reads back through the XML debugger's SumoXML. Build errors reach the message pane;
+        /// the recycle checker picks a loop breaker.
+        /// </summary>
+        public class Build : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                var project = MainForm.CurrentProject;
+                int builds = 0;
+                form.Builder.BuildStarted.RegisterPermanent((s, e) => builds++);
+                Enter(form, DyTabNames.PlantWide);
+                Result.Add("plant-wide builds " + builds);
+
+                Result.Add("loaded " + BuildAndLoad(form) + ", builds " + builds);
+                var xml = new SumoXML();
+                xml.Load(project.ModelXmlPath);
+                Result.Add(xml.Variables["Sumo__Plant__Tank1__S_S"].Role + " " + xml.Variables["Sumo__Plant__Tank1__in__Q"].AliasedTo.FullName);
+                Result.Add("core holds the XML's variables " + xml.Variables.Values.Where(v => v.Role != "MISSING").All(v => GSE.Engine.Variables.ContainsKey(v.FullName)));
+                Result.Add("influent Q " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Influent1__param__Q"));
+
+                Enter(form, DyTabNames.Monitor);
+                Result.Add("unchanged plant, builds " + builds);
+
+                string order = Path.Combine(project.ProjectDataPath, "attachments", "puorder.txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(order));
+                File.WriteAllText(order, "Nowhere1\n");
+                project.IsPlantModified = true;
+                bool failed = false;
+                form.Builder.BuildError.RegisterPermanent((s, e) => failed = true);
+                Enter(form, DyTabNames.Input);
+                Result.Add("error " + WaitFor(() => failed) + ", loaded " + GSE.Engine.IsModelLoaded + ", builds " + builds);
+                Result.Add(Messages(form).Single(m => m.StartsWith("ModelBuilding")).Split('\n')[0].Split(new[] { " at " }, StringSplitOptions.None)[0].Trim());
+
+                File.Delete(order);
+                project.IsPlantModified = true;
+                Result.Add("rebuilt " + BuildAndLoad(form) + ", messages " + Messages(form).Count(m => m.StartsWith("ModelBuilding")));
+
+                foreach (var unit in project.Plant.Units.Values.Where(u => u.Shared.CompName == "Tank" || u.Shared.CompName == "Settler"))
+                    unit.Shared.Looping = true;
+                PluginList.RecycleChecker.Explore();
+                Result.Add("loop breakers " + string.Join(",", PluginList.RecycleChecker.SuggestedBreakers.Select(p => p.Name)));
+            }
+        }
+
+        [Fact]
+        public void EnteringSimulateBuildsTheModelAndBuildErrorsReachTheMessagePane()
+        {
+            Assert.Equal(new[] {
+                "plant-wide builds 0",
+                "loaded True, builds 1",
+                "StateVariable Sumo__Plant__Influent1__out__Q",
+                "core holds the XML's variables True",
+                "influent Q 1000",
+                "unchanged plant, builds 1",
+                "error True, loaded False, builds 2",
+                "ModelBuilding Error Model builder exception: PUOrder: 'Nowhere1' is unknown.",
+                "rebuilt True, messages 0",
+                "loop breakers Pipe2" }, PanelJob.Outcome<Build>());
+        }
+
+        /// <summary>
+        /// M8: steady, dynamic, paused and continued, reset, and steady then dynamic runs from the
+        /// start button, each datacomm callback feeding a time chart; system states saved and
+        /// loaded; the chart exported; a scenario cloned, renamed, run and deleted; the Excel
+        /// report written with XlRipper and read back by its reader.
+        /// </summary>
+        public class Simulate : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                var project = MainForm.CurrentProject;
+                var sim = GSE.Simulate;
+                BuildAndLoad(form);
+                var ends = new List<string>();
+                int callbacks = 0;
+                GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => ends.Add(GSE.Engine.RunningMode + " " + GSE.Engine.GetCurrentSimTimeInMs() + " " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Influent1__param__Q")));
+                sim.CallbackProcessed.RegisterPermanent((s, e) => callbacks++);
+                Enter(form, DyTabNames.Monitor);
+                Call(GSE.OutputSetup, "Btn_AddTimechart_Click", null, EventArgs.Empty);
+                var chart = (TimeChartTab)GSE.OutputSetup.GetChartTabs().TabPages.Last();
+                var q = VariableItem.Create(GSE.Engine, GSE.WorkingTable, "Sumo__Plant__Influent1__param__Q");
+                chart.ExecuteDrop(new DragEventArgs(new DataObject(new VariableItemsArgs(new List<VariableItem> { q })), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
+                var line = chart.Chart.Chart.TimeLines.Single();
+                Enter(form, DyTabNames.Simulate);
+                Func<int, int, string> run = (mode, runs) =>
+                {
+                    int before = ends.Count;
+                    callbacks = 0;
+                    Call(sim, "isb_start_Clicked", sim, mode);
+                    WaitFor(() => ends.Count == before + runs && !GSE.Engine.IsRunning);
+                    return string.Join(", ", ends.Skip(before)) + ": " + callbacks + " datacomms, " + line.Points.Count + " points";
+                };
+
+                Result.Add("steady " + run(0, 1) + ", state saved " + File.Exists(project.GetSystemStatesPathInvariant("steady")));
+                Result.Add("dynamic " + run(1, 1) + ", state saved " + File.Exists(project.GetSystemStatesPathInvariant("dynamic")));
+
+                string tsv = Path.Combine(Root, "chart.tsv");
+                chart.ExportTSV(tsv);
+                var rows = File.ReadAllLines(tsv);
+                Result.Add("exported " + rows.Length + " rows, last " + string.Join(" ", rows.Last().Split('\t').Skip(1)));
+
+                bool paused = false;
+                sim.CallbackProcessed.RegisterPermanent((s, e) =>
+                {
+                    if (!paused && e.Time >= 6 * 3600000.0)
+                    {
+                        paused = true;
+                        form.Invoke((MethodInvoker)(() => Call(sim, "bt_pause_Click", sim, EventArgs.Empty)));
+                    }
+                });
+                Call(sim, "isb_start_Clicked", sim, 1);
+                WaitFor(() => paused && !GSE.Engine.IsRunning);
+                Result.Add("paused at " + GSE.Engine.GetCurrentSimTimeInMs() + ", " + line.Points.Count + " points");
+                callbacks = 0;
+                int finished = ends.Count;
+                Call(sim, "bt_pause_Click", sim, EventArgs.Empty);
+                WaitFor(() => ends.Count > finished);
+                Result.Add("continued " + ends.Last() + ": " + callbacks + " datacomms, " + line.Points.Count + " points");
+
+                Result.Add("reset " + run(7, 1).Split(':')[0]);
+                Result.Add("steady then dynamic " + run(2, 2).Split(':')[0]);
+
+                string state = Path.Combine(project.ProjectDataPath, "saved.ss");
+                GSE.Engine.SaveSystemState(state, true);
+                GSE.Engine.SendCommand("set Sumo__Plant__Influent1__param__Q 1234");
+                string loaded = null;
+                GSE.Engine.SystemStateLoaded.RegisterPermanent((s, e) => loaded = e.Message);
+                GSE.Engine.LoadSystemState(state, false);
+                WaitFor(() => loaded != null);
+                Result.Add("state loaded " + (loaded == state) + ", Q " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Influent1__param__Q"));
+
+                var influent = GSE.WorkingTable.Units.Values.Single(u => u.Name == "Influent1");
+                var flow = influent.Parameters.ParameterBySymbol["Q"];
+                UndoManager.Instance.Execute(new ChangeParameterAOSTCommand(null, influent, flow, true));
+                Func<string> scenarios = () => string.Join(",", sim.GetScenarios().Select(t => t.ITCPage_Text));
+                Result.Add("scenarios " + scenarios());
+                Call(sim, "mi_clone_Click", sim, EventArgs.Empty);
+                sim.CurrentScenario.VariableSetters[flow].Value = 2000;
+                typeof(global::Sumo.GUI.Panels.Simulation.Simulate).GetField("_context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sim, sim.tc_scenarios);
+                Field<TextBox>(sim, "tb_renametab").Text = "High flow";
+                Call(sim, "tb_renametab_KeyPress", sim, new KeyPressEventArgs('\r'));
+                Result.Add("cloned and renamed " + scenarios());
+                Result.Add("scenario runs " + run(0, 2));
+
+                string report = (string)Call(sim, "CreateReport", Path.Combine(Root, "report.xlsx"));
+                var book = new global::XlRipper.Reader.Workbook();
+                book.LoadExcel(report);
+                Func<string, string, string> cell = (sheet, at) => book.Sheets[sheet].Single(c => c.Ref == at).Value;
+                Result.Add("report " + string.Join(",", book.Sheets.Keys));
+                Result.Add("modified " + cell("Modified parameters", "B6") + " " + cell("Modified parameters", "D5") + " " + cell("Modified parameters", "D6") + ", " + cell("Modified parameters", "E5") + " " + cell("Modified parameters", "E6"));
+                Result.Add("chart " + cell("Timechart", "C2") + " " + cell("Timechart", "C5") + ", " + cell("Timechart", "D2") + " " + cell("Timechart", "D5"));
+
+                Call(sim, "mi_delete_Click", sim, EventArgs.Empty);
+                Result.Add("deleted " + scenarios());
+            }
+        }
+
+        [Fact]
+        public void RunsFeedTheChartScenariosRunAndTheReportReadsBack()
+        {
+            Assert.Equal(new[] {
+                "steady steady 0 1000: 1 datacomms, 1 points, state saved True",
+                "dynamic dynamic 86400000 1000: 25 datacomms, 25 points, state saved True",
+                "exported 27 rows, last 1 1000",
+                "paused at 21600000, 7 points",
+                "continued dynamic 86400000 1000: 18 datacomms, 25 points",
+                "reset dynamic 0 1000",
+                "steady then dynamic steady 0 1000, dynamic 86400000 1000",
+                "state loaded True, Q 1000",
+                "scenarios Default scenario,+",
+                "cloned and renamed Default scenario,High flow,+",
+                "scenario runs steady 0 1000, steady 0 2000: 2 datacomms, 1 points",
+                "report Project Overview,Notes,Modified parameters,Timechart",
+                "modified Q Default scenario 1000, High flow 2000",
+                "chart Default scenario 1000, High flow 2000",
+                "deleted Default scenario,+" }, PanelJob.Outcome<Simulate>());
+        }
+
+        /// <summary>
+        /// M10: in advanced mode a scenario's objective function (influent flow to a target of
+        /// 1500) is minimised by the Nelder-Mead optimiser from a Latin-hypercube start, one
+        /// steady run per point; an analysis scenario runs the setter's steps.
+        /// </summary>
+        public class Optimise : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                var sim = GSE.Simulate;
+                BuildAndLoad(form);
+                var influent = GSE.WorkingTable.Units.Values.Single(u => u.Name == "Influent1");
+                var flow = influent.Parameters.ParameterBySymbol["Q"];
+                UndoManager.Instance.Execute(new ChangeParameterAOSTCommand(null, influent, flow, true));
+                Enter(form, DyTabNames.Simulate, false);
+                var scenario = sim.CurrentScenario;
+                scenario.CB_ScenarioType.SelectedIndex = 1;
+                var objective = scenario.ObjFunTab;
+                Result.Add("advanced " + sim.Advanced + ", objective shown " + (sim.GetChartTabs().TabPages[0] == objective));
+
+                var q = VariableItem.Create(GSE.Engine, GSE.WorkingTable, "Sumo__Plant__Influent1__param__Q");
+                objective.ExecuteDrop(new DragEventArgs(new DataObject(new VariableItemsArgs(new List<VariableItem> { q })), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
+                typeof(ObjFunTab).GetField("_editedCell", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(objective, new Point(2, 1));
+                Field<TextBox>(objective, "tb_edit").Text = "1500";
+                Call(objective, "CommitEditedCell");
+
+                var setter = scenario.VariableSetters[flow];
+                setter.Selected = true;
+                setter.tb_min.Text = "500";
+                Call(setter, "Tb_min_Validating", setter.tb_min, new System.ComponentModel.CancelEventArgs());
+                setter.tb_max.Text = "3000";
+                Call(setter, "Tb_max_Validating", setter.tb_max, new System.ComponentModel.CancelEventArgs());
+
+                // A run's end is seen after the simulate panel has started the next one, so the
+                // last end is the one that finds no simulation control running.
+                var flows = new List<double>();
+                bool idle = false;
+                GSE.Engine.SimulationFinished.RegisterPermanent((s, e) =>
+                {
+                    flows.Add(GSE.Engine.GetCurrentValue("Sumo__Plant__Influent1__param__Q"));
+                    idle = !sim.ComplexSimulationRunning;
+                });
+                Call(sim, "isb_start_Clicked", sim, 0);
+                WaitFor(() => idle, 120);
+                Result.Add("first points in range " + flows.Take(2).All(f => f >= 500 && f <= 3000) + ", runs over 5 " + (flows.Count > 5));
+                Result.Add("optimum within 50 of 1500 " + (Math.Abs(flows.Last() - 1500) < 50) + ", setter holds it " + (Math.Abs(setter.Value - flows.Last()) < 1e-6));
+
+                scenario.CB_ScenarioType.SelectedIndex = 0;
+                flows.Clear();
+                idle = false;
+                Call(sim, "isb_start_Clicked", sim, 0);
+                WaitFor(() => idle);
+                Result.Add("analysis " + string.Join(" ", flows));
+            }
+        }
+
+        [Fact]
+        public void OptimiserMinimisesTheObjectiveAndAnalysisRunsTheSteps()
+        {
+            Assert.Equal(new[] {
+                "advanced True, objective shown True",
+                "first points in range True, runs over 5 True",
+                "optimum within 50 of 1500 True, setter holds it True",
+                "analysis 500 1750 3000" }, PanelJob.Outcome<Optimise>());
+        }
+    }
+}

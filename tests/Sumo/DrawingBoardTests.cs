@@ -1,0 +1,277 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Sumo;
+using Sumo.GUI.Basic.CategoryViewers;
+using Sumo.GUI.Basic.Panels;
+using Sumo.GUI.Basic.TableViews;
+using Sumo.GUI.Main;
+using Sumo.Support.EventArguments;
+using Sumo.Logic.Plants;
+using Sumo.Support.Undomanager;
+using Xunit;
+
+namespace Tests.Sumo
+{
+    /// <summary>
+    /// M3 and M4: the drawing board (Configure tab) and the model setup tab, through the panels'
+    /// own handlers; each edit is undone and redone through the command the undo manager holds.
+    /// </summary>
+    public class DrawingBoardTests
+    {
+        /// <summary>
+        /// The newest command: its message and the state after it, after its Undo and after its
+        /// Redo (the undo manager's own Undo asks the licence first, which the core stand-in
+        /// refuses).
+        /// </summary>
+        static string UndoRedo(Func<string> state)
+        {
+            ICommand command = UndoManager.Instance.GetLastExecutedInContext(null);
+            string done = state();
+            command.Undo();
+            string undone = state();
+            command.Redo();
+            return command.Message() + " | " + done + " | " + undone + " | " + state();
+        }
+
+        /// <summary>
+        /// Add units, connect and disconnect pipes, move, rotate, mirror, rename, copy and paste,
+        /// delete, each undone and redone.
+        /// </summary>
+        public class Edits : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.DrawingBoard, -1, true));
+                var board = GSE.DrawingBoard;
+                var view = board.PlantView;
+                var table = GSE.WorkingTable;
+                Func<string, ProcUnit> drag = name =>
+                {
+                    var data = new DataObject(new ObjectSelectedEventArgs { Object = UnitPalette.Instance().Units[name] });
+                    var args = new DragEventArgs(data, 0, 300, 300, DragDropEffects.Move, DragDropEffects.Move);
+                    User.Call(GSE.PlantSetup, "pn_DragEnter", board, args);
+                    User.Call(GSE.PlantSetup, "pn_DragDrop", board, args);
+                    return view.Selected;
+                };
+                Func<string> units = () => string.Join(",", table.Units.Values.Where(u => u.Identifier > 8 && !UnitPalette.Instance().IsPipeUnit(u)).Select(u => u.Name));
+                Func<string> pipes = () => string.Join(",", table.Pipes.Values.Where(p => p.Identifier > 8).Select(p => p.Output.Owner.Name + ">" + p.Input.Owner.Name));
+
+                var tank = drag("tank");
+                Result.Add(UndoRedo(units));
+                var effluent = drag("effluent");
+                table.Connect(tank.Connectors.First(c => c.CType == ConIO.Outp), effluent.Connectors[0]);
+                var pipe = tank.Connectors.First(c => c.CType == ConIO.Outp).Pipes.Single();
+                Result.Add(UndoRedo(pipes));
+                view.SelectedPipe = pipe;
+                User.Click(board, "mi_disconnectPipe_Click");
+                Result.Add(UndoRedo(pipes));
+                table.Connect(tank.Connectors.First(c => c.CType == ConIO.Outp), effluent.Connectors[0]);
+
+                view.ClearUnitSelection();
+                view.AddUnitToSelection(tank);
+                view.StartMoveSelectedUnits();
+                tank.Left += 50;
+                view.StopMoveSelectedUnits();
+                float left = tank.Left;
+                Result.Add(UndoRedo(() => (tank.Left - left).ToString()));
+                board.mi_rotateClockwise_Click(board, EventArgs.Empty);
+                Result.Add(UndoRedo(() => tank.Rotates.ToString()));
+                board.mi_horizontalmirror_Click(board, EventArgs.Empty);
+                Result.Add(UndoRedo(() => tank.HorizontalMirror + " " + tank.VerticalMirror));
+                board.ChangeUnitName(tank, "Reactor");
+                Result.Add(UndoRedo(() => tank.Name));
+
+                view.AddUnitToSelection(effluent);
+                User.Click(board, "mi_copy_Click");
+                User.Click(board, "mi_paste_Click");
+                Result.Add(UndoRedo(() => units() + " " + pipes()));
+
+                view.ClearUnitSelection();
+                view.AddUnitToSelection(tank);
+                User.Click(form, "mi_delete_Click");
+                Result.Add(UndoRedo(() => units() + " " + pipes()));
+            }
+        }
+
+        [Fact]
+        public void DrawingBoardEditsAreUndoneAndRedone()
+        {
+            string pasted = "Reactor,Effluent2,Reactor_1,Effluent2_1 Reactor>Effluent2,Reactor_1>Effluent2_1";
+            string deleted = "Effluent2,Reactor_1,Effluent2_1 Reactor_1>Effluent2_1";
+            Assert.Equal(new[] {
+                "Undo add unit: Tank2 | Tank2 |  | Tank2",
+                "Undo pipe connect: Effluent2, Tank2 | Tank2>Effluent2 |  | Tank2>Effluent2",
+                "Undo pipe disconnect: Effluent2, Tank2 |  | Tank2>Effluent2 | ",
+                "Undo move unit: Tank2 | 0 | -50 | 0",
+                "Undo rotate: Tank2 | 1 | 0 | 1",
+                "Undo mirror: Tank2 | False True | False False | False True",
+                "Undo rename unit: Tank2, Reactor | Reactor | Tank2 | Reactor",
+                "Undo paste | " + pasted + " | Reactor,Effluent2 Reactor>Effluent2 | " + pasted,
+                "Undo remove unit: Tank | " + deleted + " | " + pasted + " | " + deleted }, SumoJob.Start<Edits>());
+        }
+
+        /// <summary>
+        /// Zoom, unit and pipe names, tidy and distribute, notes, the plant image export and a
+        /// unit attribute.
+        /// </summary>
+        public class View : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.DrawingBoard, -1, true));
+                var board = GSE.DrawingBoard;
+                var view = board.PlantView;
+                var table = GSE.WorkingTable;
+                Func<string, ProcUnit> unit = name => table.Units.Values.Single(u => u.Name == name);
+
+                User.Get<TrackBar>(form, "_zoombar").Value = 50;
+                Result.Add("zoom " + view.Zoom.ToString("0.00"));
+
+                User.Click(form, "mi_showPipenames_Click");
+                User.Click(form, "mi_showProcUnitnames_Click");
+                Result.Add("names " + table.Pipes.Values.All(p => p.ShowName) + " " + table.Units.Values.Where(u => u.Identifier > 0 && !UnitPalette.Instance().IsPipeUnit(u)).Any(u => u.ShowName));
+                view.ClearUnitSelection();
+                view.AddUnitToSelection(unit("Tank1"));
+                board.mi_showname_Click(board, EventArgs.Empty);
+                Result.Add(UndoRedo(() => unit("Tank1").ShowName.ToString()));
+
+                view.SelectAll();
+                User.Click(board, "mi_beautifulize_Click");
+                Result.Add(UndoRedo(() => unit("Effluent1").Top.ToString()));
+
+                view.ClearUnitSelection();
+                foreach (string name in new[] { "Influent1", "Tank1", "Settler1" })
+                    view.AddUnitToSelection(unit(name));
+                unit("Tank1").Left = 300;
+                board.mi_hdistribute_Click(board, EventArgs.Empty);
+                Result.Add(UndoRedo(() => unit("Tank1").Left.ToString()));
+
+                view.ClearUnitSelection();
+                foreach (string name in new[] { "Tank1", "Settler1" })
+                {
+                    unit(name).Attributes.PULevelAttributes["Aerated"] = new Attribute<bool>("Aerated", "Aerated", false);
+                    view.AddUnitToSelection(unit(name));
+                }
+                view.Selected = unit("Tank1");
+                User.Call(GSE.PlantSetup, "pn_puselect_AttributeClicked", board, new DoubleStringEventArgs("__Attributes", "Aerated"));
+                Result.Add(UndoRedo(() => unit("Tank1").Attributes.PULevelAttributes["Aerated"].Value + " " + unit("Settler1").Attributes.PULevelAttributes["Aerated"].Value));
+
+                MainForm.CurrentProject.IsProjectModified = false;
+                User.Get<RichTextBox>(GSE.PlantSetup, "rtb_notes").Text = "Aeration at night";
+                Result.Add("notes " + MainForm.CurrentProject.IsProjectModified + " " + GSE.PlantSetup.GetNoteRtf().Contains("Aeration at night"));
+
+                User.Answer(box =>
+                {
+                    var ok = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "OK");
+                    ok?.PerformClick();
+                    return ok != null;
+                });
+                User.Click(form, "mi_exportDrawingboardImage_Click");
+                using (var image = Image.FromFile(Path.Combine(MainForm.CurrentProject.ProjectDataPath, "image.png")))
+                    Result.Add("image " + image.Width);
+            }
+        }
+
+        [Fact]
+        public void DrawingBoardViewNamesLayoutNotesImageAndAttributes()
+        {
+            Assert.Equal(new[] {
+                "zoom 4.50",
+                "names True False",
+                "Undo showname: Tank1 | True | False | True",
+                "Undo move unit: Effluent1 | 130 | 120 | 130",
+                "Undo distribute units horizontal | 220 | 300 | 220",
+                "Undo change attribute: Settler1, Aerated, True | True True | False False | True True",
+                "notes True True",
+                "image 534" }, SumoJob.Start<View>());
+        }
+
+        /// <summary>
+        /// M4: a model option picked and a model parameter edited on the model setup tab.
+        /// </summary>
+        public class ModelSetupTab : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.ModelSetup, -1, true));
+                var project = MainForm.CurrentProject;
+                project.IsPlantModified = project.IsProjectModified = false;
+                var gas = GSE.SystemCode.ModelOptions.Tables["Gas phase"];
+                User.Click(gas.Table["OXYGEN"], "Label_Click");
+                Result.Add(UndoRedo(() => GSE.WorkingTable.GasPhase + " " + gas.Selected.Symbol) + " rebuild " + project.IsPlantModified);
+
+                project.IsPlantModified = project.IsProjectModified = false;
+                User.Get<ListBox>(GSE.ModelSetup, "lb_partable").SelectedIndex = 0;
+                var table = User.Get<SumoFinalTableView>(GSE.ModelSetup, "stv_globalParameters");
+                var parameter = table.DataSource[0].Tag;
+                DataGridView grid = table.DataGridView;
+                grid.Rows[0].Cells[grid.Columns["@TR_TABLEVIEW_HEADER_VALUE"].Index].Value = "7.5";
+                Result.Add(UndoRedo(() => parameter.Name + " " + parameter.Value) + " changed " + project.IsProjectModified + " rebuild " + project.IsPlantModified);
+            }
+        }
+
+        [Fact]
+        public void ModelOptionAndParameterChangeOnModelSetup()
+        {
+            Assert.Equal(new[] {
+                "Modeloption: Pure oxygen | oxygen OXYGEN | air AIR | oxygen OXYGEN rebuild True",
+                "Undo parameter change: Maximum growth rate | Maximum growth rate 7.5 | Maximum growth rate 6 | Maximum growth rate 7.5 changed True rebuild False" }, SumoJob.Start<ModelSetupTab>());
+        }
+
+        /// <summary>
+        /// The rules under the edits: which edits ask for a rebuild, the unit name rules, and the
+        /// undo manager dropping an edit while the licence is inactive.
+        /// </summary>
+        public class Rules : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                var project = MainForm.CurrentProject;
+                var board = GSE.DrawingBoard;
+                var view = board.PlantView;
+                var tank = GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1");
+                project.IsPlantModified = project.IsProjectModified = false;
+                view.ClearUnitSelection();
+                view.AddUnitToSelection(tank);
+                view.StartMoveSelectedUnits();
+                tank.Left += 10;
+                view.StopMoveSelectedUnits();
+                Result.Add("move " + project.IsProjectModified + " " + project.IsPlantModified);
+                board.ChangeUnitName(tank, "Reactor");
+                Result.Add("rename " + project.IsProjectModified + " " + project.IsPlantModified);
+
+                board.Warning.RegisterPermanent((s, e) => Result.Add(e.Message));
+                foreach (string name in new[] { "Reactor", "Settler1", "Pipe1", "_Tank", "Tank_", "Big__tank", "Big tank", "param", "Demo", "", "Tank_2" })
+                    board.ChangeUnitName(tank, name);
+                Result.Add("name " + tank.Name);
+
+                UndoManager.Instance.Core = GSE.Engine.Core;
+                User.AnswerBox("Cancel");
+                User.AnswerBox("No");
+                board.ChangeUnitName(tank, "Reactor3");
+                Result.Add("inactive " + tank.Name + " closed " + form.IsDisposed);
+            }
+        }
+
+        [Fact]
+        public void EditRulesNamesAndInactiveLicence()
+        {
+            Assert.Equal(new[] {
+                "move True False", "rename True True",
+                "Drawingboard invalid name procunit name: Settler1",
+                "Drawingboard invalid name pipe name: Pipe1",
+                "Drawingboard invalid name starts with special: _Tank",
+                "Drawingboard invalid name starts with special: Tank_",
+                "Drawingboard invalid name invalid character: Big__tank",
+                "Drawingboard invalid name invalid character: Big tank",
+                "Drawingboard invalid name keyword: param",
+                "Drawingboard invalid name modelname: Demo",
+                "Drawingboard invalid name noname given: ",
+                "name Tank_2",
+                "inactive Tank_2 closed True" }, SumoJob.Start<Rules>());
+        }
+    }
+}

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Sumo;
+using Sumo.Engine;
+using Sumo.GUI.Charts;
+using Sumo.GUI.Charts.Tables;
+using Sumo.GUI.Charts.Timecharts;
+using Sumo.GUI.Main;
+using Sumo.Support.DataManipulation;
+using Sumo.Support.EventArguments;
+using Sumo.Support.Undomanager;
+using SumoGUITools.Support;
+using Xunit;
+
+namespace Tests.Sumo
+{
+    public class MonitorTests
+    {
+        /// <summary>
+        /// Under a modal dialog the main window's status strip paints its split button disabled,
+        /// through an image-attributes draw that libgdiplus doesn't implement; that paint error
+        /// says nothing about a job.
+        /// </summary>
+        internal const string DisabledPaint = "[GDI+ status: NotImplemented]";
+
+        /// <summary>
+        /// M9: the output tree of the built model; the Monitor panel's eight add buttons; the
+        /// tree's variables and a unit of the board dropped on the charts; a table shown on the
+        /// pipes; a dynamic run feeding them; measured data imported; the x axis set; data and
+        /// image exported; the chart layout saved, reopened and saved again unchanged.
+        /// </summary>
+        public class Charts : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                GSE.Settings.INI.Values["OpenProjectInNewWindow"] = "false";
+                var monitor = GSE.OutputSetup;
+                Enter(form, DyTabNames.Monitor);
+                WaitFor(() => GSE.Engine.Initialized && monitor.vtree.Enabled);
+                monitor.vtree.OnQuickJump("2");
+                var tank = Field<DisplayTreeNode>(monitor.vtree, "_fullselected");
+                Result.Add("tree " + tank.GetText() + ": " + string.Join(",", tank.Children.Select(c => c.GetText())));
+
+                foreach (string button in new[] { "Btn_AddTable_Click", "Btn_AddTimechart_Click", "Btn_AddXYChart_Click", "Btn_AddPiechart_Click",
+                    "Btn_AddBarchart_Click", "Btn_AddSankey_Click", "Btn_AddSPA_Click", "Bt_blocksankey_Click" })
+                    Call(monitor, button, monitor, EventArgs.Empty);
+                OutputTab[] tabs = MainForm.CurrentProject.Results.Outputs.ToArray();
+                Result.Add("tabs " + string.Join(",", tabs.Select(t => t.Text)));
+
+                Func<string, VariableItemsArgs> entry = name =>
+                {
+                    var items = new List<VariableItem>();
+                    Call(monitor.vtree, "CreateVariables_Rec", tank.Children.Single(c => c.GetText() == name), items);
+                    return new VariableItemsArgs(items);
+                };
+                var concentrations = entry("Initial concentrations");
+                var unit = new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2]);
+                var volume = entry("Tank");
+                object[] drops = { volume, concentrations, concentrations, concentrations, unit, volume, unit, unit };
+                Result.Add("drops " + string.Join(",", tabs.Zip(drops, (tab, what) =>
+                {
+                    var drag = new DragEventArgs(new DataObject(what), 0, 0, 0, DragDropEffects.All, DragDropEffects.All);
+                    Call(tab, "OnDragEnter", drag);
+                    Call(tab, "OnDragDrop", drag);
+                    return drag.Effect;
+                }).Distinct()));
+                monitor.GetChartTabs().SelectTab(1);
+                Call(monitor, "mi_onpipes_Click", monitor, EventArgs.Empty);
+                Result.Add("on pipes " + (GSE.DrawingBoard.VariablesOnPipeLabels == tabs[0]) + " " + GSE.DrawingBoard.Popups.Count);
+
+                int finished = 0;
+                GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => finished++);
+                Enter(form, DyTabNames.Simulate);
+                Call(GSE.Simulate, "isb_start_Clicked", GSE.Simulate, 1);
+                var time = (TimeChartTab)tabs[1];
+                var table = (TableTab)tabs[0];
+                bool ran = WaitFor(() => finished == 1, 20);
+                Result.Add("run " + ran + " points " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Points.Count))
+                    + " table " + string.Join(",", table.Chart.Rows.SelectMany(r => r.Cells.Values.Select(c => c.Value))));
+                // A save during a run would wait on the core while the core's finish message
+                // waits on the window.
+                if (!ran)
+                    return;
+                Enter(form, DyTabNames.Monitor);
+
+                ClipboardWrapper.SetText("time\tLab S_S\nd\tg/m3\n0\t5\n0.5\t6\n");
+                User.Answer(window =>
+                {
+                    User.Click(window.Controls.Find("dif_import", true).Single(), "bt_paste_Click");
+                    ((Button)window.Controls.Find("bt_ok", true).Single()).PerformClick();
+                    return true;
+                });
+                monitor.GetChartTabs().SelectTab(2);
+                Call(monitor, "mi_import_Click", monitor, EventArgs.Empty);
+                Result.Add("measured " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count)));
+
+                User.Answer(window =>
+                {
+                    ((CheckBox)window.Controls.Find("cb_max", true).Single()).Checked = true;
+                    ((NumericUpDown)window.Controls.Find("nud_max", true).Single()).Value = 12;
+                    ((ComboBox)window.Controls.Find("cb_unit", true).Single()).SelectedItem = "h";
+                    ((Button)window.Controls.Find("bt_ok", true).Single()).PerformClick();
+                    return true;
+                });
+                User.Click(time.Chart, "mi_x_settings_Click");
+                Result.Add("x axis " + time.Chart.Chart.MaxX + " " + time.Chart.Chart.XAxleConversion.CurrentUnit + " " + time.Chart.Chart.AutoXMax);
+
+                string data = Path.Combine(Root, "Timechart.tsv"), image = Path.Combine(Root, "Timechart.png");
+                User.AnswerFile(data);
+                User.Click(time.Chart, "mi_exportdata_Click");
+                User.AnswerFile(image);
+                User.Click(time.Chart, "mi_exportImage_Click");
+                string[] lines = File.ReadAllLines(data);
+                using (var png = System.Drawing.Image.FromFile(image))
+                    Result.Add("exported " + lines.Length + " " + lines[1] + " | " + lines[2] + " | " + lines[3] + ", image " + (png.Width > time.Chart.Width));
+
+                string file = Path.Combine(Root, "Charts.mizu"), again = Path.Combine(Root, "Again.mizu");
+                User.AnswerFile(file);
+                User.Click(form, "mi_saveAs_Click");
+                WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None && File.Exists(file), 20);
+                form.LoadNewProject(form, new StringEventArgs(file));
+                WaitFor(() => !User.Get<bool>(form, "_loadingFile"));
+                tabs = MainForm.CurrentProject.Results.Outputs.ToArray();
+                time = (TimeChartTab)tabs[1];
+                Result.Add("reopened " + string.Join(",", tabs.Select(t => t.Text)) + " " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count))
+                    + " " + time.Chart.Chart.XAxleConversion.CurrentUnit + " on pipes " + (GSE.DrawingBoard.VariablesOnPipeLabels == tabs[0]) + " " + GSE.DrawingBoard.Popups.Count);
+                User.AnswerFile(again);
+                User.Click(form, "mi_saveAs_Click");
+                WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None && File.Exists(again), 20);
+                Result.Add("layout " + Layout(file) + ", saved again " + (Layout(again) == Layout(file)));
+            }
+
+            /// <summary>Each saved chart tab with the number of times it names the tank.</summary>
+            static string Layout(string archive) => string.Join(",", Regex.Matches(User.Text(archive, "sumoproject.proj"), @"<(\w+tab) .*?</\1>", RegexOptions.Singleline)
+                .Cast<Match>().Select(m => m.Groups[1].Value + " " + Regex.Matches(m.Value, "Tank1|pu=\"2\"|sumosymbol=\"V\"").Count));
+        }
+
+        [Fact]
+        public void ChartsAddedOnTheMonitorPanelAreFedByARunExportedSavedAndReopened()
+        {
+            Assert.Equal(new[] {
+                "tree Tank1: in,ras,out,Tank,Initial concentrations,Process rates,Flows,Mass balances",
+                "tabs Table,Timechart,Xychart,Piechart,Barchart,Sankey,Spa,Blocksankey",
+                "drops Move",
+                "on pipes True 4",
+                "run True points 25,25 table 1000",
+                "measured Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2",
+                "x axis 12 h None",
+                "exported 28 Time \tS_S (Tank1)\tX_B (Tank1)\tLab S_S | h\tg/m3\tg/m3\tg/m3 | 0\t0\t0\t5, image True",
+                "reopened Table,Timechart,Xychart,Piechart,Barchart,Sankey,Spa,Blocksankey Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2 h on pipes True 4",
+                "layout tabletab 3,timecharttab 4,xycharttab 4,piecharttab 4,barcharttab 2,sankeytab 1,spatab 1,blocksankeytab 1, saved again True" },
+                SumoJob.Start<Charts>().Where(line => !line.Contains(DisabledPaint)));
+        }
+
+        /// <summary>
+        /// The Monitor panel's tab rules: a drop on the tab strip makes a table of what was
+        /// dropped; a rename is committed by Enter, and a blank name or Escape keeps the old one;
+        /// a clone copies the chart; a deleted tab comes back on undo, at the end.
+        /// </summary>
+        public class Tabs : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                var monitor = GSE.OutputSetup;
+                var strip = monitor.GetChartTabs();
+                Enter(form, DyTabNames.Monitor);
+                WaitFor(() => GSE.Engine.Initialized);
+                Call(monitor, "tc_DragDrop", strip, new DragEventArgs(new DataObject(new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2])), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
+                Call(monitor, "Btn_AddTimechart_Click", monitor, EventArgs.Empty);
+                Func<string> tabs = () => string.Join(",", strip.TabPages.Skip(1).Select(t => t.ITCPage_Text + (t is TableTab table ? ":" + string.Join("+", table.Chart.Columns.Select(c => c.Title)) : "")));
+                Result.Add("dropped " + tabs());
+
+                var name = Field<TextBox>(monitor, "tb_renametab");
+                strip.SelectTab(1);
+                foreach (var (text, key) in new[] { (" ", '\r'), ("Tank", (char)27), ("Tank", '\r') })
+                {
+                    Call(monitor, "RenameOutputTab", monitor, EventArgs.Empty);
+                    bool shown = name.Visible;
+                    name.Text = text;
+                    Call(monitor, "tb_renametab_KeyPress", name, new KeyPressEventArgs(key));
+                    Result.Add("rename '" + text + "' " + (int)key + " " + shown + " " + name.Visible + " " + tabs());
+                }
+
+                Call(monitor, "CloneOutputTab", monitor, EventArgs.Empty);
+                Result.Add("cloned " + tabs() + " selected " + strip.SelectedIndex);
+                strip.SelectTab(1);
+                Call(monitor, "DeleteOutputTab", monitor, EventArgs.Empty);
+                Result.Add("deleted " + tabs());
+                UndoManager.Instance.LastExecutedCommand.Undo();
+                Result.Add("undone " + tabs() + " outputs " + string.Join(",", MainForm.CurrentProject.Results.Outputs.Select(t => t.Text)));
+            }
+        }
+
+        [Fact]
+        public void ChartTabsAreDroppedRenamedClonedDeletedAndUndone()
+        {
+            Assert.Equal(new[] {
+                "dropped Table:Tank1,Timechart",
+                "rename ' ' 13 True False Table:Tank1,Timechart",
+                "rename 'Tank' 27 True False Table:Tank1,Timechart",
+                "rename 'Tank' 13 True False Tank:Tank1,Timechart",
+                "cloned Tank:Tank1,Timechart,Tank:Tank1 selected 3",
+                "deleted Timechart,Tank:Tank1",
+                "undone Timechart,Tank:Tank1,Tank:Tank1 outputs Timechart,Tank,Tank" }, SumoJob.Start<Tabs>().Where(line => !line.Contains(DisabledPaint)));
+        }
+    }
+}

@@ -1,0 +1,447 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Ionic.Zip;
+using Sumo;
+using Sumo.Engine;
+using Sumo.GUI.Basic.Buttons;
+using Sumo.GUI.Basic.Panels;
+using Sumo.GUI.Main;
+using Sumo.GUI.Panels.WelcomeToSumo;
+using Sumo.Logic.Plants;
+using Sumo.Support.EventArguments;
+using Xunit;
+
+namespace Tests.Sumo
+{
+    /// <summary>
+    /// M1 and M2: the welcome page and the project files (.mizu archives), through MainForm's own
+    /// handlers, with the file dialogs and message boxes answered as a user would.
+    /// </summary>
+    public class ProjectTests
+    {
+        /// <summary>
+        /// Recent projects (open, remove), new, open, examples, manuals and the licence info.
+        /// </summary>
+        public class WelcomePage : UserJob
+        {
+            protected override bool DTT => true;
+
+            private protected override void Use(MainForm form)
+            {
+                var welcome = User.Get<WelcomeScreen>(form, "_welcome");
+                Func<string, IEnumerable<PictureButton>> box = name => User.Get<WelcomeClass>(welcome, name).BoxWidgets.Cast<PictureButton>();
+                string example = Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu");
+                Result.Add("licence " + User.Get<Label>(welcome, "lb_license").Text.Contains("(DTT)"));
+                Result.Add("manuals " + string.Join(",", box("_manuals").Select(b => b.ButtonText)));
+                Result.Add("recent " + string.Join(",", welcome.GetRecentProject().Select(r => r.Value == example)));
+
+                User.LeftClick(User.Get<WelcomeClass>(welcome, "_start").BoxWidgets[0]);
+                Result.Add("new " + MainForm.CurrentProject.Name + " " + MainForm.CurrentProject.Plant.RealUnitCount);
+
+                Open(form, () => User.LeftClick(box("_examples").Single(b => b.ButtonText == "Demo plant")));
+                Result.Add("example " + MainForm.CurrentProject.Name + " " + MainForm.CurrentProject.Plant.RealUnitCount);
+
+                string copy = Path.Combine(Root, "Copy.mizu");
+                File.Copy(example, copy);
+                User.AnswerFile(copy);
+                Open(form, () => User.LeftClick(User.Get<WelcomeClass>(welcome, "_start").BoxWidgets[1]));
+                Result.Add("open " + MainForm.CurrentProject.SumoFilePath.EndsWith("Copy.mizu"));
+                Result.Add("recent " + string.Join(",", welcome.GetRecentProject().Select(r => Path.GetFileName(r.Value))));
+
+                User.Click(form, "mi_newProject_Click");
+                Open(form, () => User.LeftClick(welcome.GetRecentProject().Last().Key));
+                Result.Add("recent opened " + MainForm.CurrentProject.Name);
+
+                var remove = welcome.GetRecentProject().First().Key.ContextMenuStrip.Items[1];
+                remove.PerformClick();
+                Result.Add("recent " + string.Join(",", welcome.GetRecentProject().Select(r => Path.GetFileName(r.Value))));
+                Result.Add("recent file " + string.Join(",", File.ReadAllLines(GSE.Settings.INI.GetString("RecentProjects_Data")).Select(Path.GetFileName)));
+            }
+        }
+
+        [Fact]
+        public void WelcomePageOpensNewExampleAndRecentProjects()
+        {
+            Assert.Equal(new[] {
+                "licence True", "manuals User manual", "recent True",
+                "new Unnamed_plant 0",
+                "example Demo plant 8",
+                "open True", "recent Copy.mizu,Demo plant.mizu",
+                "recent opened Demo plant",
+                "recent Copy.mizu", "recent file Copy.mizu" }, SumoJob.Start<WelcomePage>());
+        }
+
+        /// <summary>
+        /// New, units and pipes, save (the dialog answered), reopen by dropping the file on the
+        /// board, a legacy unit mapped by PUConverter, and quit with the save prompt.
+        /// </summary>
+        public class RoundTrip : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                User.Click(form, "mi_newProject_Click");
+                var table = GSE.WorkingTable;
+                ProcUnit[] units = new[] { "influent", "tank", "effluent" }.Select(c => table.AddUnit(UnitPalette.Instance().Units[c], true)).ToArray();
+                table.Connect(units[0].Connectors[0], units[1].Connectors[0]);
+                table.Connect(units[1].Connectors[2], units[2].Connectors[0]);
+                Result.Add(Plant() + " modified " + MainForm.CurrentProject.IsProjectModified);
+
+                string file = Path.Combine(Root, "Round trip.mizu");
+                User.AnswerFile(file);
+                User.Click(form, "mi_save_Click");
+                Result.Add(WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20) + " " + form.Text + " " + string.Join(",", User.Entries(file).Where(e => e.StartsWith("sumoproject"))));
+
+                User.Click(form, "mi_newProject_Click");
+                var drop = new DragEventArgs(new DataObject("FileNameW", new[] { file }), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move);
+                Open(form, () => User.Call(GSE.DrawingBoard, "BasicDrawingBoard_DragDrop", GSE.DrawingBoard, drop));
+                Result.Add(MainForm.CurrentProject.Name + " " + Plant());
+
+                string legacy = Path.Combine(Root, "Legacy.mizu");
+                User.Rewrite(file, legacy, "sumoproject.plant", plant => plant.Replace("class=\"Tank\"", "class=\"CSTR\""));
+                Open(form, () => form.LoadNewProject(form, new StringEventArgs(legacy)));
+                Result.Add(MainForm.CurrentProject.Name + " " + Plant());
+
+                GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
+                User.AnswerBox("Cancel");
+                form.Close();
+                Result.Add("cancelled " + form.IsDisposed);
+                User.AnswerBox("Yes");
+                User.Click(form, "mi_quit_Click");
+                Result.Add("quit " + form.IsDisposed + " " + User.Text(legacy, "sumoproject.plant").Contains("name=\"Reactor\""));
+            }
+
+            static string Plant() => string.Join(" ", GSE.WorkingTable.Units.Values.Where(u => u.Identifier > 0).Select(u => u.Name + ":" + u.Shared.CompName))
+                + " | " + string.Join(" ", GSE.WorkingTable.Pipes.Values.Select(p => p.Output.Owner.Name + ">" + p.Input.Owner.Name));
+        }
+
+        [Fact]
+        public void ProjectWithUnitsAndPipesIsSavedReopenedAndSavedOnQuit()
+        {
+            string plant = "Influent1:Influent Tank1:Tank Effluent1:Effluent Pipe1:PipeFake Pipe2:PipeFake | Influent1>Tank1 Tank1>Effluent1";
+            Assert.Equal(new[] {
+                plant + " modified True",
+                "True Normal: Round trip sumoproject.plant,sumoproject.proj",
+                "Round trip " + plant,
+                "Legacy " + plant,
+                "cancelled False",
+                "quit True True" }, SumoJob.Start<RoundTrip>());
+        }
+
+        /// <summary>
+        /// Save as for e-mail and for support, then a plain save of the e-mail project.
+        /// </summary>
+        public class SaveAsKinds : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                foreach (var save in new[] { ("mi_saveasemail_Click", "Kinds.mmizu"), ("mi_save_Click", "Kinds.mizu"), ("mi_saveForSupport_Click", "Kinds.ccmizu") })
+                {
+                    string file = Path.Combine(Root, save.Item2);
+                    if (save.Item1 != "mi_save_Click")
+                        User.AnswerFile(file);
+                    User.Click(form, save.Item1);
+                    WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None && File.Exists(file), 20);
+                    Result.Add(MainForm.CurrentProject.Name + " " + string.Join(",", User.Entries(file)));
+                }
+            }
+        }
+
+        [Fact]
+        public void SaveAsEmailAndForSupportLeaveOutTheModelFiles()
+        {
+            string files = "notes.rtf,parameters.txt,plant.png,sumoproject.plant,sumoproject.proj,userscript.txt";
+            Assert.Equal(new[] {
+                "Kinds " + files,
+                "Kinds Plugin_Database.xml," + files,
+                "Kinds " + files }, SumoJob.Start<SaveAsKinds>());
+        }
+
+        /// <summary>
+        /// An autosave of the changed project, offered when the project is opened again, and the
+        /// save made when the program crashes.
+        /// </summary>
+        public class AutosaveAndCrash : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                string autosave = Path.Combine(Root, "autosave");
+                GSE.Settings.INI.Values["AutoSave_Directory"] = autosave;
+                GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
+                User.Click(form, "tm_autosave_Tick");
+                WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
+                string[] files = Directory.GetFiles(autosave);
+                Result.Add("autosave " + string.Join(",", files.Select(f => Path.GetExtension(f) + " " + User.Text(f, "sumoproject.plant").Contains("Reactor"))));
+
+                User.AnswerBox("No");
+                User.AnswerBox("Yes");
+                Open(form, () => form.LoadNewProject(form, new StringEventArgs(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"))), 2);
+                Result.Add("reopened " + MainForm.CurrentProject.Name + " " + (MainForm.CurrentProject.SumoFilePath == files[0]) + " " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Reactor"));
+
+                System.Threading.Thread.Sleep(1100);
+                form.ForceSaveAndCrash(new Exception("crash"));
+                Result.Add("crash " + form.IsDisposed + " " + Directory.GetFiles(autosave).Length);
+            }
+        }
+
+        [Fact]
+        public void AutosaveIsOfferedOnOpenAndCrashSaves()
+        {
+            Assert.Equal(new[] { "autosave .mmizu True", "reopened Demo plant True True", "crash True 2" }, SumoJob.Start<AutosaveAndCrash>());
+        }
+
+        /// <summary>
+        /// ./start.sh sumo -new PROJECT: the project named on the command line opens after the start.
+        /// </summary>
+        public class CommandLine : UserJob
+        {
+            protected override bool OpenExample => false;
+            protected override string[] Switches => new[] { "-new", Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "Examples", "Demo plant", "Demo plant.mizu") };
+
+            private protected override void Use(MainForm form)
+            {
+                WaitFor(() => User.Get<int>(form, "_lcount") > 0, 20);
+                Result.Add(MainForm.CurrentProject.Name + " " + MainForm.CurrentProject.Plant.RealUnitCount);
+            }
+        }
+
+        [Fact]
+        public void ProjectOnTheCommandLineOpens()
+        {
+            Assert.Equal(new[] { "Demo plant 8" }, SumoJob.Start<CommandLine>());
+        }
+
+        /// <summary>
+        /// Projects of another program version: a build-number difference passes, another
+        /// version, no version and an older plant format are reported on open.
+        /// </summary>
+        public class Versions : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                string example = Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu");
+                var variants = new[] {
+                    ("build", "sumoproject.proj", "SumoVersion=\"26.1.9\""),
+                    ("other", "sumoproject.proj", "SumoVersion=\"25.3.0\""),
+                    ("none", "sumoproject.proj", ""),
+                    ("plant", "sumoproject.plant", "version=\"4.2\"") };
+                foreach (var v in variants)
+                {
+                    string file = User.Rewrite(example, Path.Combine(Root, v.Item1 + ".mizu"), v.Item2,
+                        text => text.Replace(v.Item2.EndsWith("proj") ? "SumoVersion=\"26.1.1\"" : "version=\"4.3\"", v.Item3));
+                    Open(form, () => form.LoadNewProject(form, new StringEventArgs(file)));
+                    var project = MainForm.CurrentProject;
+                    Result.Add(project.Name + ": " + string.Join(",", project.ErrorManager.ErrorsList.Where(e => e.ErrorType == global::Sumo.Logic.Projects.BasicErrorTypes.Main).Select(e => e.ErrorMessage))
+                        + " " + project.Plant.IncompatibleLoad);
+                }
+            }
+        }
+
+        [Fact]
+        public void ProjectVersionsAreChecked()
+        {
+            Assert.Equal(new[] {
+                "build:  False",
+                "other: Sumo version other: 25.3.0 False",
+                "none: Sumo version none False",
+                "plant: Plant version sumo 16 True" }, SumoJob.Start<Versions>());
+        }
+
+        /// <summary>
+        /// Viewer: the editing tabs are off, the project opens on Simulate without a build, and
+        /// its notes are shown.
+        /// </summary>
+        public class Viewer : UserJob
+        {
+            private protected override LicenseTypeResult Licence => LicenseTypeResult.Viewer;
+
+            private protected override void Use(MainForm form)
+            {
+                Result.Add("tabs " + string.Join(" ", new[] { "tp_drawingboard", "tp_modelsetup", "tp_plantwide" }.Select(t => User.Get<Control>(form, t).Enabled)));
+                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.Simulate, 0, true));
+                Result.Add("simulate " + GSE.Simulate.PanelSelected + " needs build " + MainForm.CurrentProject.IsPlantModified);
+                Result.Add("notes " + User.Get<Form>(form, "form_notes").Visible);
+            }
+        }
+
+        /// <summary>
+        /// Demo: no save command, no report, no autosave, and a changed project closes without
+        /// the save prompt.
+        /// </summary>
+        public class Demo : UserJob
+        {
+            private protected override LicenseTypeResult Licence => LicenseTypeResult.Demo;
+
+            private protected override void Use(MainForm form)
+            {
+                string autosave = Path.Combine(Root, "autosave");
+                GSE.Settings.INI.Values["AutoSave_Directory"] = Directory.CreateDirectory(autosave).FullName;
+                Result.Add("save " + string.Join(" ", new[] { "mi_save", "mi_saveAs", "mi_saveasemail", "mi_saveForSupport" }.Select(m => User.Get<ToolStripItem>(form, m).Enabled))
+                    + " report " + GSE.Simulate.bt_report.Enabled + " " + User.Get<Label>(User.Get<WelcomeScreen>(form, "_welcome"), "lb_license").Text);
+                GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
+                User.Click(form, "tm_autosave_Tick");
+                Result.Add("autosave " + Directory.GetFiles(autosave).Length + " " + MainForm.CurrentProject.IsProjectModified);
+                Open(form, () => form.LoadNewProject(form, new StringEventArgs(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"))));
+                Result.Add("reopened " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Tank1"));
+            }
+        }
+
+        [Fact]
+        public void LicenceTypesGateEditingAndSaving()
+        {
+            Assert.Equal(new[] { "tabs False False False", "simulate True needs build True", "notes True" }, SumoJob.Start<Viewer>());
+            Assert.Equal(new[] { "save False False False False report False Valid demo", "autosave 0 True", "reopened True" }, SumoJob.Start<Demo>());
+        }
+    }
+
+    /// <summary>
+    /// A job that waits, after each open, for the load's last steps, which the loader sends to the
+    /// window's message loop after the loading window has closed.
+    /// </summary>
+    public abstract class UserJob : SumoJob
+    {
+        /// <summary>
+        /// Does what opens a project and waits until so many loads have ended (the loader's last
+        /// steps reach the window's message loop after the loading window has closed).
+        /// </summary>
+        private protected static void Open(MainForm form, Action open, int loads = 1)
+        {
+            int count = User.Get<int>(form, "_lcount");
+            open();
+            WaitFor(() => User.Get<int>(form, "_lcount") >= count + loads && !User.Get<bool>(form, "_loadingFile"), 30);
+        }
+
+        /// <summary>
+        /// The user keeps projects in the one window (the default opens another program).
+        /// </summary>
+        private protected override void Job(MainForm form)
+        {
+            GSE.Settings.INI.Values["OpenProjectInNewWindow"] = "false";
+            WaitFor(() => User.Get<int>(form, "_lcount") > 0 || !OpenExample);
+            Use(form);
+        }
+
+        private protected abstract void Use(MainForm form);
+    }
+
+    /// <summary>
+    /// What a user does in the program's windows: private handlers and controls are reached by
+    /// reflection, and the next modal dialog is answered ahead of the driver's Idle handler, which
+    /// closes every other dialog unanswered.
+    /// </summary>
+    static class User
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
+        public static T Get<T>(object owner, string field) => (T)owner.GetType().GetField(field, Any).GetValue(owner);
+
+        public static object Call(object owner, string method, params object[] args)
+        {
+            try
+            {
+                return owner.GetType().GetMethod(method, Any).Invoke(owner, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                throw;
+            }
+        }
+
+        public static void Click(object owner, string handler) => Call(owner, handler, owner, EventArgs.Empty);
+
+        public static void LeftClick(Control control) =>
+            typeof(Control).GetMethod("OnMouseClick", Any).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
+
+        static readonly List<Func<Form, bool>> _answers = new List<Func<Form, bool>>();
+
+        /// <summary>
+        /// Queues an answer: the oldest queued answer is shown each visible modal form until it
+        /// returns true. It runs at idle times, and on a timer for the dialogs that a worker's
+        /// call opens inside Application.DoEvents, where Mono raises no Idle.
+        /// </summary>
+        public static void Answer(Func<Form, bool> answer)
+        {
+            _answers.Add(answer);
+            if (_timer != null)
+                return;
+            EventHandler handler = (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                {
+                    var next = _answers.FirstOrDefault();
+                    if (next != null && _answers.Remove(next) && !next(form))
+                        _answers.Insert(0, next);
+                }
+            };
+            object driver = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            FieldInfo idle = driver.GetType().GetField("Idle", Any);
+            idle.SetValue(driver, Delegate.Combine(handler, (Delegate)idle.GetValue(driver)));
+            _timer = new Timer { Interval = 100 };
+            _timer.Tick += handler;
+            _timer.Start();
+        }
+
+        static Timer _timer;
+
+        /// <summary>
+        /// A copy of a project archive with one entry's text changed.
+        /// </summary>
+        public static string Rewrite(string archive, string copy, string entry, Func<string, string> change)
+        {
+            File.Copy(archive, copy, true);
+            using (var zip = ZipFile.Read(copy))
+            {
+                string text;
+                using (var reader = new StreamReader(zip[entry].OpenReader()))
+                    text = reader.ReadToEnd();
+                zip.UpdateEntry(entry, change(text));
+                zip.Save();
+            }
+            return copy;
+        }
+
+        public static string[] Entries(string archive)
+        {
+            using (var zip = ZipFile.Read(archive))
+                return zip.EntryFileNames.OrderBy(n => n, StringComparer.Ordinal).ToArray();
+        }
+
+        public static string Text(string archive, string entry)
+        {
+            using (var zip = ZipFile.Read(archive))
+            using (var reader = new StreamReader(zip[entry].OpenReader()))
+                return reader.ReadToEnd();
+        }
+
+        /// <summary>
+        /// Picks the file in the next open or save dialog.
+        /// </summary>
+        public static void AnswerFile(string path) => Answer(form =>
+        {
+            var dialog = form.GetType().GetField("owner", Any)?.GetValue(form) as FileDialog;
+            if (dialog == null)
+                return false;
+            object view = typeof(FileDialog).GetField("mwfFileView", Any).GetValue(dialog);
+            view.GetType().GetMethod("ChangeDirectory", new[] { typeof(object), typeof(string) }).Invoke(view, new object[] { null, Path.GetDirectoryName(path) });
+            ((Control)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = Path.GetFileName(path);
+            ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
+            return true;
+        });
+
+        /// <summary>
+        /// Presses the button of the next message box that bears this text (Mono's message box
+        /// buttons carry no DialogResult).
+        /// </summary>
+        public static void AnswerBox(string text) => Answer(form =>
+        {
+            var button = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == text);
+            button?.PerformClick();
+            return button != null;
+        });
+    }
+}
