@@ -2,12 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Sumo;
+using Sumo.GUI.Basic.Buttons;
+using Sumo.GUI.Basic.EquationDefinitions;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Basic.Panels;
+using Sumo.GUI.Basic.TableViews;
 using Sumo.GUI.Main;
 using Sumo.Logic.Plants;
+using Sumo.Plugins;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Undomanager;
 using SumoXMLDebugger;
@@ -87,6 +92,71 @@ namespace Tests.Sumo
                 "undone True, 8 tabs",
                 "built True",
                 "model Sumo__Plant__Sum1,Sumo__Plant__AdvRatio1, Sum1 reads Sumo__Plant__Tank1__Q" }, PanelJob.Outcome<PlantWide>());
+        }
+
+        /// <summary>
+        /// M5: the Controllers and Calculations buttons list the plant-wide units of those kinds;
+        /// a controller and a calc placed from them get their tabs, are tied to the variables
+        /// dropped on their MV and CV areas, and are built into the loaded model.
+        /// </summary>
+        public class Controllers : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                Enter(form, DyTabNames.PlantWide);
+                var panel = GSE.PlantWide;
+                Func<string, SimulateButton> open = kind =>
+                {
+                    Call(panel, "bt_open" + kind + "_MouseClick", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                    var buttons = Field<List<SimulateButton>>(panel, kind == "Controllers" ? "_controllerButtons" : "_calcButtons");
+                    Result.Add(kind + " " + string.Join(",", buttons.Where(b => b.Visible).Select(b => ((ProcUnit)b.Tag).Shared.CompName)));
+                    return buttons.Single();
+                };
+                Call(panel, "ControllerButton_Click", open("Controllers"), EventArgs.Empty);
+                Call(panel, "CalcButton_Click", open("Calcs"), EventArgs.Empty);
+                Action<EqDropArea, string> drop = (area, unit) =>
+                {
+                    var commands = new List<ICommand>();
+                    area.ObjectDropped(new DropDrawingboardObjectArgs(GSE.WorkingTable.Units.Values.Single(u => u.Name == unit)), commands);
+                    commands.ForEach(c => UndoManager.Instance.Execute(c));
+                };
+                var tabs = panel.GetEquationPages();
+                Action<int, int, int, int> choose = (tab, choice, category, symbol) =>
+                {
+                    Field<DyPanelTC>(panel, "tc").SelectTab(tab, false);
+                    var chart = tabs[tab].Chart;
+                    var entry = ((List<GeneralEquation.GUIChoiceEntry>)chart.GetType().GetProperty("GUIChoiceEntries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart))[choice];
+                    entry.ComboBox.SelectedIndex = category;
+                    entry.ComboBox2.SelectedIndex = symbol;
+                };
+                var controller = (EqController)tabs[0].Chart.RootElement;
+                drop(controller.MV, "Influent1");
+                drop(controller.CV, "Tank1");
+                choose(0, 0, 1, 0);
+                drop(((EqCalc)tabs[1].Chart.RootElement).CV, "Tank1");
+                choose(1, 0, 1, 1);
+                Result.Add(string.Join(",", tabs.Select(t => t.Title + ":" + t.Chart.Scheme + " " + t.Chart.RootElement.IsWorking())));
+
+                Result.Add("built " + BuildAndLoad(form) + ", core holds " + string.Join(",", new[] { "PIcontroller1__MV", "Runningaverage1__Avg" }.Where(v => GSE.Engine.Variables.ContainsKey("Sumo__Plant__" + v))));
+                var xml = new SumoXML();
+                xml.Load(MainForm.CurrentProject.ModelXmlPath);
+                foreach (var v in new[] { "Influent1__Q", "PIcontroller1__MV", "PIcontroller1__CV", "Runningaverage1__CV" })
+                    Result.Add(v + " reads " + string.Join(",", xml.Variables["Sumo__Plant__" + v].OnLeftSide.SelectMany(e => e.RightSide).Select(r => r.FullName.Replace("Sumo__Plant__", "")).Distinct()));
+            }
+        }
+
+        [Fact]
+        public void ControllerAndCalcTabsAreTiedToVariablesAndBuilt()
+        {
+            Assert.Equal(new[] {
+                "Controllers PI controller",
+                "Calcs Running average",
+                "PI controller:CONTROLLER True,Running average:CALCULATION True",
+                "built True, core holds PIcontroller1__MV,Runningaverage1__Avg",
+                "Influent1__Q reads PIcontroller1__MV",
+                "PIcontroller1__MV reads PIcontroller1__param__MV0,PIcontroller1__param__K,PIcontroller1__param__SP,PIcontroller1__CV,PIcontroller1__I",
+                "PIcontroller1__CV reads Tank1__S_S",
+                "Runningaverage1__CV reads Tank1__X_B" }, PanelJob.Outcome<Controllers>());
         }
 
         /// <summary>
@@ -172,6 +242,78 @@ namespace Tests.Sumo
                 "loaded -interpolation linear -cyclestart 0 -cycletime 43200000 ;, file msecs\tSumo__Plant__Influent1__param__Q/0\t1000/86400000\t2000",
                 "disabled True, loaded 0",
                 "deleted 0 0" }, PanelJob.Outcome<Inputs>());
+        }
+
+        /// <summary>
+        /// M6: a unit's constant-input page shows its array parameters in the expander under
+        /// their row and its matrix tables as one column per array; elements edited in either
+        /// reach the parameter and the loaded model.
+        /// </summary>
+        public class ArraysAndMatrices : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                Result.Add("built " + BuildAndLoad(form));
+                Enter(form, DyTabNames.Input);
+                var settler = Select("Settler1");
+                var constants = GSE.InputConstants;
+                Func<DataGridView, string> show = grid => string.Join("/", grid.Rows.Cast<DataGridViewRow>().Select(r => string.Join(" ", r.Cells.Cast<DataGridViewCell>().Skip(1).Select(c => c.FormattedValue))));
+                Func<string, string> value = symbol => symbol + " " + settler.Parameters.ParameterBySymbol[symbol].Value + ", core " + Core("Sumo__Plant__Settler1__param__" + symbol);
+                var list = Field<ListBox>(constants, "lb_partable");
+                Result.Add("tables " + string.Join(",", list.Items.Cast<object>()) + ", rows " + string.Join(",", constants.stv_parameters.DataGridView.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value)));
+
+                var view = typeof(SumoTableView<TableViewParameter>);
+                var expand = ((Dictionary<Button, TableViewParameter>)view.GetField("_expansions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(constants.stv_parameters)).Keys.Single();
+                view.GetMethod("bt_extend_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(constants.stv_parameters, new object[] { expand, EventArgs.Empty });
+                var array = Field<SumoFinalArrayTable>(constants, "stv_arrays");
+                Result.Add("array " + array.Visible + ": " + show(array.DataGridView));
+                array.DataGridView.Rows[1].Cells[3].Value = "2.5";
+                Result.Add(value("h"));
+
+                list.SelectedIndex = 1;
+                var matrix = Field<SumoFinalMatrixTable>(constants, "stv_matrix");
+                Result.Add("matrix " + matrix.Visible + ": " + string.Join(" ", matrix.DataGridView.Columns.Cast<DataGridViewColumn>().Skip(1).Select(c => c.HeaderText)) + "/" + show(matrix.DataGridView));
+                matrix.DataGridView.Rows[3].Cells[2].Value = "7";
+                Result.Add(value("v_s"));
+            }
+        }
+
+        [Fact]
+        public void ArrayAndMatrixParametersAreEditedOnTheInputPage()
+        {
+            Assert.Equal(new[] {
+                "built True",
+                "tables Settler,Layers, rows Underflow,Non-settleable fraction,Number of layers,Layer height",
+                "array True: Layer height #1 1.000 1.000 m/Layer height #2 1.000 1.000 m/Layer height #3 1.000 1.000 m",
+                "h 1 2.5 1, core 1;2.5;1",
+                "matrix True: Index Settling velocity Solids fraction/- m/d -/#1 5.000 0.500/#2 5.000 0.500/#3 5.000 0.500",
+                "v_s 5 5 7, core 5;5;7" }, PanelJob.Outcome<ArraysAndMatrices>());
+        }
+
+        /// <summary>
+        /// M7: a recycle through units that can loop (volumeless ones) is found by the recycle
+        /// checker when the plant is built, and the chosen pipe is broken by a hidden loop
+        /// breaker unit in the built and loaded model.
+        /// </summary>
+        public class LoopBreaker : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                foreach (var unit in GSE.WorkingTable.Units.Values.Where(u => u.Name == "Tank1" || u.Name == "Settler1"))
+                    unit.Shared.Looping = true;
+                Result.Add("built " + BuildAndLoad(form) + ", loop breakers " + string.Join(",", PluginList.RecycleChecker.SuggestedBreakers.Select(p => p.Name)));
+                var xml = new SumoXML();
+                xml.Load(MainForm.CurrentProject.ModelXmlPath);
+                Result.Add("Settler1 in " + xml.Variables["Sumo__Plant__Settler1__in__Q"].AliasedTo.FullName + ", core holds " + GSE.Engine.Variables.ContainsKey("Sumo__Plant__Pipe2_breaker__inp__Q"));
+            }
+        }
+
+        [Fact]
+        public void ARecycleIsBrokenByAHiddenLoopBreakerInTheBuild()
+        {
+            Assert.Equal(new[] {
+                "built True, loop breakers Pipe2",
+                "Settler1 in Sumo__Plant__Pipe2_breaker__outp__Q, core holds True" }, PanelJob.Outcome<LoopBreaker>());
         }
 
         /// <summary>

@@ -329,7 +329,7 @@ namespace SumoXMLDebugger
             string filename = System.IO.Path.Combine(_project.ProjectDataPath, "debug_sorted.xml");
             PlantwideInfo pInfo = PrepareBuild(filename);
             string backup = Settings.INI.GetString("TranslationOptions", "");
-            Settings.INI.Values["sa-"] = "false";
+            Settings.INI.Values["TranslationOptions"] = "sa-";
             try
             {
                 _translator.Translate(_project.Plant, pInfo);
