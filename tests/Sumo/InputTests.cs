@@ -140,7 +140,7 @@ namespace Tests.Sumo
                 Result.Add("built " + BuildAndLoad(form) + ", core holds " + string.Join(",", new[] { "PIcontroller1__MV", "Runningaverage1__Avg" }.Where(v => GSE.Engine.Variables.ContainsKey("Sumo__Plant__" + v))));
                 var xml = new SumoXML();
                 xml.Load(MainForm.CurrentProject.ModelXmlPath);
-                foreach (var v in new[] { "Influent1__Q", "PIcontroller1__MV", "PIcontroller1__CV", "Runningaverage1__CV" })
+                foreach (var v in new[] { "Influent1__out__Q", "Influent1__Q", "PIcontroller1__MV", "PIcontroller1__CV", "Runningaverage1__CV" })
                     Result.Add(v + " reads " + string.Join(",", xml.Variables["Sumo__Plant__" + v].OnLeftSide.SelectMany(e => e.RightSide).Select(r => r.FullName.Replace("Sumo__Plant__", "")).Distinct()));
             }
         }
@@ -153,6 +153,7 @@ namespace Tests.Sumo
                 "Calcs Running average",
                 "PI controller:CONTROLLER True,Running average:CALCULATION True",
                 "built True, core holds PIcontroller1__MV,Runningaverage1__Avg",
+                "Influent1__out__Q reads Influent1__Q",
                 "Influent1__Q reads PIcontroller1__MV",
                 "PIcontroller1__MV reads PIcontroller1__param__MV0,PIcontroller1__param__K,PIcontroller1__param__SP,PIcontroller1__CV,PIcontroller1__I",
                 "PIcontroller1__CV reads Tank1__S_S",

@@ -365,7 +365,8 @@ namespace ProcessCodeTranslator
 
         /// <summary>
         /// Gives each symbol the unit's lines assign its C++ name; a derivative's symbol names its
-        /// state variable. A parameter declared again overwrites the earlier line.
+        /// state variable. A parameter declared again overwrites the earlier line; one that the
+        /// plant-wide code of a unit it is in assigns under its plain name is read under that name.
         /// </summary>
         private static void Declare(ProcessUnit unit, IEnumerable<SumoCode> lines)
         {
@@ -385,6 +386,8 @@ namespace ProcessCodeTranslator
                     if (parameters.TryGetValue(symbol, out var earlier))
                         earlier.SetProperty(Translation.OverwrittenParam, "1");
                     parameters[symbol] = line;
+                    if (Resolve(unit.Parent, TypedIdentifier.CppName(unit.Namespace, symbol, VariableRole.Algebraic)) != null)
+                        role = VariableRole.Algebraic;
                 }
                 unit.Symbols[symbol] = TypedIdentifier.CppName(unit.Namespace, symbol, role);
             }
