@@ -14,7 +14,7 @@ enum { REAL, INT, BOOL, STRING, REALARRAY }; /* type codes, as SumoCore reads th
 typedef int (*cb_t)(void *);
 /* own: the variable that holds the value; an alias shares its original's type, position and value. */
 typedef struct { char *name, *unit, *dim; int type, pos, own; } var_t;
-typedef struct cmd { char *text; int blocking; struct cmd *next; } cmd_t;
+typedef struct cmd { char *text; struct cmd *next; } cmd_t;
 typedef struct store { char *name, **vals; int64_t time; struct store *next; } store_t;
 
 typedef struct {
@@ -28,7 +28,6 @@ typedef struct {
     int64_t time;
     cb_t datacomm, message, finished;
     cmd_t *head, *tail;
-    long sent, done;
     char *msgs, *out[8];
     int nout;
     store_t *stores;
@@ -360,13 +359,11 @@ static void *session(void *arg) {
             cmd_t *cmd = c->head;
             if (!(c->head = cmd->next)) c->tail = NULL;
             run(c, cmd->text);
-            c->done++;
             pthread_cond_broadcast(&c->cv);
             pthread_mutex_unlock(&c->mu);
-            /* A blocking command's messages go to its caller, on the caller's thread. */
-            if (!cmd->blocking) notify(c);
             free(cmd->text);
             free(cmd);
+            notify(c);
         } else if (c->running) {
             pthread_mutex_unlock(&c->mu);
             step(c);
@@ -383,28 +380,33 @@ static void *session(void *arg) {
     return NULL;
 }
 
-/* With no session thread a command runs at once on the caller's thread, and so does a blocking
- * command sent from inside a callback; a queued blocking command's messages come to its caller. */
+/* With no session thread a command runs at once on the caller's thread. So does a blocking
+ * command, after the commands sent before it, which it runs there too: its caller never waits on
+ * a session thread that is busy in a callback, which may be waiting on that caller. */
 static void post(core_t *c, const char *text, int blocking) {
     pthread_mutex_lock(&c->mu);
-    if (!c->alive || (blocking && pthread_equal(pthread_self(), c->thread))) {
+    if (!c->alive || blocking) {
+        while (c->head) {
+            cmd_t *cmd = c->head;
+            if (!(c->head = cmd->next)) c->tail = NULL;
+            run(c, cmd->text);
+            free(cmd->text);
+            free(cmd);
+        }
         char *t = copy(text);
         run(c, t);
         free(t);
+        pthread_cond_broadcast(&c->cv);
         pthread_mutex_unlock(&c->mu);
         notify(c);
         return;
     }
     cmd_t *cmd = calloc(1, sizeof *cmd);
     cmd->text = copy(text);
-    cmd->blocking = blocking;
     if (c->tail) c->tail->next = cmd; else c->head = cmd;
     c->tail = cmd;
-    long ticket = ++c->sent;
     pthread_cond_broadcast(&c->cv);
-    while (blocking && c->alive && c->done < ticket) pthread_cond_wait(&c->cv, &c->mu);
     pthread_mutex_unlock(&c->mu);
-    if (blocking) notify(c);
 }
 
 static void join(core_t *c) {
