@@ -291,9 +291,14 @@ namespace Tests.Sumo
         }
 
         [Fact]
-        public void LicenceTypesGateEditingAndSaving()
+        public void ViewerLicenceGatesEditing()
         {
             Assert.Equal(new[] { "tabs False False False", "simulate True needs build True", "notes True" }, SumoJob.Start<Viewer>());
+        }
+
+        [Fact]
+        public void DemoLicenceGatesSaving()
+        {
             Assert.Equal(new[] { "save False False False False report False Valid demo", "autosave 0 True", "reopened True" }, SumoJob.Start<Demo>());
         }
     }
