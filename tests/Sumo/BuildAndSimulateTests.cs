@@ -42,15 +42,9 @@ namespace Tests.Sumo
             form.tc.SelectedTabIndex = (int)tab;
         }
 
-        protected static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
-        }
+        protected static object Call(object target, string method, params object[] args) => User.Call(target, method, args);
 
-        protected static T Field<T>(object target, string field)
-        {
-            return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
-        }
+        protected static T Field<T>(object target, string field) => User.Get<T>(target, field);
 
         /// <summary>The messages the message pane holds, as "category type text".</summary>
         private protected static List<string> Messages(MainForm form)
