@@ -53,8 +53,8 @@ namespace Sumo
         }
 
         /// <summary>
-        /// Switches, settings (registry, or -noinstall LICENCE INI), logger, settings check and
-        /// the (empty) licence state.
+        /// Switches, settings (registry, or -noinstall LICENCE INI), logger, settings check, the
+        /// temp and old log files cleaned, and the (empty) licence state.
         /// </summary>
         internal static void LoadSettings(string[] args)
         {
@@ -82,6 +82,7 @@ namespace Sumo
             GSE.Logger.PrintWelcome(Versioning.RegistryVersion, Versioning.VersionNumber);
 
             new BasicSettingsValidator().Validate(GSE.Settings);
+            Support.Logging.TmpCleaner.Execute();
             GSE.License = new License();
         }
 

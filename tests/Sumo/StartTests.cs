@@ -38,7 +38,8 @@ namespace Tests.Sumo
 
         /// <summary>
         /// Runs Program.Main and answers the licence window: the machine code, then demo,
-        /// licence server and dongle (each refused by the core stand-in), then Close.
+        /// licence server and dongle (each refused by the core stand-in), then Close. The start
+        /// has cleaned the temp folder an earlier run left.
         /// </summary>
         public class Start : MarshalByRefObject
         {
@@ -81,6 +82,8 @@ namespace Tests.Sumo
         {
             string ini = Path.Combine(_root, "sumo.ini");
             File.WriteAllLines(ini, new[] { "WorkingDirectory = " + Path.Combine(_root, "work"), "Default_Language = English" });
+            string stale = Path.Combine(Directory.CreateDirectory(Path.Combine(_root, "work", ".tmp", "old")).FullName, "file");
+            File.WriteAllText(stale, "left by an earlier run");
             AppDomain domain = AppDomain.CreateDomain("Sumo", null, new AppDomainSetup { ApplicationBase = _install });
             var start = (Start)domain.CreateInstanceAndUnwrap(typeof(Start).Assembly.FullName, typeof(Start).FullName);
             string[] result = null;
@@ -95,6 +98,7 @@ namespace Tests.Sumo
                 "box", "bt_connect " + LicenseTypeResult.Close,
                 "box", "bt_dongle " + LicenseTypeResult.Close,
                 "ended True " + LicenseTypeResult.Close }, result);
+            Assert.False(File.Exists(stale), "the temp folder was not cleaned at the start");
         }
     }
 }
