@@ -13,7 +13,9 @@ using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Main;
 using Sumo.GUI.Panels.WelcomeToSumo;
 using Sumo.Logic.Plants;
+using Sumo.Logic.Projects;
 using Sumo.Support.EventArguments;
+using SumoGUITools.Controls;
 using Xunit;
 
 namespace Tests.Sumo
@@ -159,6 +161,85 @@ namespace Tests.Sumo
                 "Kinds " + files,
                 "Kinds Plugin_Database.xml," + files,
                 "Kinds " + files }, SumoJob.Start<SaveAsKinds>());
+        }
+
+        /// <summary>
+        /// Save for support attaches the custom process code of a unit (the selection answered
+        /// OK); opened where that code is missing, the attachment is offered, copied into the
+        /// third process-code folder, and the program restarts with the attachments ignored.
+        /// </summary>
+        public class CustomCode : UserJob
+        {
+            readonly string _unit;
+
+            public CustomCode()
+            {
+                // Before the start: the driver's sumo.ini lists a custom folder holding a unit, then the target folder.
+                string root = Path.GetDirectoryName(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"));
+                _unit = Path.Combine(root, "code", "Process units", "MyTank.xlsx");
+                Directory.CreateDirectory(Path.GetDirectoryName(_unit));
+                string basic = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "Process code", "Process units", "Basic");
+                File.Copy(Path.Combine(basic, "Tank.xlsx"), _unit);
+                File.Copy(Path.Combine(basic, "Tank.png"), Path.Combine(Path.GetDirectoryName(_unit), "Tank.png"));
+                File.AppendAllLines(Path.Combine(root, "sumo.ini"), new[] { "ProcessCode1 = " + Path.Combine(root, "code"), "ProcessCode2 = " + Path.Combine(root, "mine") });
+            }
+
+            bool Select(Form form)
+            {
+                if (!(form is CustomCodeSelectionForm))
+                    return false;
+                Result.Add(form.Text + ": " + string.Join(",", User.Get<SumoTreeView>(form, "stv").Root.Children.Select(n => n.Text + " " + n.Checked).OrderBy(n => n, StringComparer.Ordinal)));
+                User.Click(form, "Bt_ok_Click");
+                return true;
+            }
+
+            private protected override void Use(MainForm form)
+            {
+                GSE.WorkingTable.AddUnit(UnitPalette.Instance().Units["MyTank"], true);
+                string file = Path.Combine(Root, "Custom.ccmizu");
+                User.Answer(Select);
+                User.AnswerFile(file);
+                User.Click(form, "mi_saveForSupport_Click");
+                WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None && File.Exists(file), 20);
+                Result.Add("saved " + string.Join(",", User.Entries(file).Where(e => e.StartsWith("Attachments/") && !e.EndsWith("/"))));
+
+                File.Delete(_unit);
+                var started = new Dictionary<int, string>();
+                // The relaunch starts the xunit console here (Application.ExecutablePath), which ends within milliseconds.
+                var watch = new System.Threading.Thread(() =>
+                {
+                    for (var end = DateTime.Now.AddSeconds(40); started.Count == 0 && DateTime.Now < end;)
+                        foreach (string dir in Directory.GetDirectories("/proc"))
+                            try
+                            {
+                                string line = File.ReadAllText(dir + "/cmdline").Replace('\0', ' ');
+                                if (line.Contains(file))
+                                    started[int.Parse(Path.GetFileName(dir))] = line;
+                            }
+                            catch (IOException)
+                            {
+                            }
+                });
+                watch.Start();
+                User.Answer(Select);
+                form.LoadNewProject(form, new StringEventArgs(file));
+                Result.Add("closed " + WaitFor(() => form.IsDisposed, 30) + " copied " + File.Exists(Path.Combine(GSE.Settings.ProcessCodes[2].Path, "Process units", "MyTank.xlsx")));
+                watch.Join();
+                foreach (var process in System.Diagnostics.Process.GetProcesses().Where(p => started.ContainsKey(p.Id)))
+                    process.Kill();
+                Result.AddRange(started.Values.Select(a => a.Contains("-ignorecustomattachments" + GSE.CommandLineArguments.NoInstallArguments.Replace("\"", "")) ? "restarted" : a));
+            }
+        }
+
+        [Fact]
+        public void SaveForSupportAttachesCustomCodeThatOpeningInstalls()
+        {
+            // Mono's GDI+ can't paint the form's metafile images; the painting loop reports it.
+            Assert.Equal(new[] {
+                "Save custom code: code/Process units/MyTank.xlsx True,code/Process units/Tank.png True",
+                "saved Attachments/Process Code/Process units/MyTank.xlsx,Attachments/Process Code/Process units/Tank.png",
+                "Open custom code: Process units/MyTank.xlsx True,Process units/Tank.png True",
+                "closed True copied True", "restarted" }, SumoJob.Start<CustomCode>().Where(r => !r.EndsWith("[GDI+ status: NotImplemented]")));
         }
 
         /// <summary>

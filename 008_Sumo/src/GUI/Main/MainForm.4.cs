@@ -131,11 +131,13 @@ namespace Sumo.GUI.Main
                     info.FileName = System.Windows.Forms.Application.ExecutablePath;
                     // Relaunches this executable on the same project with the current window
                     // bounds and state, adding -ignorecustomattachments so the new instance skips
-                    // this attachment check instead of prompting again in a loop. The current form
-                    // then clears the modified flag so Close does not ask to save, and shuts down.
+                    // this attachment check instead of prompting again in a loop. The loading window
+                    // closes first (a window under a modal one ignores Close), then the current form
+                    // clears the modified flag so Close does not ask to save, and shuts down.
                     info.Arguments = string.Format("\"{0}\" -size {1} {2} {3} {4} {5} -ignorecustomattachments",
                         path, Left, Top, Width, Height, (int)WindowState) + GSE.CommandLineArguments.NoInstallArguments;
                     System.Diagnostics.Process.Start(info);
+                    _currentProject.Ev_LoadingEvent("Restarting", 100);
                     this.Invoke(new MethodInvoker(() => { _currentProject.IsProjectModified = false; Close(); }));
                     return;
                 }
