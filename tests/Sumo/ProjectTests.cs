@@ -226,7 +226,14 @@ namespace Tests.Sumo
                 Result.Add("closed " + WaitFor(() => form.IsDisposed, 30) + " copied " + File.Exists(Path.Combine(GSE.Settings.ProcessCodes[2].Path, "Process units", "MyTank.xlsx")));
                 watch.Join();
                 foreach (var process in System.Diagnostics.Process.GetProcesses().Where(p => started.ContainsKey(p.Id)))
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // It has ended on its own.
+                    }
                 Result.AddRange(started.Values.Select(a => a.Contains("-ignorecustomattachments" + GSE.CommandLineArguments.NoInstallArguments.Replace("\"", "")) ? "restarted" : a));
             }
         }
