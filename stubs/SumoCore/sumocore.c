@@ -1,7 +1,8 @@
 /* Stand-in for the maker's simulation core (sumocore.dll), which can't be had. It exports every
  * call SumoCore binds, loads the model file that the slcompiler stand-in writes (variables, types,
  * positions, units, initial values), answers reads from that table and runs the text commands it
- * is sent on a session thread: values stay what they are set to, "start"/"resume" move simulated
+ * is sent on a session thread (a blocking one on its caller's thread, after those queued before
+ * it): values stay what they are set to, "start"/"resume" move simulated
  * time to Sumo__StopTime in Sumo__DataComm steps and call the datacomm and finished callbacks.
  * No model is solved. Every licence call refuses. Built as an ELF library named sumocore.dll. */
 #include <pthread.h>
