@@ -28,12 +28,11 @@ namespace Tests.Sumo
     public abstract class PanelJob : SumoJob
     {
         /// <summary>
-        /// Runs job T as SumoJob.Start does, less one error libgdiplus raises when Mono paints the
-        /// status bar's message button disabled (it has no colour-matrix image drawing).
+        /// Runs job T as SumoJob.Start does.
         /// </summary>
         public static string[] Outcome<T>() where T : SumoJob
         {
-            return Start<T>().Where(r => !r.EndsWith("[GDI+ status: NotImplemented]")).ToArray();
+            return Start<T>();
         }
 
         private protected static void Enter(MainForm form, DyTabNames tab, bool top = true)

@@ -21,13 +21,6 @@ namespace Tests.Sumo
     public class MonitorTests
     {
         /// <summary>
-        /// Under a modal dialog the main window's status strip paints its split button disabled,
-        /// through an image-attributes draw that libgdiplus doesn't implement; that paint error
-        /// says nothing about a job.
-        /// </summary>
-        internal const string DisabledPaint = "[GDI+ status: NotImplemented]";
-
-        /// <summary>
         /// M9: the output tree of the built model; the Monitor panel's eight add buttons; the
         /// tree's variables and a unit of the board dropped on the charts; a table shown on the
         /// pipes; a dynamic run feeding them; measured data imported; the x axis set; data and
@@ -153,7 +146,7 @@ namespace Tests.Sumo
                 "exported 28 Time \tS_S (Tank1)\tX_B (Tank1)\tLab S_S | h\tg/m3\tg/m3\tg/m3 | 0\t0\t0\t5, image True",
                 "reopened Table,Timechart,Xychart,Piechart,Barchart,Sankey,Spa,Blocksankey Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2 h on pipes True 4",
                 "layout tabletab 3,timecharttab 4,xycharttab 4,piecharttab 4,barcharttab 2,sankeytab 1,spatab 1,blocksankeytab 1, saved again True" },
-                SumoJob.Start<Charts>().Where(line => !line.Contains(DisabledPaint)));
+                SumoJob.Start<Charts>());
         }
 
         /// <summary>
@@ -205,7 +198,7 @@ namespace Tests.Sumo
                 "rename 'Tank' 13 True False Tank:Tank1,Timechart",
                 "cloned Tank:Tank1,Timechart,Tank:Tank1 selected 3",
                 "deleted Timechart,Tank:Tank1",
-                "undone Timechart,Tank:Tank1,Tank:Tank1 outputs Timechart,Tank,Tank" }, SumoJob.Start<Tabs>().Where(line => !line.Contains(DisabledPaint)));
+                "undone Timechart,Tank:Tank1,Tank:Tank1 outputs Timechart,Tank,Tank" }, SumoJob.Start<Tabs>());
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Tests.Sumo
                 "ini Default_UnitSystem = US,ZoomStyle = TopLeft,VariableIdentifier = Symbol,SPAMaxX = 5000",
                 "applied True Symbol True",
                 "unit system US in code:False,SI:False,US:True mg/L",
-                "language English Language" }, SumoJob.Start<Options>().Where(line => !line.Contains(MonitorTests.DisabledPaint)));
+                "language English Language" }, SumoJob.Start<Options>());
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Tests.Sumo
                 "script True True V 2000",
                 "notes True True",
                 "mi_variablename_Click Volume (Tank1..param) 1 True False",
-                "mi_variablesymbol_Click V (Tank1..param) 2 False True" }, SumoJob.Start<Advanced>().Where(line => !line.Contains(MonitorTests.DisabledPaint)));
+                "mi_variablesymbol_Click V (Tank1..param) 2 False True" }, SumoJob.Start<Advanced>());
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace Tests.Sumo
                 "not sorted) 20 namespaces, symbols False, options c",
                 "walker True Sumo__Plant__Tank1__r_S_S (SystemState) on Sumo__Plant__Tank1__growth,Sumo__Plant__param__Demo__Y by Sumo__Plant__Tank1__dt__S_S",
                 "unit info Identifier=2,Sumo Name=Tank1,Category=Basic,Component Name=Tank,Multi Process Unit - Interface= Tank,Multi Process Unit - Size=1,Label Text=Tank1,Display Port=(null),=,Tank=OK",
-                "charts Debug counters,Extra" }, SumoJob.Start<Debugger>().Where(line => !line.Contains(MonitorTests.DisabledPaint)));
+                "charts Debug counters,Extra" }, SumoJob.Start<Debugger>());
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace Tests.Sumo
         public void CtrlAltShiftGOpensTheGameTabAndARoundIsPlayed()
         {
             Assert.Equal(new[] { "game tab True 6", "round 0 True", "ended 2, level counted True" },
-                SumoJob.Start<Game>().Where(line => !line.Contains(MonitorTests.DisabledPaint)));
+                SumoJob.Start<Game>());
         }
     }
 }

@@ -246,7 +246,7 @@ namespace Tests.Sumo
                 "Save custom code: code/Process units/MyTank.xlsx True,code/Process units/Tank.png True",
                 "saved Attachments/Process Code/Process units/MyTank.xlsx,Attachments/Process Code/Process units/Tank.png",
                 "Open custom code: Process units/MyTank.xlsx True,Process units/Tank.png True",
-                "closed True copied True", "restarted" }, SumoJob.Start<CustomCode>().Where(r => !r.EndsWith("[GDI+ status: NotImplemented]")));
+                "closed True copied True", "restarted" }, SumoJob.Start<CustomCode>());
         }
 
         /// <summary>

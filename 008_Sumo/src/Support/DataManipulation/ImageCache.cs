@@ -140,13 +140,13 @@ namespace Sumo.Support.DataManipulation {
         /// </summary>
         private static Image ImageFromResource(Bitmap resource) {
             // due to a bug in GDI+ issues with 4-bit indexed images, the PNG format is no longer used
-            // so convert resource to a legacy format, i.e., EMF
-            Metafile mf = NewMetafile(new Rectangle(0, 0, resource.Width, resource.Height));
-            using(Graphics g = Graphics.FromImage(mf)) {
+            // so copy resource to a 32-bpp bitmap, which can also be drawn disabled
+            Bitmap bm = new Bitmap(resource.Width, resource.Height, PixelFormat.Format32bppArgb);
+            using(Graphics g = Graphics.FromImage(bm)) {
                 g.DrawImage(resource, new Rectangle(0, 0, resource.Width, resource.Height));
             }
             resource.Dispose();
-            return mf;
+            return bm;
         }
 
         private static Metafile NewMetafile(Rectangle frame) {
