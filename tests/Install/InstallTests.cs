@@ -78,6 +78,8 @@ namespace Tests.Install
             Assert.Equal("\"" + Path.Combine(prog, "Sumo.exe") + "\" \"%1\"", Registry(@"Software\Classes\Dynamizu.Project\shell\open\command", ""));
             Assert.True(File.Exists(Path.Combine(prog, "uninstall.exe")));
             Assert.True(File.Exists(Path.Combine(_root, "Zenlania", "Dynamizu26", "Dynamizu26.lnk")));
+            // What the uninstaller's welcome page names as the installed version.
+            Assert.Equal(I.Utility.VersionNumber, File.ReadLines(Path.Combine(prog, "versioninfo.txt")).First());
 
             RunInstaller("config \"1|ok\" uninstall exitonfinish");
 
