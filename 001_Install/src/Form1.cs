@@ -333,8 +333,8 @@ namespace Install
 			Utility.StopAppCheck();
 			Exiting = true;
 			// Self-deletion only runs for the interactive uninstaller after it finished; cmd waits
-			// about a second so this process can exit before its exe, Ionic.Zip.dll and folder are
-			// removed.
+			// about a second so this process can exit before its exe, its config, Ionic.Zip.dll and
+			// folder are removed.
 			if (Utility.IsUninstaller() && !Utility.CommandUninstall)
 			{
 				if (UninstallingPage.Instance.Progress >= 100f)
@@ -342,7 +342,7 @@ namespace Install
 					string exedir = Path.GetDirectoryName(Application.ExecutablePath);
 					ProcessStartInfo startInfo = new ProcessStartInfo();
 					// Short names avoid quoting paths with spaces in the cmd line.
-					startInfo.Arguments = $"/C choice /C Y /N /D Y /T 1 & Del {Utility.GetShortName(Application.ExecutablePath)} & Del {Path.Combine(Utility.GetShortName(exedir), "Ionic.Zip.dll")} & RmDir {Utility.GetShortName(exedir)}";
+					startInfo.Arguments = $"/C choice /C Y /N /D Y /T 1 & Del {Utility.GetShortName(Application.ExecutablePath)} & Del {Path.Combine(Utility.GetShortName(exedir), "Ionic.Zip.dll")} & Del {Utility.GetShortName(Application.ExecutablePath + ".config")} & RmDir {Utility.GetShortName(exedir)}";
 					startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 					startInfo.CreateNoWindow = true;
 					startInfo.FileName = "cmd.exe";

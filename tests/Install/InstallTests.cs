@@ -21,12 +21,12 @@ namespace Tests.Install
         public void Dispose() { Directory.Delete(_root, true); }
 
         /// <summary>
-        /// Runs Install.exe under Mono as a user starts it, with its own HOME, so the settings and
-        /// Mono's file registry it writes stay in the temp folder.
+        /// Runs Install.exe (or the installed uninstall.exe) under Mono as a user starts it, with
+        /// its own HOME, so the settings and Mono's file registry it writes stay in the temp folder.
         /// </summary>
-        void RunInstaller(string args)
+        void RunInstaller(string args, string exe = null)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + typeof(I.Form1).Assembly.Location + "\" " + args)
+            var psi = new ProcessStartInfo("mono", "\"" + (exe ?? typeof(I.Form1).Assembly.Location) + "\" " + args)
             {
                 UseShellExecute = false,
                 WorkingDirectory = _root,
@@ -76,12 +76,15 @@ namespace Tests.Install
             Assert.Equal(prog, Registry(@"SOFTWARE\Zenlania\Calsatia26\PATHS", "INST"));
             Assert.Equal(prog, Registry(@"SOFTWARE\Zenlania\Calsatia26\Core", "buildPath"));
             Assert.Equal("\"" + Path.Combine(prog, "Sumo.exe") + "\" \"%1\"", Registry(@"Software\Classes\Dynamizu.Project\shell\open\command", ""));
-            Assert.True(File.Exists(Path.Combine(prog, "uninstall.exe")));
             Assert.True(File.Exists(Path.Combine(_root, "Zenlania", "Dynamizu26", "Dynamizu26.lnk")));
             // What the uninstaller's welcome page names as the installed version.
             Assert.Equal(I.Utility.VersionNumber, File.ReadLines(Path.Combine(prog, "versioninfo.txt")).First());
 
-            RunInstaller("config \"1|ok\" uninstall exitonfinish");
+            // The installed uninstall.exe removes itself and the folder through cmd.exe once it has ended.
+            RunInstaller("config \"1|ok\" exitonfinish", Path.Combine(prog, "uninstall.exe"));
+            for (int i = 0; i < 100 && Directory.Exists(prog); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.False(Directory.Exists(prog));
 
             Assert.All(data.Concat(local), l => Assert.False(File.Exists(l.Split('\t')[0]) || Directory.Exists(l.Split('\t')[0])));
             Assert.False(Directory.Exists(work));
