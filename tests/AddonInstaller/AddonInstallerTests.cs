@@ -21,14 +21,14 @@ namespace Tests.AddonInstaller
 
         /// <summary>
         /// The user's sumo.ini, as the main program keeps it, under a temp XDG_CONFIG_HOME
-        /// (Mono's ApplicationData).
+        /// (Mono's ApplicationData); like the -noinstall one, it lists no ProcessCodeN.
         /// </summary>
         public AddonInstallerTests()
         {
             _ini = Path.Combine(_root, "config", "Zenlania", "Calsatia26", "sumo.ini");
             _work = Path.Combine(_root, "work");
             Directory.CreateDirectory(Path.GetDirectoryName(_ini));
-            File.WriteAllLines(_ini, new[] { "WorkingDirectory = " + _work, "ProcessCode1 = " + Path.Combine(_work, "Custom Process Code") });
+            File.WriteAllLines(_ini, new[] { "WorkingDirectory = " + _work });
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
         }
 
@@ -82,11 +82,13 @@ namespace Tests.AddonInstaller
                     Assert.Contains(file + "\t" + hash, manifest);
                 }
 
-            // The main program's settings list it once, after the folder that was there.
+            // The main program's settings keep the user's own folders (their defaults) and list it
+            // once, in the next free slot.
             var settings = new MixedSettingsMgr { IniPathOverride = _ini };
             settings.LoadFromCommonSense("Calsatia26");
-            Assert.Equal(Path.Combine(_work, "Custom Process Code"), settings.INI.Values["ProcessCode1"]);
-            Assert.Single(settings.ProcessCodes, p => p.Path == folder && p.Active && p.INIKey == "ProcessCode2");
+            string local = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zenlania", "Calsatia26");
+            Assert.Equal(Path.Combine(local, "Custom Process Code"), settings.INI.Values["ProcessCode1"]);
+            Assert.Single(settings.ProcessCodes, p => p.Path == folder && p.Active && p.INIKey == "ProcessCode3");
         }
 
         [Fact]

@@ -122,6 +122,10 @@ namespace Sumo.Support.Initialization
 			string iniDir = Path.Combine (Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Zenlania", AddOnInstaller.Constants.Versioning.RegistryVersion);
 
 			INIManager.Instance.AddCommentedValue ("WorkingDirectory", Path.Combine (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zenlania", AddOnInstaller.Constants.Versioning.RegistryVersion), "Directory for logs and temporary files");
+			// The main program's custom process-code folders, so an add-on takes the next free slot.
+			string local = Path.Combine (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zenlania", AddOnInstaller.Constants.Versioning.RegistryVersion);
+			INIManager.Instance.AddCommentedValue ("ProcessCode1", Path.Combine (local, "Custom Process Code"), "The directory of the custom process code");
+			INIManager.Instance.AddCommentedValue ("ProcessCode2", Path.Combine (local, "My Process Code"), "The directory of the custom process code");
 		}
 
 		public string GetDefaultLanguage ()
