@@ -460,37 +460,47 @@ namespace SumoOpc
         static void RawRead(WrapperInstance winst, OpcInfo opcInfo)
         {
             var nodesToRead = new ReadValueIdCollection(opcInfo.Identifiers.Length);
-            foreach (var id in opcInfo.Identifiers)
+            // the position of each identifier read; one the server doesn't have gets its own bad status
+            var found = new List<int>(opcInfo.Identifiers.Length);
+            for (int i = 0; i < opcInfo.Identifiers.Length; i++)
             {
-                if (winst.BrowseData.TryGetValue(id, out var nodeInfo))
+                if (winst.BrowseData.TryGetValue(opcInfo.Identifiers[i], out var nodeInfo))
                 {
+                    found.Add(i);
                     nodesToRead.Add(new ReadValueId()
                     {
                         NodeId = nodeInfo.Id,
                         AttributeId = Attributes.Value
                     });
                 }
+                else
+                {
+                    opcInfo.Values[i] = null;
+                    opcInfo.StatusCodes[i] = StatusCodes.BadNodeIdUnknown;
+                }
             }
 
             winst.Session.Read(null, 0, TimestampsToReturn.Neither, nodesToRead, out var valuesRead, out var diag);
 
-            Debug.Assert(opcInfo.Identifiers.Length == valuesRead.Count, "The number of identifiers should match the number of results.");
+            Debug.Assert(found.Count == valuesRead.Count, "The number of identifiers found should match the number of results.");
             for (int i = 0; i < valuesRead.Count; i++)
             {
-                opcInfo.Values[i] = valuesRead[i].Value;
-                opcInfo.StatusCodes[i] = valuesRead[i].StatusCode.Code;
+                opcInfo.Values[found[i]] = valuesRead[i].Value;
+                opcInfo.StatusCodes[found[i]] = valuesRead[i].StatusCode.Code;
             }
         }
 
         static void RawWrite(WrapperInstance winst, OpcInfo opcInfo)
         {
             var nodesToWrite = new WriteValueCollection(opcInfo.Identifiers.Length);
-
+            // the position of each identifier written; one the server doesn't have gets its own bad status
+            var found = new List<int>(opcInfo.Identifiers.Length);
             for (int i = 0; i < opcInfo.Identifiers.Length; i++)
             {
                 var identifier = opcInfo.Identifiers[i];
                 if (winst.BrowseData.TryGetValue(identifier, out var nodeInfo))
                 {
+                    found.Add(i);
                     nodesToWrite.Add(new WriteValue()
                     {
                         NodeId = nodeInfo.Id,
@@ -498,14 +508,18 @@ namespace SumoOpc
                         Value = { Value = opcInfo.Values[i] }
                     });
                 }
+                else
+                {
+                    opcInfo.StatusCodes[i] = StatusCodes.BadNodeIdUnknown;
+                }
             }
 
             winst.Session.Write(null, nodesToWrite, out var results, out var diag);
 
-            Debug.Assert(opcInfo.Identifiers.Length == results.Count, "The number of identifiers should match the number of results.");
+            Debug.Assert(found.Count == results.Count, "The number of identifiers found should match the number of results.");
             for (int i = 0; i < results.Count; i++)
             {
-                opcInfo.StatusCodes[i] = results[i].Code;
+                opcInfo.StatusCodes[found[i]] = results[i].Code;
             }
         }
 

@@ -100,6 +100,15 @@ namespace Tests.SumoOpc
             Assert.Null(OpcUaWrapper.Read(winst, read));
             Assert.Equal("BadAttributeIdInvalid", OpcUaWrapper.StatusText(read.StatusCodes[0]));
 
+            // A tag the server doesn't have gets its own bad status; the tags around it keep their own results.
+            var mixed = Info("Plant.Count", 9, "Plant.Missing", 1, "Plant.Name", "Outlet 3");
+            Assert.Null(OpcUaWrapper.Write(winst, mixed));
+            Assert.Equal(new[] { "Good", "BadNodeIdUnknown", "Good" }, mixed.StatusCodes.Select(OpcUaWrapper.StatusText));
+            mixed = Info("Plant.Count", null, "Plant.Missing", 1, "Plant.Name", null);
+            Assert.Null(OpcUaWrapper.Read(winst, mixed));
+            Assert.Equal(new object[] { 9, null, "Outlet 3" }, mixed.Values);
+            Assert.Equal(new[] { "Good", "BadNodeIdUnknown", "Good" }, mixed.StatusCodes.Select(OpcUaWrapper.StatusText));
+
             var (err, browse) = OpcUaWrapper.Browse(winst, "NoSuchNode");
             Assert.Null(err);
             Assert.Empty(browse.Identifiers);

@@ -57,6 +57,11 @@ namespace Opc.Ua
         public override string ToString() => Wire.StatusNames.TryGetValue(Code, out var name) ? name : $"0x{Code:X8}";
     }
 
+    public static class StatusCodes
+    {
+        public const uint BadNodeIdUnknown = Wire.BadNodeIdUnknown;
+    }
+
     public class NodeId
     {
         private readonly string _text;
