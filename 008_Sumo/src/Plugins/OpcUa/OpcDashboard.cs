@@ -97,6 +97,8 @@ namespace Sumo.Plugins.OpcUa
       grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Error", HeaderText = "Error", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill });
       grid.CellEndEdit += (s, e) => FillFromNames(grid.Rows[e.RowIndex].DataBoundItem as VariableMapping, grid.Columns[e.ColumnIndex].DataPropertyName);
       grid.DataError += (s, e) => lb_status.Text = e.Exception.Message;
+      // A grid on a hidden tab makes its rows only when shown, so the type cells are filled whenever rows are made.
+      grid.DataBindingComplete += (s, e) => ShowCodes(grid);
       grid.CellValueChanged += (s, e) =>
       {
         if (e.RowIndex >= 0 && grid.Columns[e.ColumnIndex].Tag is IReadOnlyList<ComboItem> items && grid.Rows[e.RowIndex].DataBoundItem is VariableMapping vm)
