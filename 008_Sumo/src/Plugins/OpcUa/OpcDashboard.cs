@@ -94,7 +94,7 @@ namespace Sumo.Plugins.OpcUa
       grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Scaling", HeaderText = "Scaling" });
       grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Offset", HeaderText = "Offset" });
       grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Comment", HeaderText = "Comment" });
-      grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Error", HeaderText = "Error", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill });
+      grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Error", HeaderText = "Error", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, MinimumWidth = 400 });
       grid.CellEndEdit += (s, e) => FillFromNames(grid.Rows[e.RowIndex].DataBoundItem as VariableMapping, grid.Columns[e.ColumnIndex].DataPropertyName);
       grid.DataError += (s, e) => lb_status.Text = e.Exception.Message;
       // A grid on a hidden tab makes its rows only when shown, so the type cells are filled whenever rows are made.
