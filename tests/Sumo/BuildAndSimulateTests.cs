@@ -67,7 +67,7 @@ namespace Tests.Sumo
         /// M7: entering Input, Monitor or Simulate builds a changed plant: the translator writes
         /// the model XML, the compiler stand-in compiles it and the core stand-in loads it; the
         /// XML reads back through the XML debugger's SumoXML. Build errors reach the message pane;
-        /// the recycle checker picks a loop breaker.
+        /// the recycle through the tank, which has a volume, needs no loop breaker.
         /// </summary>
         public class Build : PanelJob
         {
@@ -103,8 +103,6 @@ namespace Tests.Sumo
                 project.IsPlantModified = true;
                 Result.Add("rebuilt " + BuildAndLoad(form) + ", messages " + Messages(form).Count(m => m.StartsWith("ModelBuilding")));
 
-                foreach (var unit in project.Plant.Units.Values.Where(u => u.Shared.CompName == "Tank" || u.Shared.CompName == "Settler"))
-                    unit.Shared.Looping = true;
                 PluginList.RecycleChecker.Explore();
                 Result.Add("loop breakers " + string.Join(",", PluginList.RecycleChecker.SuggestedBreakers.Select(p => p.Name)));
             }
@@ -123,7 +121,7 @@ namespace Tests.Sumo
                 "error True, loaded False, builds 2",
                 "ModelBuilding Error Model builder exception: PUOrder: 'Nowhere1' is unknown.",
                 "rebuilt True, messages 0",
-                "loop breakers Pipe2" }, PanelJob.Outcome<Build>());
+                "loop breakers " }, PanelJob.Outcome<Build>());
         }
 
         /// <summary>

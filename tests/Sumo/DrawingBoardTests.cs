@@ -114,8 +114,8 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// Zoom, unit and pipe names, tidy and distribute, notes, the plant image export and a
-        /// unit attribute.
+        /// Zoom, unit and pipe names, tidy and distribute, notes, the plant image export and the
+        /// tank's options panel: its attribute and its option table, each set as a click does.
         /// </summary>
         public class View : UserJob
         {
@@ -150,14 +150,16 @@ namespace Tests.Sumo
                 Result.Add(UndoRedo(() => unit("Tank1").Left.ToString()));
 
                 view.ClearUnitSelection();
-                foreach (string name in new[] { "Tank1", "Settler1" })
-                {
-                    unit(name).Attributes.PULevelAttributes["Aerated"] = new Attribute<bool>("Aerated", "Aerated", false);
-                    view.AddUnitToSelection(unit(name));
-                }
                 view.Selected = unit("Tank1");
-                User.Call(GSE.PlantSetup, "pn_puselect_AttributeClicked", board, new DoubleStringEventArgs("__Attributes", "Aerated"));
-                Result.Add(UndoRedo(() => unit("Tank1").Attributes.PULevelAttributes["Aerated"].Value + " " + unit("Settler1").Attributes.PULevelAttributes["Aerated"].Value));
+                view.AddUnitToSelection(unit("Tank1"));
+                view.Ev_SelectionChanged(true);
+                var options = User.Get<PUSelectPanel>(GSE.PlantSetup, "pn_puselect");
+                Func<string, Control> option = text => options.Controls.Cast<Control>().Single(c => c.Text == text);
+                Result.Add("options " + string.Join(",", options.Controls.Cast<Control>().Where(c => c.Visible && c.Text.Trim() != "").Select(c => c.Text.Trim())));
+                ((CheckBox)option("Aerated")).Checked = true;
+                Result.Add(UndoRedo(() => unit("Tank1").Attributes.GetAttributeValue("Aerated").ToString()));
+                User.Call(option("Plug flow"), "OnClick", EventArgs.Empty);
+                Result.Add(UndoRedo(() => unit("Tank1").Attributes.AttributeGroups["Mixing"].Selected.Name));
 
                 MainForm.CurrentProject.IsProjectModified = false;
                 User.Get<RichTextBox>(GSE.PlantSetup, "rtb_notes").Text = "Aeration at night";
@@ -184,7 +186,9 @@ namespace Tests.Sumo
                 "Undo showname: Tank1 | True | False | True",
                 "Undo move unit: Effluent1 | 130 | 120 | 130",
                 "Undo distribute units horizontal | 220 | 300 | 220",
-                "Undo change attribute: Settler1, Aerated, True | True True | False False | True True",
+                "options Tank,Tank,Aerated,Mixing,Completely mixed,Plug flow,?",
+                "Undo change attribute: Tank1, Aerated, True | True | False | True",
+                "Undo change attributegroup entry: Tank1, Mixing, Plug flow | Plug flow | Completely mixed | Plug flow",
                 "notes True True",
                 "image 534" }, SumoJob.Start<View>());
         }

@@ -38,8 +38,9 @@ namespace Tests.Sumo
 
         /// <summary>
         /// M5: the plant-wide tab's buttons add equation tabs of each scheme, named by the scheme
-        /// and the smallest free number; a sum over a dropped unit is built into the model; a tab
-        /// is renamed and deleted, and the deletion undone.
+        /// and the smallest free number; units and ports dropped on each tab, with the variables
+        /// its scheme asks of the shipped units, are built into the model; a tab is renamed and
+        /// deleted, and the deletion undone.
         /// </summary>
         public class PlantWide : PanelJob
         {
@@ -53,13 +54,36 @@ namespace Tests.Sumo
                 Func<string> tabs = () => string.Join(",", panel.GetEquationPages().Select(t => t.Title + ":" + t.Chart.Scheme));
                 Result.Add(tabs());
 
-                var sum = panel.GetEquationPages().First(t => t.Title == "Sum1");
-                var commands = new List<ICommand>();
-                ((EqSum)sum.Chart.RootElement).ObjectDropped(new DropDrawingboardObjectArgs(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1")), commands);
-                UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
-                commands.ForEach(c => UndoManager.Instance.Execute(c));
-                UndoManager.Instance.FinishGroupCommandExecution();
+                Func<string, GeneralEquationTab> tab = title => panel.GetEquationPages().First(t => t.Title == title);
+                Func<string, ProcUnit> unit = name => GSE.WorkingTable.Units.Values.Single(u => u.Name == name);
+                Action<IEqElement, DropDrawingboardObjectArgs> drop = (area, dropped) =>
+                {
+                    var commands = new List<ICommand>();
+                    area.ObjectDropped(dropped, commands);
+                    UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
+                    commands.ForEach(c => UndoManager.Instance.Execute(c));
+                    UndoManager.Instance.FinishGroupCommandExecution();
+                };
+                var sum = tab("Sum1");
+                drop(sum.Chart.RootElement, new DropDrawingboardObjectArgs(unit("Tank1")));
                 sum.VariableChoices[0].Action("Q");
+                var hrt = (EqRatiodDivision)tab("HRT1").Chart.RootElement;
+                drop(hrt.Upper, new DropDrawingboardObjectArgs(unit("Tank1")));
+                drop(hrt.Lower, new DropDrawingboardObjectArgs(unit("Influent1")));
+                var ratio = (EqDivision)tab("Ratio1").Chart.RootElement;
+                drop(ratio.Upper, new DropDrawingboardObjectArgs(unit("Settler1")));
+                drop(ratio.Lower, new DropDrawingboardObjectArgs(unit("Influent1")));
+                var map = (EqMap)tab("Map1").Chart.RootElement;
+                drop(map.Source, new DropDrawingboardObjectArgs(unit("Influent1")));
+                drop(map.Targets, new DropDrawingboardObjectArgs(unit("Tank1")));
+                tab("Map1").VariableChoices[1].Action("V");
+                var flow = (EqFlowDependence)tab("FlowDependence1").Chart.RootElement;
+                drop(flow.Calculated, new DropDrawingboardObjectArgs(unit("Settler1")));
+                drop(flow.Base, new DropDrawingboardObjectArgs(unit("Influent1").Connectors[0]));
+                var advanced = (EqDivision)tab("AdvRatio1").Chart.RootElement;
+                drop(((EqSubtraction)advanced.Upper).Upper, new DropDrawingboardObjectArgs(unit("Tank1")));
+                drop(((EqSubtraction)advanced.Lower).Upper, new DropDrawingboardObjectArgs(unit("Influent1")));
+                Result.Add("working " + string.Join(",", panel.GetEquationPages().Where(t => t.Chart.RootElement.IsWorking()).Select(t => t.Title)));
 
                 var tc = Field<DyPanelTC>(panel, "tc");
                 tc.SelectTab(panel.GetEquationPages().IndexOf(sum), false);
@@ -74,11 +98,11 @@ namespace Tests.Sumo
                 UndoManager.Instance.GetLastExecutedInContext(null).Undo();
                 Result.Add("undone " + tabs().Contains("Ratio1:RATIO") + ", " + panel.GetEquationPages().Count + " tabs");
 
-                Result.Add("built " + BuildAndLoad(form));
+                Result.Add("built " + BuildAndLoad(form) + ", core holds " + string.Join(",", new[] { "HRT1", "Sum1", "Ratio1", "AdvRatio1", "Sum2" }.Where(v => GSE.Engine.Variables.ContainsKey("Sumo__Plant__" + v))));
                 var xml = new SumoXML();
                 xml.Load(MainForm.CurrentProject.ModelXmlPath);
-                Result.Add("model " + string.Join(",", new[] { "Sumo__Plant__Sum1", "Sumo__Plant__AdvRatio1", "Sumo__Plant__Sum2" }.Where(GSE.Engine.Variables.ContainsKey))
-                    + ", Sum1 reads " + string.Join(",", xml.Variables["Sumo__Plant__Sum1"].OnLeftSide.SelectMany(e => e.RightSide).Select(v => v.FullName).Distinct()));
+                foreach (var v in new[] { "HRT1", "Sum1", "Ratio1", "AdvRatio1", "Tank1__V", "Settler1__Q_uf" })
+                    Result.Add(v + " reads " + string.Join(",", xml.Variables["Sumo__Plant__" + v].OnLeftSide.SelectMany(e => e.RightSide).Select(r => r.FullName.Replace("Sumo__Plant__", "")).Distinct()));
             }
         }
 
@@ -87,11 +111,17 @@ namespace Tests.Sumo
         {
             Assert.Equal(new[] {
                 "SRT1:SRT,HRT1:HRT,Sum1:SUM,Ratio1:RATIO,Map1:MAP,FlowDependence1:FLOWDEPENDENCE,Sum2:SUM,AdvRatio1:ADVRATIO",
+                "working HRT1,Sum1,Ratio1,Map1,FlowDependence1,AdvRatio1",
                 "renamed Total flow, model name Sum1",
                 "deleted True, 7 tabs",
                 "undone True, 8 tabs",
-                "built True",
-                "model Sumo__Plant__Sum1,Sumo__Plant__AdvRatio1, Sum1 reads Sumo__Plant__Tank1__Q" }, PanelJob.Outcome<PlantWide>());
+                "built True, core holds HRT1,Sum1,Ratio1,AdvRatio1",
+                "HRT1 reads Tank1__L_V,param__HRT1_ratio,Pipe1__Q",
+                "Sum1 reads Tank1__Q",
+                "Ratio1 reads Settler1__Q,Influent1__Q",
+                "AdvRatio1 reads Tank1__Q,Influent1__Q",
+                "Tank1__V reads Influent1__Q",
+                "Settler1__Q_uf reads param__FlowDependence1_min,param__FlowDependence1_max,param__FlowDependence1_prop,Pipe1__Q,Settler1__param__Q_uf" }, PanelJob.Outcome<PlantWide>());
         }
 
         /// <summary>
@@ -292,20 +322,30 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// M7: a recycle through units that can loop (volumeless ones) is found by the recycle
-        /// checker when the plant is built, and the chosen pipe is broken by a hidden loop
-        /// breaker unit in the built and loaded model.
+        /// M7: a recycle drawn through the shipped volumeless units (a mixer before the settler,
+        /// the underflow back into the mixer) is found by the recycle checker when the plant is
+        /// built, and the chosen pipe is broken by a hidden loop breaker unit in the built and
+        /// loaded model.
         /// </summary>
         public class LoopBreaker : PanelJob
         {
             private protected override void Job(MainForm form)
             {
-                foreach (var unit in GSE.WorkingTable.Units.Values.Where(u => u.Name == "Tank1" || u.Name == "Settler1"))
-                    unit.Shared.Looping = true;
-                Result.Add("built " + BuildAndLoad(form) + ", loop breakers " + string.Join(",", PluginList.RecycleChecker.SuggestedBreakers.Select(p => p.Name)));
+                var table = GSE.WorkingTable;
+                Func<string, ProcUnit> unit = name => table.Units.Values.Single(u => u.Name == name);
+                foreach (var pipe in table.Pipes.Values.Where(p => p.Input.Owner.Name == "Settler1" || p.Output.Owner.Name == "Settler1" && p.Output.OriginalName == "uf").ToList())
+                    table.Disconnect(pipe);
+                var mixer = table.AddUnit(UnitPalette.Instance().Units["mixer"], true);
+                table.Connect(unit("Tank1").GetConnector("out"), mixer.GetConnector("in1"));
+                table.Connect(mixer.GetConnector("out"), unit("Settler1").GetConnector("in"));
+                table.Connect(unit("Settler1").GetConnector("uf"), mixer.GetConnector("in2"));
+                Result.Add("looping " + string.Join(",", table.Units.Values.Where(u => u.Shared.Looping).Select(u => u.Name)));
+                Result.Add("built " + BuildAndLoad(form) + ", loop breakers " + string.Join(",", PluginList.RecycleChecker.SuggestedBreakers.Select(p => p.Output.Owner.Name + ">" + p.Input.Owner.Name + " " + p.Name)));
                 var xml = new SumoXML();
                 xml.Load(MainForm.CurrentProject.ModelXmlPath);
-                Result.Add("Settler1 in " + xml.Variables["Sumo__Plant__Settler1__in__Q"].AliasedTo.FullName + ", core holds " + GSE.Engine.Variables.ContainsKey("Sumo__Plant__Pipe2_breaker__inp__Q"));
+                string breaker = PluginList.RecycleChecker.SuggestedBreakers.Single().Name + "_breaker";
+                Result.Add("Settler1 in " + xml.Variables["Sumo__Plant__Settler1__in__Q"].AliasedTo.FullName + ", Mixer1 in2 " + xml.Variables["Sumo__Plant__Mixer1__in2__Q"].AliasedTo.FullName
+                    + ", core holds " + GSE.Engine.Variables.ContainsKey("Sumo__Plant__" + breaker + "__inp__Q"));
             }
         }
 
@@ -313,8 +353,9 @@ namespace Tests.Sumo
         public void ARecycleIsBrokenByAHiddenLoopBreakerInTheBuild()
         {
             Assert.Equal(new[] {
-                "built True, loop breakers Pipe2",
-                "Settler1 in Sumo__Plant__Pipe2_breaker__outp__Q, core holds True" }, PanelJob.Outcome<LoopBreaker>());
+                "looping Settler1,Mixer1",
+                "built True, loop breakers Mixer1>Settler1 Pipe4",
+                "Settler1 in Sumo__Plant__Pipe4_breaker__outp__Q, Mixer1 in2 Sumo__Plant__Settler1__uf__Q, core holds True" }, PanelJob.Outcome<LoopBreaker>());
         }
 
         /// <summary>
@@ -341,6 +382,17 @@ namespace Tests.Sumo
                 Call(paste, "bt_paste_Click", null, EventArgs.Empty);
                 var refused = new InputDataTable(GSE.Project);
                 Result.Add("m3/h: tables " + influent.InputData.Count + ", " + refused.PastedData(wrong, true, influent) + " " + refused.LastError);
+                foreach (string bad in new[] { "time\tNope\nd\t-\n0\t1\n", "time\tQ\nd\tm3/d\n0\t1\t2\n" })
+                {
+                    User.Answer(box =>
+                    {
+                        Result.Add(box.Text + ": " + User.Get<string>(box, "msgbox_text"));
+                        box.Controls.OfType<Button>().Single().PerformClick();
+                        return true;
+                    });
+                    Clipboard.SetText(bad);
+                    Call(paste, "bt_paste_Click", null, EventArgs.Empty);
+                }
 
                 Enter(form, DyTabNames.Input);
                 Select("Influent1");
@@ -359,6 +411,8 @@ namespace Tests.Sumo
             Assert.Equal(new[] {
                 "h, MGD: 0 1000,43200000 2000",
                 "m3/h: tables 1, False Data input unit row conversion error: Q, m3/h, m3/d",
+                "Data input: The pasted column is not an input of this unit: Nope",
+                "Data input: A pasted data row does not hold one value for each column, line 2",
                 "US: 0.264 MGD, 10.000 mg/L",
                 "0.5 MGD: Q 1892.70626712899, core 1892.70626712899" }, PanelJob.Outcome<Units>());
         }

@@ -122,8 +122,8 @@ namespace Tests.Sumo
                     + " " + tree.Nodes.Find("Sumo__Plant__Tank1__S_S", true)[0].FullPath + " S_S " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Tank1__S_S")
                     + " " + Find<RichTextBox>(console, "rtb").Text.Contains("] > set Sumo__Plant__Tank1__S_S 7"));
 
-                var initial = new Parameter { Symbol = "S_S_0", SumoName = "Sumo__Plant__Tank1__param__S_S_0", Value = "0" };
-                GSE.WorkingTable.Units[2].Parameters.ParameterBySymbol[initial.Symbol] = initial;
+                var initial = GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1").Parameters.ParameterBySymbol["S_S_0"];
+                Result.Add("S_S_0 " + initial.SumoName + " " + initial.Value);
                 User.Call(form, "mi_advanced_DropDownOpening", Field<ToolStripMenuItem>(form, "mi_advanced"), EventArgs.Empty);
                 User.Click(form, "mi_updateinitialconditions_Click");
                 Result.Add("initial conditions " + Field<ToolStripMenuItem>(form, "mi_updateinitialconditions").Enabled + " " + initial.Value);
@@ -140,7 +140,7 @@ namespace Tests.Sumo
                 var note = Find<RichTextBox>(GSE.NoteForm, "rtb");
                 note.Text = "Check the aeration";
                 User.Call(note, "OnLostFocus", EventArgs.Empty);
-                Result.Add("notes " + GSE.NoteForm.Visible + " " + GSE.PlantSetup.GetNoteRtf().Contains("Check the aeration"));
+                Result.Add("notes " + GSE.NoteForm.Visible + " " + GSE.PlantSetup.GetNoteRtf().Contains("Check the aeration") + " " + GSE.NoteForm.Text);
 
                 Enter(form, DyTabNames.Monitor);
                 Call(GSE.OutputSetup, "Btn_AddTimechart_Click", GSE.OutputSetup, EventArgs.Empty);
@@ -161,9 +161,10 @@ namespace Tests.Sumo
         {
             Assert.Equal(new[] {
                 "console True tree True Sumo\\Plant\\Tank1\\S_S S_S 7 True",
+                "S_S_0 Sumo__Plant__Tank1__param__S_S_0 10",
                 "initial conditions True 7",
                 "script True True V 2000",
-                "notes True True",
+                "notes True True Notes - Demo plant",
                 "mi_variablename_Click Volume (Tank1..param) 1 True False",
                 "mi_variablesymbol_Click V (Tank1..param) 2 False True" }, SumoJob.Start<Advanced>());
         }
