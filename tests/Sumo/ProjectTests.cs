@@ -135,7 +135,8 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// Save as for e-mail and for support, then a plain save of the e-mail project.
+        /// Save as for e-mail and for support, then a plain save of the e-mail project, each with
+        /// the example's plant-wide file.
         /// </summary>
         public class SaveAsKinds : UserJob
         {
@@ -156,7 +157,7 @@ namespace Tests.Sumo
         [Fact]
         public void SaveAsEmailAndForSupportLeaveOutTheModelFiles()
         {
-            string files = "notes.rtf,parameters.txt,plant.png,sumoproject.plant,sumoproject.proj,userscript.txt";
+            string files = "notes.rtf,parameters.txt,plant.png,plantwide.xlsx,sumoproject.plant,sumoproject.proj,userscript.txt";
             Assert.Equal(new[] {
                 "Kinds " + files,
                 "Kinds Plugin_Database.xml," + files,
