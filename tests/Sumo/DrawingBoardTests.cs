@@ -9,6 +9,7 @@ using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.TableViews;
 using Sumo.GUI.Main;
 using Sumo.Support.EventArguments;
+using Sumo.Logic.Models;
 using Sumo.Logic.Plants;
 using Sumo.Support.Undomanager;
 using Xunit;
@@ -155,11 +156,11 @@ namespace Tests.Sumo
                 view.Ev_SelectionChanged(true);
                 var options = User.Get<PUSelectPanel>(GSE.PlantSetup, "pn_puselect");
                 Func<string, Control> option = text => options.Controls.Cast<Control>().Single(c => c.Text == text);
-                Result.Add("options " + string.Join(",", options.Controls.Cast<Control>().Where(c => c.Visible && c.Text.Trim() != "").Select(c => c.Text.Trim())));
+                Result.Add("options " + options.Parent.Enabled + " " + string.Join(",", options.Controls.Cast<Control>().Where(c => c.Visible && c.Text.Trim() != "").Select(c => c.Text.Trim())));
                 ((CheckBox)option("Aerated")).Checked = true;
                 Result.Add(UndoRedo(() => unit("Tank1").Attributes.GetAttributeValue("Aerated").ToString()));
                 User.Call(option("Plug flow"), "OnClick", EventArgs.Empty);
-                Result.Add(UndoRedo(() => unit("Tank1").Attributes.AttributeGroups["Mixing"].Selected.Name));
+                Result.Add(UndoRedo(() => unit("Tank1").ModelBased.GUIGroups["Mixing"].Selected.Name));
 
                 MainForm.CurrentProject.IsProjectModified = false;
                 User.Get<RichTextBox>(GSE.PlantSetup, "rtb_notes").Text = "Aeration at night";
@@ -186,15 +187,16 @@ namespace Tests.Sumo
                 "Undo showname: Tank1 | True | False | True",
                 "Undo move unit: Effluent1 | 130 | 120 | 130",
                 "Undo distribute units horizontal | 220 | 300 | 220",
-                "options Tank,Tank,Aerated,Mixing,Completely mixed,Plug flow,?",
+                "options True Mixing,Completely mixed,Plug flow,Aerated",
                 "Undo change attribute: Tank1, Aerated, True | True | False | True",
-                "Undo change attributegroup entry: Tank1, Mixing, Plug flow | Plug flow | Completely mixed | Plug flow",
+                "Undo change puoption: Tank1 | Plug flow | Completely mixed | Plug flow",
                 "notes True True",
                 "image 534" }, SumoJob.Start<View>());
         }
 
         /// <summary>
-        /// M4: a model option picked and a model parameter edited on the model setup tab.
+        /// M4: the model library's categories, a model option picked and a model parameter edited on
+        /// the model setup tab.
         /// </summary>
         public class ModelSetupTab : UserJob
         {
@@ -202,6 +204,8 @@ namespace Tests.Sumo
             {
                 User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.ModelSetup, -1, true));
                 var project = MainForm.CurrentProject;
+                var library = User.Get<ModelLibraryViewer>(GSE.ModelSetup, "ml_chooser");
+                Result.Add("library " + string.Join(",", library.Categories.Select(c => c.Key + (c.Value.Closed ? " closed" : " open") + ": " + string.Join(",", c.Value.Objects.Select(o => ((Model)o.Object).Name)))));
                 project.IsPlantModified = project.IsProjectModified = false;
                 var gas = GSE.SystemCode.ModelOptions.Tables["Gas phase"];
                 User.Click(gas.Table["OXYGEN"], "Label_Click");
@@ -221,6 +225,7 @@ namespace Tests.Sumo
         public void ModelOptionAndParameterChangeOnModelSetup()
         {
             Assert.Equal(new[] {
+                "library Full plant models open: Demo",
                 "Modeloption: Pure oxygen | oxygen OXYGEN | air AIR | oxygen OXYGEN rebuild True",
                 "Undo parameter change: Maximum growth rate | Maximum growth rate 7.5 | Maximum growth rate 6 | Maximum growth rate 7.5 changed True rebuild False" }, SumoJob.Start<ModelSetupTab>());
         }
