@@ -52,7 +52,7 @@ namespace Tests.Sumo
                 };
                 var concentrations = entry("Initial concentrations");
                 var unit = new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2]);
-                var volume = entry("Tank");
+                var volume = new VariableItemsArgs(entry("Tank").Variables.Where(v => v.Symbol == "V").ToList());
                 object[] drops = { volume, concentrations, concentrations, concentrations, unit, volume, unit, unit };
                 Result.Add("drops " + string.Join(",", tabs.Zip(drops, (tab, what) =>
                 {
@@ -136,7 +136,7 @@ namespace Tests.Sumo
         public void ChartsAddedOnTheMonitorPanelAreFedByARunExportedSavedAndReopened()
         {
             Assert.Equal(new[] {
-                "tree Tank1: in,ras,out,Tank,Initial concentrations,Process rates,Flows,Mass balances",
+                "tree Tank1: in,ras,out,Tank,Initial concentrations,Process rates,Flows,Mass balances,Liquid volume",
                 "tabs Table,Timechart,Xychart,Piechart,Barchart,Sankey,Spa,Blocksankey",
                 "drops Move",
                 "on pipes True 4",

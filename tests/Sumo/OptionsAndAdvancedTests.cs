@@ -235,9 +235,9 @@ namespace Tests.Sumo
             Assert.Equal(new[] {
                 "namespaces Sumo,Plant,param,Demo,Influent1,param,out,Tank1,param,dt,in,out,ras,Settler1,param,in,uf,out,Effluent1,in",
                 "blocks LoadBlock,ZeroTime,Integrated,Algebraic,SumoXMLDebugger",
-                "variables S_S,X_B,growth,decay,r_S_S,r_X_B,Q",
-                "variable Sumo__Plant__Tank1__S_S (#14)|StateVariable (#0)|REALARRAY (#3)|N/A|none||0, equations 4",
-                "section Algebraic|1|Core|, equations 16",
+                "variables S_S,X_B,growth,decay,r_S_S,r_X_B,Q,L_V",
+                "variable Sumo__Plant__Tank1__S_S (#17)|StateVariable (#0)|REALARRAY (#3)|N/A|none||0, equations 4",
+                "section Algebraic|1|Core|, equations 19",
                 "sorted) 20 namespaces, symbols True, options c",
                 "not sorted) 20 namespaces, symbols False, options c",
                 "walker True Sumo__Plant__Tank1__r_S_S (SystemState) on Sumo__Plant__Tank1__growth,Sumo__Plant__param__Demo__Y by Sumo__Plant__Tank1__dt__S_S",
