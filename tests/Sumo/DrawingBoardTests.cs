@@ -9,6 +9,7 @@ using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.TableViews;
 using Sumo.GUI.Main;
 using Sumo.Support.EventArguments;
+using Sumo.Logic.Models;
 using Sumo.Logic.Plants;
 using Sumo.Support.Undomanager;
 using Xunit;
@@ -114,8 +115,8 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// Zoom, unit and pipe names, tidy and distribute, notes, the plant image export and a
-        /// unit attribute.
+        /// Zoom, unit and pipe names, tidy and distribute, notes, the plant image export and the
+        /// tank's options panel: its attribute and its option table, each set as a click does.
         /// </summary>
         public class View : UserJob
         {
@@ -150,14 +151,16 @@ namespace Tests.Sumo
                 Result.Add(UndoRedo(() => unit("Tank1").Left.ToString()));
 
                 view.ClearUnitSelection();
-                foreach (string name in new[] { "Tank1", "Settler1" })
-                {
-                    unit(name).Attributes.PULevelAttributes["Aerated"] = new Attribute<bool>("Aerated", "Aerated", false);
-                    view.AddUnitToSelection(unit(name));
-                }
                 view.Selected = unit("Tank1");
-                User.Call(GSE.PlantSetup, "pn_puselect_AttributeClicked", board, new DoubleStringEventArgs("__Attributes", "Aerated"));
-                Result.Add(UndoRedo(() => unit("Tank1").Attributes.PULevelAttributes["Aerated"].Value + " " + unit("Settler1").Attributes.PULevelAttributes["Aerated"].Value));
+                view.AddUnitToSelection(unit("Tank1"));
+                view.Ev_SelectionChanged(true);
+                var options = User.Get<PUSelectPanel>(GSE.PlantSetup, "pn_puselect");
+                Func<string, Control> option = text => options.Controls.Cast<Control>().Single(c => c.Text == text);
+                Result.Add("options " + options.Parent.Enabled + " " + string.Join(",", options.Controls.Cast<Control>().Where(c => c.Visible && c.Text.Trim() != "").Select(c => c.Text.Trim())));
+                ((CheckBox)option("Aerated")).Checked = true;
+                Result.Add(UndoRedo(() => unit("Tank1").Attributes.GetAttributeValue("Aerated").ToString()));
+                User.Call(option("Plug flow"), "OnClick", EventArgs.Empty);
+                Result.Add(UndoRedo(() => unit("Tank1").ModelBased.GUIGroups["Mixing"].Selected.Name));
 
                 MainForm.CurrentProject.IsProjectModified = false;
                 User.Get<RichTextBox>(GSE.PlantSetup, "rtb_notes").Text = "Aeration at night";
@@ -184,13 +187,16 @@ namespace Tests.Sumo
                 "Undo showname: Tank1 | True | False | True",
                 "Undo move unit: Effluent1 | 130 | 120 | 130",
                 "Undo distribute units horizontal | 220 | 300 | 220",
-                "Undo change attribute: Settler1, Aerated, True | True True | False False | True True",
+                "options True Mixing,Completely mixed,Plug flow,Aerated",
+                "Undo change attribute: Tank1, Aerated, True | True | False | True",
+                "Undo change puoption: Tank1 | Plug flow | Completely mixed | Plug flow",
                 "notes True True",
                 "image 534" }, SumoJob.Start<View>());
         }
 
         /// <summary>
-        /// M4: a model option picked and a model parameter edited on the model setup tab.
+        /// M4: the model library's categories, a model option picked and a model parameter edited on
+        /// the model setup tab.
         /// </summary>
         public class ModelSetupTab : UserJob
         {
@@ -198,6 +204,8 @@ namespace Tests.Sumo
             {
                 User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.ModelSetup, -1, true));
                 var project = MainForm.CurrentProject;
+                var library = User.Get<ModelLibraryViewer>(GSE.ModelSetup, "ml_chooser");
+                Result.Add("library " + string.Join(",", library.Categories.Select(c => c.Key + (c.Value.Closed ? " closed" : " open") + ": " + string.Join(",", c.Value.Objects.Select(o => ((Model)o.Object).Name)))));
                 project.IsPlantModified = project.IsProjectModified = false;
                 var gas = GSE.SystemCode.ModelOptions.Tables["Gas phase"];
                 User.Click(gas.Table["OXYGEN"], "Label_Click");
@@ -217,6 +225,7 @@ namespace Tests.Sumo
         public void ModelOptionAndParameterChangeOnModelSetup()
         {
             Assert.Equal(new[] {
+                "library Full plant models open: Demo",
                 "Modeloption: Pure oxygen | oxygen OXYGEN | air AIR | oxygen OXYGEN rebuild True",
                 "Undo parameter change: Maximum growth rate | Maximum growth rate 7.5 | Maximum growth rate 6 | Maximum growth rate 7.5 changed True rebuild False" }, SumoJob.Start<ModelSetupTab>());
         }
