@@ -67,9 +67,10 @@ namespace Tests.CALLEMEX
             Assert.Equal("Sumo__Plant__R1__dt__S_A", Attribute("Sumo__Plant__R1__S_A", "dependsOn"));
             Assert.Equal("Derivative", Attribute("Sumo__Plant__R1__dt__S_A", "role"));
             Assert.Equal(("REALARRAY", "3"), (Attribute("Sumo__Plant__R1__C", "datatype"), Attribute("Sumo__Plant__R1__C", "dimension")));
-            // R2 reads through its inlet what R1 writes to its outlet; no pipe feeds R1's inlet.
+            // R2 reads through its inlet what R1 writes to its outlet, which the pipe P1 names too;
+            // no pipe feeds R1's inlet.
             var aliases = xml.Descendants("alias").ToDictionary(a => (string)a.Attribute("cname"), a => (string)a.Parent.Attribute("cname"));
-            Assert.Equal(new Dictionary<string, string> { ["Sumo__Plant__R2__in__Q"] = "Sumo__Plant__R1__out__Q" }, aliases);
+            Assert.Equal(new Dictionary<string, string> { ["Sumo__Plant__R2__in__Q"] = "Sumo__Plant__R1__out__Q", ["Sumo__Plant__P1__Q"] = "Sumo__Plant__R1__out__Q" }, aliases);
             Assert.Equal("0", Attribute("Sumo__Plant__R1__in__Q", "value"));
 
             var integrated = Code(xml, "Integrated", "1");

@@ -39,8 +39,8 @@ namespace Tests.Sumo
         /// <summary>
         /// M5: the plant-wide tab's buttons add equation tabs of each scheme, named by the scheme
         /// and the smallest free number; units and ports dropped on each tab, with the variables
-        /// its scheme asks of the shipped units, are built into the model; a tab is renamed and
-        /// deleted, and the deletion undone.
+        /// its scheme asks of the shipped units, are built into the model, whose code reads only
+        /// variables it defines; a tab is renamed and deleted, and the deletion undone.
         /// </summary>
         public class PlantWide : PanelJob
         {
@@ -103,6 +103,7 @@ namespace Tests.Sumo
                 xml.Load(MainForm.CurrentProject.ModelXmlPath);
                 foreach (var v in new[] { "HRT1", "Sum1", "Ratio1", "AdvRatio1", "Tank1__V", "Settler1__Q_uf" })
                     Result.Add(v + " reads " + string.Join(",", xml.Variables["Sumo__Plant__" + v].OnLeftSide.SelectMany(e => e.RightSide).Select(r => r.FullName.Replace("Sumo__Plant__", "")).Distinct()));
+                Result.Add("missing " + string.Join(",", xml.Variables.Values.Where(v => v.Role == "MISSING").Select(v => v.FullName)));
             }
         }
 
@@ -116,12 +117,13 @@ namespace Tests.Sumo
                 "deleted True, 7 tabs",
                 "undone True, 8 tabs",
                 "built True, core holds HRT1,Sum1,Ratio1,AdvRatio1",
-                "HRT1 reads Tank1__L_V,param__HRT1_ratio,Pipe1__Q",
+                "HRT1 reads Tank1__L_V,param__HRT1_ratio,Influent1__out__Q",
                 "Sum1 reads Tank1__Q",
-                "Ratio1 reads Settler1__Q,Influent1__Q",
-                "AdvRatio1 reads Tank1__Q,Influent1__Q",
-                "Tank1__V reads Influent1__Q",
-                "Settler1__Q_uf reads param__FlowDependence1_min,param__FlowDependence1_max,param__FlowDependence1_prop,Pipe1__Q,Settler1__param__Q_uf" }, PanelJob.Outcome<PlantWide>());
+                "Ratio1 reads Settler1__Q,Influent1__param__Q",
+                "AdvRatio1 reads Tank1__Q,Influent1__param__Q",
+                "Tank1__V reads Influent1__param__Q",
+                "Settler1__Q_uf reads param__FlowDependence1_min,param__FlowDependence1_max,param__FlowDependence1_prop,Influent1__out__Q,Settler1__param__Q_uf",
+                "missing " }, PanelJob.Outcome<PlantWide>());
         }
 
         /// <summary>

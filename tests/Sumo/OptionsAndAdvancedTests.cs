@@ -233,13 +233,13 @@ namespace Tests.Sumo
         public void XmlDebuggerAndDebugMenuWorkOnTheBuiltModel()
         {
             Assert.Equal(new[] {
-                "namespaces Sumo,Plant,param,Demo,Influent1,param,out,Tank1,param,dt,in,out,ras,Settler1,param,in,uf,out,Effluent1,in",
+                "namespaces Sumo,Plant,param,Demo,Influent1,param,out,Tank1,param,dt,in,out,ras,Settler1,param,in,uf,out,Pipe1,Pipe2,Pipe4,Effluent1,in,Pipe3",
                 "blocks LoadBlock,ZeroTime,Integrated,Algebraic,SumoXMLDebugger",
                 "variables S_S,X_B,growth,decay,r_S_S,r_X_B,Q,L_V",
                 "variable Sumo__Plant__Tank1__S_S (#17)|StateVariable (#0)|REALARRAY (#3)|N/A|none||0, equations 4",
                 "section Algebraic|1|Core|, equations 19",
-                "sorted) 20 namespaces, symbols True, options c",
-                "not sorted) 20 namespaces, symbols False, options c",
+                "sorted) 24 namespaces, symbols True, options c",
+                "not sorted) 24 namespaces, symbols False, options c",
                 "walker True Sumo__Plant__Tank1__r_S_S (SystemState) on Sumo__Plant__Tank1__growth,Sumo__Plant__param__Demo__Y by Sumo__Plant__Tank1__dt__S_S",
                 "unit info Identifier=2,Sumo Name=Tank1,Category=Basic,Component Name=Tank,Multi Process Unit - Interface= Tank,Multi Process Unit - Size=1,Label Text=Tank1,Display Port=(null),=,Tank=OK",
                 "charts Debug counters,Extra" }, SumoJob.Start<Debugger>());

@@ -140,8 +140,9 @@ namespace ProcessCodeTranslator
         }
 
         /// <summary>
-        /// For each pipe "From | To" ("R1..out", "R2..in") of each unit: a name read through one
-        /// port that the other port's unit assigns is an alias of it.
+        /// For each pipe "Symbol | From | To" ("P1", "R1..out", "R2..in") of each unit: a name read
+        /// through one port that the other port's unit assigns is an alias of it, and so is the
+        /// pipe's own name of each variable the From port assigns ("P1__Q" of "R1__out__Q").
         /// </summary>
         private Dictionary<string, string> Alias(Dictionary<string, XElement> variables)
         {
@@ -160,6 +161,10 @@ namespace ProcessCodeTranslator
                         else if (input.StartsWith(from) && variables.ContainsKey(to + input.Substring(from.Length)))
                             aliases[input] = to + input.Substring(from.Length);
                     }
+                    // The pipe's own names ("Pipe1__Q") are those its From port assigns.
+                    var own = TypedIdentifier.CppName(unit.Namespace, pipe.GetProperty("Symbol") ?? "", VariableRole.Undefined) + Constants.Decoration.CppSeparator;
+                    foreach (var output in variables.Keys.Where(v => v.StartsWith(from) && !variables.ContainsKey(own + v.Substring(from.Length))))
+                        aliases[own + output.Substring(from.Length)] = output;
                 }
                 EventAggregator.Instance.Publish(new AliasingProgressEvent { Progress = ++done, TotalCount = units.Count });
             }

@@ -284,6 +284,13 @@ namespace ProcessCodeTranslator
                     child.Attributes.Add(new SumoCode { { "Symbol", column }, { "Default", row.GetProperty(column) } });
                 Load(child);
             }
+            // Plant-wide code names a unit's variable by the unit's namespace and symbol: once the
+            // units are loaded, it reads the name the unit gives that symbol.
+            if (unit.Parent == null)
+            {
+                foreach (var line in lines)
+                    Rename(unit, line);
+            }
         }
 
         /// <summary>
@@ -395,7 +402,8 @@ namespace ProcessCodeTranslator
 
         /// <summary>
         /// Writes the names the line's expressions and array rules read as C++ names: a symbol of
-        /// the unit or of a unit it is in, or a name in a port or another unit.
+        /// the unit or of a unit it is in, a loaded unit's symbol under its namespace, or a name in
+        /// a port or another unit.
         /// </summary>
         private void Rename(ProcessUnit unit, SumoCode line)
         {
@@ -413,7 +421,7 @@ namespace ProcessCodeTranslator
 
         private string CppOf(ProcessUnit unit, string name)
         {
-            var cpp = Resolve(unit, name);
+            var cpp = Resolve(unit, name) ?? units.Select(u => name.StartsWith(u.Namespace) && u.Symbols.TryGetValue(name.Substring(u.Namespace.Length), out var own) ? own : null).FirstOrDefault(own => own != null);
             if (cpp != null || !name.Contains('.'))
                 return cpp ?? name;
             cpp = TypedIdentifier.CppName(unit.Namespace, name, VariableRole.Undefined);
