@@ -12,7 +12,8 @@ namespace Sumo.GUI.Main
 {
     /// <summary>
     /// Drives the build/run, zoom and message-pane items of the status strip. Handlers may be
-    /// called from any thread, so every control update goes through the UI thread of _parent.
+    /// called from any thread, so every control update goes through the UI thread of _parent
+    /// (the build/run text only while _parent has a window to invoke on).
     /// </summary>
     internal class StatusBarMgr
     {
@@ -266,7 +267,7 @@ namespace Sumo.GUI.Main
             // ampersand.
             text = text.Replace("&", "&&");
 
-            if (_parent.InvokeRequired)
+            if (_parent.InvokeRequired && _parent.IsHandleCreated)
             {
                 //not running on main-thread
                 if (_endinvoke != null)
