@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -37,15 +38,17 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// Runs Program.Main and answers the licence window: the machine code, then demo,
-        /// licence server and dongle (each refused by the core stand-in), then Close. The start
-        /// has cleaned the temp folder an earlier run left.
+        /// Runs Program.Main, while processes come and go as on a busy machine, and answers the
+        /// licence window: a second start of the program beside it, then the machine code, then
+        /// demo, licence server and dongle (each refused by the core stand-in), then Close. The
+        /// start has cleaned the temp folder an earlier run left.
         /// </summary>
         public class Start : MarshalByRefObject
         {
             public string[] Run(string[] args)
             {
                 var result = new List<string>();
+                var churn = Process.Start(new ProcessStartInfo("sh", "-c \"while :; do sleep 0.01 & sleep 0.003; done\"") { UseShellExecute = false });
                 bool busy = false;
                 EventHandler idle = (s, e) =>
                 {
@@ -58,8 +61,10 @@ namespace Tests.Sumo
                     if (busy || window == null)
                         return;
                     busy = true;
+                    churn.Kill();
                     Func<string, Button> button = name => (Button)window.Controls.Find(name, true).Single();
                     result.Add("initialized " + GSE.MainForm.Initialized + ", system code " + (GSE.SystemCode != null));
+                    result.Add("second start keeps the temp folder " + SecondStart(args));
                     button("bt_obtain").PerformClick();
                     result.Add("machine code " + (window.Controls.Find("tb_mic", true).Single().Text == GSE.Engine.Core.CSumo_License_Machine_Identification_Code()));
                     foreach (string name in new[] { "bt_demo", "bt_apply", "bt_network", "bt_connect", "bt_dongle" })
@@ -71,9 +76,36 @@ namespace Tests.Sumo
                     button("bt_close").PerformClick();
                 };
                 Application.Idle += idle;
-                Program.Main(args);
+                try
+                {
+                    Program.Main(args);
+                }
+                finally
+                {
+                    if (!churn.HasExited)
+                        churn.Kill();
+                }
                 result.Add("ended " + GSE.MainForm.IsDisposed + " " + GSE.License.Result);
                 return result.ToArray();
+            }
+
+            /// <summary>
+            /// Starts the program a second time, as ./start.sh sumo does, with a file in the temp
+            /// folder as a running window keeps there, and ends it once its settings are loaded
+            /// (and the temp folder cleaned or left); true when the file is still there.
+            /// </summary>
+            static bool SecondStart(string[] args)
+            {
+                string kept = Path.Combine(GSE.Settings.TempDirectory, "kept"), log = Path.Combine(GSE.Settings.LogDirectory, "second.log");
+                File.WriteAllText(kept, "in use");
+                string line = string.Join(" ", new[] { typeof(Program).Assembly.Location }.Concat(args).Concat(new[] { "-log", log }).Select(a => "\"" + a + "\""));
+                using (var second = Process.Start(new ProcessStartInfo("mono", line) { UseShellExecute = false }))
+                {
+                    for (var end = DateTime.Now.AddSeconds(30); DateTime.Now < end && !(File.Exists(log) && File.ReadAllText(log).Contains("Loading core"));)
+                        Thread.Sleep(100);
+                    second.Kill();
+                }
+                return File.Exists(kept);
             }
         }
 
@@ -93,7 +125,7 @@ namespace Tests.Sumo
             AppDomain.Unload(domain);
 
             Assert.Equal(new[] {
-                "initialized True, system code True", "machine code True",
+                "initialized True, system code True", "second start keeps the temp folder True", "machine code True",
                 "box", "bt_demo " + LicenseTypeResult.Close,
                 "box", "bt_connect " + LicenseTypeResult.Close,
                 "box", "bt_dongle " + LicenseTypeResult.Close,

@@ -6,8 +6,10 @@ namespace Sumo.Support.Logging
 	static class TmpCleaner
 	{
 		/// <summary>
-		/// Returns true if any other process whose name starts with a known prefix is running,
-		/// leaving out the license services and the installer.
+		/// Returns true if any other process runs a program (an .exe module: the process's own,
+		/// or the one a host such as mono runs) whose name starts with a known prefix, leaving out
+		/// the license services and the installer. A process that has ended meanwhile, or whose
+		/// modules can't be read, is passed over.
 		/// </summary>
 		static bool CheckSumoRunning()
 		{
@@ -15,16 +17,27 @@ namespace Sumo.Support.Logging
 			var me = System.Diagnostics.Process.GetCurrentProcess();
 			foreach(var ps in pss)
 				if( ps.Id != me.Id )
-				{
-					var nm = ps.ProcessName.ToLowerInvariant();
-					var dn = "CALSATIA".ToLowerInvariant();
-					if( nm.StartsWith("sumo") || nm.StartsWith("eqps") || nm.StartsWith("calsatia") )
-						if( (nm.ToLowerInvariant() != dn + " network license server") &&
-							(nm.ToLowerInvariant() != dn + " network license service") &&
-							(nm.ToLowerInvariant() != dn + " container license service") &&
-							(nm.ToLowerInvariant() != dn + "installer") )
-							return true;
-				}
+					try
+					{
+						foreach(System.Diagnostics.ProcessModule md in ps.Modules)
+						{
+							var nm = md.ModuleName.ToLowerInvariant();
+							if( !nm.EndsWith(".exe") )
+								continue;
+							nm = Path.GetFileNameWithoutExtension(nm);
+							var dn = "CALSATIA".ToLowerInvariant();
+							if( nm.StartsWith("sumo") || nm.StartsWith("eqps") || nm.StartsWith("calsatia") )
+								if( (nm.ToLowerInvariant() != dn + " network license server") &&
+									(nm.ToLowerInvariant() != dn + " network license service") &&
+									(nm.ToLowerInvariant() != dn + " container license service") &&
+									(nm.ToLowerInvariant() != dn + "installer") )
+									return true;
+						}
+					}
+					catch(System.Exception)
+					{
+						// ended meanwhile, or not ours to read: passed over
+					}
 			return false;
 		}
 
