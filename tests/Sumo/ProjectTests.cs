@@ -99,8 +99,7 @@ namespace Tests.Sumo
                 Result.Add(WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20) + " " + form.Text + " " + string.Join(",", User.Entries(file).Where(e => e.StartsWith("sumoproject"))));
 
                 User.Click(form, "mi_newProject_Click");
-                var drop = new DragEventArgs(new DataObject("FileNameW", new[] { file }), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move);
-                Open(form, () => User.Call(GSE.DrawingBoard, "BasicDrawingBoard_DragDrop", GSE.DrawingBoard, drop));
+                Open(form, () => User.DropFile(file, GSE.DrawingBoard));
                 Result.Add(MainForm.CurrentProject.Name + " " + Plant());
 
                 string legacy = Path.Combine(Root, "Legacy.mizu");
@@ -525,6 +524,22 @@ namespace Tests.Sumo
             ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
             return true;
         });
+
+        /// <summary>
+        /// Drags the file from a window of its own (a file manager's place, closed with the
+        /// control's form; it offers a copy, as file managers do) onto the control and drops it
+        /// there, the pointer moved by xdotool, so that the drop comes through Mono's X11 drag and
+        /// drop as a user's does.
+        /// </summary>
+        public static void DropFile(string path, Control target)
+        {
+            var files = new Form { Text = "Files", StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 120), Owner = target.FindForm() };
+            files.MouseDown += (s, e) => files.DoDragDrop(new DataObject(DataFormats.FileDrop, new[] { path }), DragDropEffects.Copy);
+            files.Show();
+            Application.DoEvents();
+            Point from = files.PointToScreen(new Point(100, 60)), to = target.PointToScreen(new Point(target.Width / 2, target.Height / 2));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", $"mousemove {from.X} {from.Y} sleep 0.3 mousedown 1 sleep 0.3 mousemove {to.X} {to.Y} sleep 0.3 mousemove {to.X + 5} {to.Y + 5} sleep 0.3 mouseup 1") { UseShellExecute = false });
+        }
 
         /// <summary>
         /// Presses the button of the next message box that bears this text (Mono's message box

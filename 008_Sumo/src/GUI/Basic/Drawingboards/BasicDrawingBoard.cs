@@ -281,9 +281,9 @@ namespace Sumo.GUI.Basic.Drawingboards
 
         private void BasicDrawingBoard_DragDrop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent("FileNameW"))
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                IEnumerable<string> stringdata = (IEnumerable<string>)e.Data.GetData("FileNameW");
+                IEnumerable<string> stringdata = (IEnumerable<string>)e.Data.GetData(DataFormats.FileDrop);
 
                 // Go thru the list and if at least one satisfies the requirement it is accepted
                 foreach (string filename in stringdata)
@@ -300,16 +300,16 @@ namespace Sumo.GUI.Basic.Drawingboards
 
         private void BasicDrawingBoard_DragEnter(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent("FileNameW"))
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                IEnumerable<string> stringdata = (IEnumerable<string>)e.Data.GetData("FileNameW");
+                IEnumerable<string> stringdata = (IEnumerable<string>)e.Data.GetData(DataFormats.FileDrop);
 
                 // Go thru the list and if at least one satisfies the requirement it is accepted
                 foreach (string filename in stringdata)
                 {
                     if (filename.ToLowerInvariant().EndsWith("mizu"))
                     {
-                        e.Effect = DragDropEffects.Move;
+                        e.Effect = DragDropEffects.Copy;
                         return;
                     }
                 }
