@@ -27,7 +27,8 @@ namespace Tests.Sumo
     public class ProjectTests
     {
         /// <summary>
-        /// Recent projects (open, remove), new, open, examples, manuals and the licence info.
+        /// Recent projects (open, remove), new, open, examples, manuals (a manual that can't be
+        /// opened leaves the program running) and the licence info.
         /// </summary>
         public class WelcomePage : UserJob
         {
@@ -40,6 +41,8 @@ namespace Tests.Sumo
                 string example = Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu");
                 Result.Add("licence " + User.Get<Label>(welcome, "lb_license").Text.Contains("(DTT)"));
                 Result.Add("manuals " + string.Join(",", box("_manuals").Select(b => b.ButtonText)));
+                User.LeftClick(box("_manuals").Single());
+                Result.Add("manual clicked, running " + !form.IsDisposed);
                 Result.Add("recent " + string.Join(",", welcome.GetRecentProject().Select(r => r.Value == example)));
 
                 User.LeftClick(User.Get<WelcomeClass>(welcome, "_start").BoxWidgets[0]);
@@ -70,7 +73,7 @@ namespace Tests.Sumo
         public void WelcomePageOpensNewExampleAndRecentProjects()
         {
             Assert.Equal(new[] {
-                "licence True", "manuals User manual", "recent True",
+                "licence True", "manuals User manual", "manual clicked, running True", "recent True",
                 "new Unnamed_plant 0",
                 "example Demo plant 8",
                 "open True", "recent Copy.mizu,Demo plant.mizu",

@@ -793,7 +793,14 @@ namespace Sumo.GUI.Main
 
         private void _welcome_WE_ManualClicked(object sender, StringEventArgs e)
         {
-            Process.Start(e.Message);
+            try
+            {
+                Process.Start(e.Message);
+            }
+            catch (Exception ex)
+            {
+                GSE.Logger.LogException(ex);
+            }
         }
 
         private void MainForm_Resize(object sender, EventArgs e)
