@@ -130,8 +130,16 @@ namespace Tests.Sumo
                 User.Get<TrackBar>(form, "_zoombar").Value = 50;
                 Result.Add("zoom " + view.Zoom.ToString("0.00"));
 
-                User.Click(form, "mi_showPipenames_Click");
-                User.Click(form, "mi_showProcUnitnames_Click");
+                foreach (string item in new[] { "mi_pipenames", "mi_showProcUnitnames" })
+                {
+                    Application.DoEvents();
+                    int painted = 0;
+                    PaintEventHandler paint = (s, e) => painted++;
+                    board.Paint += paint;
+                    User.Get<ToolStripMenuItem>(form, item).PerformClick();
+                    Result.Add(item + " redrawn " + WaitFor(() => painted > 0, 2));
+                    board.Paint -= paint;
+                }
                 Result.Add("names " + table.Pipes.Values.All(p => p.ShowName) + " " + table.Units.Values.Where(u => u.Identifier > 0 && !UnitPalette.Instance().IsPipeUnit(u)).Any(u => u.ShowName));
                 view.ClearUnitSelection();
                 view.AddUnitToSelection(unit("Tank1"));
@@ -180,6 +188,7 @@ namespace Tests.Sumo
         {
             Assert.Equal(new[] {
                 "zoom 4.50",
+                "mi_pipenames redrawn True", "mi_showProcUnitnames redrawn True",
                 "names True False",
                 "Undo showname: Tank1 | True | False | True",
                 "Undo move unit: Effluent1 | 130 | 120 | 130",

@@ -520,7 +520,7 @@ namespace Sumo.GUI.Main
             {
                 popup.CalculateSizes();
             }
-            Refresh();
+            _basicDrawingBoard.PleaseRefresh();
         }
 
         private void mi_showProcUnitnames_Click(object sender, EventArgs e)
@@ -532,7 +532,7 @@ namespace Sumo.GUI.Main
             {
                 procUnit.ShowName = WorkingTableSettings.ShowProcUnitNames;
             }
-            Refresh();
+            _basicDrawingBoard.PleaseRefresh();
         }
 
         //copy/paste
