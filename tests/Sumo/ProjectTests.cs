@@ -27,7 +27,8 @@ namespace Tests.Sumo
     public class ProjectTests
     {
         /// <summary>
-        /// Recent projects (open, remove), new, open, examples, manuals and the licence info.
+        /// Recent projects (open, remove), new, open, examples, manuals (a manual that can't be
+        /// opened leaves the program running) and the licence info.
         /// </summary>
         public class WelcomePage : UserJob
         {
@@ -40,6 +41,8 @@ namespace Tests.Sumo
                 string example = Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu");
                 Result.Add("licence " + User.Get<Label>(welcome, "lb_license").Text.Contains("(DTT)"));
                 Result.Add("manuals " + string.Join(",", box("_manuals").Select(b => b.ButtonText)));
+                User.LeftClick(box("_manuals").Single());
+                Result.Add("manual clicked, running " + !form.IsDisposed);
                 Result.Add("recent " + string.Join(",", welcome.GetRecentProject().Select(r => r.Value == example)));
 
                 User.LeftClick(User.Get<WelcomeClass>(welcome, "_start").BoxWidgets[0]);
@@ -70,7 +73,7 @@ namespace Tests.Sumo
         public void WelcomePageOpensNewExampleAndRecentProjects()
         {
             Assert.Equal(new[] {
-                "licence True", "manuals User manual", "recent True",
+                "licence True", "manuals User manual", "manual clicked, running True", "recent True",
                 "new Unnamed_plant 0",
                 "example Demo plant 8",
                 "open True", "recent Copy.mizu,Demo plant.mizu",
@@ -99,8 +102,7 @@ namespace Tests.Sumo
                 Result.Add(WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20) + " " + form.Text + " " + string.Join(",", User.Entries(file).Where(e => e.StartsWith("sumoproject"))));
 
                 User.Click(form, "mi_newProject_Click");
-                var drop = new DragEventArgs(new DataObject("FileNameW", new[] { file }), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move);
-                Open(form, () => User.Call(GSE.DrawingBoard, "BasicDrawingBoard_DragDrop", GSE.DrawingBoard, drop));
+                Open(form, () => User.DropFile(file, GSE.DrawingBoard));
                 Result.Add(MainForm.CurrentProject.Name + " " + Plant());
 
                 string legacy = Path.Combine(Root, "Legacy.mizu");
@@ -526,6 +528,22 @@ namespace Tests.Sumo
             ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
             return true;
         });
+
+        /// <summary>
+        /// Drags the file from a window of its own (a file manager's place, closed with the
+        /// control's form; it offers a copy, as file managers do) onto the control and drops it
+        /// there, the pointer moved by xdotool, so that the drop comes through Mono's X11 drag and
+        /// drop as a user's does.
+        /// </summary>
+        public static void DropFile(string path, Control target)
+        {
+            var files = new Form { Text = "Files", StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 120), Owner = target.FindForm() };
+            files.MouseDown += (s, e) => files.DoDragDrop(new DataObject(DataFormats.FileDrop, new[] { path }), DragDropEffects.Copy);
+            files.Show();
+            Application.DoEvents();
+            Point from = files.PointToScreen(new Point(100, 60)), to = target.PointToScreen(new Point(target.Width / 2, target.Height / 2));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", $"mousemove {from.X} {from.Y} sleep 0.3 mousedown 1 sleep 0.3 mousemove {to.X} {to.Y} sleep 0.3 mousemove {to.X + 5} {to.Y + 5} sleep 0.3 mouseup 1") { UseShellExecute = false });
+        }
 
         /// <summary>
         /// Presses the button of the next message box that bears this text (Mono's message box
