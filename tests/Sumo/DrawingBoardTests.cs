@@ -169,9 +169,11 @@ namespace Tests.Sumo
                     ok?.PerformClick();
                     return ok != null;
                 });
-                User.Click(form, "mi_exportDrawingboardImage_Click");
-                using (var image = Image.FromFile(Path.Combine(MainForm.CurrentProject.ProjectDataPath, "image.png")))
-                    Result.Add("image " + image.Width);
+                User.Get<ToolStripMenuItem>(form, "mi_exportDrawingboardImage").PerformClick();
+                // The pipes are drawn in the opaque default colour of the settings.
+                Color pipe = PipeColorPalette.DefaultColor;
+                using (var image = new Bitmap(Path.Combine(MainForm.CurrentProject.ProjectDataPath, "image.png")))
+                    Result.Add("image " + image.Width + ", pipe pixels " + (pipe.A == 255 && Enumerable.Range(0, image.Width * image.Height).Count(i => image.GetPixel(i % image.Width, i / image.Width).ToArgb() == pipe.ToArgb()) > 100));
             }
         }
 
@@ -186,7 +188,7 @@ namespace Tests.Sumo
                 "Undo distribute units horizontal | 220 | 300 | 220",
                 "Undo change attribute: Settler1, Aerated, True | True True | False False | True True",
                 "notes True True",
-                "image 534" }, SumoJob.Start<View>());
+                "image 534, pipe pixels True" }, SumoJob.Start<View>());
         }
 
         /// <summary>

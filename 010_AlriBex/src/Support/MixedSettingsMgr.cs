@@ -229,6 +229,13 @@ namespace AlriBex.Support
             INI.AddCommentedValue("WorkingDirectory", Path.Combine(local), "Directory for logs and temporary files");
             INI.AddCommentedValue("Sankey_MaxPipeWidth", "20", "Maximum width of pipes in Sankey charts");
             INI.AddCommentedValue("Configure_ShowManualOptions", "False", "Show/Hide the Manual tab on the bottom left panel of Configure.");
+            INI.AddCommentedValue("PipeColor_DefaultColor", "FF4682B4", "Colour of pipes with no value of the pipe colour variable (AARRGGBB)");
+            INI.AddCommentedValue("PipeColor_MinColor", "FF87CEFA", "Pipe colour at and below PipeColor_MinValue (AARRGGBB)");
+            INI.AddCommentedValue("PipeColor_MaxColor", "FF8B4513", "Pipe colour at and above PipeColor_MaxValue (AARRGGBB)");
+            INI.AddCommentedValue("PipeColor_MinValue", "1", "Value of the pipe colour variable that gets PipeColor_MinColor");
+            INI.AddCommentedValue("PipeColor_MaxValue", "10000", "Value of the pipe colour variable that gets PipeColor_MaxColor");
+            INI.AddCommentedValue("PipeColor_Scale", "Lin", "Scale of the pipe colour ramp: Lin or Log");
+            INI.AddCommentedValue("PipeColor_Variable", "XTSS", "Pipe variable whose value colours the pipes");
 
         }
 

@@ -250,6 +250,7 @@ namespace Sumo.GUI.Main
             mi_pipenames.Checked = GSE.Settings.INI.GetBoolean("Default_ShowPipeNames");
             mi_showProcUnitnames.Checked = GSE.Settings.INI.GetBoolean("Default_ShowUnitNames");
             Pipe.DragPointRadius = GSE.Settings.INI.GetFloat("Default_PipeDragPointRadius");
+            PipeColorPalette.Initialize();
             BasicDrawingBoard.SnapDistance = GSE.Settings.INI.GetFloat("SnapDistance");
             BasicDrawingBoard.DrawingBoardMoveMargin = GSE.Settings.INI.GetFloat("DrawingBoardMoveMargin");
             BasicDrawingBoard.DrawingBoardMoveSpeed = GSE.Settings.INI.GetFloat("DrawingBoardMoveSpeed");
