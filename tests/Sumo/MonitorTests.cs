@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -38,9 +39,13 @@ namespace Tests.Sumo
                 var tank = Field<DisplayTreeNode>(monitor.vtree, "_fullselected");
                 Result.Add("tree " + tank.GetText() + ": " + string.Join(",", tank.Children.Select(c => c.GetText())));
 
-                foreach (string button in new[] { "Btn_AddTable_Click", "Btn_AddTimechart_Click", "Btn_AddXYChart_Click", "Btn_AddPiechart_Click",
-                    "Btn_AddBarchart_Click", "Btn_AddSankey_Click", "Btn_AddSPA_Click", "Bt_blocksankey_Click" })
-                    Call(monitor, button, monitor, EventArgs.Empty);
+                foreach (string name in new[] { "bt_table", "bt_timechart", "bt_xychart", "bt_piechart", "bt_barchart", "bt_sankey", "bt_spa", "bt_blocksankey" })
+                {
+                    var button = Field<Control>(monitor, name);
+                    int count = MainForm.CurrentProject.Results.Outputs.Count;
+                    User.Mouse(Field<Control>(monitor, "tlp_buttons"), new Point(button.Left + button.Width / 2, button.Top + button.Height / 2));
+                    WaitFor(() => MainForm.CurrentProject.Results.Outputs.Count > count, 5);
+                }
                 OutputTab[] tabs = MainForm.CurrentProject.Results.Outputs.ToArray();
                 Result.Add("tabs " + string.Join(",", tabs.Select(t => t.Text)));
 

@@ -450,6 +450,17 @@ namespace Tests.Sumo
         public static void LeftClick(Control control) =>
             typeof(Control).GetMethod("OnMouseClick", Any).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
 
+        /// <summary>
+        /// Moves the display's mouse to a point of a control and clicks there (button 1 left, 3
+        /// right), as a user does: the window gets what lies at that point. The pause keeps two
+        /// clicks from making a double click.
+        /// </summary>
+        public static void Mouse(Control control, Point point, int button = 1)
+        {
+            Point screen = control.PointToScreen(point);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "mousemove " + screen.X + " " + screen.Y + " sleep 0.6 click " + button) { UseShellExecute = false }).WaitForExit();
+        }
+
         static readonly List<Func<Form, bool>> _answers = new List<Func<Form, bool>>();
 
         /// <summary>

@@ -63,10 +63,12 @@ namespace Sumo.GUI.Panels.OutputConfiguration
             bt_spa = new SimulateButton();
             bt_spa.Icon = ImageCache.SPA;
             bt_spa.Click += Btn_AddSPA_Click;
+            tlp_buttons.Controls.Add(bt_spa);
 
             bt_blocksankey = new SimulateButton();
             bt_blocksankey.Icon = ImageCache.BlockSankey;
             bt_blocksankey.Click += Bt_blocksankey_Click;
+            tlp_buttons.Controls.Add(bt_blocksankey);
 
             HoverFocusHelper.RegisterBreaker(tb_renametab);
             HoverFocusHelper.RegisterControl(tlp_buttons);
