@@ -85,6 +85,21 @@ namespace Tests.Sumo
                     return;
                 Enter(form, DyTabNames.Monitor);
 
+                // Its lines flat at 0, the time chart opens its own menu on a right-click off them,
+                // and the menu's export writes the data.
+                monitor.GetChartTabs().SelectTab(2);
+                var menu = Field<ContextMenuStrip>(time.Chart, "cm");
+                var lineMenu = Field<ContextMenuStrip>(time.Chart, "cm_timeline");
+                User.Mouse(time.Chart, new Point(time.Chart.Width / 2, time.Chart.Height / 2), 3);
+                WaitFor(() => menu.Visible || lineMenu.Visible, 5);
+                string opened = "flat chart menu " + menu.Visible + ", line menu " + lineMenu.Visible;
+                lineMenu.Close();
+                string flat = Path.Combine(Root, "Flat.tsv");
+                User.AnswerFile(flat);
+                if (menu.Visible)
+                    Field<ToolStripMenuItem>(time.Chart, "mi_exportdata").PerformClick();
+                Result.Add(opened + ", exported " + (File.Exists(flat) ? File.ReadAllLines(flat).Length : 0));
+
                 ClipboardWrapper.SetText("time\tLab S_S\nd\tg/m3\n0\t5\n0.5\t6\n");
                 User.Answer(window =>
                 {
@@ -146,6 +161,7 @@ namespace Tests.Sumo
                 "drops Move",
                 "on pipes True 4",
                 "run True points 25,25 table 1000",
+                "flat chart menu True, line menu False, exported 28",
                 "measured Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2",
                 "x axis 12 h None",
                 "exported 28 Time \tS_S (Tank1)\tX_B (Tank1)\tLab S_S | h\tg/m3\tg/m3\tg/m3 | 0\t0\t0\t5, image True",

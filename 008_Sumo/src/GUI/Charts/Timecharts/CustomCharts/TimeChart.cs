@@ -922,12 +922,12 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
 			var maximum_R = MaxY_Right;
 			var minimum_R = MinY_Right;
 
-			// Keeps (maximum - minimum) non-zero for the tick step and scale; a constant series at
-			// 5 plots against 5 .. 5+1e-50.
-			if (maximum == minimum)
-				maximum += 1e-50;
-			if (maximum_R == minimum_R)
-				maximum_R += 1e-50;
+			// Keeps (maximum - minimum) non-zero for the tick step and scale, also as a float, in
+			// which Pointing maps the cursor; a constant series at 5 plots against 5 .. 6.
+			if ((float)maximum == (float)minimum)
+				maximum = minimum + 1;
+			if ((float)maximum_R == (float)minimum_R)
+				maximum_R = minimum_R + 1;
 
 			// The cached bitmap holds axes, grid and the lines drawn so far; any setter that
 			// changes geometry, range or style clears _fast so the next Paint rebuilds it. Lines
@@ -1115,9 +1115,9 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
 			// Prepare image with plots - the important part, if no plots... no time chart
 
 			var scale_x = (kko.X - kots.X) / (_maxs.X - _mins.X);
-			// Degenerate Y ranges were widened by 1e-50 above, so this divisor is never exactly
-			// zero; an X range where MaxX equals MinX still yields an infinite or NaN scale, and
-			// the NaN check below then skips plotting.
+			// Degenerate Y ranges were widened above, so this divisor is never zero; an X range
+			// where MaxX equals MinX still yields an infinite or NaN scale, and the NaN check
+			// below then skips plotting.
 			var scale_y = (kko.Y - 2 * kots.Y) / (maximum - minimum);
 			var scale_y_R = (kko.Y - 2 * kots.Y) / (maximum_R - minimum_R);
 
