@@ -59,6 +59,22 @@ namespace Tests.Sumo
                 Open(form, () => User.LeftClick(welcome.GetRecentProject().Last().Key));
                 Result.Add("recent opened " + MainForm.CurrentProject.Name);
 
+                // A recent project whose file is gone leaves the open one, and the next open works.
+                File.Delete(copy);
+                User.Answer(missing =>
+                {
+                    if (missing.Text != "Error")
+                        return false;
+                    Result.Add("box " + User.Message(missing));
+                    missing.Close();
+                    return true;
+                });
+                User.LeftClick(welcome.GetRecentProject().Last().Key);
+                WaitFor(() => Result.Count == 10, 5);
+                Result.Add("gone " + MainForm.CurrentProject?.Name + " " + MainForm.CurrentProject?.Plant.RealUnitCount);
+                Open(form, () => User.LeftClick(welcome.GetRecentProject().First().Key));
+                Result.Add("recent opened " + MainForm.CurrentProject.Name);
+
                 var remove = welcome.GetRecentProject().First().Key.ContextMenuStrip.Items[1];
                 remove.PerformClick();
                 Result.Add("recent " + string.Join(",", welcome.GetRecentProject().Select(r => Path.GetFileName(r.Value))));
@@ -75,18 +91,33 @@ namespace Tests.Sumo
                 "example Demo plant 8",
                 "open True", "recent Copy.mizu,Demo plant.mizu",
                 "recent opened Demo plant",
+                "box Error: File does not exists", "gone Demo plant 8", "recent opened Demo plant",
                 "recent Copy.mizu", "recent file Copy.mizu" }, SumoJob.Start<WelcomePage>());
         }
 
         /// <summary>
-        /// New, units and pipes, save (the dialog answered), reopen by dropping the file on the
-        /// board, a legacy unit mapped by PUConverter, and quit with the save prompt.
+        /// A file that is no project opened from File › Open leaves a new project (a second passes
+        /// while the error box is up: the plant-wide checker ticks); units and pipes, save (the
+        /// dialog answered), reopen by dropping the file on the board, a legacy unit mapped by
+        /// PUConverter, and quit with the save prompt.
         /// </summary>
         public class RoundTrip : UserJob
         {
             private protected override void Use(MainForm form)
             {
-                User.Click(form, "mi_newProject_Click");
+                string broken = Path.Combine(Root, "Broken.mizu");
+                File.WriteAllText(broken, "no project");
+                User.AnswerFile(broken);
+                User.Answer(box =>
+                {
+                    if (box.Text != "Fatal Error")
+                        return false;
+                    Result.Add("box " + User.Message(box).Replace("\n", " "));
+                    User.Click(form, "_plantwideChecker_Tick");
+                    box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    return true;
+                });
+                Open(form, () => User.Get<ToolStripMenuItem>(form, "mi_openProject").PerformClick());
                 var table = GSE.WorkingTable;
                 ProcUnit[] units = new[] { "influent", "tank", "effluent" }.Select(c => table.AddUnit(UnitPalette.Instance().Units[c], true)).ToArray();
                 table.Connect(units[0].Connectors[0], units[1].Connectors[0]);
@@ -95,7 +126,7 @@ namespace Tests.Sumo
 
                 string file = Path.Combine(Root, "Round trip.mizu");
                 User.AnswerFile(file);
-                User.Click(form, "mi_save_Click");
+                User.Get<ToolStripMenuItem>(form, "mi_save").PerformClick();
                 Result.Add(WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20) + " " + form.Text + " " + string.Join(",", User.Entries(file).Where(e => e.StartsWith("sumoproject"))));
 
                 User.Click(form, "mi_newProject_Click");
@@ -126,6 +157,7 @@ namespace Tests.Sumo
         {
             string plant = "Influent1:Influent Tank1:Tank Effluent1:Effluent Pipe1:PipeFake Pipe2:PipeFake | Influent1>Tank1 Tank1>Effluent1";
             Assert.Equal(new[] {
+                "box Fatal Error: Unable to open project:  Extraction failed",
                 plant + " modified True",
                 "True Normal: Round trip sumoproject.plant,sumoproject.proj",
                 "Round trip " + plant,
@@ -521,6 +553,11 @@ namespace Tests.Sumo
             using (var reader = new StreamReader(zip[entry].OpenReader()))
                 return reader.ReadToEnd();
         }
+
+        /// <summary>
+        /// A message box's title and text (Mono's message box draws its text itself).
+        /// </summary>
+        public static string Message(Form box) => box.Text + ": " + box.GetType().GetField("msgbox_text", Any)?.GetValue(box);
 
         /// <summary>
         /// Picks the file in the next open or save dialog.

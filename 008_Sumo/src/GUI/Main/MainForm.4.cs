@@ -390,7 +390,6 @@ namespace Sumo.GUI.Main
                 _basicDrawingBoard.DoNotRefresh = false;
                 GSE.Logger.LogException(oex);
                 _forcedClear = true;
-                _loadingFile = false;
 
                 if (Support.DataManipulation.SumoSettings.GUISettings.PullExamples)
                     _currentProject.ErrorManager.ErrorsList.Add(new Logic.Projects.BasicError(Logic.Projects.BasicErrorTypes.Error, oex.Message, oex.StackTrace, 999999));
@@ -402,6 +401,8 @@ namespace Sumo.GUI.Main
                     Support.Logging.SumoMessageBox.Show("Unable to open project:\n\n" + oex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     handleCloseProject(true);
                 }
+                // Only now, with the new project made, may the plant-wide checker look at it.
+                _loadingFile = false;
 
                 return;
             }

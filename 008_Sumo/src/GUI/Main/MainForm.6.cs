@@ -643,7 +643,10 @@ namespace Sumo.GUI.Main
                 return;
             }
 
-            if (handleCloseProject(false))
+            // A file that is gone leaves the open project in place; openProject reports it.
+            if (!SumoFileHandler.Exists(e.Message))
+                openProject(e.Message);
+            else if (handleCloseProject(false))
             {
                 openProject(e.Message);
                 GSE.CommandLineArguments.StartOnConfigure = true;
