@@ -282,15 +282,18 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// An autosave of the changed project, offered when the project is opened again, and the
-        /// save made when the program crashes.
+        /// An autosave of the changed project, offered when the project is opened again and taken,
+        /// after which File › Save updates the opened file; and the save made when the program
+        /// crashes, into an autosave folder that doesn't exist yet.
         /// </summary>
         public class AutosaveAndCrash : UserJob
         {
             private protected override void Use(MainForm form)
             {
-                string autosave = Path.Combine(Root, "autosave");
+                string autosave = Path.Combine(Root, "autosave"), project = Path.Combine(Root, "Demo plant.mizu");
                 GSE.Settings.INI.Values["AutoSave_Directory"] = autosave;
+                File.Copy(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"), project);
+                Open(form, () => form.LoadNewProject(form, new StringEventArgs(project)));
                 GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
                 User.Click(form, "tm_autosave_Tick");
                 WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
@@ -299,19 +302,23 @@ namespace Tests.Sumo
 
                 User.AnswerBox("No");
                 User.AnswerBox("Yes");
-                Open(form, () => form.LoadNewProject(form, new StringEventArgs(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"))), 2);
-                Result.Add("reopened " + MainForm.CurrentProject.Name + " " + (MainForm.CurrentProject.SumoFilePath == files[0]) + " " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Reactor"));
+                Open(form, () => form.LoadNewProject(form, new StringEventArgs(project)), 2);
+                Result.Add("reopened " + MainForm.CurrentProject.Name + " " + (MainForm.CurrentProject.SumoFilePath == project) + " " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Reactor"));
+                User.Get<ToolStripMenuItem>(form, "mi_save").PerformClick();
+                WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
+                Result.Add("saved " + User.Text(project, "sumoproject.plant").Contains("Reactor") + " " + string.Join(",", Directory.GetFiles(autosave).Select(Path.GetFileName).Select(f => f == Path.GetFileName(files[0]))));
 
-                System.Threading.Thread.Sleep(1100);
+                string fresh = Path.Combine(Root, "fresh", "AutoSave");
+                GSE.Settings.INI.Values["AutoSave_Directory"] = fresh;
                 form.ForceSaveAndCrash(new Exception("crash"));
-                Result.Add("crash " + form.IsDisposed + " " + Directory.GetFiles(autosave).Length);
+                Result.Add("crash " + form.IsDisposed + " " + (Directory.Exists(fresh) ? Directory.GetFiles(fresh).Length : 0));
             }
         }
 
         [Fact]
         public void AutosaveIsOfferedOnOpenAndCrashSaves()
         {
-            Assert.Equal(new[] { "autosave .mmizu True", "reopened Demo plant True True", "crash True 2" }, SumoJob.Start<AutosaveAndCrash>());
+            Assert.Equal(new[] { "autosave .mmizu True", "reopened Demo plant True True", "saved True True", "crash True 1" }, SumoJob.Start<AutosaveAndCrash>());
         }
 
         /// <summary>

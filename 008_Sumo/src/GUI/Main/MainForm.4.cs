@@ -332,10 +332,14 @@ namespace Sumo.GUI.Main
                             this.Invoke(new MethodInvoker(() =>
                             {
                                 // The autosave is opened only when closing the current project is
-                                // not cancelled. The method returns early, so the view setup below
-                                // never runs for this load.
+                                // not cancelled, and stands in for the opened file, which a save
+                                // updates. The method returns early, so the view setup below never
+                                // runs for this load.
                                 if (handleCloseProject(false))
+                                {
                                     openProject(newestasi.FileName);
+                                    _currentProject.SumoFilePath = path;
+                                }
                             }));
                             return;
                         }
@@ -507,6 +511,7 @@ namespace Sumo.GUI.Main
             {
                 ciplog = GSE.Logger.FilePath;
                 cri = new Support.DataManipulation.AutoSaveInfo(_currentProject.Name);
+                AlriBex.Support.SumoFileHandler.CreateLocalDirectory(GSE.Settings.INI.GetString("AutoSave_Directory", ""), false);
             }
             catch (Exception)
             {
