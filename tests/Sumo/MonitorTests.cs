@@ -95,9 +95,11 @@ namespace Tests.Sumo
                 string opened = "flat chart menu " + menu.Visible + ", line menu " + lineMenu.Visible;
                 lineMenu.Close();
                 string flat = Path.Combine(Root, "Flat.tsv");
-                User.AnswerFile(flat);
                 if (menu.Visible)
+                {
+                    User.AnswerFile(flat);
                     Field<ToolStripMenuItem>(time.Chart, "mi_exportdata").PerformClick();
+                }
                 Result.Add(opened + ", exported " + (File.Exists(flat) ? File.ReadAllLines(flat).Length : 0));
 
                 ClipboardWrapper.SetText("time\tLab S_S\nd\tg/m3\n0\t5\n0.5\t6\n");
