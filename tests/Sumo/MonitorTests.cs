@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -38,9 +39,13 @@ namespace Tests.Sumo
                 var tank = Field<DisplayTreeNode>(monitor.vtree, "_fullselected");
                 Result.Add("tree " + tank.GetText() + ": " + string.Join(",", tank.Children.Select(c => c.GetText())));
 
-                foreach (string button in new[] { "Btn_AddTable_Click", "Btn_AddTimechart_Click", "Btn_AddXYChart_Click", "Btn_AddPiechart_Click",
-                    "Btn_AddBarchart_Click", "Btn_AddSankey_Click", "Btn_AddSPA_Click", "Bt_blocksankey_Click" })
-                    Call(monitor, button, monitor, EventArgs.Empty);
+                foreach (string name in new[] { "bt_table", "bt_timechart", "bt_xychart", "bt_piechart", "bt_barchart", "bt_sankey", "bt_spa", "bt_blocksankey" })
+                {
+                    var button = Field<Control>(monitor, name);
+                    int count = MainForm.CurrentProject.Results.Outputs.Count;
+                    User.Mouse(Field<Control>(monitor, "tlp_buttons"), new Point(button.Left + button.Width / 2, button.Top + button.Height / 2));
+                    WaitFor(() => MainForm.CurrentProject.Results.Outputs.Count > count, 5);
+                }
                 OutputTab[] tabs = MainForm.CurrentProject.Results.Outputs.ToArray();
                 Result.Add("tabs " + string.Join(",", tabs.Select(t => t.Text)));
 
@@ -79,6 +84,23 @@ namespace Tests.Sumo
                 if (!ran)
                     return;
                 Enter(form, DyTabNames.Monitor);
+
+                // Its lines flat at 0, the time chart opens its own menu on a right-click off them,
+                // and the menu's export writes the data.
+                monitor.GetChartTabs().SelectTab(2);
+                var menu = Field<ContextMenuStrip>(time.Chart, "cm");
+                var lineMenu = Field<ContextMenuStrip>(time.Chart, "cm_timeline");
+                User.Mouse(time.Chart, new Point(time.Chart.Width / 2, time.Chart.Height / 2), 3);
+                WaitFor(() => menu.Visible || lineMenu.Visible, 5);
+                string opened = "flat chart menu " + menu.Visible + ", line menu " + lineMenu.Visible;
+                lineMenu.Close();
+                string flat = Path.Combine(Root, "Flat.tsv");
+                if (menu.Visible)
+                {
+                    User.AnswerFile(flat);
+                    Field<ToolStripMenuItem>(time.Chart, "mi_exportdata").PerformClick();
+                }
+                Result.Add(opened + ", exported " + (File.Exists(flat) ? File.ReadAllLines(flat).Length : 0));
 
                 ClipboardWrapper.SetText("time\tLab S_S\nd\tg/m3\n0\t5\n0.5\t6\n");
                 User.Answer(window =>
@@ -141,6 +163,7 @@ namespace Tests.Sumo
                 "drops Move",
                 "on pipes True 4",
                 "run True points 25,25 table 1000",
+                "flat chart menu True, line menu False, exported 28",
                 "measured Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2",
                 "x axis 12 h None",
                 "exported 28 Time \tS_S (Tank1)\tX_B (Tank1)\tLab S_S | h\tg/m3\tg/m3\tg/m3 | 0\t0\t0\t5, image True",

@@ -62,6 +62,22 @@ namespace Tests.Sumo
                 Open(form, () => User.LeftClick(welcome.GetRecentProject().Last().Key));
                 Result.Add("recent opened " + MainForm.CurrentProject.Name);
 
+                // A recent project whose file is gone leaves the open one, and the next open works.
+                File.Delete(copy);
+                User.Answer(missing =>
+                {
+                    if (missing.Text != "Error")
+                        return false;
+                    Result.Add("box " + User.Message(missing));
+                    missing.Close();
+                    return true;
+                });
+                User.LeftClick(welcome.GetRecentProject().Last().Key);
+                WaitFor(() => Result.Count == 10, 5);
+                Result.Add("gone " + MainForm.CurrentProject?.Name + " " + MainForm.CurrentProject?.Plant.RealUnitCount);
+                Open(form, () => User.LeftClick(welcome.GetRecentProject().First().Key));
+                Result.Add("recent opened " + MainForm.CurrentProject.Name);
+
                 var remove = welcome.GetRecentProject().First().Key.ContextMenuStrip.Items[1];
                 remove.PerformClick();
                 Result.Add("recent " + string.Join(",", welcome.GetRecentProject().Select(r => Path.GetFileName(r.Value))));
@@ -78,18 +94,33 @@ namespace Tests.Sumo
                 "example Demo plant 8",
                 "open True", "recent Copy.mizu,Demo plant.mizu",
                 "recent opened Demo plant",
+                "box Error: File does not exists", "gone Demo plant 8", "recent opened Demo plant",
                 "recent Copy.mizu", "recent file Copy.mizu" }, SumoJob.Start<WelcomePage>());
         }
 
         /// <summary>
-        /// New, units and pipes, save (the dialog answered), reopen by dropping the file on the
-        /// board, a legacy unit mapped by PUConverter, and quit with the save prompt.
+        /// A file that is no project opened from File › Open leaves a new project (a second passes
+        /// while the error box is up: the plant-wide checker ticks); units and pipes, save (the
+        /// dialog answered), reopen by dropping the file on the board, a legacy unit mapped by
+        /// PUConverter, and quit with the save prompt.
         /// </summary>
         public class RoundTrip : UserJob
         {
             private protected override void Use(MainForm form)
             {
-                User.Click(form, "mi_newProject_Click");
+                string broken = Path.Combine(Root, "Broken.mizu");
+                File.WriteAllText(broken, "no project");
+                User.AnswerFile(broken);
+                User.Answer(box =>
+                {
+                    if (box.Text != "Fatal Error")
+                        return false;
+                    Result.Add("box " + User.Message(box).Replace("\n", " "));
+                    User.Click(form, "_plantwideChecker_Tick");
+                    box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    return true;
+                });
+                Open(form, () => User.Get<ToolStripMenuItem>(form, "mi_openProject").PerformClick());
                 var table = GSE.WorkingTable;
                 ProcUnit[] units = new[] { "influent", "tank", "effluent" }.Select(c => table.AddUnit(UnitPalette.Instance().Units[c], true)).ToArray();
                 table.Connect(units[0].Connectors[0], units[1].Connectors[0]);
@@ -98,7 +129,7 @@ namespace Tests.Sumo
 
                 string file = Path.Combine(Root, "Round trip.mizu");
                 User.AnswerFile(file);
-                User.Click(form, "mi_save_Click");
+                User.Get<ToolStripMenuItem>(form, "mi_save").PerformClick();
                 Result.Add(WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20) + " " + form.Text + " " + string.Join(",", User.Entries(file).Where(e => e.StartsWith("sumoproject"))));
 
                 User.Click(form, "mi_newProject_Click");
@@ -128,6 +159,7 @@ namespace Tests.Sumo
         {
             string plant = "Influent1:Influent Tank1:Tank Effluent1:Effluent Pipe1:PipeFake Pipe2:PipeFake | Influent1>Tank1 Tank1>Effluent1";
             Assert.Equal(new[] {
+                "box Fatal Error: Unable to open project:  Extraction failed",
                 plant + " modified True",
                 "True Normal: Round trip sumoproject.plant,sumoproject.proj",
                 "Round trip " + plant,
@@ -253,15 +285,18 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// An autosave of the changed project, offered when the project is opened again, and the
-        /// save made when the program crashes.
+        /// An autosave of the changed project, offered when the project is opened again and taken,
+        /// after which File › Save updates the opened file; and the save made when the program
+        /// crashes, into an autosave folder that doesn't exist yet.
         /// </summary>
         public class AutosaveAndCrash : UserJob
         {
             private protected override void Use(MainForm form)
             {
-                string autosave = Path.Combine(Root, "autosave");
+                string autosave = Path.Combine(Root, "autosave"), project = Path.Combine(Root, "Demo plant.mizu");
                 GSE.Settings.INI.Values["AutoSave_Directory"] = autosave;
+                File.Copy(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"), project);
+                Open(form, () => form.LoadNewProject(form, new StringEventArgs(project)));
                 GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
                 User.Click(form, "tm_autosave_Tick");
                 WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
@@ -270,19 +305,23 @@ namespace Tests.Sumo
 
                 User.AnswerBox("No");
                 User.AnswerBox("Yes");
-                Open(form, () => form.LoadNewProject(form, new StringEventArgs(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"))), 2);
-                Result.Add("reopened " + MainForm.CurrentProject.Name + " " + (MainForm.CurrentProject.SumoFilePath == files[0]) + " " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Reactor"));
+                Open(form, () => form.LoadNewProject(form, new StringEventArgs(project)), 2);
+                Result.Add("reopened " + MainForm.CurrentProject.Name + " " + (MainForm.CurrentProject.SumoFilePath == project) + " " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Reactor"));
+                User.Get<ToolStripMenuItem>(form, "mi_save").PerformClick();
+                WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
+                Result.Add("saved " + User.Text(project, "sumoproject.plant").Contains("Reactor") + " " + string.Join(",", Directory.GetFiles(autosave).Select(Path.GetFileName).Select(f => f == Path.GetFileName(files[0]))));
 
-                System.Threading.Thread.Sleep(1100);
+                string fresh = Path.Combine(Root, "fresh", "AutoSave");
+                GSE.Settings.INI.Values["AutoSave_Directory"] = fresh;
                 form.ForceSaveAndCrash(new Exception("crash"));
-                Result.Add("crash " + form.IsDisposed + " " + Directory.GetFiles(autosave).Length);
+                Result.Add("crash " + form.IsDisposed + " " + (Directory.Exists(fresh) ? Directory.GetFiles(fresh).Length : 0));
             }
         }
 
         [Fact]
         public void AutosaveIsOfferedOnOpenAndCrashSaves()
         {
-            Assert.Equal(new[] { "autosave .mmizu True", "reopened Demo plant True True", "crash True 2" }, SumoJob.Start<AutosaveAndCrash>());
+            Assert.Equal(new[] { "autosave .mmizu True", "reopened Demo plant True True", "saved True True", "crash True 1" }, SumoJob.Start<AutosaveAndCrash>());
         }
 
         /// <summary>
@@ -453,6 +492,17 @@ namespace Tests.Sumo
         public static void LeftClick(Control control) =>
             typeof(Control).GetMethod("OnMouseClick", Any).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
 
+        /// <summary>
+        /// Moves the display's mouse to a point of a control and clicks there (button 1 left, 3
+        /// right), as a user does: the window gets what lies at that point. The pause keeps two
+        /// clicks from making a double click.
+        /// </summary>
+        public static void Mouse(Control control, Point point, int button = 1)
+        {
+            Point screen = control.PointToScreen(point);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "mousemove " + screen.X + " " + screen.Y + " sleep 0.6 click " + button) { UseShellExecute = false }).WaitForExit();
+        }
+
         static readonly List<Func<Form, bool>> _answers = new List<Func<Form, bool>>();
 
         /// <summary>
@@ -513,6 +563,11 @@ namespace Tests.Sumo
             using (var reader = new StreamReader(zip[entry].OpenReader()))
                 return reader.ReadToEnd();
         }
+
+        /// <summary>
+        /// A message box's title and text (Mono's message box draws its text itself).
+        /// </summary>
+        public static string Message(Form box) => box.Text + ": " + box.GetType().GetField("msgbox_text", Any)?.GetValue(box);
 
         /// <summary>
         /// Picks the file in the next open or save dialog.

@@ -332,10 +332,14 @@ namespace Sumo.GUI.Main
                             this.Invoke(new MethodInvoker(() =>
                             {
                                 // The autosave is opened only when closing the current project is
-                                // not cancelled. The method returns early, so the view setup below
-                                // never runs for this load.
+                                // not cancelled, and stands in for the opened file, which a save
+                                // updates. The method returns early, so the view setup below never
+                                // runs for this load.
                                 if (handleCloseProject(false))
+                                {
                                     openProject(newestasi.FileName);
+                                    _currentProject.SumoFilePath = path;
+                                }
                             }));
                             return;
                         }
@@ -390,7 +394,6 @@ namespace Sumo.GUI.Main
                 _basicDrawingBoard.DoNotRefresh = false;
                 GSE.Logger.LogException(oex);
                 _forcedClear = true;
-                _loadingFile = false;
 
                 if (Support.DataManipulation.SumoSettings.GUISettings.PullExamples)
                     _currentProject.ErrorManager.ErrorsList.Add(new Logic.Projects.BasicError(Logic.Projects.BasicErrorTypes.Error, oex.Message, oex.StackTrace, 999999));
@@ -402,6 +405,8 @@ namespace Sumo.GUI.Main
                     Support.Logging.SumoMessageBox.Show("Unable to open project:\n\n" + oex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     handleCloseProject(true);
                 }
+                // Only now, with the new project made, may the plant-wide checker look at it.
+                _loadingFile = false;
 
                 return;
             }
@@ -506,6 +511,7 @@ namespace Sumo.GUI.Main
             {
                 ciplog = GSE.Logger.FilePath;
                 cri = new Support.DataManipulation.AutoSaveInfo(_currentProject.Name);
+                AlriBex.Support.SumoFileHandler.CreateLocalDirectory(GSE.Settings.INI.GetString("AutoSave_Directory", ""), false);
             }
             catch (Exception)
             {
