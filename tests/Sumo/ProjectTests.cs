@@ -464,9 +464,9 @@ namespace Tests.Sumo
     }
 
     /// <summary>
-    /// What a user does in the program's windows: private handlers and controls are reached by
-    /// reflection, and the next modal dialog is answered ahead of the driver's Idle handler, which
-    /// closes every other dialog unanswered.
+    /// What a user does in the program's windows: private controls are reached by reflection and
+    /// clicked through their own events, and the next modal dialog is answered ahead of the
+    /// driver's Idle handler, which records every other dialog's text and closes it.
     /// </summary>
     static class User
     {
@@ -487,7 +487,25 @@ namespace Tests.Sumo
             }
         }
 
-        public static void Click(object owner, string handler) => Call(owner, handler, owner, EventArgs.Empty);
+        /// <summary>
+        /// Clicks the control that the handler is named after (the handler's name less its event),
+        /// through the control's own event, as the user's click reaches it; a timer ticks.
+        /// </summary>
+        public static void Click(object owner, string handler)
+        {
+            string name = handler.Substring(0, handler.LastIndexOf('_'));
+            object control = owner.GetType().GetField(name, Any | BindingFlags.IgnoreCase)?.GetValue(owner)
+                ?? owner.GetType().GetProperty(name, Any | BindingFlags.IgnoreCase)?.GetValue(owner);
+            if (control is ToolStripItem item)
+            {
+                Assert.True(item.Enabled, name + " is enabled");
+                item.PerformClick();
+            }
+            else if (control is Control || control is Timer)
+                control.GetType().GetMethod(control is Timer ? "OnTick" : "OnClick", Any).Invoke(control, new object[] { EventArgs.Empty });
+            else
+                throw new ArgumentException("no control " + name + " on " + owner.GetType().Name);
+        }
 
         public static void LeftClick(Control control) =>
             typeof(Control).GetMethod("OnMouseClick", Any).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
