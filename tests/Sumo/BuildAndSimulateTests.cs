@@ -11,6 +11,7 @@ using Sumo.GUI.Main;
 using Sumo.Engine;
 using Sumo.GUI.Charts.ObjFuns;
 using Sumo.GUI.Charts.Timecharts;
+using SumoGUITools.LightControls;
 using Sumo.GUI.Panels.InputConfiguration.Commands;
 using Sumo.Plugins;
 using Sumo.Support.DataManipulation;
@@ -22,11 +23,13 @@ using Xunit;
 namespace Tests.Sumo
 {
     /// <summary>
-    /// A job that goes through the main window's panels as the user does: tab switches through
-    /// MainForm's own handler, private handlers by reflection, the message pane read back.
+    /// A job that goes through the main window's panels as the user does: tabs, buttons, menus
+    /// and drops through the controls' own events, the message pane read back.
     /// </summary>
     public abstract class PanelJob : SumoJob
     {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
         /// <summary>
         /// Runs job T as SumoJob.Start does.
         /// </summary>
@@ -35,10 +38,119 @@ namespace Tests.Sumo
             return Start<T>();
         }
 
-        private protected static void Enter(MainForm form, DyTabNames tab, bool top = true)
+        private protected static void Enter(MainForm form, DyTabNames tab, bool top = true) => SelectTab(form, tab, top);
+
+        /// <summary>
+        /// Clicks the tab's button on the main tab control: its upper half, or the lower half that
+        /// opens the second page of a split button, found through the control's own button map.
+        /// </summary>
+        internal static void SelectTab(MainForm form, DyTabNames tab, bool top = true)
         {
-            form.tc_TabPageSelected(form, new DyTabPageSelectedEventArgs(new Point(), (int)tab, form.tc.SelectedTabIndex, top));
-            form.tc.SelectedTabIndex = (int)tab;
+            var buttons = Field<Control>(form.tc, "pb_buttons");
+            var at = typeof(DyTabControl).GetMethod("GetTabAt", Any);
+            int y = buttons.Height * (top ? 1 : 3) / 4;
+            Press(buttons, new Point(Enumerable.Range(0, buttons.Width).First(x => (int)at.Invoke(form.tc, new object[] { new Point(x, y) }) == (int)tab), y));
+        }
+
+        /// <summary>
+        /// Fails the job with what was not so (an exception that crosses to the runner's domain).
+        /// </summary>
+        internal static void Expect(bool holds, string what)
+        {
+            if (!holds)
+                throw new InvalidOperationException("expected: " + what);
+        }
+
+        /// <summary>
+        /// Raises a control's own event method (OnClick, OnMouseDown, OnDragDrop ...) on it, as the
+        /// window's message does.
+        /// </summary>
+        internal static void Raise(Control control, string method, EventArgs args)
+        {
+            try
+            {
+                typeof(Control).GetMethod(method, Any).Invoke(control, new object[] { args });
+            }
+            catch (TargetInvocationException ex)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
+        }
+
+        /// <summary>
+        /// Clicks a control the user sees in the main window at a point of it (its middle by
+        /// default): a button through its own click, any other control through the mouse events a
+        /// click raises on it (a right click raises no Click).
+        /// </summary>
+        internal static void Press(Control control, Point? at = null, MouseButtons button = MouseButtons.Left)
+        {
+            Expect(control.Visible && control.Enabled && control.TopLevelControl is MainForm, control.Name + " is shown and enabled");
+            Point point = at ?? new Point(control.Width / 2, control.Height / 2);
+            var args = new MouseEventArgs(button, 1, point.X, point.Y, 0);
+            if (control is ButtonBase && button == MouseButtons.Left)
+            {
+                Raise(control, "OnClick", args);
+                return;
+            }
+            Raise(control, "OnMouseDown", args);
+            if (button == MouseButtons.Left)
+                Raise(control, "OnClick", args);
+            Raise(control, "OnMouseClick", args);
+            Raise(control, "OnMouseUp", args);
+        }
+
+        /// <summary>
+        /// Clicks an item of the menu that the user has opened; it must be offered and enabled.
+        /// </summary>
+        internal static void Choose(ToolStripItem item)
+        {
+            Expect(item.Owner.Visible && item.Available && item.Enabled, item.Name + " is offered: menu shown " + item.Owner.Visible + ", enabled " + item.Enabled);
+            item.PerformClick();
+            (item.Owner as ToolStripDropDown)?.Close();
+        }
+
+        /// <summary>
+        /// Drags what the user drags (a unit of the palette or board, variables) over a control to
+        /// a point of it and drops it there, if the control takes it; returns whether it did.
+        /// </summary>
+        internal static bool Drop(Control target, object dragged, Point at)
+        {
+            Point screen = target.PointToScreen(at);
+            var args = new DragEventArgs(new DataObject(dragged), 0, screen.X, screen.Y, DragDropEffects.All, DragDropEffects.None);
+            Raise(target, "OnDragEnter", args);
+            Raise(target, "OnDragOver", args);
+            if (args.Effect == DragDropEffects.None)
+                return false;
+            Raise(target, "OnDragDrop", args);
+            return true;
+        }
+
+        /// <summary>
+        /// Answers the next message box with the button of this text and records what it said.
+        /// </summary>
+        internal static void Reply(List<string> result, string button) => User.Answer(box =>
+        {
+            var answer = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text == button);
+            if (answer == null)
+                return false;
+            result.Add("box " + User.Message(box));
+            answer.PerformClick();
+            return true;
+        });
+
+        /// <summary>
+        /// Clicks the simulate panel's start button where its own map finds the mode (0 steady,
+        /// 1 dynamic, 2 steady then dynamic on its wheel; 7 reset, 8 pause and continue beside it).
+        /// </summary>
+        internal static void Start(int mode)
+        {
+            var button = GSE.Simulate.isb_start;
+            Expect(button.ButtonEnabled[mode], "start button " + mode + " is enabled");
+            button.Refresh();
+            var at = button.GetType().GetMethod("GetHoveredButton", Any);
+            Point point = Enumerable.Range(0, button.Width * button.Height).Select(i => new Point(i % button.Width, i / button.Width))
+                .First(p => (int)at.Invoke(button, new object[] { (float)p.X, (float)p.Y }) == mode);
+            Press(button, point);
         }
 
         protected static object Call(object target, string method, params object[] args) => User.Call(target, method, args);
@@ -142,17 +254,17 @@ namespace Tests.Sumo
                 GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => ends.Add(GSE.Engine.RunningMode + " " + GSE.Engine.GetCurrentSimTimeInMs() + " " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Influent1__param__Q")));
                 sim.CallbackProcessed.RegisterPermanent((s, e) => callbacks++);
                 Enter(form, DyTabNames.Monitor);
-                Call(GSE.OutputSetup, "Btn_AddTimechart_Click", null, EventArgs.Empty);
+                Press(Field<Control>(GSE.OutputSetup, "bt_timechart"));
                 var chart = (TimeChartTab)GSE.OutputSetup.GetChartTabs().TabPages.Last();
                 var q = VariableItem.Create(GSE.Engine, GSE.WorkingTable, "Sumo__Plant__Influent1__param__Q");
-                chart.ExecuteDrop(new DragEventArgs(new DataObject(new VariableItemsArgs(new List<VariableItem> { q })), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
+                Drop(chart, new VariableItemsArgs(new List<VariableItem> { q }), new Point(chart.Width / 2, chart.Height / 2));
                 var line = chart.Chart.Chart.TimeLines.Single();
                 Enter(form, DyTabNames.Simulate);
                 Func<int, int, string> run = (mode, runs) =>
                 {
                     int before = ends.Count;
                     callbacks = 0;
-                    Call(sim, "isb_start_Clicked", sim, mode);
+                    Start(mode);
                     WaitFor(() => ends.Count == before + runs && !GSE.Engine.IsRunning);
                     return string.Join(", ", ends.Skip(before)) + ": " + callbacks + " datacomms, " + line.Points.Count + " points";
                 };
@@ -171,15 +283,15 @@ namespace Tests.Sumo
                     if (!paused && e.Time >= 6 * 3600000.0)
                     {
                         paused = true;
-                        form.Invoke((MethodInvoker)(() => Call(sim, "bt_pause_Click", sim, EventArgs.Empty)));
+                        form.Invoke((MethodInvoker)(() => Start(8)));
                     }
                 });
-                Call(sim, "isb_start_Clicked", sim, 1);
+                Start(1);
                 WaitFor(() => paused && !GSE.Engine.IsRunning);
                 Result.Add("paused at " + GSE.Engine.GetCurrentSimTimeInMs() + ", " + line.Points.Count + " points");
                 callbacks = 0;
                 int finished = ends.Count;
-                Call(sim, "bt_pause_Click", sim, EventArgs.Empty);
+                Start(8);
                 WaitFor(() => ends.Count > finished);
                 Result.Add("continued " + ends.Last() + ": " + callbacks + " datacomms, " + line.Points.Count + " points");
 
@@ -200,15 +312,26 @@ namespace Tests.Sumo
                 UndoManager.Instance.Execute(new ChangeParameterAOSTCommand(null, influent, flow, true));
                 Func<string> scenarios = () => string.Join(",", sim.GetScenarios().Select(t => t.ITCPage_Text));
                 Result.Add("scenarios " + scenarios());
-                Call(sim, "mi_clone_Click", sim, EventArgs.Empty);
+                Action<int, string> menu = (tab, item) =>
+                {
+                    Rectangle header = sim.tc_scenarios.GetTabRect(tab);
+                    Press(sim.tc_scenarios, new Point(header.X + header.Width / 2, header.Y + header.Height / 2), MouseButtons.Right);
+                    Choose(Field<ToolStripItem>(sim, item));
+                };
+                menu(0, "mi_clone");
                 sim.CurrentScenario.VariableSetters[flow].Value = 2000;
-                typeof(global::Sumo.GUI.Panels.Simulation.Simulate).GetField("_context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sim, sim.tc_scenarios);
-                Field<TextBox>(sim, "tb_renametab").Text = "High flow";
-                Call(sim, "tb_renametab_KeyPress", sim, new KeyPressEventArgs('\r'));
+                menu(1, "mi_rename");
+                var rename = Field<TextBox>(sim, "tb_renametab");
+                rename.Text = "High flow";
+                Raise(rename, "OnKeyPress", new KeyPressEventArgs('\r'));
                 Result.Add("cloned and renamed " + scenarios());
                 Result.Add("scenario runs " + run(0, 2));
 
-                string report = (string)Call(sim, "CreateReport", Path.Combine(Root, "report.xlsx"));
+                string report = Path.Combine(Root, "report.xlsx");
+                User.AnswerFile(report);
+                Reply(Result, "No");
+                Press(sim.bt_report);
+                Result[Result.Count - 1] = Result.Last().Replace(report, "report.xlsx");
                 var book = new global::XlRipper.Reader.Workbook();
                 book.LoadExcel(report);
                 Func<string, string, string> cell = (sheet, at) => book.Sheets[sheet].Single(c => c.Ref == at).Value;
@@ -216,7 +339,7 @@ namespace Tests.Sumo
                 Result.Add("modified " + cell("Modified parameters", "B6") + " " + cell("Modified parameters", "D5") + " " + cell("Modified parameters", "D6") + ", " + cell("Modified parameters", "E5") + " " + cell("Modified parameters", "E6"));
                 Result.Add("chart " + cell("Timechart", "C2") + " " + cell("Timechart", "C5") + ", " + cell("Timechart", "D2") + " " + cell("Timechart", "D5"));
 
-                Call(sim, "mi_delete_Click", sim, EventArgs.Empty);
+                menu(1, "mi_delete");
                 Result.Add("deleted " + scenarios());
             }
         }
@@ -236,6 +359,7 @@ namespace Tests.Sumo
                 "scenarios Default scenario,+",
                 "cloned and renamed Default scenario,High flow,+",
                 "scenario runs steady 0 1000, steady 0 2000: 2 datacomms, 1 points",
+                "box Msg box: Report succeed: report.xlsx",
                 "report Project Overview,Notes,Modified parameters,Timechart",
                 "modified Q Default scenario 1000, High flow 2000",
                 "chart Default scenario 1000, High flow 2000",
@@ -263,17 +387,20 @@ namespace Tests.Sumo
                 Result.Add("advanced " + sim.Advanced + ", objective shown " + (sim.GetChartTabs().TabPages[0] == objective));
 
                 var q = VariableItem.Create(GSE.Engine, GSE.WorkingTable, "Sumo__Plant__Influent1__param__Q");
-                objective.ExecuteDrop(new DragEventArgs(new DataObject(new VariableItemsArgs(new List<VariableItem> { q })), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
-                typeof(ObjFunTab).GetField("_editedCell", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(objective, new Point(2, 1));
-                Field<TextBox>(objective, "tb_edit").Text = "1500";
-                Call(objective, "CommitEditedCell");
+                Drop(objective, new VariableItemsArgs(new List<VariableItem> { q }), new Point(objective.Width / 2, objective.Height / 2));
+                objective.Refresh();
+                RectangleF target = Field<TimeTable>(objective, "_timeTable").GetCellArea(2, 1);
+                Raise(objective, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, (int)(target.X + target.Width / 2), (int)(target.Y + target.Height / 2), 0));
+                var edit = Field<TextBox>(objective, "tb_edit");
+                edit.Text = "1500";
+                Raise(edit, "OnKeyPress", new KeyPressEventArgs('\r'));
 
                 var setter = scenario.VariableSetters[flow];
                 setter.Selected = true;
                 setter.tb_min.Text = "500";
-                Call(setter, "Tb_min_Validating", setter.tb_min, new System.ComponentModel.CancelEventArgs());
+                Raise(setter.tb_min, "OnValidating", new System.ComponentModel.CancelEventArgs());
                 setter.tb_max.Text = "3000";
-                Call(setter, "Tb_max_Validating", setter.tb_max, new System.ComponentModel.CancelEventArgs());
+                Raise(setter.tb_max, "OnValidating", new System.ComponentModel.CancelEventArgs());
 
                 // A run's end is seen after the simulate panel has started the next one, so the
                 // last end is the one that finds no simulation control running.
@@ -284,7 +411,7 @@ namespace Tests.Sumo
                     flows.Add(GSE.Engine.GetCurrentValue("Sumo__Plant__Influent1__param__Q"));
                     idle = !sim.ComplexSimulationRunning;
                 });
-                Call(sim, "isb_start_Clicked", sim, 0);
+                Start(0);
                 WaitFor(() => idle, 120);
                 Result.Add("first points in range " + flows.Take(2).All(f => f >= 500 && f <= 3000) + ", runs over 5 " + (flows.Count > 5));
                 Result.Add("optimum within 50 of 1500 " + (Math.Abs(flows.Last() - 1500) < 50) + ", setter holds it " + (Math.Abs(setter.Value - flows.Last()) < 1e-6));
@@ -292,7 +419,7 @@ namespace Tests.Sumo
                 scenario.CB_ScenarioType.SelectedIndex = 0;
                 flows.Clear();
                 idle = false;
-                Call(sim, "isb_start_Clicked", sim, 0);
+                Start(0);
                 WaitFor(() => idle);
                 Result.Add("analysis " + string.Join(" ", flows));
             }
