@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,6 +38,27 @@ namespace Tests.Sumo
         static string Core(string variable) => GSE.Engine.Core.CSumo_Var_Get(variable);
 
         /// <summary>
+        /// Shows the plant-wide tab and drops what the drawing board's drag carries (a unit or a
+        /// port) on the middle of an area of its equation, where the chart's last paint placed it.
+        /// </summary>
+        static void DropOn(GeneralEquationTab tab, IEqElement area, DropDrawingboardObjectArgs dragged)
+        {
+            User.Get<DyPanelTC>(GSE.PlantWide, "tc").SelectTab(GSE.PlantWide.GetEquationPages().IndexOf(tab), false);
+            tab.Chart.Refresh();
+            Rectangle place = User.Get<List<KeyValuePair<Rectangle, IEqElement>>>(tab.Chart, "_registeredAreas").First(a => a.Value == area).Key;
+            PanelJob.Expect(PanelJob.Drop(tab.Chart, dragged, new Point(place.X + place.Width / 2, place.Y + place.Height / 2)), tab.Title + " takes the drop");
+        }
+
+        /// <summary>Opens the plant-wide tab's menu on its header and clicks the item.</summary>
+        static void TabMenu(GeneralEquationTab tab, string item)
+        {
+            var tc = User.Get<DyPanelTC>(GSE.PlantWide, "tc");
+            Rectangle header = tc.GetTabRect(GSE.PlantWide.GetEquationPages().IndexOf(tab));
+            PanelJob.Press(tc, new Point(header.X + header.Width / 2, header.Y + header.Height / 2), MouseButtons.Right);
+            PanelJob.Choose(User.Get<ToolStripItem>(GSE.PlantWide, item));
+        }
+
+        /// <summary>
         /// M5: the plant-wide tab's buttons add equation tabs of each scheme, named by the scheme
         /// and the smallest free number; units and ports dropped on each tab, with the variables
         /// its scheme asks of the shipped units, are built into the model, whose code reads only
@@ -48,52 +70,44 @@ namespace Tests.Sumo
             {
                 Enter(form, DyTabNames.PlantWide);
                 var panel = GSE.PlantWide;
-                foreach (var handler in new[] { "bt_srt_Click", "bt_hrt_Click", "bt_sum_Click", "bt_ratio_Click", "bt_map_Click", "bt_flowdependence_Click", "bt_sum_Click" })
-                    Call(panel, handler, null, EventArgs.Empty);
-                Call(panel, "bt_advratio_MouseClick", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                // The panel's code takes the SRT button out of its layout, so no control raises
+                // its click.
+                Call(panel, "bt_srt_Click", null, EventArgs.Empty);
+                foreach (var button in new[] { "bt_hrt", "bt_openMath", "bt_sum", "bt_ratio", "bt_map", "bt_flowdep", "bt_sum", "bt_advratio" })
+                    Press(Field<Control>(panel, button));
                 Func<string> tabs = () => string.Join(",", panel.GetEquationPages().Select(t => t.Title + ":" + t.Chart.Scheme));
                 Result.Add(tabs());
 
                 Func<string, GeneralEquationTab> tab = title => panel.GetEquationPages().First(t => t.Title == title);
                 Func<string, ProcUnit> unit = name => GSE.WorkingTable.Units.Values.Single(u => u.Name == name);
-                Action<IEqElement, DropDrawingboardObjectArgs> drop = (area, dropped) =>
-                {
-                    var commands = new List<ICommand>();
-                    area.ObjectDropped(dropped, commands);
-                    UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
-                    commands.ForEach(c => UndoManager.Instance.Execute(c));
-                    UndoManager.Instance.FinishGroupCommandExecution();
-                };
                 var sum = tab("Sum1");
-                drop(sum.Chart.RootElement, new DropDrawingboardObjectArgs(unit("Tank1")));
+                DropOn(sum, sum.Chart.RootElement, new DropDrawingboardObjectArgs(unit("Tank1")));
                 sum.VariableChoices[0].Action("Q");
                 var hrt = (EqRatiodDivision)tab("HRT1").Chart.RootElement;
-                drop(hrt.Upper, new DropDrawingboardObjectArgs(unit("Tank1")));
-                drop(hrt.Lower, new DropDrawingboardObjectArgs(unit("Influent1")));
+                DropOn(tab("HRT1"), hrt.Upper, new DropDrawingboardObjectArgs(unit("Tank1")));
+                DropOn(tab("HRT1"), hrt.Lower, new DropDrawingboardObjectArgs(unit("Influent1")));
                 var ratio = (EqDivision)tab("Ratio1").Chart.RootElement;
-                drop(ratio.Upper, new DropDrawingboardObjectArgs(unit("Settler1")));
-                drop(ratio.Lower, new DropDrawingboardObjectArgs(unit("Influent1")));
+                DropOn(tab("Ratio1"), ratio.Upper, new DropDrawingboardObjectArgs(unit("Settler1")));
+                DropOn(tab("Ratio1"), ratio.Lower, new DropDrawingboardObjectArgs(unit("Influent1")));
                 var map = (EqMap)tab("Map1").Chart.RootElement;
-                drop(map.Source, new DropDrawingboardObjectArgs(unit("Influent1")));
-                drop(map.Targets, new DropDrawingboardObjectArgs(unit("Tank1")));
+                DropOn(tab("Map1"), map.Source, new DropDrawingboardObjectArgs(unit("Influent1")));
+                DropOn(tab("Map1"), map.Targets, new DropDrawingboardObjectArgs(unit("Tank1")));
                 tab("Map1").VariableChoices[1].Action("V");
                 var flow = (EqFlowDependence)tab("FlowDependence1").Chart.RootElement;
-                drop(flow.Calculated, new DropDrawingboardObjectArgs(unit("Settler1")));
-                drop(flow.Base, new DropDrawingboardObjectArgs(unit("Influent1").Connectors[0]));
+                DropOn(tab("FlowDependence1"), flow.Calculated, new DropDrawingboardObjectArgs(unit("Settler1")));
+                DropOn(tab("FlowDependence1"), flow.Base, new DropDrawingboardObjectArgs(unit("Influent1").Connectors[0]));
                 var advanced = (EqDivision)tab("AdvRatio1").Chart.RootElement;
-                drop(((EqSubtraction)advanced.Upper).Upper, new DropDrawingboardObjectArgs(unit("Tank1")));
-                drop(((EqSubtraction)advanced.Lower).Upper, new DropDrawingboardObjectArgs(unit("Influent1")));
+                DropOn(tab("AdvRatio1"), ((EqSubtraction)advanced.Upper).Upper, new DropDrawingboardObjectArgs(unit("Tank1")));
+                DropOn(tab("AdvRatio1"), ((EqSubtraction)advanced.Lower).Upper, new DropDrawingboardObjectArgs(unit("Influent1")));
                 Result.Add("working " + string.Join(",", panel.GetEquationPages().Where(t => t.Chart.RootElement.IsWorking()).Select(t => t.Title)));
 
-                var tc = Field<DyPanelTC>(panel, "tc");
-                tc.SelectTab(panel.GetEquationPages().IndexOf(sum), false);
-                Call(panel, "mi_rename_Click", null, EventArgs.Empty);
-                Field<TextBox>(panel, "tb_renametab").Text = "Total flow";
-                Call(panel, "tb_renametab_KeyPress", null, new KeyPressEventArgs('\r'));
+                TabMenu(sum, "mi_rename");
+                var rename = Field<TextBox>(panel, "tb_renametab");
+                rename.Text = "Total flow";
+                Raise(rename, "OnKeyPress", new KeyPressEventArgs('\r'));
                 Result.Add("renamed " + sum.Title + ", model name " + sum.SumoName);
 
-                tc.SelectTab(panel.GetEquationPages().FindIndex(t => t.Title == "Ratio1"), false);
-                Call(panel, "mi_delete_Click", null, EventArgs.Empty);
+                TabMenu(tab("Ratio1"), "mi_delete");
                 Result.Add("deleted " + !tabs().Contains("Ratio1:RATIO") + ", " + panel.GetEquationPages().Count + " tabs");
                 UndoManager.Instance.GetLastExecutedInContext(null).Undo();
                 Result.Add("undone " + tabs().Contains("Ratio1:RATIO") + ", " + panel.GetEquationPages().Count + " tabs");
@@ -139,20 +153,15 @@ namespace Tests.Sumo
                 var panel = GSE.PlantWide;
                 Func<string, SimulateButton> open = kind =>
                 {
-                    Call(panel, "bt_open" + kind + "_MouseClick", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                    Press(Field<Control>(panel, "bt_open" + kind));
                     var buttons = Field<List<SimulateButton>>(panel, kind == "Controllers" ? "_controllerButtons" : "_calcButtons");
                     Result.Add(kind + " " + string.Join(",", buttons.Where(b => b.Visible).Select(b => ((ProcUnit)b.Tag).Shared.CompName)));
                     return buttons.Single();
                 };
-                Call(panel, "ControllerButton_Click", open("Controllers"), EventArgs.Empty);
-                Call(panel, "CalcButton_Click", open("Calcs"), EventArgs.Empty);
-                Action<EqDropArea, string> drop = (area, unit) =>
-                {
-                    var commands = new List<ICommand>();
-                    area.ObjectDropped(new DropDrawingboardObjectArgs(GSE.WorkingTable.Units.Values.Single(u => u.Name == unit)), commands);
-                    commands.ForEach(c => UndoManager.Instance.Execute(c));
-                };
+                Press(open("Controllers"));
+                Press(open("Calcs"));
                 var tabs = panel.GetEquationPages();
+                Action<int, EqDropArea, string> drop = (tab, area, unit) => DropOn(tabs[tab], area, new DropDrawingboardObjectArgs(GSE.WorkingTable.Units.Values.Single(u => u.Name == unit)));
                 Action<int, int, int, int> choose = (tab, choice, category, symbol) =>
                 {
                     Field<DyPanelTC>(panel, "tc").SelectTab(tab, false);
@@ -162,10 +171,10 @@ namespace Tests.Sumo
                     entry.ComboBox2.SelectedIndex = symbol;
                 };
                 var controller = (EqController)tabs[0].Chart.RootElement;
-                drop(controller.MV, "Influent1");
-                drop(controller.CV, "Tank1");
+                drop(0, controller.MV, "Influent1");
+                drop(0, controller.CV, "Tank1");
                 choose(0, 0, 1, 0);
-                drop(((EqCalc)tabs[1].Chart.RootElement).CV, "Tank1");
+                drop(1, ((EqCalc)tabs[1].Chart.RootElement).CV, "Tank1");
                 choose(1, 0, 1, 1);
                 Result.Add(string.Join(",", tabs.Select(t => t.Title + ":" + t.Chart.Scheme + " " + t.Chart.RootElement.IsWorking())));
 
@@ -217,7 +226,7 @@ namespace Tests.Sumo
                 grid.Rows[2].Cells[3].Selected = true;
                 constants.stv_parameters.PasteFromClipboard();
                 Result.Add("pasted X_B " + influent.Parameters.ParameterBySymbol["X_B"].Value + ", core " + Core("Sumo__Plant__Influent1__param__X_B"));
-                Call(constants, "bt_resettodefault_Click", null, EventArgs.Empty);
+                Press(Field<Control>(constants, "bt_resettodefault"));
                 Result.Add("reset Q " + influent.Parameters.ParameterBySymbol["Q"].Value + " X_B " + influent.Parameters.ParameterBySymbol["X_B"].Value + ", core " + Core("Sumo__Plant__Influent1__param__Q") + " " + Core("Sumo__Plant__Influent1__param__X_B"));
 
                 Enter(form, DyTabNames.Input, false);
@@ -226,39 +235,45 @@ namespace Tests.Sumo
                 var dataForm = Field<object>(dynamics, "dif_data");
                 var list = Field<ListBox>(dynamics, "lb_partable");
                 Clipboard.SetText("time\tQ\nd\tm3/d\n0\t1000\n1\t2000\n");
-                Call(dataForm, "bt_paste_Click", null, EventArgs.Empty);
+                // Opens the time-table list's menu on its first table and clicks the item.
+                Action<ListBox, string> tableMenu = (tables, item) =>
+                {
+                    Rectangle first = tables.GetItemRectangle(0);
+                    Press(tables, new Point(first.X + first.Width / 2, first.Y + first.Height / 2), MouseButtons.Right);
+                    Choose(Field<ToolStripItem>(dynamics, item));
+                };
+                Press(Field<Control>(dataForm, "bt_paste"));
                 var table = influent.InputData.Single();
                 Result.Add("time table " + string.Join(",", list.Items.Cast<object>()) + ": " + string.Join(",", Enumerable.Range(0, table.Columns[1].Count).Select(i => table.Columns[0].GetNativeValue(i) + " " + table.Columns[1].GetNativeValue(i))));
                 Field<ComboBox>(dataForm, "cb_interpolation").SelectedIndex = 1;
                 Field<CheckBox>(dataForm, "cb_cycle").Checked = true;
-                Field<TextBox>(dataForm, "tb_cycletime").Text = "12";
-                Call(dataForm, "tb_cycletime_Leave", null, EventArgs.Empty);
+                var cycle = Field<TextBox>(dataForm, "tb_cycletime");
+                cycle.Text = "12";
+                Raise(cycle, "OnKeyPress", new KeyPressEventArgs('\r'));
 
                 var loads = new List<string>();
                 GSE.Engine.Core.BeforeCommandSent.RegisterPermanent((s, e) => { if (e.Message.StartsWith("loadtsv")) loads.Add(e.Message.Substring(e.Message.IndexOf(" -"))); });
                 int runs = 0;
                 GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => runs++);
                 Enter(form, DyTabNames.Simulate);
-                Call(GSE.Simulate, "isb_start_Clicked", GSE.Simulate, 1);
+                Start(1);
                 WaitFor(() => runs == 1);
                 Result.Add("loaded" + string.Join("", loads) + ", file " + string.Join("/", File.ReadAllLines(table.Filename)));
 
                 Enter(form, DyTabNames.Input);
                 Enter(form, DyTabNames.Input, false);
                 Select("Influent1");
-                list.SelectedIndex = 0;
-                Call(dynamics, "mi_disabletable_Click", null, EventArgs.Empty);
+                tableMenu(list, "mi_disabletable");
                 loads.Clear();
                 Enter(form, DyTabNames.Simulate);
-                Call(GSE.Simulate, "isb_start_Clicked", GSE.Simulate, 1);
+                Start(1);
                 WaitFor(() => runs == 2);
                 Result.Add("disabled " + !table.Enabled + ", loaded " + loads.Count);
 
                 Enter(form, DyTabNames.Input);
                 Enter(form, DyTabNames.Input, false);
                 Select("Influent1");
-                list.SelectedIndex = 0;
-                Call(dynamics, "mi_deletetable_Click", null, EventArgs.Empty);
+                tableMenu(list, "mi_deletetable");
                 Result.Add("deleted " + influent.InputData.Count + " " + list.Items.Count);
             }
         }
@@ -297,7 +312,7 @@ namespace Tests.Sumo
 
                 var view = typeof(SumoTableView<TableViewParameter>);
                 var expand = ((Dictionary<Button, TableViewParameter>)view.GetField("_expansions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(constants.stv_parameters)).Keys.Single();
-                view.GetMethod("bt_extend_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(constants.stv_parameters, new object[] { expand, EventArgs.Empty });
+                Press(expand);
                 var array = Field<SumoFinalArrayTable>(constants, "stv_arrays");
                 Result.Add("array " + array.Visible + ": " + show(array.DataGridView));
                 array.DataGridView.Rows[1].Cells[3].Value = "2.5";
@@ -375,26 +390,17 @@ namespace Tests.Sumo
                 var influent = Select("Influent1");
                 var paste = Field<object>(GSE.InputSetup, "dif_data");
                 Clipboard.SetText("time\tQ\nh\tMGD\n0\t0.264172\n12\t0.528344\n");
-                Call(paste, "bt_paste_Click", null, EventArgs.Empty);
+                Press(Field<Control>(paste, "bt_paste"));
                 var column = influent.InputData.Single().Columns;
                 Result.Add("h, MGD: " + string.Join(",", Enumerable.Range(0, 2).Select(i => column[0].GetNativeValue(i) + " " + Math.Round(column[1].GetNativeValue(i), 6))));
 
-                string wrong = "time\tQ\nd\tm3/h\n0\t40\n";
-                Clipboard.SetText(wrong);
-                Call(paste, "bt_paste_Click", null, EventArgs.Empty);
-                var refused = new InputDataTable(GSE.Project);
-                Result.Add("m3/h: tables " + influent.InputData.Count + ", " + refused.PastedData(wrong, true, influent) + " " + refused.LastError);
-                foreach (string bad in new[] { "time\tNope\nd\t-\n0\t1\n", "time\tQ\nd\tm3/d\n0\t1\t2\n" })
+                foreach (string bad in new[] { "time\tQ\nd\tm3/h\n0\t40\n", "time\tNope\nd\t-\n0\t1\n", "time\tQ\nd\tm3/d\n0\t1\t2\n" })
                 {
-                    User.Answer(box =>
-                    {
-                        Result.Add(box.Text + ": " + User.Get<string>(box, "msgbox_text"));
-                        box.Controls.OfType<Button>().Single().PerformClick();
-                        return true;
-                    });
+                    Reply(Result, "OK");
                     Clipboard.SetText(bad);
-                    Call(paste, "bt_paste_Click", null, EventArgs.Empty);
+                    Press(Field<Control>(paste, "bt_paste"));
                 }
+                Result.Add("refused, tables " + influent.InputData.Count);
 
                 Enter(form, DyTabNames.Input);
                 Select("Influent1");
@@ -412,9 +418,10 @@ namespace Tests.Sumo
         {
             Assert.Equal(new[] {
                 "h, MGD: 0 1000,43200000 2000",
-                "m3/h: tables 1, False Data input unit row conversion error: Q, m3/h, m3/d",
-                "Data input: The pasted column is not an input of this unit: Nope",
-                "Data input: A pasted data row does not hold one value for each column, line 2",
+                "box Data input: Data input unit row conversion error: Q, m3/h, m3/d",
+                "box Data input: The pasted column is not an input of this unit: Nope",
+                "box Data input: A pasted data row does not hold one value for each column, line 2",
+                "refused, tables 1",
                 "US: 0.264 MGD, 10.000 mg/L",
                 "0.5 MGD: Q 1892.70626712899, core 1892.70626712899" }, PanelJob.Outcome<Units>());
         }
