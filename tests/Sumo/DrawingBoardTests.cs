@@ -18,7 +18,7 @@ namespace Tests.Sumo
 {
     /// <summary>
     /// M3 and M4: the drawing board (Configure tab) and the model setup tab, through the panels'
-    /// own handlers; each edit is undone and redone through the command the undo manager holds.
+    /// controls; each edit is undone and redone through the command the undo manager holds.
     /// </summary>
     public class DrawingBoardTests
     {
@@ -38,6 +38,20 @@ namespace Tests.Sumo
         }
 
         /// <summary>
+        /// Right-clicks the board at a point of the plant (a spot of a unit, the middle of a pipe, a
+        /// free place), which opens that thing's menu, and clicks the menu's item.
+        /// </summary>
+        static void Menu(PointF at, string item)
+        {
+            var board = GSE.DrawingBoard;
+            PanelJob.Press(board, Point.Round(board.PlantView.PictureBoxCoords(at.X, at.Y)), MouseButtons.Right);
+            PanelJob.Choose(User.Get<ToolStripItem>(board, item));
+        }
+
+        /// <summary>A point of the unit off the middle height, where pipes run to its ports.</summary>
+        static PointF Spot(ProcUnit unit) => new PointF(unit.Left + unit.Width / 4, unit.Top + unit.Height / 4);
+
+        /// <summary>
         /// Add units, connect and disconnect pipes, move, rotate, mirror, rename, copy and paste,
         /// delete, each undone and redone.
         /// </summary>
@@ -45,29 +59,25 @@ namespace Tests.Sumo
         {
             private protected override void Use(MainForm form)
             {
-                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.DrawingBoard, -1, true));
+                PanelJob.SelectTab(form, DyTabNames.DrawingBoard);
                 var board = GSE.DrawingBoard;
                 var view = board.PlantView;
                 var table = GSE.WorkingTable;
-                Func<string, ProcUnit> drag = name =>
+                Func<string, int, ProcUnit> drag = (name, x) =>
                 {
-                    var data = new DataObject(new ObjectSelectedEventArgs { Object = UnitPalette.Instance().Units[name] });
-                    var args = new DragEventArgs(data, 0, 300, 300, DragDropEffects.Move, DragDropEffects.Move);
-                    User.Call(GSE.PlantSetup, "pn_DragEnter", board, args);
-                    User.Call(GSE.PlantSetup, "pn_DragDrop", board, args);
+                    PanelJob.Expect(PanelJob.Drop(board, new ObjectSelectedEventArgs { Object = UnitPalette.Instance().Units[name] }, new Point(x, 200)), "the board takes " + name);
                     return view.Selected;
                 };
                 Func<string> units = () => string.Join(",", table.Units.Values.Where(u => u.Identifier > 8 && !UnitPalette.Instance().IsPipeUnit(u)).Select(u => u.Name));
                 Func<string> pipes = () => string.Join(",", table.Pipes.Values.Where(p => p.Identifier > 8).Select(p => p.Output.Owner.Name + ">" + p.Input.Owner.Name));
 
-                var tank = drag("tank");
+                var tank = drag("tank", 200);
                 Result.Add(UndoRedo(units));
-                var effluent = drag("effluent");
+                var effluent = drag("effluent", 400);
                 table.Connect(tank.Connectors.First(c => c.CType == ConIO.Outp), effluent.Connectors[0]);
                 var pipe = tank.Connectors.First(c => c.CType == ConIO.Outp).Pipes.Single();
                 Result.Add(UndoRedo(pipes));
-                view.SelectedPipe = pipe;
-                User.Click(board, "mi_disconnectPipe_Click");
+                Menu(pipe.MidPoint, "mi_disconnectPipe");
                 Result.Add(UndoRedo(pipes));
                 table.Connect(tank.Connectors.First(c => c.CType == ConIO.Outp), effluent.Connectors[0]);
 
@@ -78,16 +88,16 @@ namespace Tests.Sumo
                 view.StopMoveSelectedUnits();
                 float left = tank.Left;
                 Result.Add(UndoRedo(() => (tank.Left - left).ToString()));
-                board.mi_rotateClockwise_Click(board, EventArgs.Empty);
+                Menu(Spot(tank), "mi_rotateClockwise");
                 Result.Add(UndoRedo(() => tank.Rotates.ToString()));
-                board.mi_horizontalmirror_Click(board, EventArgs.Empty);
+                Menu(Spot(tank), "mi_horizontalmirror");
                 Result.Add(UndoRedo(() => tank.HorizontalMirror + " " + tank.VerticalMirror));
                 board.ChangeUnitName(tank, "Reactor");
                 Result.Add(UndoRedo(() => tank.Name));
 
                 view.AddUnitToSelection(effluent);
-                User.Click(board, "mi_copy_Click");
-                User.Click(board, "mi_paste_Click");
+                Menu(Spot(effluent), "mi_copy");
+                Menu(new PointF(table.Units.Values.Max(u => u.Left + u.Width) + 100, effluent.Top), "mi_paste");
                 Result.Add(UndoRedo(() => units() + " " + pipes()));
 
                 view.ClearUnitSelection();
@@ -122,7 +132,7 @@ namespace Tests.Sumo
         {
             private protected override void Use(MainForm form)
             {
-                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.DrawingBoard, -1, true));
+                PanelJob.SelectTab(form, DyTabNames.DrawingBoard);
                 var board = GSE.DrawingBoard;
                 var view = board.PlantView;
                 var table = GSE.WorkingTable;
@@ -144,18 +154,18 @@ namespace Tests.Sumo
                 Result.Add("names " + table.Pipes.Values.All(p => p.ShowName) + " " + table.Units.Values.Where(u => u.Identifier > 0 && !UnitPalette.Instance().IsPipeUnit(u)).Any(u => u.ShowName));
                 view.ClearUnitSelection();
                 view.AddUnitToSelection(unit("Tank1"));
-                board.mi_showname_Click(board, EventArgs.Empty);
+                Menu(Spot(unit("Tank1")), "mi_showname");
                 Result.Add(UndoRedo(() => unit("Tank1").ShowName.ToString()));
 
                 view.SelectAll();
-                User.Click(board, "mi_beautifulize_Click");
+                Menu(Spot(unit("Effluent1")), "mi_beautifulize");
                 Result.Add(UndoRedo(() => unit("Effluent1").Top.ToString()));
 
                 view.ClearUnitSelection();
                 foreach (string name in new[] { "Influent1", "Tank1", "Settler1" })
                     view.AddUnitToSelection(unit(name));
                 unit("Tank1").Left = 300;
-                board.mi_hdistribute_Click(board, EventArgs.Empty);
+                Menu(Spot(unit("Tank1")), "mi_hdistribute");
                 Result.Add(UndoRedo(() => unit("Tank1").Left.ToString()));
 
                 view.ClearUnitSelection();
@@ -165,9 +175,9 @@ namespace Tests.Sumo
                 var options = User.Get<PUSelectPanel>(GSE.PlantSetup, "pn_puselect");
                 Func<string, Control> option = text => options.Controls.Cast<Control>().Single(c => c.Text == text);
                 Result.Add("options " + options.Parent.Enabled + " " + string.Join(",", options.Controls.Cast<Control>().Where(c => c.Visible && c.Text.Trim() != "").Select(c => c.Text.Trim())));
-                ((CheckBox)option("Aerated")).Checked = true;
+                PanelJob.Press(option("Aerated"));
                 Result.Add(UndoRedo(() => unit("Tank1").Attributes.GetAttributeValue("Aerated").ToString()));
-                User.Call(option("Plug flow"), "OnClick", EventArgs.Empty);
+                PanelJob.Press(option("Plug flow"));
                 Result.Add(UndoRedo(() => unit("Tank1").ModelBased.GUIGroups["Mixing"].Selected.Name));
 
                 MainForm.CurrentProject.IsProjectModified = false;
@@ -177,8 +187,11 @@ namespace Tests.Sumo
                 User.Answer(box =>
                 {
                     var ok = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "OK");
-                    ok?.PerformClick();
-                    return ok != null;
+                    if (ok == null)
+                        return false;
+                    Result.Add("input " + box.Text + ": " + string.Join(" ", box.Controls.OfType<Label>().Select(c => c.Text).Concat(box.Controls.OfType<TextBox>().Select(c => c.Text))));
+                    ok.PerformClick();
+                    return true;
                 });
                 User.Get<ToolStripMenuItem>(form, "mi_exportDrawingboardImage").PerformClick();
                 // The pipes are drawn in the opaque default colour of the settings.
@@ -202,6 +215,7 @@ namespace Tests.Sumo
                 "Undo change attribute: Tank1, Aerated, True | True | False | True",
                 "Undo change puoption: Tank1 | Plug flow | Completely mixed | Plug flow",
                 "notes True True",
+                "input Export Drawingboard Image: Set Image zoom: 100%",
                 "image 534, pipe pixels True" }, SumoJob.Start<View>());
         }
 
@@ -213,13 +227,13 @@ namespace Tests.Sumo
         {
             private protected override void Use(MainForm form)
             {
-                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.ModelSetup, -1, true));
+                PanelJob.SelectTab(form, DyTabNames.ModelSetup);
                 var project = MainForm.CurrentProject;
                 var library = User.Get<ModelLibraryViewer>(GSE.ModelSetup, "ml_chooser");
                 Result.Add("library " + string.Join(",", library.Categories.Select(c => c.Key + (c.Value.Closed ? " closed" : " open") + ": " + string.Join(",", c.Value.Objects.Select(o => ((Model)o.Object).Name)))));
                 project.IsPlantModified = project.IsProjectModified = false;
                 var gas = GSE.SystemCode.ModelOptions.Tables["Gas phase"];
-                User.Click(gas.Table["OXYGEN"], "Label_Click");
+                PanelJob.Press(gas.Table["OXYGEN"].Label);
                 Result.Add(UndoRedo(() => GSE.WorkingTable.GasPhase + " " + gas.Selected.Symbol) + " rebuild " + project.IsPlantModified);
 
                 project.IsPlantModified = project.IsProjectModified = false;
@@ -269,8 +283,8 @@ namespace Tests.Sumo
                 Result.Add("name " + tank.Name);
 
                 UndoManager.Instance.Core = GSE.Engine.Core;
-                User.AnswerBox("Cancel");
-                User.AnswerBox("No");
+                PanelJob.Reply(Result, "Cancel");
+                PanelJob.Reply(Result, "No");
                 board.ChangeUnitName(tank, "Reactor3");
                 Result.Add("inactive " + tank.Name + " closed " + form.IsDisposed);
             }
@@ -291,6 +305,7 @@ namespace Tests.Sumo
                 "Drawingboard invalid name modelname: Demo",
                 "Drawingboard invalid name noname given: ",
                 "name Tank_2",
+                "box License: License inactive 1", "box Quit: Quit save",
                 "inactive Tank_2 closed True" }, SumoJob.Start<Rules>());
         }
     }
