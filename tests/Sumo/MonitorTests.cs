@@ -22,6 +22,50 @@ namespace Tests.Sumo
     public class MonitorTests
     {
         /// <summary>
+        /// Drops what a drag carries on a control through its own drag events, as a drop from
+        /// the variable tree or the board arrives; the drop follows only where the control
+        /// accepted the drag.
+        /// </summary>
+        internal static DragDropEffects Drop(Control target, object what)
+        {
+            var drag = new DragEventArgs(new DataObject(what), 0, 0, 0, DragDropEffects.All, DragDropEffects.All);
+            User.Call(target, "OnDragEnter", drag);
+            if (drag.Effect != DragDropEffects.None)
+                User.Call(target, "OnDragDrop", drag);
+            return drag.Effect;
+        }
+
+        /// <summary>
+        /// Right-clicks a chart tab's header on the Monitor panel's strip, which selects it and
+        /// opens the tab menu, and clicks the menu's item.
+        /// </summary>
+        internal static void TabMenu(int tab, string item)
+        {
+            var strip = GSE.OutputSetup.GetChartTabs();
+            Rectangle header = strip.GetTabRect(tab);
+            User.Call(strip, "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, header.X + header.Width / 2, header.Y + header.Height / 2, 0));
+            var menu = User.Get<ContextMenuStrip>(GSE.OutputSetup, "cm_tabs");
+            Assert.True(menu.Visible, "tab menu on tab " + tab);
+            User.Click(GSE.OutputSetup, item + "_Click");
+            menu.Close();
+        }
+
+        /// <summary>
+        /// Clicks the Simulate panel's start control where its own hit test finds the button of
+        /// this mode (0 to 2 the wheel's runs, 5 to 8 the side buttons), through its mouse event.
+        /// </summary>
+        internal static void Press(int mode)
+        {
+            var button = User.Get<Control>(GSE.Simulate, "isb_start");
+            button.Refresh();
+            Application.DoEvents();
+            Assert.NotNull(User.Get<Bitmap>(button, "_map"));
+            var points = Enumerable.Range(0, button.Width / 2).SelectMany(x => Enumerable.Range(0, button.Height / 2).Select(y => new Point(2 * x, 2 * y)))
+                .Where(p => (int)User.Call(button, "GetHoveredButton", (float)p.X, (float)p.Y) == mode).ToList();
+            User.Call(button, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, (int)points.Average(p => p.X), (int)points.Average(p => p.Y), 0));
+        }
+
+        /// <summary>
         /// M9: the output tree of the built model; the Monitor panel's eight add buttons; the
         /// tree's variables and a unit of the board dropped on the charts; a table shown on the
         /// pipes; a dynamic run feeding them; measured data imported; the x axis set; data and
@@ -59,21 +103,14 @@ namespace Tests.Sumo
                 var unit = new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2]);
                 var volume = new VariableItemsArgs(entry("Tank").Variables.Where(v => v.Symbol == "V").ToList());
                 object[] drops = { volume, concentrations, concentrations, concentrations, unit, volume, unit, unit };
-                Result.Add("drops " + string.Join(",", tabs.Zip(drops, (tab, what) =>
-                {
-                    var drag = new DragEventArgs(new DataObject(what), 0, 0, 0, DragDropEffects.All, DragDropEffects.All);
-                    Call(tab, "OnDragEnter", drag);
-                    Call(tab, "OnDragDrop", drag);
-                    return drag.Effect;
-                }).Distinct()));
-                monitor.GetChartTabs().SelectTab(1);
-                Call(monitor, "mi_onpipes_Click", monitor, EventArgs.Empty);
+                Result.Add("drops " + string.Join(",", tabs.Zip(drops, Drop).Distinct()));
+                TabMenu(1, "mi_onpipes");
                 Result.Add("on pipes " + (GSE.DrawingBoard.VariablesOnPipeLabels == tabs[0]) + " " + GSE.DrawingBoard.Popups.Count);
 
                 int finished = 0;
                 GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => finished++);
                 Enter(form, DyTabNames.Simulate);
-                Call(GSE.Simulate, "isb_start_Clicked", GSE.Simulate, 1);
+                Press(1);
                 var time = (TimeChartTab)tabs[1];
                 var table = (TableTab)tabs[0];
                 bool ran = WaitFor(() => finished == 1, 20);
@@ -109,8 +146,7 @@ namespace Tests.Sumo
                     ((Button)window.Controls.Find("bt_ok", true).Single()).PerformClick();
                     return true;
                 });
-                monitor.GetChartTabs().SelectTab(2);
-                Call(monitor, "mi_import_Click", monitor, EventArgs.Empty);
+                TabMenu(2, "mi_import");
                 Result.Add("measured " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count)));
 
                 User.Answer(window =>
@@ -137,8 +173,10 @@ namespace Tests.Sumo
                 User.AnswerFile(file);
                 User.Click(form, "mi_saveAs_Click");
                 WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None && File.Exists(file), 20);
-                form.LoadNewProject(form, new StringEventArgs(file));
-                WaitFor(() => !User.Get<bool>(form, "_loadingFile"));
+                int loads = User.Get<int>(form, "_lcount");
+                User.AnswerFile(file);
+                User.Click(form, "mi_openProject_Click");
+                WaitFor(() => User.Get<int>(form, "_lcount") > loads && !User.Get<bool>(form, "_loadingFile"));
                 tabs = MainForm.CurrentProject.Results.Outputs.ToArray();
                 time = (TimeChartTab)tabs[1];
                 Result.Add("reopened " + string.Join(",", tabs.Select(t => t.Text)) + " " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count))
@@ -185,27 +223,26 @@ namespace Tests.Sumo
                 var strip = monitor.GetChartTabs();
                 Enter(form, DyTabNames.Monitor);
                 WaitFor(() => GSE.Engine.Initialized);
-                Call(monitor, "tc_DragDrop", strip, new DragEventArgs(new DataObject(new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2])), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
-                Call(monitor, "Btn_AddTimechart_Click", monitor, EventArgs.Empty);
+                Drop(strip, new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2]));
+                User.Click(monitor, "bt_timechart_Click");
                 Func<string> tabs = () => string.Join(",", strip.TabPages.Skip(1).Select(t => t.ITCPage_Text + (t is TableTab table ? ":" + string.Join("+", table.Chart.Columns.Select(c => c.Title)) : "")));
                 Result.Add("dropped " + tabs());
 
                 var name = Field<TextBox>(monitor, "tb_renametab");
-                strip.SelectTab(1);
                 foreach (var (text, key) in new[] { (" ", '\r'), ("Tank", (char)27), ("Tank", '\r') })
                 {
-                    Call(monitor, "RenameOutputTab", monitor, EventArgs.Empty);
+                    TabMenu(1, "mi_rename");
                     bool shown = name.Visible;
                     name.Text = text;
-                    Call(monitor, "tb_renametab_KeyPress", name, new KeyPressEventArgs(key));
+                    Call(name, "OnKeyPress", new KeyPressEventArgs(key));
                     Result.Add("rename '" + text + "' " + (int)key + " " + shown + " " + name.Visible + " " + tabs());
                 }
 
-                Call(monitor, "CloneOutputTab", monitor, EventArgs.Empty);
+                TabMenu(1, "mi_clone");
                 Result.Add("cloned " + tabs() + " selected " + strip.SelectedIndex);
-                strip.SelectTab(1);
-                Call(monitor, "DeleteOutputTab", monitor, EventArgs.Empty);
+                TabMenu(1, "mi_delete");
                 Result.Add("deleted " + tabs());
+                // Edit › Undo asks the core's licence first, which the stand-in refuses.
                 UndoManager.Instance.LastExecutedCommand.Undo();
                 Result.Add("undone " + tabs() + " outputs " + string.Join(",", MainForm.CurrentProject.Results.Outputs.Select(t => t.Text)));
             }

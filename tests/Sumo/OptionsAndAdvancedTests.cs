@@ -21,6 +21,18 @@ namespace Tests.Sumo
     {
         static T Find<T>(Control owner, string name) where T : Control => (T)owner.Controls.Find(name, true).Single();
 
+        /// <summary>
+        /// Opens the main window's Advanced menu, which enables its items as it opens, and clicks
+        /// the item the handler is named after.
+        /// </summary>
+        static void AdvancedMenu(MainForm form, string handler)
+        {
+            var menu = User.Get<ToolStripMenuItem>(form, "mi_advanced");
+            menu.ShowDropDown();
+            User.Click(form, handler);
+            menu.HideDropDown();
+        }
+
         static IEnumerable<TreeNode> All(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
 
         /// <summary>
@@ -111,10 +123,10 @@ namespace Tests.Sumo
                 Enter(form, DyTabNames.Monitor);
                 WaitFor(() => GSE.Engine.Initialized);
                 var console = Field<AdvancedCoreWindow>(form, "form_acw");
-                User.Click(form, "mi_corewindow_Click");
+                AdvancedMenu(form, "mi_corewindow_Click");
                 var command = Find<TextBox>(console, "tb");
                 command.Text = "set Sumo__Plant__Tank1__S_S 7";
-                User.Call(console, "tb_KeyPress", command, new KeyPressEventArgs('\r'));
+                User.Call(command, "OnKeyPress", new KeyPressEventArgs('\r'));
                 WaitFor(() => GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Tank1__S_S") == "7", 5);
                 User.Click(console, "tm_Tick");
                 var tree = Find<TreeView>(console, "sht");
@@ -124,16 +136,15 @@ namespace Tests.Sumo
 
                 var initial = GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1").Parameters.ParameterBySymbol["S_S_0"];
                 Result.Add("S_S_0 " + initial.SumoName + " " + initial.Value);
-                User.Call(form, "mi_advanced_DropDownOpening", Field<ToolStripMenuItem>(form, "mi_advanced"), EventArgs.Empty);
-                User.Click(form, "mi_updateinitialconditions_Click");
+                AdvancedMenu(form, "mi_updateinitialconditions_Click");
                 Result.Add("initial conditions " + Field<ToolStripMenuItem>(form, "mi_updateinitialconditions").Enabled + " " + initial.Value);
 
-                User.Click(form, "mi_userscript_Click");
+                AdvancedMenu(form, "mi_userscript_Click");
                 GSE.ScriptForm.SetText("set Sumo__Plant__Tank1__param__V 2000;", false);
                 int finished = 0;
                 GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => finished++);
                 Enter(form, DyTabNames.Simulate);
-                Call(GSE.Simulate, "isb_start_Clicked", GSE.Simulate, 7);
+                MonitorTests.Press(7);
                 Result.Add("script " + GSE.ScriptForm.Visible + " " + WaitFor(() => finished == 1, 20) + " V " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Tank1__param__V"));
 
                 User.Click(form, "mi_notes_Click");
@@ -143,13 +154,13 @@ namespace Tests.Sumo
                 Result.Add("notes " + GSE.NoteForm.Visible + " " + GSE.PlantSetup.GetNoteRtf().Contains("Check the aeration") + " " + GSE.NoteForm.Text);
 
                 Enter(form, DyTabNames.Monitor);
-                Call(GSE.OutputSetup, "Btn_AddTimechart_Click", GSE.OutputSetup, EventArgs.Empty);
+                User.Click(GSE.OutputSetup, "bt_timechart_Click");
                 var chart = (TimeChartTab)MainForm.CurrentProject.Results.Outputs.Last();
                 var volume = VariableItem.Create(GSE.Engine, GSE.WorkingTable, "Sumo__Plant__Tank1__param__V");
-                chart.ExecuteDrop(new DragEventArgs(new DataObject(new VariableItemsArgs(new List<VariableItem> { volume })), 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
+                MonitorTests.Drop(chart, new VariableItemsArgs(new List<VariableItem> { volume }));
                 foreach (string handler in new[] { "mi_variablename_Click", "mi_variablesymbol_Click" })
                 {
-                    User.Click(form, handler);
+                    AdvancedMenu(form, handler);
                     Result.Add(handler + " " + chart.Chart.Chart.TimeLines[0].FormattedName + " " + GSE.OutputSetup.vtree.cb_search.SelectedIndex
                         + " " + Field<ToolStripMenuItem>(form, "mi_variablename").Checked + " " + Field<ToolStripMenuItem>(form, "mi_variablesymbol").Checked);
                 }
@@ -179,7 +190,10 @@ namespace Tests.Sumo
             {
                 Enter(form, DyTabNames.Monitor);
                 WaitFor(() => GSE.Engine.Initialized);
-                Field<ToolStripMenuItem>(form, "mi_advanced").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.ShortcutKeys == (Keys.Control | Keys.Shift | Keys.X)).PerformClick();
+                var advanced = Field<ToolStripMenuItem>(form, "mi_advanced");
+                advanced.ShowDropDown();
+                advanced.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.ShortcutKeys == (Keys.Control | Keys.Shift | Keys.X)).PerformClick();
+                advanced.HideDropDown();
                 var debugger = Application.OpenForms.OfType<XmlDebuggerForm>().Single();
                 User.Click(debugger, "mi_loadcurrent_Click");
                 var namespaces = Find<TreeView>(debugger, "tv_ns");
@@ -187,13 +201,13 @@ namespace Tests.Sumo
                 Result.Add("namespaces " + string.Join(",", All(namespaces.Nodes).Select(n => n.Text)));
                 Result.Add("blocks " + string.Join(",", blocks.Nodes.Cast<TreeNode>().Select(n => n.Text)));
 
-                User.Call(debugger, "tv_ns_NodeMouseClick", namespaces, new TreeNodeMouseClickEventArgs(All(namespaces.Nodes).First(n => n.Text == "Tank1"), MouseButtons.Left, 1, 0, 0));
+                User.Call(namespaces, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(All(namespaces.Nodes).First(n => n.Text == "Tank1"), MouseButtons.Left, 1, 0, 0));
                 var variables = Find<VariableListControl>(debugger, "vlc").VariableList;
                 Result.Add("variables " + string.Join(",", variables.Items.Cast<SumoVariable>().Select(v => v.Name)));
                 variables.SelectedItem = variables.Items.Cast<SumoVariable>().First(v => v.Name == "S_S");
                 var equations = Field<System.Collections.IList>(debugger, "_equationsToShow");
                 Result.Add("variable " + string.Join("|", Find<DataGridView>(debugger, "dgv_varattr").Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value)) + ", equations " + equations.Count);
-                User.Call(debugger, "tv_blocks_NodeMouseClick", blocks, new TreeNodeMouseClickEventArgs(All(blocks.Nodes).First(n => n.Text == "Algebraic").Nodes[0], MouseButtons.Left, 1, 0, 0));
+                User.Call(blocks, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(All(blocks.Nodes).First(n => n.Text == "Algebraic").Nodes[0], MouseButtons.Left, 1, 0, 0));
                 Result.Add("section " + string.Join("|", Find<DataGridView>(debugger, "dgv_section").Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value)) + ", equations " + equations.Count);
 
                 GSE.Settings.INI.Values["TranslationOptions"] = "c";
