@@ -138,14 +138,15 @@ namespace Tests.Sumo
 
                 string legacy = Path.Combine(Root, "Legacy.mizu");
                 User.Rewrite(file, legacy, "sumoproject.plant", plant => plant.Replace("class=\"Tank\"", "class=\"CSTR\""));
-                Open(form, () => form.LoadNewProject(form, new StringEventArgs(legacy)));
+                User.AnswerFile(legacy);
+                Open(form, () => User.Click(form, "mi_openProject_Click"));
                 Result.Add(MainForm.CurrentProject.Name + " " + Plant());
 
                 GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
-                User.AnswerBox("Cancel");
+                User.AnswerBox("Cancel", Result);
                 form.Close();
                 Result.Add("cancelled " + form.IsDisposed);
-                User.AnswerBox("Yes");
+                User.AnswerBox("Yes", Result);
                 User.Click(form, "mi_quit_Click");
                 Result.Add("quit " + form.IsDisposed + " " + User.Text(legacy, "sumoproject.plant").Contains("name=\"Reactor\""));
             }
@@ -224,7 +225,7 @@ namespace Tests.Sumo
                 if (!(form is CustomCodeSelectionForm))
                     return false;
                 Result.Add(form.Text + ": " + string.Join(",", User.Get<SumoTreeView>(form, "stv").Root.Children.Select(n => n.Text + " " + n.Checked).OrderBy(n => n, StringComparer.Ordinal)));
-                User.Click(form, "Bt_ok_Click");
+                form.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Button>()).Single(b => b.Text == "OK").PerformClick();
                 return true;
             }
 
@@ -256,8 +257,9 @@ namespace Tests.Sumo
                             }
                 });
                 watch.Start();
+                User.AnswerFile(file);
                 User.Answer(Select);
-                form.LoadNewProject(form, new StringEventArgs(file));
+                User.Click(form, "mi_openProject_Click");
                 Result.Add("closed " + WaitFor(() => form.IsDisposed, 30) + " copied " + File.Exists(Path.Combine(GSE.Settings.ProcessCodes[2].Path, "Process units", "MyTank.xlsx")));
                 watch.Join();
                 foreach (var process in System.Diagnostics.Process.GetProcesses().Where(p => started.ContainsKey(p.Id)))
@@ -296,16 +298,18 @@ namespace Tests.Sumo
                 string autosave = Path.Combine(Root, "autosave"), project = Path.Combine(Root, "Demo plant.mizu");
                 GSE.Settings.INI.Values["AutoSave_Directory"] = autosave;
                 File.Copy(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"), project);
-                Open(form, () => form.LoadNewProject(form, new StringEventArgs(project)));
+                User.AnswerFile(project);
+                Open(form, () => User.Click(form, "mi_openProject_Click"));
                 GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
                 User.Click(form, "tm_autosave_Tick");
                 WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
                 string[] files = Directory.GetFiles(autosave);
                 Result.Add("autosave " + string.Join(",", files.Select(f => Path.GetExtension(f) + " " + User.Text(f, "sumoproject.plant").Contains("Reactor"))));
 
-                User.AnswerBox("No");
-                User.AnswerBox("Yes");
-                Open(form, () => form.LoadNewProject(form, new StringEventArgs(project)), 2);
+                User.AnswerFile(project);
+                User.AnswerBox("No", Result);
+                User.AnswerBox("Yes", Result);
+                Open(form, () => User.Click(form, "mi_openProject_Click"), 2);
                 Result.Add("reopened " + MainForm.CurrentProject.Name + " " + (MainForm.CurrentProject.SumoFilePath == project) + " " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Reactor"));
                 User.Get<ToolStripMenuItem>(form, "mi_save").PerformClick();
                 WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
@@ -313,6 +317,12 @@ namespace Tests.Sumo
 
                 string fresh = Path.Combine(Root, "fresh", "AutoSave");
                 GSE.Settings.INI.Values["AutoSave_Directory"] = fresh;
+                User.Answer(box =>
+                {
+                    Result.Add("box " + User.Message(box).Replace(string.Join(",", Directory.GetFiles(fresh)), "SAVED").Replace(GSE.Logger.FilePath, "LOG"));
+                    box.Close();
+                    return true;
+                });
                 form.ForceSaveAndCrash(new Exception("crash"));
                 Result.Add("crash " + form.IsDisposed + " " + (Directory.Exists(fresh) ? Directory.GetFiles(fresh).Length : 0));
             }
@@ -363,7 +373,8 @@ namespace Tests.Sumo
                 {
                     string file = User.Rewrite(example, Path.Combine(Root, v.Item1 + ".mizu"), v.Item2,
                         text => text.Replace(v.Item2.EndsWith("proj") ? "SumoVersion=\"26.1.1\"" : "version=\"4.3\"", v.Item3));
-                    Open(form, () => form.LoadNewProject(form, new StringEventArgs(file)));
+                    User.AnswerFile(file);
+                    Open(form, () => User.Click(form, "mi_openProject_Click"));
                     var project = MainForm.CurrentProject;
                     Result.Add(project.Name + ": " + string.Join(",", project.ErrorManager.ErrorsList.Where(e => e.ErrorType == global::Sumo.Logic.Projects.BasicErrorTypes.Main).Select(e => e.ErrorMessage))
                         + " " + project.Plant.IncompatibleLoad);
@@ -392,7 +403,7 @@ namespace Tests.Sumo
             private protected override void Use(MainForm form)
             {
                 Result.Add("tabs " + string.Join(" ", new[] { "tp_drawingboard", "tp_modelsetup", "tp_plantwide" }.Select(t => User.Get<Control>(form, t).Enabled)));
-                User.Call(form, "tc_TabPageSelected", form, new DyTabPageSelectedEventArgs(Point.Empty, (int)DyTabNames.Simulate, 0, true));
+                User.SelectTab(form, DyTabNames.Simulate);
                 Result.Add("simulate " + GSE.Simulate.PanelSelected + " needs build " + MainForm.CurrentProject.IsPlantModified);
                 Result.Add("notes " + User.Get<Form>(form, "form_notes").Visible);
             }
@@ -405,6 +416,7 @@ namespace Tests.Sumo
         public class Demo : UserJob
         {
             private protected override LicenseTypeResult Licence => LicenseTypeResult.Demo;
+            private protected override DateTime LicenceEnd => DateTime.Today.AddDays(30);
 
             private protected override void Use(MainForm form)
             {
@@ -415,7 +427,8 @@ namespace Tests.Sumo
                 GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
                 User.Click(form, "tm_autosave_Tick");
                 Result.Add("autosave " + Directory.GetFiles(autosave).Length + " " + MainForm.CurrentProject.IsProjectModified);
-                Open(form, () => form.LoadNewProject(form, new StringEventArgs(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"))));
+                User.AnswerFile(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"));
+                Open(form, () => User.Click(form, "mi_openProject_Click"));
                 Result.Add("reopened " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Tank1"));
             }
         }
@@ -429,7 +442,9 @@ namespace Tests.Sumo
         [Fact]
         public void DemoLicenceGatesSaving()
         {
-            Assert.Equal(new[] { "save False False False False report False Valid demo", "autosave 0 True", "reopened True" }, SumoJob.Start<Demo>());
+            // Demo users are told when the licence ends; the box is closed, which goes on with the demo.
+            Assert.Equal(new[] { "box Error: Demo popup: " + DateTime.Today.AddDays(30).ToShortDateString(),
+                "save False False False False report False Valid demo", "autosave 0 True", "reopened True" }, SumoJob.Start<Demo>());
         }
     }
 
@@ -620,13 +635,42 @@ namespace Tests.Sumo
 
         /// <summary>
         /// Presses the button of the next message box that bears this text (Mono's message box
-        /// buttons carry no DialogResult).
+        /// buttons carry no DialogResult), having added the box's title and text to read.
         /// </summary>
-        public static void AnswerBox(string text) => Answer(form =>
+        public static void AnswerBox(string text, List<string> read = null) => Answer(form =>
         {
             var button = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == text);
-            button?.PerformClick();
-            return button != null;
+            if (button == null)
+                return false;
+            read?.Add("box " + Message(form));
+            button.PerformClick();
+            return true;
         });
+
+        /// <summary>
+        /// Clicks a page's button on the main tab strip (its top half, or the bottom half of a
+        /// split button) through the strip's own mouse events, at a point that the strip's own
+        /// map gives the page.
+        /// </summary>
+        public static void SelectTab(MainForm form, DyTabNames tab, bool top = true)
+        {
+            var strip = Get<Control>(form.tc, "pb_buttons");
+            int y = top ? strip.Height / 4 : strip.Height * 3 / 4;
+            Press(strip, Enumerable.Range(0, strip.Width).Select(x => new Point(x, y)).Where(p => (int)Call(form.tc, "GetTabAt", p) == (int)tab));
+        }
+
+        /// <summary>
+        /// Presses and releases the left button on a control through its own mouse events (down,
+        /// up, click), at the middle one of the points where the control's own hit test finds what
+        /// is to be clicked.
+        /// </summary>
+        public static void Press(Control control, IEnumerable<Point> points)
+        {
+            var at = points.ToList();
+            Assert.True(at.Count > 0, "the place to click is on " + control.Name);
+            var e = new MouseEventArgs(MouseButtons.Left, 1, at[at.Count / 2].X, at[at.Count / 2].Y, 0);
+            foreach (string name in new[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
+                typeof(Control).GetMethod(name, Any).Invoke(control, new object[] { e });
+        }
     }
 }

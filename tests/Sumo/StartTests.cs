@@ -54,7 +54,7 @@ namespace Tests.Sumo
                 {
                     foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is NoLicenseWindow) && !(f is LoadingForm)).ToList())
                     {
-                        result.Add("box");
+                        result.Add("box " + User.Message(box));
                         box.Close();
                     }
                     var window = Application.OpenForms.OfType<NoLicenseWindow>().FirstOrDefault(w => w.Visible);

@@ -13,7 +13,7 @@ namespace Sumo.GUI.Main
     /// <summary>
     /// Drives the build/run, zoom and message-pane items of the status strip. Handlers may be
     /// called from any thread, so every control update goes through the UI thread of _parent
-    /// (the build/run text only while _parent has a window to invoke on).
+    /// (the build/run text and its timer only while _parent has a window to invoke on).
     /// </summary>
     internal class StatusBarMgr
     {
@@ -148,7 +148,7 @@ namespace Sumo.GUI.Main
 
         private void StopTemporalTimer()
         {
-            if (_parent.InvokeRequired)
+            if (_parent.InvokeRequired && _parent.IsHandleCreated)
             {
                 _parent.Invoke(new MethodInvoker(() => tm_temporal.Stop()));
                 return;
@@ -157,7 +157,7 @@ namespace Sumo.GUI.Main
         }
         private void StartTemporalTimer()
         {
-            if (_parent.InvokeRequired)
+            if (_parent.InvokeRequired && _parent.IsHandleCreated)
             {
                 _parent.Invoke(new MethodInvoker(() => tm_temporal.Start()));
                 return;

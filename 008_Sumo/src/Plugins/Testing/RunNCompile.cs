@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
 using Sumo.GUI.Main;
 using Sumo.Logic.Projects.V1;
@@ -122,18 +121,8 @@ namespace Sumo.Plugins.Testing
 					else
 					{
 						GSE.Logger.LogInfo("AUTOCOMPILE", "This feature requires a non-runtime DTT license");
-						// The loading window's modal loop still runs here, and a close inside it
-						// leaves the main message loop waiting: the window closes from the main
-						// loop, once no window is modal.
-						var closer = new Timer { Interval = 100 };
-						closer.Tick += delegate
-						{
-							if (Application.OpenForms.Cast<Form>().Any(f => f.Modal))
-								return;
-							closer.Dispose();
-							GSE.MainForm.Close();
-						};
-						closer.Start();
+						// The loading window's modal loop still runs here.
+						Support.Logging.SumoMessageBox.CloseMainForm();
 					}
 				});
 			}

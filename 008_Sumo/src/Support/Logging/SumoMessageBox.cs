@@ -14,12 +14,25 @@ namespace Sumo.Support.Logging
             if (GSE.CommandLineArguments.HitNRun)
             {
                 GSE.Logger.LogFatal("GUI_OPERATION", "Dialog came up: " + str);
-                GSE.MainForm.Close();
+                CloseMainForm();
             }
             else
             {
                 MessageBox.Show(str);
             }
+        }
+
+        /// <summary>
+        /// Closes the main form. A close inside a modal window's message loop (the loading
+        /// window's) ends that loop instead of the main one, so the main loop is told to end
+        /// until it has.
+        /// </summary>
+        internal static void CloseMainForm()
+        {
+            GSE.MainForm.Close();
+            var quit = new Timer { Interval = 100 };
+            quit.Tick += delegate { Application.ExitThread(); };
+            quit.Start();
         }
 
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
@@ -28,7 +41,7 @@ namespace Sumo.Support.Logging
             if (GSE.CommandLineArguments.HitNRun)
             {
                 GSE.Logger.LogFatal("GUI_OPERATION", "Dialog came up: " + caption + ": " + text);
-                GSE.MainForm.Close();
+                CloseMainForm();
                 return DialogResult.None;
             }
             else
