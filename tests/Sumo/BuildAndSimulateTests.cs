@@ -359,7 +359,7 @@ namespace Tests.Sumo
                 "scenarios Default scenario,+",
                 "cloned and renamed Default scenario,High flow,+",
                 "scenario runs steady 0 1000, steady 0 2000: 2 datacomms, 1 points",
-                "box Msg box: Report succeed: report.xlsx",
+                "box Report: The report was written to report.xlsx. Open it now?",
                 "report Project Overview,Notes,Modified parameters,Timechart",
                 "modified Q Default scenario 1000, High flow 2000",
                 "chart Default scenario 1000, High flow 2000",

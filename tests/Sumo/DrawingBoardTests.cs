@@ -305,7 +305,8 @@ namespace Tests.Sumo
                 "Drawingboard invalid name modelname: Demo",
                 "Drawingboard invalid name noname given: ",
                 "name Tank_2",
-                "box License: License inactive 1", "box Quit: Quit save",
+                "box License: The license is no longer active (code 1). Restore it, then OK checks it again; Cancel closes the program.",
+                "box Quit: " + ProjectTests.QuitBox,
                 "inactive Tank_2 closed True" }, SumoJob.Start<Rules>());
         }
     }

@@ -22,20 +22,6 @@ namespace Tests.Sumo
     public class MonitorTests
     {
         /// <summary>
-        /// Drops what a drag carries on a control through its own drag events, as a drop from
-        /// the variable tree or the board arrives; the drop follows only where the control
-        /// accepted the drag.
-        /// </summary>
-        internal static DragDropEffects Drop(Control target, object what)
-        {
-            var drag = new DragEventArgs(new DataObject(what), 0, 0, 0, DragDropEffects.All, DragDropEffects.All);
-            User.Call(target, "OnDragEnter", drag);
-            if (drag.Effect != DragDropEffects.None)
-                User.Call(target, "OnDragDrop", drag);
-            return drag.Effect;
-        }
-
-        /// <summary>
         /// Right-clicks a chart tab's header on the Monitor panel's strip, which selects it and
         /// opens the tab menu, and clicks the menu's item.
         /// </summary>
@@ -48,21 +34,6 @@ namespace Tests.Sumo
             Assert.True(menu.Visible, "tab menu on tab " + tab);
             User.Click(GSE.OutputSetup, item + "_Click");
             menu.Close();
-        }
-
-        /// <summary>
-        /// Clicks the Simulate panel's start control where its own hit test finds the button of
-        /// this mode (0 to 2 the wheel's runs, 5 to 8 the side buttons), through its mouse event.
-        /// </summary>
-        internal static void Press(int mode)
-        {
-            var button = User.Get<Control>(GSE.Simulate, "isb_start");
-            button.Refresh();
-            Application.DoEvents();
-            Assert.NotNull(User.Get<Bitmap>(button, "_map"));
-            var points = Enumerable.Range(0, button.Width / 2).SelectMany(x => Enumerable.Range(0, button.Height / 2).Select(y => new Point(2 * x, 2 * y)))
-                .Where(p => (int)User.Call(button, "GetHoveredButton", (float)p.X, (float)p.Y) == mode).ToList();
-            User.Call(button, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, (int)points.Average(p => p.X), (int)points.Average(p => p.Y), 0));
         }
 
         /// <summary>
@@ -103,14 +74,14 @@ namespace Tests.Sumo
                 var unit = new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2]);
                 var volume = new VariableItemsArgs(entry("Tank").Variables.Where(v => v.Symbol == "V").ToList());
                 object[] drops = { volume, concentrations, concentrations, concentrations, unit, volume, unit, unit };
-                Result.Add("drops " + string.Join(",", tabs.Zip(drops, Drop).Distinct()));
+                Result.Add("drops " + string.Join(",", tabs.Zip(drops, (tab, dragged) => Drop(tab, dragged, new Point(tab.Width / 2, tab.Height / 2))).Distinct()));
                 TabMenu(1, "mi_onpipes");
                 Result.Add("on pipes " + (GSE.DrawingBoard.VariablesOnPipeLabels == tabs[0]) + " " + GSE.DrawingBoard.Popups.Count);
 
                 int finished = 0;
                 GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => finished++);
                 Enter(form, DyTabNames.Simulate);
-                Press(1);
+                Start(1);
                 var time = (TimeChartTab)tabs[1];
                 var table = (TableTab)tabs[0];
                 bool ran = WaitFor(() => finished == 1, 20);
@@ -198,7 +169,7 @@ namespace Tests.Sumo
             Assert.Equal(new[] {
                 "tree Tank1: in,ras,out,Tank,Initial concentrations,Process rates,Flows,Mass balances,Liquid volume",
                 "tabs Table,Timechart,Xychart,Piechart,Barchart,Sankey,Spa,Blocksankey",
-                "drops Move",
+                "drops True",
                 "on pipes True 4",
                 "run True points 25,25 table 1000",
                 "flat chart menu True, line menu False, exported 28",
@@ -223,7 +194,7 @@ namespace Tests.Sumo
                 var strip = monitor.GetChartTabs();
                 Enter(form, DyTabNames.Monitor);
                 WaitFor(() => GSE.Engine.Initialized);
-                Drop(strip, new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2]));
+                Drop(strip, new DropDrawingboardObjectArgs(GSE.WorkingTable.Units[2]), new Point(strip.Width / 2, strip.Height / 2));
                 User.Click(monitor, "bt_timechart_Click");
                 Func<string> tabs = () => string.Join(",", strip.TabPages.Skip(1).Select(t => t.ITCPage_Text + (t is TableTab table ? ":" + string.Join("+", table.Chart.Columns.Select(c => c.Title)) : "")));
                 Result.Add("dropped " + tabs());

@@ -144,7 +144,7 @@ namespace Tests.Sumo
                 int finished = 0;
                 GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => finished++);
                 Enter(form, DyTabNames.Simulate);
-                MonitorTests.Press(7);
+                Start(7);
                 Result.Add("script " + GSE.ScriptForm.Visible + " " + WaitFor(() => finished == 1, 20) + " V " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Tank1__param__V"));
 
                 User.Click(form, "mi_notes_Click");
@@ -157,7 +157,7 @@ namespace Tests.Sumo
                 User.Click(GSE.OutputSetup, "bt_timechart_Click");
                 var chart = (TimeChartTab)MainForm.CurrentProject.Results.Outputs.Last();
                 var volume = VariableItem.Create(GSE.Engine, GSE.WorkingTable, "Sumo__Plant__Tank1__param__V");
-                MonitorTests.Drop(chart, new VariableItemsArgs(new List<VariableItem> { volume }));
+                Drop(chart, new VariableItemsArgs(new List<VariableItem> { volume }), new System.Drawing.Point(chart.Width / 2, chart.Height / 2));
                 foreach (string handler in new[] { "mi_variablename_Click", "mi_variablesymbol_Click" })
                 {
                     AdvancedMenu(form, handler);

@@ -143,10 +143,10 @@ namespace Tests.Sumo
                 Result.Add(MainForm.CurrentProject.Name + " " + Plant());
 
                 GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
-                User.AnswerBox("Cancel", Result);
+                PanelJob.Reply(Result, "Cancel");
                 form.Close();
                 Result.Add("cancelled " + form.IsDisposed);
-                User.AnswerBox("Yes", Result);
+                PanelJob.Reply(Result, "Yes");
                 User.Click(form, "mi_quit_Click");
                 Result.Add("quit " + form.IsDisposed + " " + User.Text(legacy, "sumoproject.plant").Contains("name=\"Reactor\""));
             }
@@ -154,6 +154,9 @@ namespace Tests.Sumo
             static string Plant() => string.Join(" ", GSE.WorkingTable.Units.Values.Where(u => u.Identifier > 0).Select(u => u.Name + ":" + u.Shared.CompName))
                 + " | " + string.Join(" ", GSE.WorkingTable.Pipes.Values.Select(p => p.Output.Owner.Name + ">" + p.Input.Owner.Name));
         }
+
+        /// <summary>What the close of a modified project asks.</summary>
+        internal const string QuitBox = "Save the changes to this project before closing it? No closes it without saving; Cancel keeps it open.";
 
         [Fact]
         public void ProjectWithUnitsAndPipesIsSavedReopenedAndSavedOnQuit()
@@ -165,8 +168,8 @@ namespace Tests.Sumo
                 "True Normal: Round trip sumoproject.plant,sumoproject.proj",
                 "Round trip " + plant,
                 "Legacy " + plant,
-                "cancelled False",
-                "quit True True" }, SumoJob.Start<RoundTrip>());
+                "box Quit: " + QuitBox, "cancelled False",
+                "box Quit: " + QuitBox, "quit True True" }, SumoJob.Start<RoundTrip>());
         }
 
         /// <summary>
@@ -307,9 +310,10 @@ namespace Tests.Sumo
                 Result.Add("autosave " + string.Join(",", files.Select(f => Path.GetExtension(f) + " " + User.Text(f, "sumoproject.plant").Contains("Reactor"))));
 
                 User.AnswerFile(project);
-                User.AnswerBox("No", Result);
-                User.AnswerBox("Yes", Result);
+                PanelJob.Reply(Result, "No");
+                PanelJob.Reply(Result, "Yes");
                 Open(form, () => User.Click(form, "mi_openProject_Click"), 2);
+                Result[Result.Count - 1] = Result.Last().Replace(files[0], "AUTOSAVE");
                 Result.Add("reopened " + MainForm.CurrentProject.Name + " " + (MainForm.CurrentProject.SumoFilePath == project) + " " + GSE.WorkingTable.Units.Values.Any(u => u.Name == "Reactor"));
                 User.Get<ToolStripMenuItem>(form, "mi_save").PerformClick();
                 WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None, 20);
@@ -331,7 +335,9 @@ namespace Tests.Sumo
         [Fact]
         public void AutosaveIsOfferedOnOpenAndCrashSaves()
         {
-            Assert.Equal(new[] { "autosave .mmizu True", "reopened Demo plant True True", "saved True True", "crash True 1" }, SumoJob.Start<AutosaveAndCrash>());
+            Assert.Equal(new[] { "autosave .mmizu True", "box Quit: " + QuitBox,
+                "box Info: An autosave newer than this project was found: AUTOSAVE. Open the autosave instead?",
+                "reopened Demo plant True True", "saved True True", "box Error: Unhandled exception: SAVED, LOG", "crash True 1" }, SumoJob.Start<AutosaveAndCrash>());
         }
 
         /// <summary>
@@ -403,7 +409,7 @@ namespace Tests.Sumo
             private protected override void Use(MainForm form)
             {
                 Result.Add("tabs " + string.Join(" ", new[] { "tp_drawingboard", "tp_modelsetup", "tp_plantwide" }.Select(t => User.Get<Control>(form, t).Enabled)));
-                User.SelectTab(form, DyTabNames.Simulate);
+                PanelJob.SelectTab(form, DyTabNames.Simulate);
                 Result.Add("simulate " + GSE.Simulate.PanelSelected + " needs build " + MainForm.CurrentProject.IsPlantModified);
                 Result.Add("notes " + User.Get<Form>(form, "form_notes").Visible);
             }
@@ -443,7 +449,7 @@ namespace Tests.Sumo
         public void DemoLicenceGatesSaving()
         {
             // Demo users are told when the licence ends; the box is closed, which goes on with the demo.
-            Assert.Equal(new[] { "box Error: Demo popup: " + DateTime.Today.AddDays(30).ToShortDateString(),
+            Assert.Equal(new[] { "box Error: This is a demo license, valid until " + DateTime.Today.AddDays(30).ToShortDateString() + ". Do you want to enter a license now?",
                 "save False False False False report False Valid demo", "autosave 0 True", "reopened True" }, SumoJob.Start<Demo>());
         }
     }
@@ -631,46 +637,6 @@ namespace Tests.Sumo
             Application.DoEvents();
             Point from = files.PointToScreen(new Point(100, 60)), to = target.PointToScreen(new Point(target.Width / 2, target.Height / 2));
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", $"mousemove {from.X} {from.Y} sleep 0.3 mousedown 1 sleep 0.3 mousemove {to.X} {to.Y} sleep 0.3 mousemove {to.X + 5} {to.Y + 5} sleep 0.3 mouseup 1") { UseShellExecute = false });
-        }
-
-        /// <summary>
-        /// Presses the button of the next message box that bears this text (Mono's message box
-        /// buttons carry no DialogResult), having added the box's title and text to read.
-        /// </summary>
-        public static void AnswerBox(string text, List<string> read = null) => Answer(form =>
-        {
-            var button = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == text);
-            if (button == null)
-                return false;
-            read?.Add("box " + Message(form));
-            button.PerformClick();
-            return true;
-        });
-
-        /// <summary>
-        /// Clicks a page's button on the main tab strip (its top half, or the bottom half of a
-        /// split button) through the strip's own mouse events, at a point that the strip's own
-        /// map gives the page.
-        /// </summary>
-        public static void SelectTab(MainForm form, DyTabNames tab, bool top = true)
-        {
-            var strip = Get<Control>(form.tc, "pb_buttons");
-            int y = top ? strip.Height / 4 : strip.Height * 3 / 4;
-            Press(strip, Enumerable.Range(0, strip.Width).Select(x => new Point(x, y)).Where(p => (int)Call(form.tc, "GetTabAt", p) == (int)tab));
-        }
-
-        /// <summary>
-        /// Presses and releases the left button on a control through its own mouse events (down,
-        /// up, click), at the middle one of the points where the control's own hit test finds what
-        /// is to be clicked.
-        /// </summary>
-        public static void Press(Control control, IEnumerable<Point> points)
-        {
-            var at = points.ToList();
-            Assert.True(at.Count > 0, "the place to click is on " + control.Name);
-            var e = new MouseEventArgs(MouseButtons.Left, 1, at[at.Count / 2].X, at[at.Count / 2].Y, 0);
-            foreach (string name in new[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
-                typeof(Control).GetMethod(name, Any).Invoke(control, new object[] { e });
         }
     }
 }

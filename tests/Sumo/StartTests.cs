@@ -126,9 +126,9 @@ namespace Tests.Sumo
 
             Assert.Equal(new[] {
                 "initialized True, system code True", "second start keeps the temp folder True", "machine code True",
-                "box", "bt_demo " + LicenseTypeResult.Close,
-                "box", "bt_connect " + LicenseTypeResult.Close,
-                "box", "bt_dongle " + LicenseTypeResult.Close,
+                "box : Error #LR_NotForThisComputer: ", "bt_demo " + LicenseTypeResult.Close,
+                "box : Error #LR_NotForThisComputer: ", "bt_connect " + LicenseTypeResult.Close,
+                "box : Error #LR_NotForThisComputer: ", "bt_dongle " + LicenseTypeResult.Close,
                 "ended True " + LicenseTypeResult.Close }, result);
             Assert.False(File.Exists(stale), "the temp folder was not cleaned at the start");
         }

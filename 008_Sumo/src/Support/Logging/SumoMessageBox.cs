@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Sumo.Support.Logging
@@ -23,16 +24,21 @@ namespace Sumo.Support.Logging
         }
 
         /// <summary>
-        /// Closes the main form. A close inside a modal window's message loop (the loading
-        /// window's) ends that loop instead of the main one, so the main loop is told to end
-        /// until it has.
+        /// Closes the main form from the main message loop, once no window is modal: a close
+        /// inside a modal window's loop (the loading window's) leaves the main loop waiting.
         /// </summary>
         internal static void CloseMainForm()
         {
-            GSE.MainForm.Close();
-            var quit = new Timer { Interval = 100 };
-            quit.Tick += delegate { Application.ExitThread(); };
-            quit.Start();
+            var closer = new Timer { Interval = 100 };
+            closer.Tick += delegate
+            {
+                if (Application.OpenForms.Cast<Form>().Any(f => f.Modal))
+                    return;
+                closer.Dispose();
+                if (!GSE.MainForm.IsDisposed)
+                    GSE.MainForm.Close();
+            };
+            closer.Start();
         }
 
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
