@@ -544,6 +544,9 @@ namespace Tests.Sumo
 
         static readonly List<Func<Form, bool>> _answers = new List<Func<Form, bool>>();
 
+        /// <summary>Whether an answer waits for its box (which the session then leaves to it).</summary>
+        internal static bool Answering => _answers.Count > 0;
+
         /// <summary>
         /// Queues an answer: the oldest queued answer is shown each visible modal form until it
         /// returns true. It runs at idle times, and on a timer for the dialogs that a worker's
