@@ -305,7 +305,7 @@ namespace Tests.Sumo
                 "Drawingboard invalid name modelname: Demo",
                 "Drawingboard invalid name noname given: ",
                 "name Tank_2",
-                "box License: The license is no longer active (code 1). Restore it, then OK checks it again; Cancel closes the program.",
+                "box License: The license is no longer active (code 1). Restore it to go on; when asked, OK checks it again and Cancel closes the program.",
                 "box Quit: " + ProjectTests.QuitBox,
                 "inactive Tank_2 closed True" }, SumoJob.Start<Rules>());
         }
