@@ -38,13 +38,11 @@ namespace Tests.Sumo
             return Start<T>();
         }
 
-        private protected static void Enter(MainForm form, DyTabNames tab, bool top = true) => SelectTab(form, tab, top);
-
         /// <summary>
         /// Clicks the tab's button on the main tab control: its upper half, or the lower half that
         /// opens the second page of a split button, found through the control's own button map.
         /// </summary>
-        internal static void SelectTab(MainForm form, DyTabNames tab, bool top = true)
+        internal static void Enter(MainForm form, DyTabNames tab, bool top = true)
         {
             var buttons = Field<Control>(form.tc, "pb_buttons");
             var at = typeof(DyTabControl).GetMethod("GetTabAt", Any);

@@ -59,7 +59,7 @@ namespace Tests.Sumo
         {
             private protected override void Use(MainForm form)
             {
-                PanelJob.SelectTab(form, DyTabNames.DrawingBoard);
+                PanelJob.Enter(form, DyTabNames.DrawingBoard);
                 var board = GSE.DrawingBoard;
                 var view = board.PlantView;
                 var table = GSE.WorkingTable;
@@ -132,7 +132,7 @@ namespace Tests.Sumo
         {
             private protected override void Use(MainForm form)
             {
-                PanelJob.SelectTab(form, DyTabNames.DrawingBoard);
+                PanelJob.Enter(form, DyTabNames.DrawingBoard);
                 var board = GSE.DrawingBoard;
                 var view = board.PlantView;
                 var table = GSE.WorkingTable;
@@ -227,7 +227,7 @@ namespace Tests.Sumo
         {
             private protected override void Use(MainForm form)
             {
-                PanelJob.SelectTab(form, DyTabNames.ModelSetup);
+                PanelJob.Enter(form, DyTabNames.ModelSetup);
                 var project = MainForm.CurrentProject;
                 var library = User.Get<ModelLibraryViewer>(GSE.ModelSetup, "ml_chooser");
                 Result.Add("library " + string.Join(",", library.Categories.Select(c => c.Key + (c.Value.Closed ? " closed" : " open") + ": " + string.Join(",", c.Value.Objects.Select(o => ((Model)o.Object).Name)))));

@@ -409,7 +409,7 @@ namespace Tests.Sumo
             private protected override void Use(MainForm form)
             {
                 Result.Add("tabs " + string.Join(" ", new[] { "tp_drawingboard", "tp_modelsetup", "tp_plantwide" }.Select(t => User.Get<Control>(form, t).Enabled)));
-                PanelJob.SelectTab(form, DyTabNames.Simulate);
+                PanelJob.Enter(form, DyTabNames.Simulate);
                 Result.Add("simulate " + GSE.Simulate.PanelSelected + " needs build " + MainForm.CurrentProject.IsPlantModified);
                 Result.Add("notes " + User.Get<Form>(form, "form_notes").Visible);
             }
