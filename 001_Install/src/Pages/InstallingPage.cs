@@ -276,7 +276,7 @@ namespace Install.Pages
 
 					ProcessStartInfo startRegasmProcess = new ProcessStartInfo()
 					{
-						Arguments = string.Format(@"""{0}"" /tlb: ""{1}"" /codebase",
+						Arguments = string.Format(@"""{0}"" /tlb:""{1}"" /codebase",
 									Path.Combine(PathPage.Instance.InstallPath, @"CALLEMEX.exe"), Path.Combine(PathPage.Instance.InstallPath, @"CALLEMEX.tlb")),
 						FileName = Path.Combine(regasmFolder, "regasm.exe"),
 						CreateNoWindow = true,
@@ -286,6 +286,10 @@ namespace Install.Pages
 
 					regasmProcess.WaitForExit();
 					Directory.SetCurrentDirectory(cwd);
+					if (regasmProcess.ExitCode != 0)
+					{
+						MessageBox.Show(string.Format("regasm.exe exited with code {0}", regasmProcess.ExitCode));
+					}
 				}
 			}
 			catch (Exception e)
