@@ -141,7 +141,7 @@ namespace XlRipper.Reader.Internal
                     if (isReading && !isPhonetic) // Si no es una etiqueta y nos encontramos dentro de un valor
                     {
                         currentNormalized += HttpUtility.HtmlDecode(str);
-                        currentRich += str.Replace("\\", "\\\\");
+                        currentRich += HttpUtility.HtmlDecode(str).Replace("\\", "\\\\");
                     }
                 }
             });
