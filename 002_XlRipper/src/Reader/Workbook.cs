@@ -199,7 +199,7 @@ namespace XlRipper.Reader
                                 if (sheetNames.ContainsKey(id))
                                 {
                                     var xmlFile = TokenReader.GetAttribute(str, "Target");
-                                    var sheetEntry = GetEntry(zip, "xl/" + xmlFile);
+                                    var sheetEntry = GetEntry(zip, xmlFile.StartsWith("/") ? xmlFile.Substring(1) : "xl/" + xmlFile);
                                     using (var sms = new MemoryStream())
                                     {
                                         sheetEntry.Extract(sms);
