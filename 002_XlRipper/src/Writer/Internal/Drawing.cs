@@ -40,9 +40,7 @@ namespace XlRipper.Writer.Internal
             // The image is copied into media before the XML references it. The returned relative
             // path becomes the relationship target.
             var tgt = Workbook.AddImage(fileName);
-            _drawing.StartXmlTagWithParameters("xdr:oneCellAnchor");
-            _drawing.AddXmlParameter("editAs", "oneCell");
-            _drawing.FinishStartXmlTagOpen();
+            _drawing.StartXmlTagOpen("xdr:oneCellAnchor");
             _drawing.StartXmlTagOpen("xdr:from");
             _drawing.Write("<xdr:col>{0}</xdr:col><xdr:colOff>0</xdr:colOff><xdr:row>{1}</xdr:row><xdr:rowOff>0</xdr:rowOff>", startcol, startrow);
             _drawing.CloseXmlTag("xdr:from"); // col, row
