@@ -158,7 +158,7 @@ namespace XlRipper.Writer
             {
                 _sheet.StartXmlTagOpen("cols");
 
-                foreach (KeyValuePair<int, double> size in _columnSizes)
+                foreach (KeyValuePair<int, double> size in new SortedDictionary<int, double>(_columnSizes))
                 {
                     var finalWidth = -1.0;
                     // A best-fit column with no observed data gets finalWidth -1, and no col
