@@ -313,6 +313,7 @@ namespace SumoGUITools.Controls
             }
             RefreshRandomPalette();
             _palettes.Add(_random_palette);
+            _palettes.Add(_custom_palette);
             RefreshGradientPalette();
             Text = "Pick a color";
             ReorderToDPI();
@@ -430,7 +431,7 @@ namespace SumoGUITools.Controls
             {
                 return;
             }
-            SelectedColor = Color.FromArgb((int)nud_red.Value, (int)nud_green.Value, (int)nud_blue.Value);
+            SelectedColor = Color.FromArgb(_alpha, (int)nud_red.Value, (int)nud_green.Value, (int)nud_blue.Value);
             UpdateNUD();
             Refresh();
         }
