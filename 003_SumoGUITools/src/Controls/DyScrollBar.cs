@@ -299,6 +299,7 @@ namespace SumoGUITools.Controls
                 else
                 {
                     // Steps once immediately, then waits 5 timer ticks before auto-repeat starts.
+                    this._delay = 0;
                     tm_scroller_Tick(sender, e);
                     this._delay = 5;
                 }
