@@ -144,7 +144,7 @@ namespace SumoGUITools.Controls
                 }
             }
 
-            if (current == a || current == b)
+            if ((current == a || current == b) && a != b)
             {
                 active = !active;
             }
@@ -169,6 +169,11 @@ namespace SumoGUITools.Controls
             // && binds tighter than ||: no modifier, or no anchor yet, or single selection.
             if (!shift && !ctrl || this._lastNodeSelected == null || NodeSelectionType == NodeSelectionType.Single)
             {
+                if (NodeSelectionType == NodeSelectionType.None)
+                {
+                    return;
+                }
+
                 var found = FindNodeAt_Rec(Root, e.Y);
 
                 if (found == null)
