@@ -24,8 +24,8 @@ namespace SumoGUITools
 
         [DllImport("user32.dll", EntryPoint = "SetWindowPos")]
         private static extern bool SetWindowPos(
-             int hWnd,             // window handle
-             int hWndInsertAfter,  // placement-order handle
+             IntPtr hWnd,          // window handle
+             IntPtr hWndInsertAfter, // placement-order handle
              int X,                // horizontal position
              int Y,                // vertical position
              int cx,               // width
@@ -58,14 +58,14 @@ namespace SumoGUITools
         public static Font CaptionFont = SystemFonts.CaptionFont;
         /// <summary>
         /// size is a percentage of UsableHeight times the client height. Height 400 and size 5 give
-        /// 400*0.63*5*0.01 = 12.6, which is then divided by FontScale. Apart from the early return,
-        /// every call creates a new Font.
+        /// 400*0.63*5*0.01 = 12.6, which is then divided by FontScale. Every call creates a new
+        /// Font, which the caller disposes: an empty client area gives a copy of DefaultFont.
         /// </summary>
         public static Font GetFont(Form form, float size)
         {
             if (form.ClientRectangle.Height <= 0 || form.ClientRectangle.Width <= 0)
             {
-                return DefaultFont;
+                return (Font)DefaultFont.Clone();
             }
             if (FontScale < 0)
             {
@@ -182,7 +182,7 @@ namespace SumoGUITools
             // The window is shown without taking focus, then raised to topmost with unchanged
             // bounds. SWP_NOACTIVATE keeps the focus where it was.
             ShowWindow(frm.Handle, SW_SHOWNOACTIVATE);
-            SetWindowPos(frm.Handle.ToInt32(), HWND_TOPMOST, frm.Left, frm.Top, frm.Width, frm.Height, SWP_NOACTIVATE);
+            SetWindowPos(frm.Handle, new IntPtr(HWND_TOPMOST), frm.Left, frm.Top, frm.Width, frm.Height, SWP_NOACTIVATE);
         }
 
         public static Image ImageFromFile(string path)
@@ -190,7 +190,10 @@ namespace SumoGUITools
             // This prevents memory leaks due to higher performance garbage collecting
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
-                return Image.FromStream(fs);
+                MemoryStream ms = new MemoryStream();
+                fs.CopyTo(ms);
+                ms.Position = 0;
+                return Image.FromStream(ms);
             }
         }
         #endregion
