@@ -62,7 +62,7 @@ namespace SumoGUITools.LightControls
         /// </summary>
         public Point GetCell(float mx, float my)
         {
-            if (Source.ITTS_GetColumnCount() <= 0)
+            if (Source == null || Source.ITTS_GetColumnCount() <= 0)
             {
                 return new Point(-1, -1);
             }
@@ -477,6 +477,7 @@ namespace SumoGUITools.LightControls
                 return false;
             }
             _isSelecting = true;
+            _selEnd = _selStart;
             Selection = new Rectangle(_selStart.X, _selStart.Y, 1, 1);
             return true;
         }
@@ -499,14 +500,14 @@ namespace SumoGUITools.LightControls
             {
                 return false;
             }
-            // Moving outside the cells keeps the last valid selection, but _selEnd still holds the
-            // invalid point.
-            _selEnd = GetCell(e.X, e.Y);
+            // Moving outside the cells keeps the last valid selection and the last valid _selEnd.
+            Point cell = GetCell(e.X, e.Y);
 
-            if (_selEnd.X == -1 || _selEnd.Y == -1)
+            if (cell.X == -1 || cell.Y == -1)
             {
                 return false;
             }
+            _selEnd = cell;
             Rectangle newSelection = Reselect();
             if (newSelection == Selection)
             {
@@ -521,7 +522,11 @@ namespace SumoGUITools.LightControls
         /// </summary>
         public bool OnMouseUp(MouseEventArgs e)
         {
-            _selEnd = GetCell(e.X, e.Y);
+            Point cell = GetCell(e.X, e.Y);
+            if (cell.X != -1 && cell.Y != -1)
+            {
+                _selEnd = cell;
+            }
             _isSelecting = false;
             return false;
         }
