@@ -52,7 +52,7 @@ intptr_t SendMessageA(void *wnd, int msg, intptr_t wparam, intptr_t lparam) {
     return 0;
 }
 intptr_t SendMessageW(void *wnd, int msg, intptr_t wparam, intptr_t lparam) { return SendMessageA(wnd, msg, wparam, lparam); }
-BOOL SetWindowPos(int wnd, int after, int x, int y, int cx, int cy, uint32_t flags) {
+BOOL SetWindowPos(void *wnd, void *after, int x, int y, int cx, int cy, uint32_t flags) {
     (void)wnd; (void)after; (void)x; (void)y; (void)cx; (void)cy; (void)flags;
     return 1;
 }

@@ -16,8 +16,8 @@ namespace SumoGUITools.Support
 
         [DllImport("user32.dll", EntryPoint = "SetWindowPos")]
         private static extern bool SetWindowPos(
-             int hWnd,             // window handle
-             int hWndInsertAfter,  // placement-order handle
+             IntPtr hWnd,          // window handle
+             IntPtr hWndInsertAfter, // placement-order handle
              int X,                // horizontal position
              int Y,                // vertical position
              int cx,               // width
@@ -32,7 +32,7 @@ namespace SumoGUITools.Support
             ShowWindow(frm.Handle, SW_SHOWNOACTIVATE);
             // Position and size are passed unchanged, so only the z-order changes, and the flag
             // keeps the window inactive.
-            SetWindowPos(frm.Handle.ToInt32(), HWND_TOPMOST, frm.Left, frm.Top, frm.Width, frm.Height, SWP_NOACTIVATE);
+            SetWindowPos(frm.Handle, new IntPtr(HWND_TOPMOST), frm.Left, frm.Top, frm.Width, frm.Height, SWP_NOACTIVATE);
         }
     }
 }
