@@ -31,7 +31,10 @@ namespace SumoGUITools.Support
             // This prevents memory leaks due to higher performance garbage collecting
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
-                Image im = Image.FromStream(fs);
+                MemoryStream ms = new MemoryStream();
+                fs.CopyTo(ms);
+                ms.Position = 0;
+                Image im = Image.FromStream(ms);
                 // Caching happens only after FromStream succeeds, so a failed load throws and a
                 // later call tries again.
                 LoadedImages[path] = im;
