@@ -110,11 +110,10 @@ namespace ProcessCodeTranslator.CALLEMEX
                         int length = tableInfo.Length;
                         int index = 0;
                         int sectionStartIndex = 0;
-                        int blockStartIndex = tableInfo.IndexOf('(') + 1;
-                        // Walks the whole info text from index 0, so a ',' or ';' that comes
-                        // before "Codelocation(" is also treated as a separator. Entries are
+                        int blockStartIndex = tableInfo.IndexOf("Codelocation(") + "Codelocation(".Length;
+                        // Walks the info text from just after "Codelocation(". Entries are
                         // "block" or "block, section", split by ';' and closed by ')'.
-                        for (; index < length; index++)
+                        for (index = blockStartIndex; index < length; index++)
                         {
                             var section = "1";
                             char curChar = tableInfo[index];
