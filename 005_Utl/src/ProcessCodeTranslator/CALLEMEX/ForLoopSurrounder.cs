@@ -45,11 +45,11 @@ namespace ProcessCodeTranslator.CALLEMEX
             // An empty index symbol falls back to the first entry of Decoration.RunningIndexers.
             indexSymbol = string.IsNullOrEmpty(indexSymbol) ? Decoration.RunningIndexers.First() : indexSymbol;
 
+            // Without a start the loop runs over the whole array, so the upper bound is taken from
+            // the array rule; a start without an upper bound leaves the statement scalar.
+            to = string.IsNullOrEmpty(from) ? ruleStr.Trim('[',']') : to;
             // Loops count from 1 unless a start is given.
             from = string.IsNullOrEmpty(from) ? "1" : from;
-            // This tests from, which the line above has already filled, so to keeps whatever the
-            // caller passed in.
-            to = string.IsNullOrEmpty(from) ? ruleStr.Trim('[',']') : to;
 
             // A Step(...) part in the rule sets the loop step, written with an explicit sign.
             var stepFrom = fls.StepFrom(rule);
