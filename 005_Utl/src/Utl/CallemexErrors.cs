@@ -36,7 +36,7 @@ namespace Utl
             foreach (var err in source)
             {
                 cacheSize += err.Cache.Size;
-                listSize += err.items.Count;
+                listSize += err.items?.Count ?? 0;
             }
 
             // The pool gets exactly the used size, so the next PrepareError on the result grows it
@@ -52,7 +52,7 @@ namespace Utl
                     targetCallemexErrors.Cache.Pool[targetCallemexErrors.Cache.Size++] = err.Cache.Pool[i];
                 }
 
-                foreach (var item in err.items)
+                foreach (var item in err.items ?? new List<CallemexError>())
                 {
                     targetCallemexErrors.items.Add(item);
                 }
@@ -114,7 +114,7 @@ namespace Utl
         {
             var sb = SumoStringBuilderCache.Acquire(16);
 
-            foreach (var err in this.items)
+            foreach (var err in this.items ?? new List<CallemexError>())
             {
                 // Each item's text already ends with a newline, so AppendLine leaves a blank line
                 // between items.
