@@ -131,9 +131,8 @@ namespace Utl
             {
                 listGroups[groupName] = null;
             }
-            // After this, every member dereferences a null map, so the instance cannot be used
-            // again.
-            listGroups = null;
+            // After this, the instance holds a fresh empty map and can be used again.
+            listGroups = new Dictionary<string, List<T>>();
         }
     }
 }
