@@ -76,9 +76,9 @@ namespace Sumo.Support.Conversion
             // Only one leading sign is accepted, and a lone "-" gives -0.
             if (s[i] == '-') { neg = true; i++; }
             else if (s[i] == '+') { neg = false; i++; }
-            // Either '.' or ',' ends the integer part, so "1,5" and "1.5" both give 1.5; spaces
-            // between digits are skipped.
-            while (i < s.Length && (s[i] != '.' && s[i] != ','))
+            // Either '.' or ',' ends the integer part, so "1,5" and "1.5" both give 1.5, and an 'E'
+            // starts the exponent, so "1E-05" gives 0.00001; spaces between digits are skipped.
+            while (i < s.Length && (s[i] != '.' && s[i] != ',' && s[i] != 'E'))
             {
                 if (s[i] >= '0' && s[i] <= '9')
                     UG = UG * 10 + (s[i] - '0');
@@ -92,7 +92,7 @@ namespace Sumo.Support.Conversion
 
             if (i < s.Length)
             {
-                i++; //Skip point
+                if (s[i] != 'E') i++; //Skip point
 
                 while (i < s.Length)
                 {

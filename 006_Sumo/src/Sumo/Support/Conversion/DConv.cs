@@ -50,8 +50,8 @@ namespace Sumo.Support.Conversion
 		public static double StrToDouble (string s, bool safe)
 		{
 			// Null or empty gives 0 even when safe is false. One leading sign is allowed, spaces
-			// are skipped, and '.' or ',' is the decimal mark. An exponent is accepted only after
-			// the mark and only with uppercase 'E': "1,5E2" gives 150, while "1E2" is rejected.
+			// are skipped, and '.' or ',' is the decimal mark. An exponent is accepted only with
+			// uppercase 'E': "1,5E2" gives 150 and "1E2" gives 100.
 			if (s == null || s == "")
 				return 0;
 			double res = 0;
@@ -65,7 +65,7 @@ namespace Sumo.Support.Conversion
 				sign = false;
 				i++;
 			}
-			for (; i < s.Length && s [i] != '.' && s [i] != ','; i++) {
+			for (; i < s.Length && s [i] != '.' && s [i] != ',' && s [i] != 'E'; i++) {
 				if ((s [i] >= '0') && (s [i] <= '9')) {
 					res *= 10;
 					res += s [i] - '0';
@@ -77,7 +77,8 @@ namespace Sumo.Support.Conversion
 				}
 			}
 			if (i < s.Length) {
-				i++;
+				if (s [i] != 'E')
+					i++;
 				for (; i < s.Length; i++) {
 					if ((s [i] >= '0') && (s [i] <= '9')) {
 						mul /= 10;
