@@ -83,7 +83,10 @@ namespace Sumo.Support.Logging
 		public static Image ImageFromFile (string path)
 		{
 			using (FileStream fs = new FileStream (path, FileMode.Open, FileAccess.Read)) {
-				return Image.FromStream (fs);
+				var ms = new MemoryStream ();
+				fs.CopyTo (ms);
+				ms.Position = 0;
+				return Image.FromStream (ms);
 			}
 		}
 
