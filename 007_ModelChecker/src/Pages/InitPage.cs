@@ -200,6 +200,9 @@ namespace ModelChecker.Pages
             if (!SumoFileHandler.Exists(modelFile))
                 return CheckState.FileMissing;
 
+            if (string.IsNullOrEmpty(processCodePUPath))
+                return CheckState.PUFolderError;
+
             try
             {
                 try
@@ -261,15 +264,15 @@ namespace ModelChecker.Pages
 
                     // check the existence of elemental sheet in model file
                     bool existFromStart = false;
-                    // The loop stops at the first "elemental" sheet, so a "pH" sheet that comes
-                    // after it never sets the pH flag. The flag is also never reset, so it carries
+                    // The loop visits every sheet, so a "pH" sheet that comes after the
+                    // "elemental" sheet still sets the pH flag. The flag is also never reset, so it carries
                     // over from one drop to the next.
                     foreach (var sheet in modelReadSheet.Sheets)
                     {
                         if (sheet.Key.ToLowerInvariant() == "elemental".ToLowerInvariant())
                         {
                             existFromStart = true;
-                            break;
+                            continue;
                         }
                         if (sheet.Key.ToLowerInvariant() == "ph".ToLowerInvariant())
                         {
@@ -351,12 +354,13 @@ namespace ModelChecker.Pages
                                 {
                                     // When the sheet has no elemental composition title, the list
                                     // is empty and indexing it throws. The error is shown to the
-                                    // user, elTableCoord stays (0,0), and processing continues.
+                                    // user and validation stops with ElementalSheetMissed.
                                     elTableCoord = locationOfElementalTable[0];
                                 }
                                 catch (Exception ex)
                                 {
                                     MessageBox.Show("Elemental table not found " + ex.StackTrace, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    return CheckState.ElementalSheetMissed;
                                 }
 
                                 #region Dynamic Column Excavation
