@@ -348,6 +348,7 @@ namespace ModelChecker.Pages
                     this.StateCheck = CheckState.Progressing;
                     backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += this.CheckModel;
+                    backgroundWorker.RunWorkerCompleted += this.CheckModelCompleted;
                     backgroundWorker.RunWorkerAsync();
                     break;
 
@@ -358,11 +359,38 @@ namespace ModelChecker.Pages
                     InitModelFile();
                     InitialiseTables();
                     Resize(st);
+                    if (this.StateCheck != CheckState.Ok)
+                    {
+                        break;
+                    }
+
                     this.StateCheck = CheckState.Progressing;
                     backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += this.CheckModel;
+                    backgroundWorker.RunWorkerCompleted += this.CheckModelCompleted;
                     backgroundWorker.RunWorkerAsync();
                     break;
+            }
+        }
+
+        private void CheckModelCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            // Runs when the background check ends. States that Paint does not draw are shown as
+            // Finished with a message.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.ToString(), "Not checked", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                this.StateCheck = CheckState.Finished;
+            }
+            else if (this.StateCheck == CheckState.BadVersion)
+            {
+                this._checkFailed = Language.Entry("ERROR_VERSION");
+                MessageBox.Show(this._checkFailed, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                this.StateCheck = CheckState.Finished;
+            }
+            else if (this.StateCheck == CheckState.XmlGeneratedError)
+            {
+                this.StateCheck = CheckState.Finished;
             }
         }
 
@@ -846,10 +874,10 @@ namespace ModelChecker.Pages
                             }
                         } 
                         // The "rate" column takes the value of a rate variable whose name contains
-                        // "r" followed by the one-based process number.
+                        // "r" followed by the one-based process number and no further digit.
                         if(dataFS[i].name.StartsWith("Sumo__Plant__processUnit__r") && name.ToLower() == "rate")
                         {
-                            if (dataFS[i].name.Contains("r" + (v + 1).ToString()))
+                            if (Regex.IsMatch(dataFS[i].name, "r" + (v + 1).ToString() + @"(?!\d)"))
                             {
                                 dtV.Rows[v][c] = string.Format("{0:0.##}", dataFS[i].value);
                             }
@@ -1155,9 +1183,12 @@ namespace ModelChecker.Pages
                             st.Controls.Remove(customPUPathTb);
                         }
 
-                        // In the Finished state every paint rebuilds the calculated variable table
-                        // from the workbook and from CalculatedVariablesFromSumo.
-                        ShowCalculatedVariables();
+                        // In the Finished state, once a run has produced values, every paint rebuilds
+                        // the calculated variable table from the workbook and from CalculatedVariablesFromSumo.
+                        if (this.PreProcessor != null && this.CalculatedVariablesFromSumo != null)
+                        {
+                            ShowCalculatedVariables();
+                        }
                         break;
 
                     case CheckState.Progressing:
@@ -1243,6 +1274,11 @@ namespace ModelChecker.Pages
         /// </param>
         public void Resize(SumoTool st)
         {
+            if (tbcResult == null)
+            {
+                return;
+            }
+
             tbcResult.Height = (int)(st.ClientRectangle.Height * 0.7f);
             tbcResult.Width = (int)(st.ClientRectangle.Width * 0.9f);
             tbcResult.Left = (int)(st.ClientRectangle.Width * 0.05f);
@@ -1372,8 +1408,8 @@ namespace ModelChecker.Pages
         private CheckState ModelFileValidation()
         {
             // Returns Ok when a working copy was prepared and processCodeModelPath set. Otherwise
-            // it returns FileMissing, DuplicateModels, NotChecked (reported in a message box) or
-            // Damaged.
+            // it returns FileMissing, DuplicateModels, ElementalSheetMissed, NotChecked (reported
+            // in a message box) or Damaged.
             if (!SumoFileHandler.Exists(this.modelFile))
             {
                 return CheckState.FileMissing;
@@ -1508,8 +1544,7 @@ namespace ModelChecker.Pages
                                 }
 
                                 // bufferPos is empty when the sheet has no elemental title. The
-                                // error is reported, but validation goes on with elTitleLocation
-                                // left at (0, 0).
+                                // error is reported and validation stops with ElementalSheetMissed.
                                 try
                                 {
                                     elTitleLocation = bufferPos[0];
@@ -1517,6 +1552,7 @@ namespace ModelChecker.Pages
                                 catch(Exception e)
                                 {
                                     MessageBox.Show("Elemental table not found " + e.StackTrace, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    return CheckState.ElementalSheetMissed;
                                 }
 
 
