@@ -200,10 +200,10 @@ namespace Sumo.Engine
         public void NotifyVariables(ProtoEngine engine, double time, bool forceRefresh = false)
         {
             _lastDataTime = time;
-            // While the delay is active or a refresh is forced, only variables with
-            // always-listeners are pushed, and no draw is allowed. The two-element array with
-            // forced refresh therefore behaves like the delayed case.
-            bool delaying = _delaying | forceRefresh;
+            // While the delay is active and no refresh is forced, only variables with
+            // always-listeners are pushed, and no draw is allowed. A forced refresh
+            // therefore behaves like the undelayed case.
+            bool delaying = _delaying && !forceRefresh;
             _engine = engine;
             _listeners.Protect(ld => {
                 foreach (var g in ld)
