@@ -391,9 +391,13 @@ namespace Sumo.Engine
             {
                 case VariableType.Connector:
                     
-                    // Connector types assume OwnerConnector and OwnerUnit resolve. A removed owner
-                    // makes them null here.
-                    if (OwnerConnector.Pipes.Count > 0)
+                    // A removed owner makes OwnerConnector and OwnerUnit null here; the name then
+                    // shows no owner text.
+                    if (OwnerConnector == null)
+                    {
+                        extra = "";
+                    }
+                    else if (OwnerConnector.Pipes.Count > 0)
                     {
                         extra = $"({OwnerConnector.TranslatedPipedName})";
                     }
@@ -404,7 +408,11 @@ namespace Sumo.Engine
                     break;
                 case VariableType.ConnectorModel:
                     
-                    if (OwnerConnector.Pipes.Count > 0)
+                    if (OwnerConnector == null)
+                    {
+                        extra = $"({OwnerModel.Name})";
+                    }
+                    else if (OwnerConnector.Pipes.Count > 0)
                     {
                         extra = $"({OwnerConnector.TranslatedPipedName} {OwnerModel.Name})";
                     }
