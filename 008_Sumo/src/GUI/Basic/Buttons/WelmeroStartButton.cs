@@ -341,6 +341,7 @@ namespace Sumo.GUI.Basic.Buttons
                 gr.DrawPath( SumoSettings.ButtonColors.Pen_Pressed, midPath );
                 gr.DrawImage( ImageCache.GetBitmap( "start" + _names[ SelectedOption ], _images[ SelectedOption ], r * 0.6f, r * 0.6f ), r * 0.3f, -r * 0.3f );
                 gr.Restore( gs );
+                mapgr.Dispose();
             }
         }
 
