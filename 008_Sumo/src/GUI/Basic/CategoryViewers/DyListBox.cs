@@ -46,6 +46,10 @@ namespace Sumo.GUI.Basic.CategoryViewers
             {
                 e.Graphics.FillRectangle(SumoSettings.CategoryViewerColors.Br_SelectedBack,e.Bounds);
             }
+            else
+            {
+                e.DrawBackground();
+            }
 
             // The shared brush is recoloured for every item, so its colour is only valid during
             // this draw.
