@@ -224,9 +224,9 @@ namespace Sumo.GUI.Basic.Drawingboards
             // 
             // mi_copy_incode_name
             // 
-            this.mi_copy_incode_name.Name = "mi_copy";
+            this.mi_copy_incode_name.Name = "mi_copy_incode_name";
             this.mi_copy_incode_name.Size = new System.Drawing.Size(260, 24);
-            this.mi_copy_incode_name.Text = "copy";
+            this.mi_copy_incode_name.Text = "copy in-code name";
             this.mi_copy_incode_name.Click += new System.EventHandler(this.mi_copy_incode_Click);
             // 
             // toolStripMenuItem3
