@@ -680,8 +680,10 @@ namespace Sumo.GUI.Basic.Drawingboards
                 return;
             if (tb_rolling.Visible)
                 EnterOnTextBox();
-            _plantview.ScrollHorizontal = _hscrollbar.Value;
-            _plantview.ScrollVertical = _vscrollbar.Value;
+            if (_hscrollbar != null)
+                _plantview.ScrollHorizontal = _hscrollbar.Value;
+            if (_vscrollbar != null)
+                _plantview.ScrollVertical = _vscrollbar.Value;
             _mpos = _plantview.TableCoords(_mrealpos.X, _mrealpos.Y);
             _foundUnit = null;
             _foundPipe = null;
