@@ -52,6 +52,7 @@ namespace Sumo.GUI.Basic.Drawingboards.Commands
             {
                 o.Key.SetActive(o.Value);
             }
+            GSE.InputConstants.stv_parameters.Reconstruct();
         }
 
         public override void Redo()
