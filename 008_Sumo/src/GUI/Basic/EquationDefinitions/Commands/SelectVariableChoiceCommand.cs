@@ -105,8 +105,8 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Commands
             // Only redo updates the combo boxes; execute leaves the controls for the caller to
             // set.
             _guip.ComboBox.SelectedIndex = _index1;
-            // This accepts an index equal to the item count.
-            if (_index2 <= _guip.ComboBox2.Items.Count)
+            // This accepts only an index below the item count.
+            if (_index2 < _guip.ComboBox2.Items.Count)
             {
                 _guip.ComboBox2.SelectedIndex = _guip.ComboBox2.SelectedIndex = _index2;
             }
