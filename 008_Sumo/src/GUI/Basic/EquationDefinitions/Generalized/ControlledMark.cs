@@ -85,12 +85,12 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
         }
 
         /// <summary>
-        /// Returns the owners of the port's target symbol, or null when there is no element or
-        /// connector.
+        /// Returns the owners of the port's target symbol, or null when there is no element,
+        /// unit or connector.
         /// </summary>
         public List<IEqMarkOwner> Claimer(EqUnitOrPort element)
         {
-            if (element == null)
+            if (element == null || element.Unit == null)
             {
                 return null;
             }
@@ -106,9 +106,9 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
         public void Paint(Graphics gr, RectangleF rec)
         {
             float size = 12F * Constants.DPI.DPIScale;
-            // With no port attached the mark is drawn in the bottom-right corner of the rectangle
-            // instead of at a connector.
-            if (_elem is null || string.IsNullOrEmpty(_elem.Connector))
+            // With no port attached, or its connector gone, the mark is drawn in the bottom-right
+            // corner of the rectangle instead of at a connector.
+            if (_elem is null || _elem.GetConnector() == null)
             {
                 gr.DrawImage(ImageCache.Mark_Manipulated, rec.Right - size, rec.Bottom - size, size, size);
                 return;
