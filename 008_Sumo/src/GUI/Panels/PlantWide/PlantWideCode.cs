@@ -670,9 +670,9 @@ namespace Sumo.GUI.Panels.PlantWide
       var eq = tc.SelectedTab as GeneralEquationTab;
       ProcUnit? p = null;
       if (eq.Chart.Scheme == "CONTROLLER") {
-        p = (eq.Chart.RootElement as EqController).Controller.Target.Unit;
+        p = (eq.Chart.RootElement as EqController).Controller.Target?.Unit;
       } else if (eq.Chart.Scheme == "CALCULATION") {
-        p = (eq.Chart.RootElement as EqCalc).Controller.Target.Unit;
+        p = (eq.Chart.RootElement as EqCalc).Controller.Target?.Unit;
       }
       if (p != null) {
         GSE.DrawingBoard.PlantView.Remove(p);

@@ -268,7 +268,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             if (tab.Scheme == (this as IEqScheme).RegName)
             {
                 EqController root = tab.RootElement as EqController;
-                if (root.Controller != null)
+                if (root.Controller != null && root.Controller.Target != null)
                 {
                     UndoManager.Instance.Execute(new Logic.Plants.Commands.RemoveUnitCommand(tab.Project, tab.Project.Plant, root.Controller.Target.Unit));
                 }
