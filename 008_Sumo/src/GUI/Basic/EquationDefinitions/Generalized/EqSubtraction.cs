@@ -47,10 +47,9 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
         {
             SizeF usize = Upper.GetElementSize();
             SizeF lsize = Lower.GetElementSize();
-            // Width covers four brackets and three margins between the parts. With 10 px brackets
-            // and sums 260 and 300 wide, that gives 260+300+60+40 = 660. Paint places more margins
-            // than this sum counts.
-            return new SizeF(usize.Width + lsize.Width + 3 * innermargin + 4 * _bracketWidth, Math.Max(usize.Height, lsize.Height));
+            // Width covers four brackets and the six margins that Paint places between the parts.
+            // With 10 px brackets and sums 260 and 300 wide, that gives 260+300+120+40 = 720.
+            return new SizeF(usize.Width + lsize.Width + 6 * innermargin + 4 * _bracketWidth, Math.Max(usize.Height, lsize.Height));
         }
 
         public string GetMeasurementUnit()
