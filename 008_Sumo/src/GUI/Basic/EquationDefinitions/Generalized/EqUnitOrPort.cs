@@ -234,11 +234,12 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             // paint.
             _rect = new RectangleF(left, cy - pu.Size.Height * .5f,
                            pu.Size.Width, pu.Size.Height);
-            if (!String.IsNullOrEmpty(_connector))
+            var paintCon = GetConnector();
+            if (paintCon != null)
             {
                 // The connector marker radius scales with DPI, so a scale of 1.5 gives 9 pixels.
                 float dim = 6 * Constants.DPI.DPIScale;
-                PointF p = pu.GetConnector(_connector).GetAbsolutePosition(cx, cy, pu.Size.Width, pu.Size.Height, 0, false, false);
+                PointF p = paintCon.GetAbsolutePosition(cx, cy, pu.Size.Width, pu.Size.Height, 0, false, false);
                 gr.DrawEllipse(this.MarkableWithSomething ? SumoSettings.EquationColors.Pen_ConnectorMarkable : SumoSettings.EquationColors.Pen_Connector, p.X - dim, p.Y - dim, 2 * dim, 2 * dim);
             }
         }
