@@ -62,7 +62,7 @@ namespace Sumo.GUI.Basic.InputFields
                     var path = data[i];
                     var filename = Path.GetFileName(path);
 
-                    _rtb.Text += "(file:///Attachments/" + HttpUtility.UrlEncode(filename) + ")\n";
+                    _rtb.AppendText("(file:///Attachments/" + HttpUtility.UrlEncode(filename) + ")\n");
 
                     if(!SumoFileHandler.DirectoryExists(dropDir))
                     {
@@ -162,6 +162,8 @@ namespace Sumo.GUI.Basic.InputFields
 
         private void bt_bold_Click(object sender, EventArgs e)
         {
+            if (RichTextBox.SelectionFont == null)
+                return;
             FontStyle style = RichTextBox.SelectionFont.Style ^ FontStyle.Bold;
             RichTextBox.SelectionFont = new Font(RichTextBox.SelectionFont, style);
             RichTextBox.Focus();
@@ -169,6 +171,8 @@ namespace Sumo.GUI.Basic.InputFields
 
         private void bt_italic_Click(object sender, EventArgs e)
         {
+            if (RichTextBox.SelectionFont == null)
+                return;
             FontStyle style = RichTextBox.SelectionFont.Style ^ FontStyle.Italic;
             RichTextBox.SelectionFont = new Font(RichTextBox.SelectionFont, style);
             RichTextBox.Focus();
@@ -176,6 +180,8 @@ namespace Sumo.GUI.Basic.InputFields
 
         private void bt_underlined_Click(object sender, EventArgs e)
         {
+            if (RichTextBox.SelectionFont == null)
+                return;
             FontStyle style = RichTextBox.SelectionFont.Style ^ FontStyle.Underline;
             RichTextBox.SelectionFont = new Font(RichTextBox.SelectionFont, style);
             RichTextBox.Focus();
