@@ -213,8 +213,8 @@ internal class VariableSetter : UserControl
         _model = m;
         var orig = param.Value;
         Value = orig;
-        (MinValue, var ok) = Bounded(orig * 0.5);
-        (MaxValue, ok) = Bounded(orig * 1.5);
+        (MinValue, var ok) = Bounded(Math.Min(orig * 0.5, orig * 1.5));
+        (MaxValue, ok) = Bounded(Math.Max(orig * 0.5, orig * 1.5));
 
         // Equal bounds, for example from a value of 0, would leave a zero range. The upper bound
         // is widened by 1 and still clamped.
