@@ -72,7 +72,7 @@ namespace Sumo.GUI.Basic.Panels
           // The bottom strip holds the horizontal bar plus a blank square as wide as the vertical
           // bar, filling the corner.
           sc_bottom.Panel2MinSize = vbar.Width;
-          sc_bottom.SplitterDistance = sc_bottom.Width - vbar.Width;
+          sc_bottom.SplitterDistance = sc_bottom.Width - vbar.Width - sc_bottom.SplitterWidth;
           sc_bottom.Height = vbar.Width;
         }
         else
