@@ -290,6 +290,8 @@ namespace Sumo.GUI.Basic.Panels
       // Forced reselection so the new page's control replaces the one on display.
       if (index == _selectix)
         SelectTab(index, true);
+      else
+        RefreshButtons();
     }
 
     /// <summary>
