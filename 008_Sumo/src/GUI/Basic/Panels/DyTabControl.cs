@@ -89,6 +89,7 @@ namespace Sumo.GUI.Basic.Panels
             get { return _base; }
             set
             {
+                this.sc.Panel2.Controls.Remove(_base);
                 _base = value;
                 this.sc.Panel2.Controls.Add(_base);
                 _base.Dock = DockStyle.Fill;
