@@ -51,7 +51,8 @@ namespace Sumo.GUI.Basic.ProgressBars
             void SetProgressState(IntPtr hwnd, TaskbarStates state);
         }
 
-        static ITaskbarList3 taskbarInstance = (ITaskbarList3)new TaskbarInstance();
+        static ITaskbarList3 taskbarInstance = Environment.OSVersion.Version >= new Version(6, 1)
+            ? (ITaskbarList3)new TaskbarInstance() : null;
         /// <summary>
         /// Taskbar progress exists from Windows 7 (version 6.1) onward. On older systems both
         /// setters do nothing.
