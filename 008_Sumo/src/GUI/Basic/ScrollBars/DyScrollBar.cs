@@ -343,6 +343,7 @@ namespace Sumo.GUI.Basic.ScrollBars
                 {
                     // The first step applies at once. Five ticks then pass before the held button
                     // repeats.
+                    _delay = 0;
                     tm_scroller_Tick(sender, e);
                     _delay = 5;
                 }
