@@ -150,7 +150,7 @@ namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors
             }
             catch (Exception)
             {
-                return 0;
+                return 0.0;
                 
             }
         }
