@@ -168,7 +168,7 @@ namespace Sumo.GUI.Basic.TableViews.OutputDescriptors
             }
             catch (Exception)
             {
-                return (IComparable)0;
+                return (IComparable)0.0;
             }
         }
 
