@@ -83,10 +83,10 @@ namespace Sumo.GUI.Basic.TableViews.OutputDescriptors
 
         public override SetEvent SetStringValue(OutputRow parameter, IFormatter format, IUnitConverter conv, String value)
         {
-            // Picking system default stores an empty string, not the "!!SystemDefault!!" marker.
+            // Picking system default stores the "!!SystemDefault!!" marker.
             if (value == LanguageSupport.Instance().Translate("@TR_UNITCONVERSION_SYSTEMDEFAULT"))
             {
-                parameter.CurrentUnit = "";
+                parameter.CurrentUnit = "!!SystemDefault!!";
             }
             else
             {
