@@ -184,7 +184,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
 
         private static string Text(this TextReader reader)
         {
-            return char.ConvertFromUtf32(reader.Peek());
+            return ((char)reader.Peek()).ToString();
         }
 
         private static bool IsEOF(this TextReader reader)
