@@ -108,10 +108,12 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
     public override SetEvent SetStringValue(TableViewParameter parameter, IFormatter format, IUnitConverter conv, string value)
     {
       // Empty values are set to defaults!
+      bool fromDefault = false;
       if (value == "")
       {
-        // An empty entry resets to the default text, which is then parsed like user input.
+        // An empty entry resets to the default text, which is already in stored form.
         value = parameter.Tag.DefaultValue;
+        fromDefault = true;
         parameter.Tag.Errorous = false;
       }
 
@@ -124,7 +126,8 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
         {
           unit = conv.GetCurrentUnitForInCodeUnit(parameter.InCodeUnit);
         }
-        dvalue = conv.ToInCode(dvalue, parameter.CurrentUnit, parameter.InCodeUnit);
+        if (!fromDefault)
+          dvalue = conv.ToInCode(dvalue, parameter.CurrentUnit, parameter.InCodeUnit);
         parameter.Tag.Errorous = false;
 
         int pulevel = 0;
@@ -133,7 +136,8 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
         {
           // Undo the display offset of PlusOne; pulevel keeps the offset so the limit messages
           // show the displayed value.
-          dvalue += 1.0;
+          if (!fromDefault)
+            dvalue += 1.0;
           pulevel += 1;
         }
 
@@ -291,7 +295,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
       }
       catch (Exception)
       {
-        return 0;
+        return 0.0;
       }
     }
 
