@@ -479,11 +479,11 @@ namespace Sumo.GUI.Basic.TableViews
 						break;
 					}
 
-					// Empty fields and read-only columns leave the cell unchanged. Each write
+					// Empty fields and read-only cells leave the cell unchanged. Each write
 					// raises CellValueChanged, which passes the text to the descriptor.
 					if (!string.IsNullOrEmpty(col))
 					{
-						if (dgv.Columns.Count > minI && !dgv.Columns[minI].ReadOnly)
+						if (dgv.Columns.Count > minI && !dgv.Rows[curJ].Cells[minI].ReadOnly)
 						{
 							dgv.Rows[curJ].Cells[minI].Value = col;
 						}
@@ -616,7 +616,7 @@ namespace Sumo.GUI.Basic.TableViews
 		{
 			// Only the columns checked here can show the decimals control. Only formattable cells
 			// show it, and only while nothing is being edited and no expansion is open.
-			if (e.ColumnIndex >= _columns.Count - 1) return;
+			if (e.ColumnIndex > _columns.Count) return;
 			var column = _columns[e.ColumnIndex - 1];
 			if (!dgv.IsCurrentCellInEditMode && !ExpansionOpen)
 			{
