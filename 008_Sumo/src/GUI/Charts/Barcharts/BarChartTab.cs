@@ -192,10 +192,10 @@ namespace Sumo.GUI.Charts.Barcharts
         private void UnitDeleted(object sender, ProcUnitDeletionArgs e)
         {
             List<HistoColumn> todel = new List<HistoColumn>();
-            // The loop reads column.Reference without a null check, unlike the other loops over
-            // columns in this class.
+            // Columns without a reference are skipped, like the other loops over columns in this
+            // class.
             foreach(HistoColumn column in _chart.Chart.Columns)
-                if (column.Reference.OwnerUnit == e.Unit)
+                if (column.Reference != null && column.Reference.OwnerUnit == e.Unit)
                 {
                     todel.Add(column);
                 }
@@ -280,9 +280,9 @@ namespace Sumo.GUI.Charts.Barcharts
                                 }
                             }
                         }
-                        // This runs even when the row has no reference, so row.Reference is used
-                        // here without a null check.
-                        row.Name = row.Reference.Symbol;
+                        // A row without a reference keeps its current name.
+                        if (row.Reference != null)
+                            row.Name = row.Reference.Symbol;
                     }
                     // Engine updates can arrive off the UI thread, and Refresh must run on the
                     // thread that owns the control.
