@@ -221,9 +221,9 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
             PointF XY1 = new PointF(_width - xY0.Y, _height - xY0.Y);
 
             // Maps value space (x from 0 to the column count, y from ymin to ymax) onto the plot
-            // area in screen coordinates. X0 and Y0 are added because RealWorldCoord works outside
-            // the translate transform.
-            _ldp.Init(X0 + xY0.X, Y0 + 2 * xY0.Y, XY1.X - xY0.X, XY1.Y - 2 * xY0.Y
+            // area in chart coordinates. X0 and Y0 are left out because RealWorldCoord results are
+            // drawn inside the translate transform.
+            _ldp.Init(xY0.X, 2 * xY0.Y, XY1.X - xY0.X, XY1.Y - 2 * xY0.Y
                 , 0, ymin, Columns.Count, ymax, 0, ymin, Columns.Count, ymax);
 
             float xAxleY = _height - xY0.Y;
