@@ -110,6 +110,7 @@ class ObjFunSeriesTarget : IObjFunTarget
         {
             GSE.Logger.LogException(e);
             _values?.Clear();
+            _values ??= new List<PointD>();
             // The replaced name makes the failed load visible in the goal's cell.
             _name = "ERROR: failed to load!";
         }
