@@ -383,7 +383,6 @@ namespace Sumo.GUI.Charts.Piecharts.CustomCharts
 		}
 
 		public void Dispose() {
-			_pn.Dispose();
 			if (_mapbmp != null)
 				_mapbmp.Dispose();
 		}
