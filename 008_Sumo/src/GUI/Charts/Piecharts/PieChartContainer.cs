@@ -49,9 +49,8 @@ namespace Sumo.GUI.Charts.Piecharts
     public AlriBex.Support.Lock _modifyLock = new AlriBex.Support.Lock();
     private IVariablesListenersCollection _simulatedListeners = new ListenersPool();
     /// <summary>
-    /// Each simulated slice maps to its own listener, built once in AddSimulatedParameter.
-    /// RegisterListeners only attaches slices found here, so slices added through AddSerie are not
-    /// re-registered.
+    /// Each simulated slice maps to its own listener, built once in AddSimulatedParameter or
+    /// AddSerie. RegisterListeners only attaches slices found here.
     /// </summary>
     private Dictionary<PieData, IVariablesListener> _simul = new Dictionary<PieData, IVariablesListener>();
     public List<string> MeasuredSeries
@@ -236,12 +235,14 @@ namespace Sumo.GUI.Charts.Piecharts
       return t;
     }
     /// <summary>
-    /// Clears only the chart's slice list; _measuredSeries, _simul and the referenced unit and
+    /// Clears the chart's slice list, _measuredSeries and _simul; the referenced unit and
     /// connector sets keep their entries.
     /// </summary>
     public void Clear()
     {
       Chart.Data.Clear();
+      _measuredSeries.Clear();
+      _simul.Clear();
     }
 
 
@@ -393,9 +394,11 @@ namespace Sumo.GUI.Charts.Piecharts
     }
     public void AddSerie(PieData serie)
     {
-      // Keyed by slice Name rather than the variable full name, and not entered in _simul, so
-      // RegisterListeners drops it on the next rebuild.
-      _simulatedListeners.AddListener(serie.Name, new PieDataListener(this, serie));
+      // Keyed by slice Name rather than the variable full name; also entered in _simul, so
+      // RegisterListeners attaches it again on the next rebuild.
+      var listener = new PieDataListener(this, serie);
+      _simul[serie] = listener;
+      _simulatedListeners.AddListener(serie.Name, listener);
       addSerieToChart(serie);
     }
 
@@ -443,8 +446,7 @@ namespace Sumo.GUI.Charts.Piecharts
         ProjectXmlHelper.AddXmlParam(sbuilder, "arrayindex", ch.Reference == null ? "-1" : ch.Reference.ArrayIndex.ToString());
         ProjectXmlHelper.AddXmlParam(sbuilder, "color22", DConv.ColorToHex4(ch.Color));
         ProjectXmlHelper.AddXmlParam(sbuilder, "value", ch.Value.ToString());
-        // Written under "unit", while FromXML reads "nativeunit", so on load the conversion falls
-        // back to "?".
+        // Written under "unit", which FromXML reads back; a missing conversion is saved as "?".
         ProjectXmlHelper.AddXmlParam(sbuilder, "unit", ch.UnitConversion == null ? "?" : ch.UnitConversion.InCodeUnit);
         if (ch.Reference != null)
         {
@@ -490,7 +492,7 @@ namespace Sumo.GUI.Charts.Piecharts
               variableItem.ArrayIndex = arrayIndex;
               var pdata = AddSimulatedParameter(variableItem, ProjectXmlHelper.ReadParamDouble(prc, "value"));
               pdata.Color = ProjectXmlHelper.ReadParamColor(prc, "color22", pdata.Color);
-              pdata.UnitConversion = UnitConverter.MasterInstance.GetConversion(ProjectXmlHelper.ReadParamString(prc, "nativeunit", "?"), 
+              pdata.UnitConversion = UnitConverter.MasterInstance.GetConversion(ProjectXmlHelper.ReadParamString(prc, "unit", "?"), 
               "!!SystemDefault!!");
             }
             break;
