@@ -225,7 +225,7 @@ namespace Sumo.GUI.Charts.Tables.CustomCharts
             // code outside the paint can use StartX and EndX.
             foreach (ColumnDescriptor ocd in Columns)
             {
-                ocd.ColumnIndex = totHorCount;
+                ocd.ColumnIndex = totHorCount++;
                 ocd.StartX = hcoord;
                 ocd.EndX = (hcoord + ocd.ColumnWidth);
                 hcoord += ocd.ColumnWidth;
