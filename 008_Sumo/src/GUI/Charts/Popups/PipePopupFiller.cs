@@ -102,6 +102,8 @@ namespace Sumo.GUI.Charts.Popups
 
 				foreach (OutputRow row in GSE.DrawingBoard.VariablesOnPipeLabels.Chart.Rows)
 					{
+					if (row.Variable == null)
+						continue;
 					// displayable names are always generated from internal names
 					DisplayTreeNode leaf = popup.Tabs.AddLeaf(
 						main,

@@ -1076,7 +1076,10 @@ namespace Sumo.GUI.Charts.Tables
 											int arrayix = Convert.ToInt32(row.Attributes["arrayindex"].Value);
 											float width = (float) ProjectXmlHelper.ReadParamDouble(row, "width", -1);
 
-											varitm.ArrayIndex = arrayix;
+											if ( varitm != null )
+											{
+												varitm.ArrayIndex = arrayix;
+											}
 											ColumnDescriptor col = AddColumn(name, varitm);
 											if ( width > 0 )
 											{

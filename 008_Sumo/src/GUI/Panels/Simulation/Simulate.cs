@@ -1231,7 +1231,8 @@ namespace Sumo.GUI.Panels.Simulation
                 {
                     foreach (OutputRow or in GSE.DrawingBoard.VariablesOnPipeLabels.Chart.Rows)
                     {
-                        RunTimeVariablesPool.Instance.ListenToVariable(pipe.GetParameterSumoName(or.Variable.Symbol), pipe.PipeStyle);
+                        if (or.Variable != null)
+                            RunTimeVariablesPool.Instance.ListenToVariable(pipe.GetParameterSumoName(or.Variable.Symbol), pipe.PipeStyle);
                     }
                 }
 
