@@ -418,6 +418,8 @@ namespace Sumo.GUI.Charts.Tables
             UndoManager.Instance.Undone.Unregister(Instance_Executed);
             UndoManager.Instance.Redone.Unregister(Instance_Executed);
             UndoManager.Instance.Executed.Unregister(Instance_Executed);
+            GSE.WorkingTable.UnitBeingDeleted.Unregister(
+                new EventHandler<ProcUnitDeletionArgs>(UnitDeleted));
             base.Dispose(disposing);
         }
         #endregion
