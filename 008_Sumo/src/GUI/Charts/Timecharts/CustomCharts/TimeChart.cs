@@ -384,6 +384,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
 			result.BackColor = BackColor;
 			result._autoscale = _autoscale;
 			result.AutoXMax = this.AutoXMax;
+			result.AutoXWindow = this.AutoXWindow;
 			result.AutoYMax = this.AutoYMax;
 			result.AutoXMin = this.AutoXMin;
 			result.AutoYMin = this.AutoYMin;
