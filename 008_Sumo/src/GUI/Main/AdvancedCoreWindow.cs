@@ -137,7 +137,8 @@ namespace Sumo.GUI.Main
                 // Every entry, including an empty one, goes into the history and ends history
                 // browsing.
                 _commands.Add(tb.Text);
-                _core.CSumo_Command_Send(tb.Text);
+                if (_core != null)
+                    _core.CSumo_Command_Send(tb.Text);
                 tb.Text = "";
                 // Keeps the TextBox from processing the Enter character.
                 e.Handled = true;
