@@ -60,7 +60,7 @@ namespace Sumo.GUI.Main
                 engine.AddResponse("530004", () => { f.FreeToQuit(); });
                 engine.AddResponse("530003", () => { f.FreeToQuit(); });
 
-                f._paused = f._engine.IsRunning;
+                f._paused = !f._engine.IsRunning;
             });
 
             // Yes comes back only once the engine is paused. No means quit without saving, and

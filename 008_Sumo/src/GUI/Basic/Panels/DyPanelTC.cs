@@ -743,7 +743,7 @@ namespace Sumo.GUI.Basic.Panels
 
     public void RefreshButtons()
     {
-      if (this.InvokeRequired)
+      if (this.InvokeRequired && this.IsHandleCreated)
       {
         this.Invoke((MethodInvoker)(() => this.RefreshButtons()));
         return;

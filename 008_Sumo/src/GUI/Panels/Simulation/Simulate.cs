@@ -396,7 +396,7 @@ namespace Sumo.GUI.Panels.Simulation
         /// </summary>
         void SetButtonState(SimButtonsState sbs)
         {
-            if (this.InvokeRequired)
+            if (this.InvokeRequired && this.IsHandleCreated)
             {
                 this.Invoke((MethodInvoker)(() => SetButtonState(sbs)));
                 return;
@@ -921,7 +921,7 @@ namespace Sumo.GUI.Panels.Simulation
             _simTimer.Stop();
             SetButtonState(SimButtonsState.ReadyForSimulation);
             
-            if (this.InvokeRequired)
+            if (this.InvokeRequired && this.IsHandleCreated)
                 this.Invoke((MethodInvoker)(() =>
                     { LanguageSupport.Instance().AddControl(bt_pause, LanguageSupport.ControlText, "@TR_SIMULATE_LABEL_CONTINUE_BUTTON"); }));
             else LanguageSupport.Instance().AddControl(bt_pause, LanguageSupport.ControlText, "@TR_SIMULATE_LABEL_CONTINUE_BUTTON");
@@ -1469,7 +1469,7 @@ namespace Sumo.GUI.Panels.Simulation
         /// </summary>
         void setScenariosEnabled(bool enabled)
         {
-            if (this.tc_scenarios.InvokeRequired)
+            if (this.tc_scenarios.InvokeRequired && this.tc_scenarios.IsHandleCreated)
             {
                 this.tc_scenarios.Invoke((MethodInvoker)(() => this.setScenariosEnabled(enabled)));
                 return;
