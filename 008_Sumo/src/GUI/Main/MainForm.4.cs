@@ -483,6 +483,7 @@ namespace Sumo.GUI.Main
             {
                 SaveState = SaveState.None;
                 if (form_wff != null) form_wff.Quit();
+                SetSaveEnabled(true);
                 GSE.Logger.LogException(oex);
                 Support.Logging.SumoMessageBox.Show("Unable to save project:\n\n" + oex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
