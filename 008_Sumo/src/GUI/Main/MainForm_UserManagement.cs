@@ -205,18 +205,21 @@ namespace Sumo.GUI.Main
 
             try
             {
+                bool autosaveWasEnabled = tm_autosave.Enabled;
                 tm_autosave.Stop();
                 GSE.Logger.LogDebug("GUI_OPERATION", "Closing GUI");
-                _backgroundExpander.CancelAsync();
 
                 // If the user cancels closing the project, closing the form is cancelled as well.
                 // Plugins are told of GUI closing only when the close goes ahead.
                 if (handleCloseProject(false) == false)
                 {
                     e.Cancel = true;
+                    _quiting = false;
+                    tm_autosave.Enabled = autosaveWasEnabled;
                 }
                 else
                 {
+                    _backgroundExpander.CancelAsync();
                     _projectFactory.Clear();
 
                     foreach (Plugins.Interfaces.ISumoPlugin plugin in Plugins.PluginList.Plugins)
