@@ -96,6 +96,14 @@ namespace Sumo.GUI.Main
 
 		public void SetText(string text, bool rtf)
 		{
+			if (InvokeRequired)
+			{
+				Invoke((MethodInvoker)delegate
+				{
+					SetText(text, rtf);
+				});
+				return;
+			}
 			_lock.Protect(delegate
 			{
 				_loadingRtf = rtf;
@@ -135,7 +143,7 @@ namespace Sumo.GUI.Main
 			try
 			{
 				string path = Path.Combine(project.GetSavingPath(), filename);
-				if (rtf)
+				if (rtf && _loaded)
 				{
 					if (InvokeRequired)
 					{
@@ -172,6 +180,7 @@ namespace Sumo.GUI.Main
 				{
 					using StreamReader streamReader = new StreamReader(path);
 					SetText(streamReader.ReadToEnd(), rtf);
+					return true;
 				}
 			}
 			catch (Exception e)
