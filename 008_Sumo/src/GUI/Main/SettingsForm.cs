@@ -41,6 +41,12 @@ namespace Sumo.GUI.Main
 		{
 			InitializeComponent();
 			this.Icon = ImageCache.Icon;
+			// Closing without OK (e.g. the title-bar button) undoes the live language switch too.
+			this.FormClosing += (sender, args) =>
+			{
+				if (DialogResult != System.Windows.Forms.DialogResult.OK && _originallang != LanguageSupport.Instance().CurrentLanguage)
+					LanguageSupport.Instance().ChangeLanguage(_originallang);
+			};
 			// NumericUpDown rejects values outside Minimum..Maximum (default 0..100), so settings
 			// loaded later (e.g. a 20000 SPA limit) would throw without widening.
 			nud_asinterval.Maximum = decimal.MaxValue;
