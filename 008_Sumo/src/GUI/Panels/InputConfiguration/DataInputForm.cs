@@ -166,12 +166,14 @@ namespace Sumo.GUI.Panels.InputConfiguration
 
         private void bt_paste_Click(object sender, EventArgs e)
         {
-            // InputData is cleared first, so if the paste fails the form no longer points at the
-            // previous table.
+            // InputData is cleared first and restored if the paste fails, so the form keeps
+            // pointing at the table it still shows.
+            InputDataTable previous = InputData;
             InputData = null;
             InputDataTable table = new InputDataTable(GSE.Project);
             if(ClipboardWrapper.ContainsText()==false)
             {
+                InputData = previous;
                 MessageError("@ERROR_DATAINPUT_NODATAONCLIPBOARD");
                 return;
             }
@@ -180,6 +182,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             string input = ClipboardWrapper.GetText().Replace("\r", "");
             if(input=="")
             {
+                InputData = previous;
                 MessageError("@ERROR_DATAINPUT_NODATAONCLIPBOARD");
                 return;
             }
@@ -187,6 +190,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             
             if(table.PastedData(input, ValidateHeaders,owner)==false)
             {
+                InputData = previous;
                 MessageError(table.LastError);
                 return;
             }
@@ -311,9 +315,9 @@ namespace Sumo.GUI.Panels.InputConfiguration
 
         private void tb_cycletime_Leave(object sender, EventArgs e)
         {
-            // The guard returns only when InputData is null and _applying is false; with InputData
-            // null while _applying is true, execution continues and dereferences InputData below.
-            if (InputData == null && _applying==false)
+            // The guard returns when InputData is null or while the form itself is applying
+            // values.
+            if (InputData == null || _applying)
             {
                 return;
             }
