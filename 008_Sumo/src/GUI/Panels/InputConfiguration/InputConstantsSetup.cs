@@ -576,8 +576,8 @@ namespace Sumo.GUI.Panels.InputConfiguration
 
 				var newValue = e.Parameter.AOST;
 				// Visibility is copied to every selected unit that has the same symbol and a
-				// different value, all in one undo group. With no units selected, nothing is
-				// changed.
+				// different value, all in one undo group. With no units selected, only the shown
+				// parameter is changed.
 				foreach (ProcUnit pu in pn.PlantView.SelectedUnits)
 				{
 					if (pu.Parameters.ParameterBySymbol.ContainsKey(p.Symbol) && pu.Parameters.ParameterBySymbol[p.Symbol].AvailableOnSimulateTab != newValue)
@@ -590,6 +590,9 @@ namespace Sumo.GUI.Panels.InputConfiguration
 							));
 					}
 				}
+
+				if (!pn.PlantView.SelectedUnits.Any() && p.AvailableOnSimulateTab != newValue)
+					updateCommands.Add(new ChangeParameterAOSTCommand(null, _elementinfoshown, p, newValue));
 
 				if (updateCommands.Count > 0)
 				{
