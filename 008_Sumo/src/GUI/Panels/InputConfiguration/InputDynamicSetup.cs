@@ -163,6 +163,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
                 // Removing a new delegate instance works because delegates compare equal by target
                 // and method.
                 this.pn.MouseClick -= new MouseEventHandler(pn_MouseClick);
+                this.pn_right.Controls.Remove(this.pn);
             }
         }
 
