@@ -234,7 +234,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration.Commands
                 // The clone is made only once. Redo reuses the same entry, and Undo removes it
                 // when no override existed before.
                 _pu.CustomParameters[_parentparam] = _parentparam.Clone(_pu);
-                _pu.CustomParameters[_parentparam].SumoName = Sumo.Support.Conversion.HumanToAsciiConversion.Translate($"Sumo__Plant__{_pu.GetFullName()}__{_project.Plant.GlobalModel.Name}__param__{_parentparam.Symbol}", "_");
+                _pu.CustomParameters[_parentparam].SumoName = Sumo.Support.Conversion.HumanToAsciiConversion.Translate($"Sumo__Plant__{_pu.GetFullName()}__param__{_project.Plant.GlobalModel.Name}__{_parentparam.Symbol}", "_");
             }
             _param = _pu.CustomParameters[_parentparam];
 
