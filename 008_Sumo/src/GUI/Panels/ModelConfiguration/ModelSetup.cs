@@ -965,7 +965,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration
       ModelOptionParameter selected = this._advancedmop;
       string gname = "model " + this._table.GlobalModel.Name;
       gname = gname.ToLowerInvariant();
-      foreach (ModelOptionParameter mop in this._advancedmop.Table.Rows)
+      foreach (ModelOptionParameter mop in this._advancedmop != null ? this._advancedmop.Table.Rows : new List<ModelOptionParameter>())
       {
         if (gname == mop.Value.ToLowerInvariant())
         {
@@ -976,7 +976,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration
 
       // Colouring and the owner notification happen only when the selection actually moves.
       // Raising the event again for the same model changes nothing here.
-      if (selected.Table.Selected != selected)
+      if (selected != null && selected.Table.Selected != selected)
       {
         selected.Table.Selected = selected;
         selected.Label.ForeColor = Sumo.Support.DataManipulation.SumoSettings.ModelOptionColors.Col_Selected;
@@ -1358,7 +1358,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration
         List<ICommand> comms = new List<ICommand>();
         foreach (ProcUnit pu in this.pn.PlantView.SelectedUnits)
         {
-          foreach (Parameter p in this._table.GlobalModel.Parameters.Tables[this.lb_partable.SelectedIndex].Rows)
+          foreach (Parameter p in ((InputConfiguration.ParameterTableEntry)this.lb_partable.SelectedItem).Table.Rows)
           {
             if (pu.CustomParameters.ContainsKey(p))
             {
