@@ -109,7 +109,8 @@ namespace Sumo.GUI.Panels.OutputConfiguration
 
             foreach (ITCPage page in tc.TabPages)
             {
-                Project.Results.Outputs.Add(page as OutputTab);
+                if (page is OutputTab && !(page is FakePage))
+                    Project.Results.Outputs.Add(page as OutputTab);
             }
         }
 
@@ -263,7 +264,8 @@ namespace Sumo.GUI.Panels.OutputConfiguration
         }
 
         /// <summary>
-        /// Only the handlers are detached. The board stays inside pn_right.
+        /// The handlers are detached and the board is taken out of pn_right, so a later
+        /// ConnectBDBToPanel attaches them again.
         /// </summary>
         public void DisconnectBDBFromPanel()
         {
@@ -272,6 +274,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
                 pn.MouseDown -= pn_MouseDown;
                 pn.DragEnter -= pn_DragEnter;
                 pn.DragDrop -= pn_DragDrop;
+                pn_right.Controls.Remove(pn);
             }
         }
 
@@ -622,6 +625,14 @@ namespace Sumo.GUI.Panels.OutputConfiguration
         /// </summary>
         public void OnModelLoaded(object sender, ModelLoadedArgs e)
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)delegate
+                {
+                    OnModelLoaded(sender, e);
+                });
+                return;
+            }
             if (!e.Success)
             {
                 return;
