@@ -75,11 +75,13 @@ namespace Sumo.GUI.Panels.PlantConfiguration.Commands
                 c.Execute();
             }
 
+            // Read back from the table because the swap may have put another object there.
+            ProcUnit cur = _pu.Parent.Units[_pu.Identifier];
             foreach (KeyValuePair<string, AttributeGroup> kv in _pu.ModelBased.GUIGroups)
             {
                 // Restores each group by symbol, since the unit's groups hold their own entry
                 // objects.
-                _pu.Attributes.AttributeGroups[kv.Key].Selected = _pu.Attributes.AttributeGroups[kv.Key].Values[_oldselected[kv.Key].Symbol];
+                cur.Attributes.AttributeGroups[kv.Key].Selected = cur.Attributes.AttributeGroups[kv.Key].Values[_oldselected[kv.Key].Symbol];
             }
 		}
 
