@@ -31,11 +31,13 @@ namespace Sumo.GUI.Panels.Simulation
         }
 
         /// <summary>
-        /// Closing is cancelled and the form is only hidden, so the same instance can be shown
+        /// A user close is cancelled and the form is only hidden, so the same instance can be shown
         /// again. Escape and losing focus also just hide it.
         /// </summary>
         private void LoadStateForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+                return;
             e.Cancel = true;
             Hide();
         }
