@@ -16,6 +16,7 @@ namespace Sumo.GUI.Panels.Simulation
         public bool Init(Scenario s)
         {
             _scenarios.Clear();
+            _currentRun = -1;
             foreach (var p in GSE.Simulate.Scenarios)
             {
                 if (p.Value.SelectedForAnalysis&&p.Key.Text!="+")
