@@ -541,6 +541,7 @@ namespace Sumo.GUI.Panels.Simulation
                 if(!analyzer.Init(scenario))
                 {
                     SumoMessageBox.Show(LanguageSupport.Instance().Translate("@TR_SIMULATE_LABEL_SELECTSCENARIO"));
+                    return;
                     
                 }
                 switch(mode)
@@ -604,13 +605,13 @@ namespace Sumo.GUI.Panels.Simulation
         }
 
         /// <summary>
-        /// Rebuilds the output list in the new tab order. A page that is not an OutputTab is added
-        /// as null.
+        /// Rebuilds the output list in the new tab order. The frozen first tab (the fake page or
+        /// the objective function) is no output and is left out.
         /// </summary>
         private void tc_PagesReordered(object sender, EventArgs e)
         {
             GSE.Project.Results.Outputs.Clear();
-            foreach (ITCPage page in tc.TabPages)
+            foreach (ITCPage page in tc.TabPages.Skip(tc.FrozenTabs))
             {
                 GSE.Project.Results.Outputs.Add(page as OutputTab);
             }
@@ -1630,6 +1631,8 @@ namespace Sumo.GUI.Panels.Simulation
             }
             catch (Exception e)
             {
+                _coreIsBusy = false;
+                SetButtonState(SimButtonsState.ReadyForSimulation);
                 SumoMessageBox.Show("Core error:\n\n" + e.Message + "", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
@@ -1651,6 +1654,7 @@ namespace Sumo.GUI.Panels.Simulation
                 }
                 catch (Exception ce)
                 {
+                    _coreIsBusy = false;
                     SumoMessageBox.Show("Core error:\n\n" + ce.Message + "", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
