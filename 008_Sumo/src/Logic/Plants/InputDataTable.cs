@@ -256,7 +256,7 @@ namespace Sumo.Logic.Plants
                         line = Columns[0].GetVisualString(t);
                         for (int i = 1; i < usedCols.Count; i++)
                         {
-                            line += "\t" + Columns[i].GetVisualString(t);
+                            line += "\t" + usedCols[i].GetVisualString(t);
                         }
                         sw.WriteLine(line);
                     }
