@@ -403,11 +403,8 @@ namespace Sumo.Logic.Plants
             }
             else
             {
-                // Here _pInp and _pOut are set from the midline before any clamp below moves y, so
-                // the drawn points can differ from the stored offsets.
+                // Here _pInp and _pOut are set from the midline after any clamp below moves y.
                 var y = 0.5f * (Input.AbsPos.Y + _inputstart * _dInp.Y + Output.AbsPos.Y + _outputstart * _dOut.Y);
-                _pInp = new Vector2D(Input.AbsPos.X, y);
-                _pOut = new Vector2D(Output.AbsPos.X, y);
                 _inputstart = _dInp.Y * (y - Input.AbsPos.Y);
                 _outputstart = _dInp.Y * (y - Output.AbsPos.Y);
                 if (_inputstart < 9)
@@ -422,6 +419,8 @@ namespace Sumo.Logic.Plants
                     y = Output.AbsPos.Y + _outputstart * _dOut.Y;
                     _inputstart = _dInp.Y * (y - Input.AbsPos.Y);
                 }
+                _pInp = new Vector2D(Input.AbsPos.X, y);
+                _pOut = new Vector2D(Output.AbsPos.X, y);
             }
 
             _point = (PointF)(0.5f * (_pInp + _pOut));
