@@ -968,7 +968,10 @@ namespace Sumo.Logic.Plants
       string globalname = ProjectXmlHelper.ReadParamString(xml.ChildNodes[0], "globalmodel", "");
       try
       {
-        GlobalModel = ModelPalette.GetModel(globalname);
+        Models.Model found = ModelPalette.GetModel(globalname);
+        if (found == null)
+          throw new IOException("couldn't find model");
+        GlobalModel = found;
         // step tells the handler whether lookup failed (0, model not found) or loading failed (1,
         // model failure).
         ++step;
