@@ -70,6 +70,7 @@ namespace Sumo.Logic.Projects
             }
 
             Boolean retry = true;
+            Dictionary<string, string> renames = new Dictionary<string, string>();
 
             while (retry)
             {
@@ -86,8 +87,6 @@ namespace Sumo.Logic.Projects
                             zip.ParallelDeflateThreshold = -1;
 
                             DirectoryInfo dir = new DirectoryInfo(_sourcePath);
-
-                            Dictionary<string, string> renames = new Dictionary<string, string>();
 
                             try
                             {
@@ -120,7 +119,7 @@ namespace Sumo.Logic.Projects
                                                 foreach (FileInfo afile in di.GetFiles())
                                                 {
                                                     String attname = afile.Name;
-                                                    String atturl = "file:///Attachments/" + HttpUtility.UrlEncode(attname);
+                                                    String atturl = "file:///Attachments/" + HttpUtility.UrlEncode(renames.ContainsKey(attname) ? renames[attname] : attname);
                                                     if (!rtf.Contains(atturl))
                                                     {
                                                         SumoFileHandler.Delete(afile.FullName);
@@ -194,6 +193,7 @@ namespace Sumo.Logic.Projects
                             catch (System.Exception ex)
                             {
                                 GSE.Logger.LogException(ex);
+                                throw;
                             }
                             String attachmentfolder = Path.Combine(_sourcePath, "Attachments");
                             if (Directory.Exists(attachmentfolder))
@@ -339,7 +339,11 @@ namespace Sumo.Logic.Projects
                 if (SumoFileHandler.Exists(destFile))
                 {
                     FileStream stream = new FileStream(destFile, FileMode.Open);
-                    Image img = Image.FromStream(stream);
+                    Image img;
+                    using (Image loaded = Image.FromStream(stream))
+                    {
+                        img = new Bitmap(loaded);
+                    }
                     stream.Close();
                     try
                     {
