@@ -380,7 +380,7 @@ namespace Sumo.Logic.Projects
                     {
                         // The X value is converted to display units only for the row label. The
                         // comparison with the cursors stays in native units.
-                        v = chart.TimeLines[j] != null ? chart.TimeLines[j].UnitConversion.ConvertFromNative(pointers[j].value.Y) : pointers[j].value.Y;
+                        v = chart.TimeLines[j].UnitConversion != null ? chart.TimeLines[j].UnitConversion.ConvertFromNative(pointers[j].value.Y) : pointers[j].value.Y;
                         fr.Cells[ft.OrderedColumns[j + 1]] = SumoConverter.ToString(v);
                         pointers[j] = pointers[j].next;
                     }
