@@ -123,6 +123,10 @@ namespace Sumo.Logic.Projects
 				foreach (SimRunMeta scenario in runs) {
 					GSE.Engine.Core.CSumo_Command_Send_Blocking("restore sc_" + scenario.ID);
 					GatherModifiedParametersForScenario(paramsPerScenario, scenario);
+				}
+				foreach (SimRunMeta scenario in runs) {
+					GSE.Engine.Core.CSumo_Command_Send_Blocking("restore sc_" + scenario.ID);
+					GatherModifiedParametersForScenario(paramsPerScenario, scenario);
 					foreach (var k in chartSheets) {
 						if (k.Key.ITCPage_Control is TableTab) AddTable(k.Key.ITCPage_Control as TableTab, k.Value, scenario);
 						else if (k.Key.ITCPage_Control is BarChartTab) AddBarchart(k.Key.ITCPage_Control as BarChartTab, k.Value, scenario, tmp);
@@ -182,7 +186,7 @@ namespace Sumo.Logic.Projects
 							double v;
 							// Numeric values are converted to the displayed unit and stored as
 							// numbers. Anything that does not parse is written as the raw text.
-							if (double.TryParse(e.Value[sc][i], out v)) {
+							if (SumoConverter.DoubleTryParse(e.Value[sc][i], out v)) {
 								row.AddCell(row.NextCell,TableContentStyle,UnitConverter.MasterInstance.FromInCode(v,e.Key.CurrentUnit,e.Key.Unit));
 							} else {
 								row.AddCell(row.NextCell,TableContentStyle,e.Value[sc][i]);
@@ -753,7 +757,7 @@ namespace Sumo.Logic.Projects
 		{
 			foreach (var tbl in GSE.WorkingTable.GlobalModel.Parameters.Tables) {
 				foreach ( var param in tbl.Rows) {
-					if (param.IsDefault(true) && !param.AvailableOnSimulateTab) continue;
+					if (param.IsDefault(true) && !param.AvailableOnSimulateTab && !data.ContainsKey(param)) continue;
 					AddParameter(data, param, sc);
 				}
 			}
@@ -761,7 +765,7 @@ namespace Sumo.Logic.Projects
 			foreach (ProcUnit unit in GSE.WorkingTable.Units.Values) {
 				foreach (var tbl in unit.Parameters.Tables)
 				foreach (var param in tbl.Rows) {
-					if (param.IsDefault(true) && !param.AvailableOnSimulateTab) continue;
+					if (param.IsDefault(true) && !param.AvailableOnSimulateTab && !data.ContainsKey(param)) continue;
 					AddParameter(data, param, sc);
 				}
 			}
@@ -807,11 +811,13 @@ namespace Sumo.Logic.Projects
 		{
 			if (TestFileName(path)) return path;
 			// "report.xlsx" becomes "report(1).xlsx", then "report(2).xlsx" and so on until one
-			// can be written.
+			// can be written. A numbered name that does not exist yet and still cannot be written
+			// means the folder itself cannot be written, and an IOException is thrown.
 			string basefilename = path.Replace(".xlsx","");
 			int i = 1;
 			path = string.Format("{0}({1}).xlsx", basefilename, i);
 			while (!TestFileName(path)) {
+				if (!File.Exists(path)) throw new IOException("The report file cannot be written: " + path);
 				++i;
 				path = string.Format("{0}({1}).xlsx", basefilename, i);
 			}
