@@ -157,9 +157,9 @@ namespace Sumo.Logic.Projects.V1
             //Save storages first
             if (GSE.Engine.IsModelLoaded)
             {
-                // The storages are written into the project data folder before anything else, and
-                // only while a model is loaded.
-                GSE.Engine.Core.CSumo_Command_Send_Blocking("savestorages \"" + project.ProjectDataPath + @"/storages""");
+                // The storages are written into the data folder that is archived (the autosave
+                // folder for an autosave) before anything else, and only while a model is loaded.
+                GSE.Engine.Core.CSumo_Command_Send_Blocking("savestorages \"" + (autosave ? project.AutoSaveProjectDataPath : project.ProjectDataPath) + @"/storages""");
             }
 
             string seccode = "";
@@ -182,7 +182,7 @@ namespace Sumo.Logic.Projects.V1
             }
 
             //Additional info - Empty process code - Delete before adding new files
-            string realcustom = Path.Combine(project.ProjectDataPath, "Attachments", "Process Code");
+            string realcustom = Path.Combine(autosave ? project.AutoSaveProjectDataPath : project.ProjectDataPath, "Attachments", "Process Code");
             // The attachment folder is cleared first, so process code files left from an earlier
             // save are not packed again.
             if (Directory.Exists(realcustom))
