@@ -827,7 +827,7 @@ namespace Sumo.Plugins.OpcUa
           switch (vm.OpcType)
           {
             case (int) DataType.Double:
-              return tvalues;
+              return tvalues.Select(v => Convert.ToDouble(v)).ToArray();
             case (int)DataType.Single:
             {
               var units = new float[tvalues.Length];
@@ -1096,43 +1096,43 @@ namespace Sumo.Plugins.OpcUa
           case "double[]":
             return double_array_to_string();
           case "double":
-            return (((double) val / vm.Scaling) - vm.Offset).ToString();
+            return (((double) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "single[]":
             return float_array_to_string();
           case "single":
-            return (((float) val / vm.Scaling) - vm.Offset).ToString();
+            return (((float) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "sbyte[]":
             return sbyte_array_to_string();
           case "sbyte":
-            return (((sbyte) val / vm.Scaling) - vm.Offset).ToString();
+            return (((sbyte) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "byte[]":
             return byte_array_to_string();
           case "byte":
-            return (((byte) val / vm.Scaling) - vm.Offset).ToString();
+            return (((byte) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "int16[]":
             return short_array_to_string();
           case "int16":
-            return (((short) val / vm.Scaling) - vm.Offset).ToString();
+            return (((short) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "uint16[]":
             return ushort_array_to_string();
           case "uint16":
-            return (((ushort) val / vm.Scaling) - vm.Offset).ToString();
+            return (((ushort) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "int32[]":
             return int_array_to_string();
           case "int32":
-            return (((int) val / vm.Scaling) - vm.Offset).ToString();
+            return (((int) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "uint32[]":
             return uint_array_to_string();
           case "uint32":
-            return (((uint) val / vm.Scaling) - vm.Offset).ToString();
+            return (((uint) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "int64[]":
             return long_array_to_string();
           case "int64":
-            return (((long) val / vm.Scaling) - vm.Offset).ToString();
+            return (((long) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "uint64[]":
             return ulong_array_to_string();
           case "uint64":
-            return (((ulong) val / vm.Scaling) - vm.Offset).ToString();
+            return (((ulong) val / vm.Scaling) - vm.Offset).ToString(CultureInfo.InvariantCulture);
           case "boolean[]":
             return string.Join(" ", ((bool[]) val).Select(x => x ? "1" : "0"));
           case "boolean":
@@ -1320,6 +1320,11 @@ namespace Sumo.Plugins.OpcUa
         bool errorFlag = false;
         // read available inputs
         err = OpcUaWrapper.Read(_opcClient, inputInfo);
+        if (err != null && inputInfo.Identifiers.Length > 0)
+        {
+          LogCommError(err, inputInfo);
+          return true;
+        }
         for (int j = 0; j < inputInfo.Identifiers.Length; j++)
         {
           var inputMapping = _inputMappings[inputIndexes[j]];
