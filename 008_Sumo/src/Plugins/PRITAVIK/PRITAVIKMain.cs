@@ -601,12 +601,13 @@ namespace Sumo.Plugins.PRITAVIK
                 string corename = HumanToAsciiConversion.SumoName(GetProcUnit(unitname), parametername, false);
 
                 // The dictionary for this name is created even when the variable is unknown. An
-                // unknown name is only reported and does not stop the header loop.
+                // unknown name is reported and skips only that column.
                 if (!_outputentries.ContainsKey(corename))
                     _outputentries[corename] = new Dictionary<int, StaticOutputEntry>();
                 if (!GSE.Engine.Core.Variables.ContainsKey(corename))
                 {
                     TextBroadcaster.Broadcast(this, new SumoMessage(SumoMessageCategory.Other, LanguageSupport.Instance().Translate("@ERROR_DATABASE_INVALIDHEADER_VARIABLE", file, columns[i], corename), LanguageSupport.Instance().Translate("@ERROR_DATABASE_INVALIDHEADER_VARIABLE_SUGGESTION"), BasicErrorTypes.Error));
+                    continue;
                 }
                 entry.CoreName = corename;
 
@@ -626,6 +627,8 @@ namespace Sumo.Plugins.PRITAVIK
                 double val1 = SumoConverter.ToDouble(valuesinline[0]);
                 for (int i = 1; i < columns.Length; i++)
                 {
+                    if (staticcolumns[i] == null)
+                        continue;
                     if (double.IsNaN(val1))
                     {
                         // The check is against the raw header text. The check that follows
@@ -901,12 +904,14 @@ namespace Sumo.Plugins.PRITAVIK
                     {
                         entry.Parameter.Value = entry.OldValue;
                         entry.Parameter.CreateArrayValues(true);
+                        GSE.Engine.Core.CSumo_Command_Send(entry.Parameter.GetCoreCommand(false));
                     }
                 }
                 else if (entry.ArrayIndex < entry.Parameter.ArrayValues.Count && entry.NewValue == entry.Parameter.ArrayValues[entry.ArrayIndex])
                 {
                     entry.Parameter.ArrayValues[entry.ArrayIndex] = entry.OldValue;
                     entry.Parameter.CreateArrayValues(false);
+                    GSE.Engine.Core.CSumo_Command_Send(entry.Parameter.GetCoreCommand(false));
                 }
                 foreach (string dim in entry.Parameter.Dimensionating)
                     entry.Parameter.Collection.ParameterBySymbol[dim].CreateArrayValues(false);
@@ -915,6 +920,8 @@ namespace Sumo.Plugins.PRITAVIK
                 item.Key.Chart.Columns.Remove(item.Value);
             foreach (TableTab table in _modifiedtables)
                 table.Chart.RefreshColumns();
+            _columnsaddedtotables.Clear();
+            _modifiedtables.Clear();
 
             // Bar chart columns are found again by name and removed through the chart's remove
             // command. Every column with the same name as the added one is removed.
@@ -926,6 +933,8 @@ namespace Sumo.Plugins.PRITAVIK
                         delcols.Add(col);
                 new Sumo.GUI.Charts.Barcharts.Commands.CommandRemoveBarChartColumn(_project, item.Key.Chart, delcols).Execute();
             }
+            _columnsaddedtobarcharts.Clear();
+            _modifiedbarcharts.Clear();
 
             // Each imported input table is unloaded from the engine core before it is removed from
             // the plant's input data.
