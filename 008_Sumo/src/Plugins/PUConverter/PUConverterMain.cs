@@ -129,12 +129,12 @@ namespace Sumo.Plugins.PUConverter
         /// <returns></returns>
         public string CompatibilityPipe(ProcUnit pu, string oldclass)
         {
-            oldclass = oldclass.ToLowerInvariant();
+            string lowerclass = oldclass.ToLowerInvariant();
             //Port specifications
             foreach (SymbolCompatibilty comp in _ports)
             {
                 //Check contrary
-                if (comp.FromSymbol.ToLowerInvariant() == oldclass)
+                if (comp.FromSymbol.ToLowerInvariant() == lowerclass)
                 {
                     // The rule applies only if the unit really has a connector whose OriginalName
                     // equals the target, compared with case. If not, later rules are still tried.
