@@ -117,14 +117,14 @@ namespace Sumo.Plugins.PUConverter
             }
             else if (!String.IsNullOrEmpty(value))
             {
-                // This overload builds an "Add" rule as [val] only. The old value then drops out
-                // and the result is the constant val.
+                // This overload builds an "Add" rule as [val, 1], so the result is x + val.
                 double val = SumoConverter.ToDouble(value);
 
                 //Add/subtract
                 if(Rule.Contains("Add"))
                 {
                     Factor.Add(val);
+                    Factor.Add(1);
                 }
                 else
                 {
