@@ -20,8 +20,10 @@ namespace Sumo.Plugins.VariableFilter
 
         private void VariableFilterForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Only hides and cancels the close, so the single form owned by the plug-in stays
-            // usable for the next menu click.
+            // When the user closes it, only hides and cancels the close, so the single form owned
+            // by the plug-in stays usable for the next menu click.
+            if (e.CloseReason != CloseReason.UserClosing)
+                return;
             Hide();
             e.Cancel = true;
         }

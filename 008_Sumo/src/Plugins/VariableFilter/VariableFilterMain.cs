@@ -12,8 +12,8 @@ namespace Sumo.Plugins.VariableFilter
         private ToolStripMenuItem mi_main = new ToolStripMenuItem("Open Variable Filter");
 
         /// <summary>
-        /// One form for the plug-in's lifetime. Closing only hides it, so Show can be called again
-        /// and again.
+        /// One form for the plug-in's lifetime. The user's close only hides it, so Show can be
+        /// called again and again.
         /// </summary>
         private VariableFilterForm vff = new VariableFilterForm();
 
@@ -57,8 +57,8 @@ namespace Sumo.Plugins.VariableFilter
 
         public void Dispose()
         {
-            // The form is never disposed by closing, so it is disposed here together with the menu
-            // item.
+            // The user's close does not dispose the form, so it is disposed here together with the
+            // menu item.
             mi_main.Dispose();
             vff.Dispose();
         }
