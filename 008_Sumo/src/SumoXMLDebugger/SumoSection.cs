@@ -80,7 +80,7 @@ namespace SumoXMLDebugger
                         e.Parse();
 
                     }
-                    else if (lines[i] == "}")
+                    else if (lines[i].Trim() == "}")
                     {
                         return i;
                     }
@@ -160,18 +160,18 @@ namespace SumoXMLDebugger
                                 Errors.Add(SumoWarning(left.FullName + " (line " + eq.LineInSection + ") depends on " + dep.DependsOn.FullName + " (line " + dep.Equation.LineInSection + ") ", this));
                                 // Stops after the first late source for this left variable.
                                 break; //Single message is enough
-                            } else if (Caller != null && dep.Equation.Section == Caller.Section) //at least same block
-                            {
-                                if (dep.Equation.LineInSection < Caller.LineInSection)
-                                {
-                                    Errors.Add(SumoWarning(left.FullName + " (line " + eq.LineInSection + ") depends on " + dep.DependsOn.FullName + " (" + Caller.Section.Block.Name + "/" + Caller.Section.Name + " line " + dep.Equation.LineInSection + ") which is not yet calculated in the caller section", this));
-                                }
                             }
-                            // Only the first same-section dependency is checked for the caller
-                            // case.
+                            // Only the first same-section dependency is checked.
                             break;
                         }
-                        else if (!newsections.Contains(dep.Equation.Section) && !KnownSections.Contains(dep.Equation.Section) )
+                        else if (Caller != null && dep.Equation.Section == Caller.Section) //at least same block
+                        {
+                            if (dep.Equation.LineInSection > Caller.LineInSection)
+                            {
+                                Errors.Add(SumoWarning(left.FullName + " (line " + eq.LineInSection + ") depends on " + dep.DependsOn.FullName + " (" + Caller.Section.Block.Name + "/" + Caller.Section.Name + " line " + dep.Equation.LineInSection + ") which is not yet calculated in the caller section", this));
+                            }
+                        }
+                        if (!newsections.Contains(dep.Equation.Section) && !KnownSections.Contains(dep.Equation.Section) )
                         {
                             newsections.Add(dep.Equation.Section);
                         }
