@@ -56,6 +56,8 @@ namespace SumoXMLDebugger
             _countByType.Clear();
             VarStatByRole.Clear();
             _root.Children.Clear();
+            _xmlVarCount = 0;
+            Strings.Clear();
 
             _debugger.Name = "SumoXMLDebugger";
             _debugger.SumoXML = this;
