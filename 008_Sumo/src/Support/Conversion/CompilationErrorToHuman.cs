@@ -135,7 +135,7 @@ namespace Sumo.Support.Conversion
                 the_output.Add(ce);
             }
             // Only errors whose line is reached get an Equation and are returned. Several errors
-            // on the same line: only the first advances here.
+            // on the same line are all handled from that line.
             foreach (var kv in log_stuff)
             {
                 //read file, replace when lines matches
@@ -144,8 +144,10 @@ namespace Sumo.Support.Conversion
                 System.IO.StreamReader streamReader = new System.IO.StreamReader(kv.Key);
                 while ((current_line = streamReader.ReadLine()) != null)
                 {
-                    if (kv.Value[cur].Line == linenro)
+                    var source_line = current_line;
+                    while (cur < kv.Value.Count && kv.Value[cur].Line == linenro)
                     {
+                        current_line = source_line;
                         kv.Value[cur].CPPEquation = current_line;
 
                         //do replacements
@@ -187,6 +189,10 @@ namespace Sumo.Support.Conversion
                         {
                             break;
                         }
+                    }
+                    if (cur >= kv.Value.Count)
+                    {
+                        break;
                     }
                     linenro++;
                 }
