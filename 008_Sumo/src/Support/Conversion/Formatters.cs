@@ -101,7 +101,7 @@ namespace Sumo.Support.Conversion
                 else
                 {
                     //0.1 has -1, 0.01 has -2, 12.3 had 1, 120.3 had 2
-                    var unitaryexp = -(int)(Math.Floor(Math.Log10(value)) - 1);
+                    var unitaryexp = -(int)(Math.Floor(Math.Log10(Math.Abs(value))) - 1);
                     // Small values get more decimals so that significant digits stay visible: 0.01
                     // gives unitaryexp 3 and 12.3 gives 0, then both are raised to at least
                     // Decimals.
@@ -264,7 +264,7 @@ namespace Sumo.Support.Conversion
                 else
                 {
                     //0.1 has -1, 0.01 has -2, 12.3 had 1, 120.3 had 2
-                    var unitaryexp = -(int)(Math.Floor(Math.Log10(value)) - 1);
+                    var unitaryexp = -(int)(Math.Floor(Math.Log10(Math.Abs(value))) - 1);
                     // The smallest number of places is Decimals plus the extra decimals from the
                     // range width.
                     if (unitaryexp < this._extradec + Decimals)
