@@ -89,10 +89,15 @@ namespace Sumo.Support.Conversion
             // "__Parent__" is turned into "<<" here so the loop below can remove it together with
             // the segment in front of it.
             basic = basic.Replace("__Parent__", "__<<");
-            // Each pass removes one level; the loop ends once no "<<" is left.
+            // Each pass removes one level; the loop ends once no "<<" is left or no more can be removed.
             while (basic.Contains("<<"))
             {
-                basic = _backnamespace.Replace(basic, "__");
+                string reduced = _backnamespace.Replace(basic, "__");
+                if (reduced == basic)
+                {
+                    break;
+                }
+                basic = reduced;
             }
 
             //now a few replacements from sumo
