@@ -226,6 +226,7 @@ namespace Sumo.Support.Conversion
                             // line.
                             string line = sr.ReadLine();
                             line = sr.ReadLine();
+                            if (line == null) continue;
                             string[] langarr = line.Split(espl);
 
                             for (int i = 1; i < langarr.Length; i++)
