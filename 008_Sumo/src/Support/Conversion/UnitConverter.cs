@@ -243,7 +243,7 @@ namespace Sumo.Support.Conversion
 
         /// <summary>
         /// Registers a target unit under a native unit and a system. Re-adding the same label is
-        /// allowed only with the same factor. Constant is always 0 here.
+        /// allowed only with the same factor. Constant is 0 unless the label already carries one.
         /// </summary>
         public void Add(string nativeunit, string system, string unit, double factor)
         {
@@ -255,6 +255,9 @@ namespace Sumo.Support.Conversion
             if (!_byunit.ContainsKey(nativeunit))
             {
                 _byunit[nativeunit] = new Dictionary<string, Conversion>();
+            }
+            if (!_bysystem.ContainsKey(nativeunit))
+            {
                 _bysystem[nativeunit] = new Dictionary<string, Conversion>();
             }
             // Only the factor is compared. A differing system silently replaces the _bysystem
@@ -262,6 +265,10 @@ namespace Sumo.Support.Conversion
             if (_byunit[nativeunit].ContainsKey(unit) && _byunit[nativeunit][unit].Factor != c.Factor)
             {
                 throw new System.InvalidOperationException(unit +" unit is added more than once to native unit " + nativeunit +"with different factors");
+            }
+            if (_byunit[nativeunit].ContainsKey(unit))
+            {
+                c.Constant = _byunit[nativeunit][unit].Constant;
             }
             _byunit[nativeunit][unit] = c;
             _bysystem[nativeunit][system] = c;
