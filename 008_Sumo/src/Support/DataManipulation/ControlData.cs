@@ -127,8 +127,24 @@ namespace Sumo.Support.DataManipulation
         }
 
         /// <summary>
+        /// What Add counts for these owners when added in this order.
+        /// </summary>
+        private static int CountErrors(List<IEqMarkOwner> owners)
+        {
+            int errors = 0;
+            for (int i = 1; i < owners.Count; i++)
+            {
+                if (owners[i].IsUnique() || (i == 1 && owners[0].IsUnique()))
+                {
+                    errors += 1;
+                }
+            }
+            return errors;
+        }
+
+        /// <summary>
         /// Returns false when the symbol or owner is not present; otherwise reduces the error count
-        /// when the removal ends a conflict.
+        /// by the conflicts the removal ends.
         /// </summary>
         public bool Remove(string symbol, IEqMarkOwner owner)
         {
@@ -143,34 +159,14 @@ namespace Sumo.Support.DataManipulation
                 return false;
             }
 
+            // The count goes back by what Add counted for this symbol, less what the remaining
+            // owners would count in the same order.
+            int errors = CountErrors(_data[name]);
             _data[name].Remove(owner);
+            _errors -= errors - CountErrors(_data[name]);
             if (_data[name].Count <= 0)
             {
                 _data.Remove(name);
-            }
-            else
-            {
-                int uniqueCount = 0;
-                foreach (IEqMarkOwner stillOwner in _data[name])
-                {
-                    if (stillOwner.IsUnique())
-                    {
-                        uniqueCount++;
-                    }
-                }
-
-                // Counting runs only when no unique owner is left or at most one owner remains.
-                if (uniqueCount <= 0 || _data[name].Count <= 1)
-                {
-                    if (uniqueCount == 1 && _data[name].Count == 1)
-                    {
-                        _errors -= 1;
-                    }
-                    else if (uniqueCount == 0 && owner.IsUnique())
-                    {
-                        _errors -= 1;
-                    }
-                }
             }
 
             return true;
