@@ -126,9 +126,9 @@ namespace Sumo.Support.DataManipulation {
         /// </summary>
         private static Image ImageFromResource(byte[] resource) {
             try {
-                using(MemoryStream ms = new MemoryStream(resource)) {
-                    return Image.FromStream(ms, false, false);
-                }
+                // The stream stays open for the lifetime of the image, which reads from it.
+                MemoryStream ms = new MemoryStream(resource);
+                return Image.FromStream(ms, false, false);
             } catch(Exception ex) {
                 GSE.Logger.LogException(ex);
                 throw;
