@@ -50,8 +50,8 @@ namespace Sumo.Support.DataManipulation {
 				_pu.PaintRec(gr, x + maxw/2f, y + maxh/2f, maxw, decremented_maxh, decrementRatio, puoptions);
 			}
 			else {
-				// The ratio is always taken from the width, in both branches.
-				float decrementRatio = maxw/_pu.Width;
+				// The ratio is taken from the side that fills its limit, here the height.
+				float decrementRatio = maxh/_pu.Height;
 				float decremented_maxw = maxh*_pu.Width/ _pu.Height;
 				_pu.PaintRec(gr, x + maxw/2f, y + maxh/2f, decremented_maxw, maxh, decrementRatio, puoptions);
 			}
