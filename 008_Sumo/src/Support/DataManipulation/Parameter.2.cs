@@ -402,8 +402,8 @@ namespace Sumo.Support.DataManipulation {
 					break;
 				}
 			}
-			// Removes the leading space. With no elements Value is empty and Substring(1) throws.
-			Value = Value.Substring(1);
+			// Removes the leading space. With no elements Value stays empty.
+			Value = Value.Length > 0 ? Value.Substring(1) : Value;
 
 			// A loaded engine always gets the full value, even if it is unchanged.
 			if (GSE.Engine.IsModelLoaded) {
