@@ -102,9 +102,9 @@ namespace Sumo.Translation
             }
             // Walks up to the unit whose parent is the root and builds a path of nested names,
             // each followed by "..". A unit two levels below a top-level unit A, named C under B,
-            // gives (A, "C..B..").
+            // gives (A, "B..C..").
             var res = GetMainUnit(pu.Parent);
-            return (res.Item1, $"{pu.Name}..{res.Item2}");
+            return (res.Item1, $"{res.Item2}{pu.Name}..");
         }
 
         void ExpansionHandler(ExpansionEvent e)
