@@ -112,8 +112,8 @@ namespace Sumo.Translation
 				status = _translator.ExpandSymbol(codeLine, "MODEL", table.GlobalModel.Name, new ProcessCodeLexer.Rule("", id.Attributes, id.Handlings), ref expansion);
 				});
 
-			// Any status other than NotFound replaces the expansion with the single input line.
-			if (status != ProcessCodeLexer.ExpansionStatus.NotFound)
+			// A line with nothing to expand (None) is returned as the single input line.
+			if (status == ProcessCodeLexer.ExpansionStatus.None)
 			{
 				expansion = new List<SumoCode>();
 				expansion.Add(codeLine);
@@ -983,7 +983,8 @@ namespace Sumo.Translation
 				// front plus 1 back needs a length of 3, so the dimensionating parameter's low
 				// limit is raised to 3.
 				int arrayLength = p.ArrayFixedElements + p.ArrayExpandFromBack;
-				Parameter dim = p.Dimensionating.Count > 0 ? pc.ParameterBySymbol[p.Dimensionating[0]] : null;
+				string dimSymbol = p.Rule.Dimensions.FirstOrDefault();
+				Parameter dim = dimSymbol != null && pc.ParameterBySymbol.ContainsKey(dimSymbol) ? pc.ParameterBySymbol[dimSymbol] : null;
 				if (p.ArrayDefaults.Count < arrayLength)
 				{
 					TextBroadcaster.Broadcast(blameName, new SumoMessage(SumoMessageCategory.Initialization, string.Format("{0} has {1} fixed elements, but it's default size is {2} in {3}", p.Symbol, arrayLength, p.ArrayDefaults.Count, blameName), "-", Logic.Projects.BasicErrorTypes.Warning));
