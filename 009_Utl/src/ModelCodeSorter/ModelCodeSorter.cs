@@ -216,7 +216,7 @@ namespace ModelCodeSorter
 
 		public int GetHashCode(ModelCodeSorter obj)
 		{
-			return _code.GetHashCode();
+			return obj._code.GetHashCode();
 		}
 
 		/// <summary>
