@@ -262,7 +262,8 @@ namespace ProcessCodeReader
             // The extension check ignores case, so ".EPC" is also treated as encrypted.
             if (Path.GetExtension(filePath).ToLower() == EncryptedExt)
             {
-                ZipFile zip = new ZipFile(filePath);
+                using (ZipFile zip = new ZipFile(filePath))
+                {
                 zip.Enc();
 
                 // look for main stream
@@ -290,6 +291,7 @@ namespace ProcessCodeReader
                     st2.CopyTo(newStream);
 
                     return (newStream, true);
+                }
                 }
             }
             else // normal mode
