@@ -163,9 +163,9 @@ namespace ProcessCodeReader
 
                     foreach (var newSymbol in newList.Select(cl => cl.GetProperty("Symbol")).ToHashSet<string>())
                     {
-                        // A null symbol adds the whole new list once; each further distinct symbol
-                        // also adds its own line, so the set of symbols decides how many lines are
-                        // added.
+                        // A null symbol adds the whole new list once, in its order; each distinct
+                        // symbol is checked, and adds its own line only when no line is without a
+                        // symbol.
                         if (newSymbol == null)
                         {
                             // only 1 nesting level
@@ -193,7 +193,10 @@ namespace ProcessCodeReader
 
                             // Only the first line with this symbol is added; later lines with the
                             // same symbol in the new table are dropped.
-                            sourceTable.AddCodeLine(newCode);
+                            if (newList.All(cl => cl.GetProperty("Symbol") != null))
+                            {
+                                sourceTable.AddCodeLine(newCode);
+                            }
                         }
                     }
                 }
