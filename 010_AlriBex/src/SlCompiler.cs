@@ -96,12 +96,13 @@ namespace AlriBex
                 // The working directory belongs to the whole process, so changing it also affects
                 // other threads until the finally block restores it.
                 string oldPath = Directory.GetCurrentDirectory();    // So that we can rollback the working directory change later
+                DateTime oldDllTime = File.GetLastWriteTimeUtc(modelDll);    // So that an output file left from an earlier run is not taken as this run's output
                 _running = true;
                 try
                 {
                     Directory.SetCurrentDirectory(installPath); // So that our caller doesn't have to bother about it
                     _proc = new Process();
-                    _proc.StartInfo.Arguments = string.Format("\"{0}\" -o \"{1}\" -srcdir \"{2}\" -bp \"{3}\" -lines {4} -guessbuild -compileFlags {5}\"", xmlFromCallemex, modelDll, tmpDir, installPath, _lineSplit, compileFlags);
+                    _proc.StartInfo.Arguments = string.Format("\"{0}\" -o \"{1}\" -srcdir \"{2}\" -bp \"{3}\" -lines {4} -guessbuild -compileFlags \"{5}\"", xmlFromCallemex, modelDll, tmpDir, installPath, _lineSplit, compileFlags);
                     _proc.StartInfo.UseShellExecute = false;
                     _proc.StartInfo.FileName = Path.Combine(installPath, "slcompiler.exe");
                     _proc.StartInfo.RedirectStandardInput = true;
@@ -139,7 +140,7 @@ namespace AlriBex
                 {
                     return CompilationResult.Aborted;
                 }
-                else if (!File.Exists(modelDll))  // No output file means the compilation failed
+                else if (!File.Exists(modelDll) || File.GetLastWriteTimeUtc(modelDll) == oldDllTime)  // No new output file means the compilation failed
                 {
                     return CompilationResult.Failed;
                 }

@@ -116,7 +116,7 @@ namespace Sumo.Translation
                     _proc = new Process();
 
                     _proc.StartInfo.Arguments = String.Format(
-                        "\"{0}\" -o \"{1}\" -srcdir \"{2}\" -bp \"{3}\" -lines {4} -guessbuild -compileFlags {5} -cp \"{6}\"",
+                        "\"{0}\" -o \"{1}\" -srcdir \"{2}\" -bp \"{3}\" -lines {4} -guessbuild -compileFlags \"{5}\" -cp \"{6}\"",
                             _inFile, _outFile, _srcPath, _buildPath, _linesSplit,
                             ini.GetString("SLCompiler_CompilerFlags", ""), ini.GetString("CustomDLL_Folder", ""));
                     _proc.StartInfo.UseShellExecute = false;
