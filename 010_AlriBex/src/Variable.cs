@@ -77,9 +77,8 @@ namespace AlriBex
             if (_alreadyCheckedSize)
                 return false;
 
-            // OldSize is overwritten with Size here, so the comparison is against the last Size
-            // read, not the value accepted by FixSize.
-            int temp = OldSize = Size;
+            // The comparison is against OldSize, the value accepted by FixSize.
+            int temp = OldSize;
 
             // GetCurrentSize also updates Size, so a detected change is already reflected in Size.
             _sizeChanged = GetCurrentSize() != temp;
