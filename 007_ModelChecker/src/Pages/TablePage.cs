@@ -42,9 +42,9 @@ namespace ModelChecker.Pages
 
 
         /// <summary>
-        /// Handles the painted FINISH and RECHECK buttons. RECHECK reloads the model file and hands
-        /// control back to the XmlCompiler state, so the model is checked again. Any other button
-        /// name is ignored.
+        /// Handles the painted FINISH and RECHECK buttons. RECHECK reloads the model file and, when
+        /// it still validates, hands control back to the XmlCompiler state, so the model is checked
+        /// again. Any other button name is ignored.
         /// </summary>
         public void ButtonPressed(SumoGUITools.Controls.SumoTool st, string button)
         {
@@ -55,7 +55,8 @@ namespace ModelChecker.Pages
                     break;
                 case "RECHECK":
                     _env.Init.InitModelFile();
-                    _env.Tool.State = _env.XmlCompiler;
+                    if (_env.Init.StateCheck == InitPage.CheckState.Ok)
+                        _env.Tool.State = _env.XmlCompiler;
                     break;
             }
         }
