@@ -160,10 +160,11 @@ namespace ModelChecker.Pages
             processCodes.Add(_env.Init.tmpLocalPath);
 
             var r = trans.Translate(plant, sumoLogger, processCodes, processUnitName, xmlPath, _env.Settings.CacheDirectory, _env.Settings.InstallCacheDirectory, _env.Init.pHFlagCalculation);
-            // An early return leaves the page on its current state with no hand-over to the table.
+            // An early return goes back to the start page, where CHECK can be pressed again.
             if (r != "OK")
             {
                 MessageBox.Show("The xml file is not generated correctly", "Generated XML File", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                _env.Tool.State = _env.Init;
                 return;
             }
 
@@ -219,6 +220,8 @@ namespace ModelChecker.Pages
             // On failure the lists and value properties keep whatever an earlier run left in them.
             if (ret != InitModelReturnVal.OK)
             {
+                MessageBox.Show(Language.Entry("ERROR_VERSION"), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                _env.Tool.State = _env.Init;
                 return;
             }
 
