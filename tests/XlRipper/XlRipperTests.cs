@@ -87,6 +87,63 @@ namespace Tests.XlRipper
         }
 
         [Fact]
+        public void WorkbookWithAbsoluteRelationshipTargetsLoads()
+        {
+            string file = WriteWorkbook();
+            using (var zip = ZipFile.Read(file))
+            {
+                string rels;
+                using (var ms = new MemoryStream())
+                {
+                    zip["xl/_rels/workbook.xml.rels"].Extract(ms);
+                    rels = Encoding.UTF8.GetString(ms.ToArray());
+                }
+                zip.UpdateEntry("xl/_rels/workbook.xml.rels", rels.Replace("Target=\"worksheets/", "Target=\"/xl/worksheets/"));
+                zip.Save();
+            }
+
+            var wb = new R.Workbook();
+            wb.LoadExcel(file);
+            Assert.Equal(new[] { "AA1=Name" }, wb.Sheets["Second"].Select(c => c.Ref + "=" + c.Value));
+        }
+
+        [Fact]
+        public void ColumnWidthsAndPicturesAreWrittenAsTheSchemaOrders()
+        {
+            string file = Path.Combine(_dir, "cols.xlsx");
+            string png = Path.Combine(_dir, "pic.png");
+            using (var bmp = new System.Drawing.Bitmap(8, 8)) bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            using (var wb = new W.Workbook(Path.Combine(_dir, "work"), file))
+            using (var ws = wb.AddWorksheet("Sheet"))
+            {
+                ws.SetColumnWidth(5, 20);
+                ws.SetColumnWidth(2, 10);
+                ws.AddPicture(png, "pic", 1, 1, 8, 8);
+                ws.AddRow(1, 1).AddCell(1, wb.NormalStyle, 1.0);
+            }
+            using (var zip = ZipFile.Read(file))
+            {
+                var sheet = new XmlDocument();
+                var drawing = new XmlDocument();
+                using (var ms = new MemoryStream())
+                {
+                    zip["xl/worksheets/sheet1.xml"].Extract(ms);
+                    ms.Position = 0;
+                    sheet.Load(ms);
+                }
+                using (var ms = new MemoryStream())
+                {
+                    zip.Entries.Single(e => e.FileName.StartsWith("xl/drawings/drawing")).Extract(ms);
+                    ms.Position = 0;
+                    drawing.Load(ms);
+                }
+                Assert.Equal(new[] { "2", "5" }, sheet.GetElementsByTagName("col").Cast<XmlElement>().Select(c => c.GetAttribute("min")));
+                // editAs belongs to two-cell anchors only.
+                Assert.False(((XmlElement)drawing.GetElementsByTagName("xdr:oneCellAnchor")[0]).HasAttribute("editAs"));
+            }
+        }
+
+        [Fact]
         public void ColumnLettersConvertBothWays()
         {
             var pairs = new Dictionary<string, int> { { "A", 1 }, { "Z", 26 }, { "AA", 27 }, { "AZ", 52 }, { "XFD", 16384 } };
