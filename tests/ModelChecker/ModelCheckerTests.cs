@@ -4,7 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
+using Ionic.Zip;
 using Microsoft.Win32;
 using ModelChecker;
 using ModelChecker.Pages;
@@ -93,6 +95,22 @@ namespace Tests.ModelChecker
             return model;
         }
 
+        /// <summary>
+        /// Edits one XML part of a workbook as text.
+        /// </summary>
+        static void Rewrite(string file, string part, Func<string, string> edit)
+        {
+            using (var zip = ZipFile.Read(file))
+            {
+                using (var ms = new MemoryStream())
+                {
+                    zip[part].Extract(ms);
+                    zip.UpdateEntry(part, edit(Encoding.UTF8.GetString(ms.ToArray())));
+                }
+                zip.Save();
+            }
+        }
+
         static DataGridView Grid(Control tool, string name) => tool.Controls.Find(name, true).OfType<DataGridView>().First();
 
         [Fact]
@@ -153,6 +171,51 @@ namespace Tests.ModelChecker
             Assert.Equal(new[] { "Error" }, _boxes);
             Assert.False(File.Exists(Path.Combine(init.tmpLocalPath, "Checked.xlsm")));
             Assert.Same(init, tool.State);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void PHSheetAfterTheElementalSheetStillOffersTheFlag()
+        {
+            // The reader takes the sheets in the order of the workbook's relationships.
+            string model = Model(Path.Combine(_root, "models"));
+            const string pH = "<Relationship Id=\"rId4\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet4.xml\"/>";
+            Rewrite(model, "xl/_rels/workbook.xml.rels", rels => rels.Replace(pH, "").Replace("</Relationships>", pH + "</Relationships>"));
+            SumoTool tool = Start(out Form1 form);
+
+            Drop(tool, model);
+            Assert.Equal(InitPage.CheckState.Ok, ((InitPage)tool.State).StateCheck);
+            Assert.Single(tool.Controls.OfType<ComboBox>());
+            form.Dispose();
+        }
+
+        [Fact]
+        public void ModelWithoutElementalSheetOrElementalTableIsRefused()
+        {
+            string model = Model(Path.Combine(_root, "models"));
+            Rewrite(model, "xl/workbook.xml", book => book.Replace("<sheet name=\"Elemental\" sheetId=\"6\" r:id=\"rId6\"/>", ""));
+            Rewrite(model, "xl/sharedStrings.xml", strings => strings.Replace(">Elemental composition<", ">Elements<"));
+            SumoTool tool = Start(out Form1 form);
+            var init = (InitPage)tool.State;
+
+            Drop(tool, model);
+            Application.DoEvents();
+            Assert.Equal(InitPage.CheckState.Finished, init.StateCheck);
+            Assert.Equal(new[] { "Error", "Error" }, _boxes);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void ModelIsRefusedWhenTheInstallHasNoCheckerUnit()
+        {
+            File.Delete(Path.Combine(_install, "Process code", "Tools", "Model checker PU.xlsx"));
+            SumoTool tool = Start(out Form1 form);
+            var init = (InitPage)tool.State;
+
+            Drop(tool, Model(Path.Combine(_root, "models")));
+            Application.DoEvents();
+            Assert.Equal(InitPage.CheckState.Finished, init.StateCheck);
+            Assert.Equal(new[] { "Error" }, _boxes);
             form.Dispose();
         }
     }
