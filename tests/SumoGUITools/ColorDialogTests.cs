@@ -73,5 +73,29 @@ namespace Tests.SumoGUITools
                 Assert.Equal(255, ((NumericUpDown)cd.Controls["nud_red"]).Value);
             }
         }
+
+        [Fact]
+        public void TheAddButtonPutsTheColourInTheCustomPalette()
+        {
+            using (var cd = new DialogProbe { SelectedColor = Color.FromArgb(1, 2, 3) })
+            {
+                cd.Show();
+                cd.Refresh();
+                Application.DoEvents();
+                // The client is 208 scaled units wide. The add button is the custom palette's first
+                // slot, in the last row above the grey separator, which starts at the left edge.
+                float r = cd.ClientSize.Width / 208f;
+                int y = 0;
+                while (cd.GetColorAt(cd.PointToScreen(new Point(1, y))).ToArgb() == Color.White.ToArgb())
+                {
+                    Assert.True(++y < cd.ClientSize.Height);
+                }
+                var slot = new Point((int)(15 * r), (int)(y - 15 * r));
+                cd.ClickAt(slot.X, slot.Y);
+                cd.Refresh();
+                Assert.Equal(Color.FromArgb(1, 2, 3), cd.SelectedColor);
+                Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), cd.GetColorAt(cd.PointToScreen(slot)).ToArgb());
+            }
+        }
     }
 }

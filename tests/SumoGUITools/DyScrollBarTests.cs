@@ -52,6 +52,10 @@ namespace Tests.SumoGUITools
                 sb.Press(295);
                 sb.Release(295);
                 Assert.Equal(1, sb.Value);
+                // A second click before the repeat delay has run out steps too.
+                sb.Press(295);
+                sb.Release(295);
+                Assert.Equal(2, sb.Value);
 
                 sb.Value = 0;
                 // x 150 lies under the thumb from value 50 on. The repeat timer needs the real

@@ -106,7 +106,16 @@ namespace Tests.SumoGUITools
                     Assert.Equal(new Rectangle(2, 2, 1, 1), _tt.Table.Selection);
                     SendKeys.Send("+{DOWN}");
                 },
-                () => Assert.Equal(new Rectangle(2, 2, 1, 2), _tt.Table.Selection));
+                () =>
+                {
+                    Assert.Equal(new Rectangle(2, 2, 1, 2), _tt.Table.Selection);
+                    // Released above the cells: the cursor stays at the last cell the drag reached.
+                    _tt.Mouse("down", 150, 70);
+                    _tt.Mouse("move", 250, 90);
+                    _tt.Mouse("up", 250, -30);
+                    SendKeys.Send("{LEFT}");
+                },
+                () => Assert.Equal(new Rectangle(1, 4, 1, 1), _tt.Table.Selection));
         }
     }
 }

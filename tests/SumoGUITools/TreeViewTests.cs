@@ -61,6 +61,10 @@ namespace Tests.SumoGUITools
 
                 tv.Click(plain.TextRect);
                 Assert.Equal(new[] { plain }, tv.SelectedNodes);
+                // With selection disabled a click selects nothing.
+                tv.NodeSelectionType = NodeSelectionType.None;
+                tv.Click(on.TextRect);
+                Assert.Equal(new[] { plain }, tv.SelectedNodes);
 
                 tv.Move(on.TextRect);
                 Assert.True(ToolTipWindow.IsVisible);
