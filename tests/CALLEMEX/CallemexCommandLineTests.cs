@@ -117,6 +117,31 @@ namespace Tests.CALLEMEX
                 Assigned(Code(XDocument.Load(xmlFile), "Integrated", "1")));
         }
 
+        [Fact]
+        public void TextBeforeTheCodeLocationListIsSkipped()
+        {
+            string processCode = Path.Combine(temp, "Process code");
+            string instance = Path.Combine(Directory.CreateDirectory(Path.Combine(processCode, "Plant instances")).FullName, "plant.xlsx");
+            File.Copy(Path.Combine(Data, "plant.xlsx"), instance);
+            File.Copy(Path.Combine(Data, "model.xlsm"), Path.Combine(processCode, "model.xlsm"));
+            using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(Data, "reactor.xlsx")))
+            {
+                string strings;
+                using (var reader = new StreamReader(zip["xl/sharedStrings.xml"].OpenReader()))
+                {
+                    strings = reader.ReadToEnd();
+                }
+                zip.UpdateEntry("xl/sharedStrings.xml", strings.Replace("Codelocation(Integrated)", "Rates, per day; Codelocation(Integrated)"));
+                zip.Save(Path.Combine(processCode, "reactor.xlsx"));
+            }
+
+            var (code, _, error) = Run("CALLEMEX.exe", instance);
+            Assert.True(code == 0, error);
+            var assigned = Assigned(Code(XDocument.Load(Path.Combine(processCode, "plant.xml")), "Integrated", "1"));
+            Assert.Contains("Sumo__Plant__R1__Rate", assigned);
+            Assert.Contains("Sumo__Plant__R2__Rate", assigned);
+        }
+
         [Theory]
         [InlineData(new string[0], "Usage:")]
         [InlineData(new[] { "-nosort", "CALLEMEX/plant.xlsx" }, "Usage:")]

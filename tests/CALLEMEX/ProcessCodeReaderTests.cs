@@ -122,6 +122,21 @@ namespace Tests.CALLEMEX
         }
 
         [Fact]
+        public void MergedIfBlocksKeepTheirLinesOnce()
+        {
+            var merged = new SourceCode("aggregated systemcode");
+            foreach (var symbol in new[] { "a", "b" })
+            {
+                var cells = Cells($"A1=$type;B1=if block;C1=$name;D1=Switch|A2=Operator;B2=Condition;C2=Symbol;D2=Expression|A3=if;B3=x>0|C4={symbol};D4=1|A5=else|C6={symbol};D6=0");
+                foreach (var table in new SourceCodeParser().Execute(cells, "Code", false))
+                {
+                    merged.AddTable("Code", table);
+                }
+            }
+            Assert.Equal(new[] { null, "a", null, "a", null, "b", null, "b" }, Symbols(merged.GetTablesOf("Code").Single().GetLightCodeLines()));
+        }
+
+        [Fact]
         public void BalancingTablesNeedTheSwitch()
         {
             var cells = Cells("A1=$type;B1=Equation;C1=$name;D1=Mass;E1=$info;F1=Balancing|A2=Symbol|A3=M"

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using ProcessCodeLexer;
 using ProcessCodeReader;
+using ProcessCodeTranslator.CALLEMEX;
 using Xunit;
 
 namespace Tests.CALLEMEX
@@ -57,6 +58,11 @@ namespace Tests.CALLEMEX
             new Rule("[N];sum[N];PlusOne").DistributeArray(line);
             Assert.Equal("PlusOne", line.GetProperty("$sum[N]"));
             Assert.Equal("[N]", line.GetProperty("Rule"));
+
+            // An Array table's plain Expression column loops over the whole array; a column
+            // "Expression 2" gives a start alone and sets that one element.
+            Assert.Equal("N", ForLoopSurrounder.Create(new Rule("[N]"), "i", null, null).LoopExpressions.Single().To);
+            Assert.Null(ForLoopSurrounder.Create(new Rule("[N]"), "i", "2", null).LoopExpressions.Single().To);
 
             line = new SumoCode { { "Expression", "a; b;c" }, { "Rule", "Min" } };
             new Rule("Min").EvaluateMinMax(line);
