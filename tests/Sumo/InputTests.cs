@@ -410,6 +410,8 @@ namespace Tests.Sumo
                 Result.Add("US: " + grid.Rows[0].Cells[3].Value + " " + grid.Rows[0].Cells[4].Value + ", " + grid.Rows[1].Cells[3].Value + " " + grid.Rows[1].Cells[4].Value);
                 grid.Rows[0].Cells[3].Value = "0.5";
                 Result.Add("0.5 MGD: Q " + influent.Parameters.ParameterBySymbol["Q"].Value + ", core " + Core("Sumo__Plant__Influent1__param__Q"));
+                grid.Rows[0].Cells[3].Value = "";
+                Result.Add("cleared: Q " + influent.Parameters.ParameterBySymbol["Q"].Value + ", core " + Core("Sumo__Plant__Influent1__param__Q"));
             }
         }
 
@@ -423,7 +425,8 @@ namespace Tests.Sumo
                 "box Data input: A pasted data row does not hold one value for each column, line 2",
                 "refused, tables 1",
                 "US: 0.264 MGD, 10.000 mg/L",
-                "0.5 MGD: Q 1892.70626712899, core 1892.70626712899" }, PanelJob.Outcome<Units>());
+                "0.5 MGD: Q 1892.70626712899, core 1892.70626712899",
+                "cleared: Q 1000, core 1000" }, PanelJob.Outcome<Units>());
         }
     }
 }
