@@ -407,6 +407,7 @@ namespace Sumo.GUI.Panels.PlantWide
         this.pn.MouseDown -= this.pn_MouseDown;
         this.pn.DragDrop -= this.pn_DragDrop;
         this.pn.DragEnter -= this.pn_DragEnter;
+        this.pn_right.Controls.Remove(this.pn);
       }
     }
 
