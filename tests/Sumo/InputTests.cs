@@ -293,6 +293,56 @@ namespace Tests.Sumo
         }
 
         /// <summary>
+        /// M5, M6: the board keeps working on a page whose tab button is clicked again: a unit
+        /// selected on it shows its time tables on the dynamic page, and a plant-wide controller
+        /// dropped on it selects its tab; a paste that fails keeps the table shown, whose cycle is
+        /// then still set.
+        /// </summary>
+        public class Reentered : PanelJob
+        {
+            private protected override void Job(MainForm form)
+            {
+                BuildAndLoad(form);
+                Enter(form, DyTabNames.Input);
+                Enter(form, DyTabNames.Input, false);
+                var influent = Select("Influent1");
+                var dynamics = GSE.InputSetup;
+                var dataForm = Field<object>(dynamics, "dif_data");
+                Clipboard.SetText("time\tQ\nd\tm3/d\n0\t1000\n1\t2000\n");
+                Press(Field<Control>(dataForm, "bt_paste"));
+                Clipboard.SetText("no table");
+                Press(Field<Control>(dataForm, "bt_paste"));
+                Field<CheckBox>(dataForm, "cb_cycle").Checked = true;
+                Result.Add("failed paste, cycle " + influent.InputData.Single().Cycle);
+
+                Enter(form, DyTabNames.Input, false);
+                Select("Tank1");
+                Result.Add("Tank1 tables " + Field<ListBox>(dynamics, "lb_partable").Items.Count);
+
+                Enter(form, DyTabNames.PlantWide);
+                var panel = GSE.PlantWide;
+                Press(Field<Control>(panel, "bt_openControllers"));
+                Press(Field<List<SimulateButton>>(panel, "_controllerButtons").Single());
+                Press(Field<Control>(panel, "bt_openCalcs"));
+                Press(Field<List<SimulateButton>>(panel, "_calcButtons").Single());
+                Enter(form, DyTabNames.PlantWide);
+                var tc = Field<DyPanelTC>(panel, "tc");
+                bool taken = Drop(GSE.DrawingBoard, new DropDrawingboardObjectArgs(GSE.WorkingTable.Units.Values.Single(u => u.Name == "PIcontroller1")), new Point(10, 10));
+                Result.Add("controller dropped " + taken + ", tab " + panel.GetEquationPages()[tc.SelectedIndex].Title);
+            }
+        }
+
+        [Fact]
+        public void TheBoardWorksOnAPageEnteredAgainAndAFailedPasteKeepsTheTable()
+        {
+            Assert.Equal(new[] {
+                "box Data input: Data input no data on clipboard",
+                "failed paste, cycle True",
+                "Tank1 tables 0",
+                "controller dropped True, tab PI controller" }, PanelJob.Outcome<Reentered>());
+        }
+
+        /// <summary>
         /// M6: a unit's constant-input page shows its array parameters in the expander under
         /// their row and its matrix tables as one column per array; elements edited in either
         /// reach the parameter and the loaded model.

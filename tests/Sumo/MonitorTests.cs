@@ -184,7 +184,8 @@ namespace Tests.Sumo
         /// <summary>
         /// The Monitor panel's tab rules: a drop on the tab strip makes a table of what was
         /// dropped; a rename is committed by Enter, and a blank name or Escape keeps the old one;
-        /// a clone copies the chart; a deleted tab comes back on undo, at the end.
+        /// a clone copies the chart; a deleted tab comes back on undo, at the end; a tab dragged
+        /// to the front reorders the project's outputs, which the frozen fake page stays out of.
         /// </summary>
         public class Tabs : PanelJob
         {
@@ -216,6 +217,13 @@ namespace Tests.Sumo
                 // Edit › Undo asks the core's licence first, which the stand-in refuses.
                 UndoManager.Instance.LastExecutedCommand.Undo();
                 Result.Add("undone " + tabs() + " outputs " + string.Join(",", MainForm.CurrentProject.Results.Outputs.Select(t => t.Text)));
+
+                // The last tab dragged in front of the first, past the frozen fake page.
+                Rectangle from = strip.GetTabRect(3), to = strip.GetTabRect(1);
+                Raise(strip, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X + from.Width / 2, from.Y + from.Height / 2, 0));
+                Raise(strip, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X + 1, to.Y + to.Height / 2, 0));
+                Raise(strip, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X + 1, to.Y + to.Height / 2, 0));
+                Result.Add("reordered outputs " + string.Join(",", MainForm.CurrentProject.Results.Outputs.Select(t => t.Text)));
             }
         }
 
@@ -229,7 +237,8 @@ namespace Tests.Sumo
                 "rename 'Tank' 13 True False Tank:Tank1,Timechart",
                 "cloned Tank:Tank1,Timechart,Tank:Tank1 selected 3",
                 "deleted Timechart,Tank:Tank1",
-                "undone Timechart,Tank:Tank1,Tank:Tank1 outputs Timechart,Tank,Tank" }, SumoJob.Start<Tabs>());
+                "undone Timechart,Tank:Tank1,Tank:Tank1 outputs Timechart,Tank,Tank",
+                "reordered outputs Tank,Timechart,Tank" }, SumoJob.Start<Tabs>());
         }
     }
 }
