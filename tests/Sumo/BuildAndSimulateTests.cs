@@ -8,12 +8,14 @@ using System.Windows.Forms;
 using Sumo;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Main;
+using Sumo.Logic.SystemCodes;
 using Sumo.Engine;
 using Sumo.GUI.Charts.ObjFuns;
 using Sumo.GUI.Charts.Timecharts;
 using SumoGUITools.LightControls;
 using Sumo.GUI.Panels.InputConfiguration.Commands;
 using Sumo.Plugins;
+using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Undomanager;
@@ -232,6 +234,19 @@ namespace Tests.Sumo
                 "ModelBuilding Error Model builder exception: PUOrder: 'Nowhere1' is unknown.",
                 "rebuilt True, messages 0",
                 "loop breakers " }, PanelJob.Outcome<Build>());
+        }
+
+        /// <summary>
+        /// The naming rule M7's translation rests on: "__Parent__" steps one namespace up, and a
+        /// name with no namespace above it to step to is translated, not looped on.
+        /// </summary>
+        [Fact]
+        public void ANameStepsUpNoFurtherThanItsNamespaces()
+        {
+            HumanToAsciiConversion.Init(new SystemCode { SumoConv = new Dictionary<string, string>() });
+            var names = System.Threading.Tasks.Task.Run(() => new[] { "Tank1__Layer__Parent__S_S", "__Parent__S_S" }.Select(n => HumanToAsciiConversion.Translate(n)).ToArray());
+            Assert.True(names.Wait(10000), "translated");
+            Assert.Equal("Tank1__S_S", names.Result[0]);
         }
 
         /// <summary>

@@ -13,7 +13,10 @@ using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.TableViews;
 using Sumo.GUI.Main;
 using Sumo.Logic.Plants;
+using Sumo.Logic.SystemCodes;
 using Sumo.Plugins;
+using Sumo.Support.Conversion;
+using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Undomanager;
 using SumoXMLDebugger;
@@ -199,6 +202,43 @@ namespace Tests.Sumo
                 "PIcontroller1__MV reads PIcontroller1__param__MV0,PIcontroller1__param__K,PIcontroller1__param__SP,PIcontroller1__CV,PIcontroller1__I",
                 "PIcontroller1__CV reads Tank1__S_S",
                 "Runningaverage1__CV reads Tank1__X_B" }, PanelJob.Outcome<Controllers>());
+        }
+
+        /// <summary>A tab that owns a unit's parameter; map tabs own it uniquely.</summary>
+        class Owner : IEqMarkOwner
+        {
+            readonly bool _unique;
+            public Owner(bool unique) { _unique = unique; }
+            public bool IsUnique() => _unique;
+            public string GetBlameName() => "";
+            public bool GetActive() => false;
+            public void SetActive(bool active) { }
+            public ProcUnit GetManipulatedUnit() => null;
+            public string GetManipulatedSymbol() => "";
+        }
+
+        /// <summary>
+        /// The ownership rule M5's tabs rest on: a parameter is in conflict while a unique owner
+        /// shares it with another owner, and the conflict ends with its owners removed in any
+        /// order.
+        /// </summary>
+        [Fact]
+        public void ControlConflictsLastAsLongAsTheirOwners()
+        {
+            HumanToAsciiConversion.Init(new SystemCode { SumoConv = new Dictionary<string, string>() });
+            var data = new ControlData();
+            Owner map1 = new Owner(true), map2 = new Owner(true), map3 = new Owner(true), sum = new Owner(false);
+            var conflicted = new List<bool>();
+            foreach (var step in new (bool add, Owner owner)[] { (true, map1), (true, map2), (true, map3), (false, map1), (false, map2),
+                (true, map1), (true, sum), (false, map3), (false, sum) })
+            {
+                if (step.add)
+                    data.Add("V", step.owner);
+                else
+                    data.Remove("V", step.owner);
+                conflicted.Add(data.Conflicted);
+            }
+            Assert.Equal(new[] { false, true, true, true, false, true, true, true, false }, conflicted);
         }
 
         /// <summary>

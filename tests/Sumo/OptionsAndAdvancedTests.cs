@@ -91,7 +91,8 @@ namespace Tests.Sumo
         /// <summary>
         /// The unit-system rules M11 rests on: a system shows a native unit in its own unit, or
         /// unconverted where it has none; a system named "in hour" shows time in hours, others in
-        /// days; the offset conversion (°C to F) goes both ways; one label takes one factor; an
+        /// days; the offset conversion (°C to F) goes both ways, also once a system lists F and
+        /// days under the native units the converter starts with; one label takes one factor; an
         /// unknown native unit is an error.
         /// </summary>
         [Fact]
@@ -100,6 +101,8 @@ namespace Tests.Sumo
             var units = new UnitConverter();
             units.Add("g/m3", "US", "mg/L", 1);
             units.Add("m3", "US in hours", "gal", 264.172);
+            units.Add("°C", "US", "F", 1.8);
+            units.Add("d", "US", "d", 1);
             units.CurrentUnitSystem = "US in hours";
             var shown = new List<object> { units.GetCurrentUnitForInCodeUnit("g/m3"), units.FromInCode(2, "!!SystemDefault!!", "m3"),
                 units.ToInCode(528.344, "!!SystemDefault!!", "m3"), units.GetCurrentUnitForInCodeUnit("ms") };
