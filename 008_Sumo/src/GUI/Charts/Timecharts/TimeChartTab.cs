@@ -385,6 +385,7 @@ namespace Sumo.GUI.Charts.Timecharts
 			UndoManager.Instance.Undone.Unregister(Instance_Executed);
 			UndoManager.Instance.Redone.Unregister(Instance_Executed);
 			UndoManager.Instance.Executed.Unregister(Instance_Executed);
+			GSE.WorkingTable.UnitBeingDeleted.Unregister(UnitDeleted);
 
 			base.Dispose(disposing);
 		}
