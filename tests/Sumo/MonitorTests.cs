@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Sumo;
 using Sumo.Engine;
 using Sumo.GUI.Charts;
+using Sumo.GUI.Charts.Piecharts;
 using Sumo.GUI.Charts.Tables;
 using Sumo.GUI.Charts.Timecharts;
 using Sumo.GUI.Main;
@@ -40,7 +41,8 @@ namespace Tests.Sumo
         /// M9: the output tree of the built model; the Monitor panel's eight add buttons; the
         /// tree's variables and a unit of the board dropped on the charts; a table shown on the
         /// pipes; a dynamic run feeding them; measured data imported; the x axis set; data and
-        /// image exported; the chart layout saved, reopened and saved again unchanged.
+        /// image exported; the chart layout saved, reopened (its pie painted) and saved again
+        /// unchanged.
         /// </summary>
         public class Charts : PanelJob
         {
@@ -152,6 +154,12 @@ namespace Tests.Sumo
                 time = (TimeChartTab)tabs[1];
                 Result.Add("reopened " + string.Join(",", tabs.Select(t => t.Text)) + " " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count))
                     + " " + time.Chart.Chart.XAxleConversion.CurrentUnit + " on pipes " + (GSE.DrawingBoard.VariablesOnPipeLabels == tabs[0]) + " " + GSE.DrawingBoard.Popups.Count);
+                // The charts of the closed project are gone; the reopened pie still paints.
+                var pie = (PieChartTab)tabs[3];
+                using (var bitmap = new Bitmap(200, 200))
+                using (var graphics = Graphics.FromImage(bitmap))
+                    pie.Chart.Chart.Paint(graphics, 0, 0);
+                Result.Add("pie of " + pie.Chart.Chart.Data.Count + " painted");
                 User.AnswerFile(again);
                 User.Click(form, "mi_saveAs_Click");
                 WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None && File.Exists(again), 20);
@@ -177,6 +185,7 @@ namespace Tests.Sumo
                 "x axis 12 h None",
                 "exported 28 Time \tS_S (Tank1)\tX_B (Tank1)\tLab S_S | h\tg/m3\tg/m3\tg/m3 | 0\t0\t0\t5, image True",
                 "reopened Table,Timechart,Xychart,Piechart,Barchart,Sankey,Spa,Blocksankey Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2 h on pipes True 4",
+                "pie of 2 painted",
                 "layout tabletab 3,timecharttab 4,xycharttab 4,piecharttab 4,barcharttab 2,sankeytab 1,spatab 1,blocksankeytab 1, saved again True" },
                 SumoJob.Start<Charts>());
         }

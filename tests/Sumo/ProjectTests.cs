@@ -102,7 +102,7 @@ namespace Tests.Sumo
         /// A file that is no project opened from File › Open leaves a new project (a second passes
         /// while the error box is up: the plant-wide checker ticks); units and pipes, save (the
         /// dialog answered), reopen by dropping the file on the board, a legacy unit mapped by
-        /// PUConverter, and quit with the save prompt.
+        /// PUConverter, and quit with the save prompt (cancelled, autosave keeps running).
         /// </summary>
         public class RoundTrip : UserJob
         {
@@ -145,7 +145,7 @@ namespace Tests.Sumo
                 GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
                 PanelJob.Reply(Result, "Cancel");
                 form.Close();
-                Result.Add("cancelled " + form.IsDisposed);
+                Result.Add("cancelled " + form.IsDisposed + ", autosave " + User.Get<Timer>(form, "tm_autosave").Enabled);
                 PanelJob.Reply(Result, "Yes");
                 User.Click(form, "mi_quit_Click");
                 Result.Add("quit " + form.IsDisposed + " " + User.Text(legacy, "sumoproject.plant").Contains("name=\"Reactor\""));
@@ -168,7 +168,7 @@ namespace Tests.Sumo
                 "True Normal: Round trip sumoproject.plant,sumoproject.proj",
                 "Round trip " + plant,
                 "Legacy " + plant,
-                "box Quit: " + QuitBox, "cancelled False",
+                "box Quit: " + QuitBox, "cancelled False, autosave True",
                 "box Quit: " + QuitBox, "quit True True" }, SumoJob.Start<RoundTrip>());
         }
 
