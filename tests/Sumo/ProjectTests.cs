@@ -173,6 +173,65 @@ namespace Tests.Sumo
         }
 
         /// <summary>
+        /// Quit while a run goes on, answered Yes (save): the run is paused first, then the project
+        /// is saved and the program ends, also where the pause reaches the Simulate panel only
+        /// after the window has closed.
+        /// </summary>
+        public class QuitWhileRunning : UserJob
+        {
+            private protected override void Use(MainForm form)
+            {
+                string file = Path.Combine(Root, "Running.mizu");
+                User.AnswerFile(file);
+                User.Click(form, "mi_saveAs_Click");
+                WaitFor(() => User.Get<SaveState>(form, "_savestate") == SaveState.None && File.Exists(file), 20);
+                DateTime saved = File.GetLastWriteTimeUtc(file);
+                PanelJob.Enter(form, DyTabNames.Simulate);
+                WaitFor(() => GSE.Engine.IsModelLoaded && GSE.Engine.Initialized);
+                bool closing = false, answered = false;
+                User.Answer(quit =>
+                {
+                    if (!(quit is ForceQuitForm))
+                        return false;
+                    // The pause reaches the Simulate panel once the window has closed, as it does
+                    // where the save ends before the core's message thread gets there.
+                    GSE.Engine.AddResponse("530003", () =>
+                    {
+                        for (var end = DateTime.Now.AddSeconds(30); !form.IsDisposed && DateTime.Now < end;)
+                            System.Threading.Thread.Sleep(20);
+                    });
+                    User.Click(quit, "bt_yes_Click");
+                    Result.Add("yes waits for the pause " + (quit.DialogResult == DialogResult.None));
+                    answered = true;
+                    return true;
+                });
+                // The quit comes during the run, which goes on once the user has answered.
+                GSE.Simulate.CallbackProcessed.RegisterPermanent((s, e) =>
+                {
+                    if (closing || e.Time < 6 * 3600000.0)
+                        return;
+                    closing = true;
+                    form.BeginInvoke((MethodInvoker)form.Close);
+                    for (var end = DateTime.Now.AddSeconds(30); !answered && DateTime.Now < end;)
+                        System.Threading.Thread.Sleep(20);
+                });
+                PanelJob.Start(1);
+                Result.Add("quit " + WaitFor(() => form.IsDisposed) + ", paused at " + GSE.Engine.GetCurrentSimTimeInMs() + ", saved " + (File.GetLastWriteTimeUtc(file) > saved));
+                // The program's exit ends the core's thread, which a domain's unload can't; the
+                // core's last message may still wait on the window's thread, which goes on pumping.
+                var quitCore = new System.Threading.Thread(GSE.Engine.Core.ForceQuit);
+                quitCore.Start();
+                WaitFor(() => !quitCore.IsAlive);
+            }
+        }
+
+        [Fact]
+        public void QuitDuringARunPausesItBeforeSaving()
+        {
+            Assert.Equal(new[] { "yes waits for the pause True", "quit True, paused at 21600000, saved True" }, SumoJob.Start<QuitWhileRunning>());
+        }
+
+        /// <summary>
         /// Save as for e-mail and for support, then a plain save of the e-mail project, each with
         /// the example's plant-wide file.
         /// </summary>
