@@ -122,6 +122,18 @@ namespace Tests.Sumo
                 TabMenu(2, "mi_import");
                 Result.Add("measured " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count)));
 
+                // Measured data imported into the table shown on the pipes: a row that names no
+                // model variable.
+                ClipboardWrapper.SetText("Symbol\tLab\tUnit\nCOD\t300\tg/m3\n");
+                User.Answer(window =>
+                {
+                    User.Click(window, "bt_paste_Click");
+                    ((Button)window.Controls.Find("bt_ok", true).Single()).PerformClick();
+                    return true;
+                });
+                TabMenu(1, "mi_import");
+                Result.Add("table measured " + string.Join(",", table.Chart.Rows.Select(r => (r.Variable == null ? r.FormattedName : r.Variable.Symbol) + ":" + string.Join("+", r.Cells.Values.Select(c => c.Value)))));
+
                 User.Answer(window =>
                 {
                     ((CheckBox)window.Controls.Find("cb_max", true).Single()).Checked = true;
@@ -182,11 +194,12 @@ namespace Tests.Sumo
                 "run True points 25,25 table 1000",
                 "flat chart menu True, line menu False, exported 28",
                 "measured Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2",
+                "table measured V:1000+NaN,Measured COD:NaN+300",
                 "x axis 12 h None",
                 "exported 28 Time \tS_S (Tank1)\tX_B (Tank1)\tLab S_S | h\tg/m3\tg/m3\tg/m3 | 0\t0\t0\t5, image True",
                 "reopened Table,Timechart,Xychart,Piechart,Barchart,Sankey,Spa,Blocksankey Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2 h on pipes True 4",
                 "pie of 2 painted",
-                "layout tabletab 3,timecharttab 4,xycharttab 4,piecharttab 4,barcharttab 2,sankeytab 1,spatab 1,blocksankeytab 1, saved again True" },
+                "layout tabletab 4,timecharttab 4,xycharttab 4,piecharttab 4,barcharttab 2,sankeytab 1,spatab 1,blocksankeytab 1, saved again True" },
                 SumoJob.Start<Charts>());
         }
 
