@@ -62,7 +62,7 @@ namespace Install
 		
 		private void Form1_Load(object sender, EventArgs e)
 		{
-			Text = $"{(Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"))} {"26.1.1"}";
+			Text = $"{(Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"))} {Utility.VersionNumber}";
 
 			Rectangle screen = Screen.PrimaryScreen.WorkingArea;
 
@@ -92,7 +92,7 @@ namespace Install
 				LoadConfig(Utility.CommandConfig);
 				// Title is set again because the replayed config may have changed the current
 				// language.
-				Text = $"{(Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"))} {"26.1.1"}";
+				Text = $"{(Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"))} {Utility.VersionNumber}";
 			}
 
 			tm.Start();

@@ -193,9 +193,9 @@ namespace Install.Pages
 				return;
 			}
 
-			// The version literal has no "~nb", so this is false and the installed files are
+			// VersionNumber has no "~nb", so this is false and the installed files are
 			// marked read-only.
-			bool isExperimental = "26.1.1".Contains("~nb");
+			bool isExperimental = Utility.VersionNumber.Contains("~nb");
 
 			success = ExtractZip(Properties.Resources.install, PathPage.Instance.InstallPath, 5, 98, !isExperimental,
 				Path.Combine(new String[] { PathPage.Instance.InstallPath, "build", "mingw", "bin", "data" }));
@@ -227,7 +227,7 @@ namespace Install.Pages
 			Registry.SetValue(uninstKey, "UninstallString", uninstallLocation, RegistryValueKind.String);
 			Registry.SetValue(uninstKey, "Publisher", "Zenlania SARL", RegistryValueKind.String);
 			Registry.SetValue(uninstKey, "HelpLink", "http://www.zenlania.com", RegistryValueKind.String);
-			Registry.SetValue(uninstKey, "DisplayVersion", "26.1.1", RegistryValueKind.String);
+			Registry.SetValue(uninstKey, "DisplayVersion", Utility.VersionNumber, RegistryValueKind.String);
 			// install_size is in bytes, and the division gives kilobytes for EstimatedSize.
 			Registry.SetValue(uninstKey, "EstimatedSize", install_size / 1024, RegistryValueKind.DWord);
 

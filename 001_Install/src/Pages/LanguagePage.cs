@@ -15,7 +15,7 @@ namespace Install.Pages
 		{
 			// The button code is the language index, set in Paint.
 			Language.CurrentIndex = Convert.ToInt32(button.Code);
-			_form.Text = string.Format("{0} {1}", Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"), "26.1.1");
+			_form.Text = string.Format("{0} {1}", Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"), Utility.VersionNumber);
 			_info.Config = button.Code;
 		}
 
@@ -43,7 +43,7 @@ namespace Install.Pages
 				Language.CurrentIndex = Convert.ToInt32(config);
 				if (form != null)
 				{
-					form.Text = string.Format("{0} {1}", Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"), "26.1.1");
+					form.Text = string.Format("{0} {1}", Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"), Utility.VersionNumber);
 				}
 			}
 		}
