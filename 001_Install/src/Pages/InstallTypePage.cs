@@ -39,7 +39,7 @@ namespace Install.Pages
 		{
 			// The window area is split into 3.5 rows. The two choices occupy the second and third
 			// rows.
-			float buttonHeight = _form.ClientRectangle.Height * 0.63f / 3.5f;
+			float buttonHeight = _form.ClientRectangle.Height * Utility.UsableHeight / 3.5f;
 			float buttonInset = buttonHeight * 0.1f;
 			float inset = _form.ClientRectangle.Width * 0.4f;
 

@@ -114,11 +114,11 @@ namespace Install.Pages
 						float drawX = _form.ClientRectangle.Width * 0.05f + (_form.ClientRectangle.Width * 0.9f - sumoSize) * ShownProgress / 100f;
 						// frac lowers the figure by at most a tenth of its size, so it dips at
 						// both ends of each jump and is highest halfway through.
-						float drawY = _form.ClientRectangle.Height * 0.63f - 0.5f * sumoSize + frac * sumoSize * 0.1f;
+						float drawY = _form.ClientRectangle.Height * Utility.UsableHeight - 0.5f * sumoSize + frac * sumoSize * 0.1f;
 						gr.DrawImage(b, drawX, drawY);
 						displayText = ShownProgress.ToString("0") + "%";
 						var stringSize = gr.MeasureString(displayText, font);
-						gr.DrawString(displayText, font, Utility.TextBrush, drawX + sumoSize * 0.5f - stringSize.Width * 0.5f, _form.ClientRectangle.Height * 0.63f + 0.5f * sumoSize);
+						gr.DrawString(displayText, font, Utility.TextBrush, drawX + sumoSize * 0.5f - stringSize.Width * 0.5f, _form.ClientRectangle.Height * Utility.UsableHeight + 0.5f * sumoSize);
 					}
 				}
 			}

@@ -55,7 +55,7 @@ namespace Install.Pages
 			int PER_ROW = (Language.TotalLanguages > 3) ? 3 : 2;
 			int x = 0, y = 0;
 			int rows = (Language.TotalLanguages + PER_ROW - 1) / PER_ROW;
-			float height = _form.ClientRectangle.Height * 0.63f;
+			float height = _form.ClientRectangle.Height * Utility.UsableHeight;
 			// At least two rows' worth of height is used per button, so few languages do not
 			// produce oversized buttons.
 			float buttonSize = height / Math.Max(2, rows);

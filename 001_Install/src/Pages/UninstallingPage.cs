@@ -54,8 +54,8 @@ namespace Install.Pages
 
 				int sumoSize = (int)(_form.ClientRectangle.Height * 0.1f);
 				float drawX = _form.ClientRectangle.Width * 0.05f + (_form.ClientRectangle.Width * 0.9f - sumoSize) * Progress / 100f;
-				gr.DrawImage(Utility.GetBitmap("SumoFigure", Utility.SumoFigure, sumoSize, sumoSize), drawX, _form.ClientRectangle.Height * 0.63f - 0.5f * sumoSize);
-				gr.DrawString(Progress.ToString("0") + "%", font, Utility.TextBrush, drawX + sumoSize * 0.5f, _form.ClientRectangle.Height * 0.63f + 0.5f * sumoSize, stringFormat);
+				gr.DrawImage(Utility.GetBitmap("SumoFigure", Utility.SumoFigure, sumoSize, sumoSize), drawX, _form.ClientRectangle.Height * Utility.UsableHeight - 0.5f * sumoSize);
+				gr.DrawString(Progress.ToString("0") + "%", font, Utility.TextBrush, drawX + sumoSize * 0.5f, _form.ClientRectangle.Height * Utility.UsableHeight + 0.5f * sumoSize, stringFormat);
 
 				if (Progress >= 100)
 				{

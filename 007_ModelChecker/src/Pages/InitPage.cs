@@ -837,7 +837,7 @@ namespace ModelChecker.Pages
                         {
                             // This places the text at 18% of the client height, because 0.63 / 3.5
                             // = 0.18.
-                            yPos = st.ClientRectangle.Height * 0.63f / 3.5f;
+                            yPos = st.ClientRectangle.Height * GUIUtility.UsableHeight / 3.5f;
                             sf.Alignment = StringAlignment.Center;
                             sf.LineAlignment = StringAlignment.Near;
 

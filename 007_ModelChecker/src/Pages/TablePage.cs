@@ -589,7 +589,7 @@ namespace ModelChecker.Pages
                 /*Header*/
 
                 StringFormat format = new StringFormat();
-                float yHeader = st.ClientRectangle.Height * 0.63F / 3.5F;
+                float yHeader = st.ClientRectangle.Height * SumoGUITools.GUIUtility.UsableHeight / 3.5F;
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Near;
                 RectangleF fRect = new RectangleF(0, yHeader, st.ClientRectangle.Width, 10000);
@@ -639,7 +639,7 @@ namespace ModelChecker.Pages
             tbcResult.Left = (int)(st.ClientRectangle.Width * 0.05);
             tbcResult.Top = (int)(st.ClientRectangle.Height * 0.15);
 
-            LabelModelTitle.Top = (int)(st.ClientRectangle.Height * 0.63F / 8.5F);
+            LabelModelTitle.Top = (int)(st.ClientRectangle.Height * SumoGUITools.GUIUtility.UsableHeight / 8.5F);
             LabelModelTitle.Left = 60 * st.ClientRectangle.Height / 100;
             LabelModelTitle.Width = 50 * st.ClientRectangle.Width / 100;
             LabelModelTitle.Height = 5 * st.ClientRectangle.Height / 100;
@@ -649,7 +649,7 @@ namespace ModelChecker.Pages
             int separatingSpaceBetweenGroupBoxHorizontal = 5 * tbcResult.Height / 100;
             int separatingSpaceBetweenGroupBoxVertical = 5 * tbcResult.Height / 100;
 
-            SumoGBV.Top = (int)(tbcResult.Height * 0.63F / 8.5F);
+            SumoGBV.Top = (int)(tbcResult.Height * SumoGUITools.GUIUtility.UsableHeight / 8.5F);
             SumoGBV.Left = 5 * tbcResult.Height / 100;
             SumoGBV.Width = 60 * tbcResult.Width / 100;
             SumoGBV.Height = 55 * tbcResult.Height / 100;
