@@ -101,7 +101,7 @@ static class Utility
           {
             // Each branch uses its own divisor, and UseCustomFont records which one applied. Later
             // fonts must come from the same family the scale was measured on.
-            using (Font testFont = new Font("Segoe UI", (float)(form.ClientRectangle.Height * UsableHeight * size * .01F)))
+            using (Font testFont = new Font("Segoe UI", form.ClientRectangle.Height * UsableHeight * size * .01F))
             {
               FontScale = gr.MeasureString("T", testFont).Height / testFont.Size / 2.425F;
               UseCustomFont = true;
@@ -119,11 +119,11 @@ static class Utility
       {
         // size is a percent of 63% of the client height. For a height of 500 and size 4: 500 *
         // 0.63 * 4 * 0.01 = 12.6, then divided by FontScale.
-        return new Font("Segoe UI", (float)(form.ClientRectangle.Height * UsableHeight * size * .01F) / FontScale);
+        return new Font("Segoe UI", form.ClientRectangle.Height * UsableHeight * size * .01F / FontScale);
       }
       else
       {
-        return new Font(SystemFonts.DefaultFont.FontFamily, (float)(form.ClientRectangle.Height * UsableHeight * size * .01F) / FontScale);
+        return new Font(SystemFonts.DefaultFont.FontFamily, form.ClientRectangle.Height * UsableHeight * size * .01F / FontScale);
       }
     }
 

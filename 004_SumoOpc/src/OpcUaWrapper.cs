@@ -370,7 +370,7 @@ namespace SumoOpc
             {
                 var node = allNodes[i];
                 var result = results[i];
-                if (result.Value != (object)null)
+                if (result.Value != null)
                 {
                     node.DataType = ConvertDataType(result.Value as NodeId);
                 }
@@ -386,7 +386,7 @@ namespace SumoOpc
             {
                 var node = allNodes[i];
                 var result = results[i];
-                if (result.Value != (object)null)
+                if (result.Value != null)
                 {
                     node.ValueRank = Convert.ToInt32(result.Value);
                 }
