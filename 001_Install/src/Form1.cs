@@ -68,16 +68,16 @@ namespace Install
 
 			// Window is sized from screen width alone: on a 1920 wide screen the client area is
 			// 960 by 640 and centred.
-			int height = screen.Width / 2;
-			Left = screen.Left + (screen.Width - height) / 2;
-			Top = screen.Top + (screen.Height - height) / 2;
+			int clientWidth = screen.Width / 2;
+			Left = screen.Left + (screen.Width - clientWidth) / 2;
+			Top = screen.Top + (screen.Height - clientWidth) / 2;
 
 			// Border and title bar sizes are added back so the client area, not the outer frame,
 			// gets the computed size.
 			int deltaw = Width  - ClientRectangle.Width;
 			int deltah = Height - ClientRectangle.Height;
-			Width  = height   + deltaw;
-			Height = height*2/3 + deltah;
+			Width  = clientWidth   + deltaw;
+			Height = clientWidth*2/3 + deltah;
 
 			BackColor = CommonColors.Col_Back;
 

@@ -94,12 +94,12 @@ namespace ModelChecker
                 {
                     // The callback assumes the root is a ProcessUnit; otherwise the cast yields
                     // null and SetModels throws.
-                    var zzz = root as ProcessUnit;
+                    var processUnit = root as ProcessUnit;
                     SumoCode sumoCode = new SumoCode();
                     sumoCode.SetProperty("Symbol", "MODEL");
                     sumoCode.SetProperty("$type", "Model");
                     List<SumoCode> sumoCodes = new List<SumoCode>() { sumoCode };
-                    zzz.SetModels(sumoCodes);
+                    processUnit.SetModels(sumoCodes);
                 });
 
 

@@ -245,12 +245,12 @@ namespace ModelChecker.Pages
                 .GetRange("Code");
             // Only the expanded codes that came from MODEL.CVAR.Name are variables to display.
             // They arrive in table order, and the grouping below relies on that order.
-            var cVarToRemove = new List<SumoCode>();
+            var cVarCodes = new List<SumoCode>();
             foreach (var code in codes)
             {
                 if (code.GetProperty("$originalName") == "MODEL.CVAR.Name")
                 {
-                    cVarToRemove.Add(code);
+                    cVarCodes.Add(code);
                 }
             }
 
@@ -266,7 +266,7 @@ namespace ModelChecker.Pages
             int count = 0;
             var previousTable = "";
 
-            foreach (var cVarRow in cVarToRemove)
+            foreach (var cVarRow in cVarCodes)
             {
                 var expTable = cVarRow.GetProperty("$expTable");
                 string symbol = cVarRow.GetProperty("Symbol");

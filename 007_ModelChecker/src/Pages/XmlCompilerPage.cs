@@ -77,10 +77,10 @@ namespace ModelChecker.Pages
                 StringFormat format = new StringFormat();
                 // The text starts at 0.18 of the client height (0.63 / 3.5); a 700-pixel-high
                 // client starts it at y = 126.
-                var x = st.ClientRectangle.Height * GUIUtility.UsableHeight / 3.5f;
+                var y = st.ClientRectangle.Height * GUIUtility.UsableHeight / 3.5f;
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Near;
-                RectangleF logoRectangle = new RectangleF(0, x, st.ClientRectangle.Width, 10000);
+                RectangleF logoRectangle = new RectangleF(0, y, st.ClientRectangle.Width, 10000);
                 var s = messageProgress;
                 g.DrawString(s, f, ColorTheme.TextBrush, logoRectangle, format);
             }
