@@ -79,14 +79,12 @@ namespace ModelChecker
                 translator.SetGlobalAttributes(globalAttributes);
 
                 var atts = new GroupedList<SumoCode>();
-                string ik = "$info";
-                string tk = "$type";
                 SumoCode svs = new SumoCode();
                 svs.SetProperty("Symbol", "G.SV");
                 // The gas phase text is capitalised on its first letter before use as the default.
                 svs.SetProperty("Default", ToUpperFirst(plant.GasPhase));
-                svs.SetProperty(tk, "Handling");
-                svs.SetProperty(ik, "Scope(MODEL)");
+                svs.SetProperty("$type", "Handling");
+                svs.SetProperty("$info", "Scope(MODEL)");
                 atts.Add("Scope(MODEL)", svs);
                 translator.SetGlobalHandlings(atts);
 

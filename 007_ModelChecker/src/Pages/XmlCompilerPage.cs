@@ -81,8 +81,7 @@ namespace ModelChecker.Pages
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Near;
                 RectangleF logoRectangle = new RectangleF(0, y, st.ClientRectangle.Width, 10000);
-                var s = messageProgress;
-                g.DrawString(s, f, ColorTheme.TextBrush, logoRectangle, format);
+                g.DrawString(messageProgress, f, ColorTheme.TextBrush, logoRectangle, format);
             }
         }
 
