@@ -11,7 +11,7 @@ using SumoGUITools.LightControls;
 namespace SumoGUITools.Controls
 {
     /// <summary>
-    /// Canvas driven by an IAlriBextate. The state paints and registers its buttons on every
+    /// Canvas driven by an ISumoToolState. The state paints and registers its buttons on every
     /// paint, so hit testing reflects the last paint.
     /// </summary>
     public class SumoTool : UserControl
@@ -30,7 +30,7 @@ namespace SumoGUITools.Controls
 
         private RegisteredButtonCollection _regbuttons = new RegisteredButtonCollection(10);
 
-        private IAlriBextate? _state;
+        private ISumoToolState? _state;
 
         public bool Animated { get; set; }
 
@@ -39,7 +39,7 @@ namespace SumoGUITools.Controls
         private IContainer? components = null;
         private System.Windows.Forms.Timer tm;
 
-        public IAlriBextate? State
+        public ISumoToolState? State
         {
             get => this._state; set
             {

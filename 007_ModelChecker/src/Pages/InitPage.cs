@@ -20,7 +20,7 @@ namespace ModelChecker.Pages
     /// into a temporary folder, builds an elemental sheet if one is missing, and then hands over to
     /// the XML compiler state.
     /// </summary>
-    internal class InitPage : IAlriBextate
+    internal class InitPage : ISumoToolState
     {
         #region Constructor
         public enum CheckState

@@ -27,7 +27,7 @@ namespace ModelChecker.Pages
     /// <summary>
     /// The page where the model is dropped, checked in the simulator core and shown as tables.
     /// </summary>
-    internal class SetupPage : IAlriBextate
+    internal class SetupPage : ISumoToolState
     {
         /// <summary>
         /// Page state. Paint draws a different screen for each state, and error states are turned

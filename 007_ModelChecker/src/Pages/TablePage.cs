@@ -18,7 +18,7 @@ namespace ModelChecker.Pages
     /// calculated-variables table from the model workbook and simulation output, then shows them on
     /// two tabs.
     /// </summary>
-    internal class TablePage : IAlriBextate
+    internal class TablePage : ISumoToolState
     {
         ToolEnvironment _env;
         public TablePage(ToolEnvironment env) 

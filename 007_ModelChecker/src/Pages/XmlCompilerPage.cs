@@ -14,7 +14,7 @@ using SumoGUITools.Controls;
 
 namespace ModelChecker.Pages
 {
-    class XmlCompilerPage : IAlriBextate
+    class XmlCompilerPage : ISumoToolState
     {
         /// <summary>
         /// Static, so every page instance shares it; CheckModel replaces it on each run, and

@@ -6,7 +6,7 @@ namespace SumoGUITools.Controls
     /// A page shown by SumoTool: it paints itself, registers its buttons while painting and gets
     /// the clicks on them.
     /// </summary>
-    public interface IAlriBextate
+    public interface ISumoToolState
     {
         void Enter(SumoTool st);
         void Leave(SumoTool st);
