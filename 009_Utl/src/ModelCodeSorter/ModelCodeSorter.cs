@@ -173,12 +173,12 @@ namespace ModelCodeSorter
 			Init();
 		}
 
-		public ModelCodeSorter(string something, CodeLocation cl)
+		public ModelCodeSorter(string function, CodeLocation cl)
 		{
-			var msf = new ModelCodeSorterFunction(something);
+			var msf = new ModelCodeSorterFunction(function);
 			msf.SetCodeLocation(cl);
 			_code = msf;
-			_key = something;
+			_key = function;
 			_needsort = false;
 			Init();
 		}
