@@ -37,10 +37,10 @@ namespace AlriBex.Support
             {
                 LockedFrom = Environment.StackTrace;
                 LockingThread = Thread.CurrentThread;
-                var asd = a();
+                var ret = a();
                 LockedFrom = "";
                 LockingThread = null;
-                return asd;
+                return ret;
             }
         }
     }
