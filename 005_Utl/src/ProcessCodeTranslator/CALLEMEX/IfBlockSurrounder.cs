@@ -11,7 +11,7 @@ namespace ProcessCodeTranslator.CALLEMEX
     /// </summary>
     class IfBlockSurrounder : ICodeSurrounder
     {
-        #region MyRegion
+        #region INamespaceProvider Members
         public INamespaceProvider Parent { get; set; }
 
         public string GetNamespace()
