@@ -20,7 +20,7 @@ namespace Utl
 
             for (int i = 0; i < PoolIncrement; ++i)
             {
-                items.Pool[i] = (IError)new TErr();
+                items.Pool[i] = new TErr();
             }
 
             items.Size = 0;
@@ -49,7 +49,7 @@ namespace Utl
 
                 for (int i = 0; i < errors.Pool.Length; ++i)
                 {
-                    errors.Pool[i] = i < arr.Length ? arr[i] :(IError) new TErr();
+                    errors.Pool[i] = i < arr.Length ? arr[i] : new TErr();
                 }
             }
         }
