@@ -73,8 +73,7 @@ namespace Utl
             // Only entries keyed by ExDataKey are listed, and a null value prints as an empty
             // string.
             var keys = this.Data.Keys.OfType<ExDataKey>();
-            string s = string.Join(", ", keys.Select(k => (k.ToString() + ": " + (this.Data[k] == null ? "" : this.Data[k].ToString()))));
-            return s;
+            return string.Join(", ", keys.Select(k => (k.ToString() + ": " + (this.Data[k] == null ? "" : this.Data[k].ToString()))));
         }
     }
 }

@@ -116,8 +116,7 @@ namespace Utl
 
             // Select is lazy, so factory runs on each enumeration and sees the group's contents at
             // that time.
-            var listOfTargetElement = listGroups[groupName].Select(element => factory(element));
-            return listOfTargetElement;
+            return listGroups[groupName].Select(element => factory(element));
         }
 
         /// <summary>

@@ -665,8 +665,7 @@ namespace ProcessCodeLexer
 
         public Rule Clone()
         {
-            var r = new Rule(this);
-            return r;
+            return new Rule(this);
         }
     }
 }

@@ -180,9 +180,7 @@ namespace ProcessCodeTranslator.CALLEMEX
             }
 
             //F___1_df_v__V_F_1[F_1]/k3o__K_2
-            var res = new string(charBlocks, 0, j);
-
-            return res;
+            return new string(charBlocks, 0, j);
         }
 
         /// <summary>
