@@ -814,7 +814,7 @@ namespace AlriBex {
 
                     // Codes 0 to 4 map directly to CType_e. Any other code becomes Unknown with
                     // ArrayIndex -1.
-                    if ((ptr[nIndex] < 5) && (ptr[nIndex] >= 0)) {
+                    if ((ptr[nIndex] < (int)CType_e.NumOfTypes) && (ptr[nIndex] >= 0)) {
                         var.Type = (CType_e)ptr[nIndex];
                         var.ArrayIndex = pos[nIndex];
                         if (var.Type == CType_e.REALARRAY) {

@@ -165,7 +165,7 @@ namespace SumoGUITools.Controls
             // Sizes the form to hold exactly nine swatch columns plus the outer margins. wdiff
             // adds back the border and title bar, because Width includes them and ClientRectangle
             // does not.
-            Width = (int)(wdiff + _margin * 2 + 9 * (_buttonwidth + _innermargin));
+            Width = (int)(wdiff + _margin * 2 + RowLength * (_buttonwidth + _innermargin));
             // The fields and the OK button sit at columns 1, 3, 5 and 7, and each spans two
             // columns (see the widths below). Column 0 stays free for the selected colour swatch.
             nud_red.Left = (int)(1 * (_buttonwidth + _innermargin) + _margin);
@@ -185,11 +185,11 @@ namespace SumoGUITools.Controls
                     string title = AlriBex.Language.Entry(palette.Title);
                     SizeF titlesize = gr.MeasureString(title, GUIUtility.DefaultFont);
                     y += titlesize.Height;
-                    int nTotalItems = 9 + (palette == _custom_palette ? 0 : -1);
+                    int nTotalItems = RowLength + (palette == _custom_palette ? 0 : -1);
                     // Rounds the swatch count up to whole rows of nine, with one extra slot on the
                     // custom palette for its add button. For example, 15 chart colours give (15 +
                     // 8) / 9 = 2 rows, and an empty custom palette gives (0 + 9) / 9 = 1 row.
-                    int rows = (palette.Colors.Count + nTotalItems) / 9;
+                    int rows = (palette.Colors.Count + nTotalItems) / RowLength;
                     // This height sum has to match what PaintPalette draws: title, rows * (button
                     // + inner margin), minus one inner margin, plus the outer margin. If the two
                     // drift apart, the number fields and the OK button end up misaligned.
