@@ -125,17 +125,17 @@ namespace AlriBex.Support
 
             //Sanitize the file and get all invalid charters
             char[] chars = filename.ToCharArray();
-            bool TrueValue = true;
+            bool isValid = true;
             for (int i = 0; i < chars.Length; i++)
             {
                 if (invalidChars.Contains(chars[i]) || chars[i] == ';')
                 {
                     chars[i] = '_';
-                    TrueValue = false;
+                    isValid = false;
                 }
             }
 
-            if(TrueValue)
+            if(isValid)
                 return filename;
 
             string sanitizedFileName = new string(chars);
