@@ -271,7 +271,7 @@ namespace Sumo.GUI.Main
                 {
                     var fi = tempLoopVar_Fi;
 
-                    // PLANT-5509: Ignore peoples' files
+                    // Ignore peoples' files
                     if (SumoFileHandler.IgnoreFile(fi))
                         continue;
 

@@ -1509,7 +1509,7 @@ namespace Sumo.GUI.Charts.Tables
 
 		private void MsDown_Cell(CustomCharts.TableChartHitTestResult hittest, MouseEventArgs e)
 		{
-			// Bug #41315: [Table] when cell containing value is selected and right mouse button is pressed, selection is deleted
+			// A right click on a cell inside the selection keeps the selection
 			if ( e.Button == MouseButtons.Right )
 			{
 				int rowid = hittest.RowIndex;

@@ -185,7 +185,7 @@ namespace Sumo.GUI.Charts.Timecharts
         #endregion
 
         #region Rename
-        //OXY-14-RENAME Handle renames
+        // Handle renames
         private void RenameCommandHappened(INameManipulatingCommand command)
         {
             bool done = false;

@@ -1211,7 +1211,7 @@ namespace Sumo.GUI.Panels.Simulation
             }
 
 
-            #region Visszaállitva az előző, ezt már nem gondolom, hogy sokszor kéne hívni a 458-as ticket miatt
+            #region Visszaállitva az előző, ezt már nem gondolom, hogy sokszor kéne hívni
 
             bool first = true;
 
