@@ -267,10 +267,8 @@ namespace Sumo.GUI.Main
 
             if (di.Exists)
             {
-                foreach (FileInfo tempLoopVar_Fi in di.GetFiles("*.pdf"))
+                foreach (FileInfo fi in di.GetFiles("*.pdf"))
                 {
-                    var fi = tempLoopVar_Fi;
-
                     // Ignore peoples' files
                     if (SumoFileHandler.IgnoreFile(fi))
                         continue;

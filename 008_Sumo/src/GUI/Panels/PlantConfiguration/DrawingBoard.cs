@@ -66,9 +66,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			bool @bool = GSE.Settings.INI.GetBoolean("Configure_ShowManualOptions", false);
 			// The manual tab appears when the INI setting asks for it, or when the shown unit was
 			// not chosen automatically.
-			bool flag = this._elementinfoshown != null && !this._elementinfoshown.AutoChosenPU;
-			bool flag2 = @bool || flag;
-			if (flag2)
+			if (@bool || this._elementinfoshown != null && !this._elementinfoshown.AutoChosenPU)
 			{
 				// The tabs are rebuilt only when the count is wrong. pn_locals is always index 0
 				// and pn_puselect index 1, and other methods select tabs by these indexes.
@@ -98,15 +96,13 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 				// The scroll range is content height minus visible height, never below 0. For
 				// example, an estimated 600 with a toolbox height of 210 gives 390.
 				float num = this.cv_toolbox.EstimatedHeight - (float)this.cv_toolbox.Height;
-				bool flag = num < 0f;
-				if (flag)
+				if (num < 0f)
 				{
 					num = 0f;
 				}
 				// After a shrink, an offset past the new maximum is pulled back. The scrollbar and
 				// toolbox are updated together so they stay in step.
-				bool flag2 = num < this.pn_left.VerticalScrollBar.Value;
-				if (flag2)
+				if (num < this.pn_left.VerticalScrollBar.Value)
 				{
 					this.pn_left.VerticalScrollBar.Value = num;
 					this.cv_toolbox.ScrollUp = num;
@@ -137,8 +133,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		{
 			// When shown again, the scroll range and the splitter positions are taken back from
 			// the project.
-			bool flag = this.Visible && this._table != null;
-			if (flag)
+			if (this.Visible && this._table != null)
 			{
 				this.pn_left_Resize(this, null);
 				this.fp.VerticalSplit = (float)this._table.Project.VerticalSplitterPercentagle;
@@ -165,19 +160,16 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 
 		public void ConnectBDBToPanel(BasicDrawingBoard drawingBoard)
 		{
-			bool flag = drawingBoard == null;
-			if (!flag)
+			if (drawingBoard != null)
 			{
 				// Only the first board passed in is kept. Later calls reuse it.
-				bool flag2 = this.pn == null;
-				if (flag2)
+				if (this.pn == null)
 				{
 					this.pn = drawingBoard;
 				}
 				// A board already inside pn_right is not set up again, so the drag handlers are
 				// never attached twice.
-				bool flag3 = this.pn_right.Contains(this.pn);
-				if (!flag3)
+				if (!this.pn_right.Contains(this.pn))
 				{
 					this.pn.AllowBasicUnitSelect = true;
 					this.pn.WarnEmptyPorts = true;
@@ -197,8 +189,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 
 		public void DisconnectBDBFromPanel()
 		{
-			bool flag = this.pn != null && this.pn_right.Contains(this.pn);
-			if (flag)
+			if (this.pn != null && this.pn_right.Contains(this.pn))
 			{
 				// The handlers are detached here so that a later ConnectBDBToPanel does not stack
 				// a second set.
@@ -213,8 +204,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B36 RID: 11062 RVA: 0x0010511C File Offset: 0x0010331C
 		private void pn_ActivateDragDrop()
 		{
-			bool flag = this.pn != null;
-			if (flag)
+			if (this.pn != null)
 			{
 				this.pn.AllowDrop = true;
 				this.pn.DragEnter += new DragEventHandler(this.pn_DragEnter);
@@ -227,8 +217,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B37 RID: 11063 RVA: 0x001051B4 File Offset: 0x001033B4
 		private void pn_DragOver(object sender, DragEventArgs e)
 		{
-			bool flag = this._unitDraggedOntoTheBoard != null;
-			if (flag)
+			if (this._unitDraggedOntoTheBoard != null)
 			{
 				Point p = this.pn.PointToClient(new Point(e.X, e.Y));
 				PointF pointF = this.pn.PlantView.TableCoords(p.X, p.Y);
@@ -241,8 +230,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B38 RID: 11064 RVA: 0x00105248 File Offset: 0x00103448
 		private void pn_DragLeave(object sender, EventArgs e)
 		{
-			bool flag = this._unitDraggedOntoTheBoard != null;
-			if (flag)
+			if (this._unitDraggedOntoTheBoard != null)
 			{
 				this._table.CancelAddingUnit(this._unitDraggedOntoTheBoard);
 				UndoManager.Instance.FinishGroupCommandExecution();
@@ -263,15 +251,13 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		{
 			// The unit is loaded from the palette before dragging starts. If that fails, the drag
 			// never begins.
-			bool flag = !this._table.UnitPalette.EnsureLoad((ProcUnit)e.Object);
-			if (flag)
+			if (!this._table.UnitPalette.EnsureLoad((ProcUnit)e.Object))
 			{
 				SumoMessageBox.Show(this._lang.Translate("@ERROR_DRAWINGBOARD_IO_CANNOTLOADUNIT", new string[0]), this._lang.Translate("@ERROR_GUI_TITLE", new string[0]), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			else
 			{
-				bool flag2 = this.pn != null;
-				if (flag2)
+				if (this.pn != null)
 				{
 					// DoDragDrop blocks until the drag ends. The payload must be an
 					// ObjectSelectedEventArgs, because pn_DragEnter asks only for that type and
@@ -286,12 +272,10 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		{
 			// Once a drag is in progress, a repeated DragEnter is ignored, so a second group is
 			// never opened on top of the first.
-			bool flag = this._unitDraggedOntoTheBoard != null;
-			if (!flag)
+			if (this._unitDraggedOntoTheBoard == null)
 			{
 				ObjectSelectedEventArgs objectSelectedEventArgs = (ObjectSelectedEventArgs)e.Data.GetData(typeof(ObjectSelectedEventArgs));
-				bool flag2 = objectSelectedEventArgs != null;
-				if (flag2)
+				if (objectSelectedEventArgs != null)
 				{
 					// The group must be open before CreateUnit runs, so that AddUnit is recorded
 					// inside it and pn_DragLeave or pn_DragDrop can close it.
@@ -311,12 +295,10 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B3B RID: 11067 RVA: 0x001053E4 File Offset: 0x001035E4
 		private void pn_DragDrop(object sender, DragEventArgs e)
 		{
-			bool flag = this._unitDraggedOntoTheBoard != null;
-			if (flag)
+			if (this._unitDraggedOntoTheBoard != null)
 			{
 				// When the group is not accepted, the board keeps no selected unit.
-				bool flag2 = !UndoManager.Instance.FinishGroupCommandExecution();
-				if (flag2)
+				if (!UndoManager.Instance.FinishGroupCommandExecution())
 				{
 					this.pn.PlantView.Selected = null;
 				}
@@ -330,9 +312,8 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B3C RID: 11068 RVA: 0x00105458 File Offset: 0x00103658
 		private ProcUnit CreateUnit(Point p)
 		{
-			bool flag = this.pn != null;
 			ProcUnit result;
-			if (flag)
+			if (this.pn != null)
 			{
 				Point point = this.pn.PointToClient(p);
 				PointF pointF = this.pn.PlantView.TableCoords(point.X, point.Y);
@@ -340,8 +321,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 				this.pn.PlantView.Selected = procUnit;
 				this.pn.PlantView.ClearUnitSelection();
 				this.pn.PlantView.AddUnitToSelection(procUnit);
-				bool flag2 = procUnit == null;
-				if (flag2)
+				if (procUnit == null)
 				{
 					result = null;
 				}
@@ -370,8 +350,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this._lang.AddControl(this.lb_notes, LanguageSupport.ControlText, "@TR_DRAWINGBOARD_LABEL_NOTES");
 			this._lang.AddControl(this.pn_locals, LanguageSupport.ControlText, "@TR_DRAWINGBOARD_BUTTON_AUTO");
 			this._lang.AddControl(this.pn_puselect, LanguageSupport.ControlText, "@TR_DRAWINGBOARD_BUTTON_MANUAL");
-			bool flag = this._table.Project != null;
-			if (flag)
+			if (this._table.Project != null)
 			{
 				this.fp.HorizontalSplit = (float)this._table.Project.HorizontalSplitterPercentagle;
 				this.fp.VerticalSplit = (float)this._table.Project.VerticalSplitterPercentagle;
@@ -398,8 +377,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 				foreach (MultiProcessUnit multiProcessUnit in UnitPalette.Instance().MultiPUs.Values)
 				{
 					ProcUnit defaultPrototype = multiProcessUnit.DefaultPrototype;
-					bool flag = defaultPrototype != null && defaultPrototype.Shared.MultiPU.ProcUnitType == wantedType;
-					if (flag)
+					if (defaultPrototype != null && defaultPrototype.Shared.MultiPU.ProcUnitType == wantedType)
 					{
 						// num is the thumbnail scale. At 1, a 40x30 prototype gives a 40x30
 						// bitmap.
@@ -409,16 +387,14 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 						// full list is restored right after PaintRec.
 						List<PUImageEntry> list = defaultPrototype.Shared.Images.ToList<PUImageEntry>();
 						defaultPrototype.Shared.Images.Clear();
-						bool flag2 = list.Count > 0;
-						if (flag2)
+						if (list.Count > 0)
 						{
 							defaultPrototype.Shared.Images.Add(list[list.Count - 1]);
 						}
 						ProcUnit.PUPaintOptions option = ProcUnit.PUPaintOptions.Envless;
 						// A proxy file equal to this sentinel makes the thumbnail paint with the
 						// Errorous option.
-						bool flag3 = defaultPrototype.Shared.ProxyForFile == "_FAILED_";
-						if (flag3)
+						if (defaultPrototype.Shared.ProxyForFile == "_FAILED_")
 						{
 							option |= ProcUnit.PUPaintOptions.Errorous;
 						}
@@ -433,9 +409,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this.cv_toolbox.Sort();
 			foreach (KeyValuePair<string, Category> keyValuePair2 in this.cv_toolbox.Categories)
 			{
-				bool flag4 = !this._categoryClosed.ContainsKey(keyValuePair2.Key);
-				bool flag5 = !flag4;
-				if (flag5)
+				if (this._categoryClosed.ContainsKey(keyValuePair2.Key))
 				{
 					keyValuePair2.Value.Closed = this._categoryClosed[keyValuePair2.Key];
 				}
@@ -447,28 +421,24 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		{
 			// The options scroll is reset only when a different unit is selected, not on a refresh
 			// of the same one.
-			bool flag = this._elementinfoshown != this.pn.PlantView.Selected;
-			if (flag)
+			if (this._elementinfoshown != this.pn.PlantView.Selected)
 			{
 				this.pn_puselect.VerticalScrollBar.Value = 0f;
 			}
 			this._elementinfoshown = this.pn.PlantView.Selected;
 			// When the global "Energy" attribute is off, pipe units are treated as no selection
 			// and get no options panel.
-			bool flag2 = this._elementinfoshown != null && !this._table.GetGlobalAttributeValue("Energy") && UnitPalette.Instance().IsPipeUnit(this._elementinfoshown);
-			if (flag2)
+			if (this._elementinfoshown != null && !this._table.GetGlobalAttributeValue("Energy") && UnitPalette.Instance().IsPipeUnit(this._elementinfoshown))
 			{
 				this._elementinfoshown = null;
 			}
-			bool flag3 = this._elementinfoshown != null;
-			if (flag3)
+			if (this._elementinfoshown != null)
 			{
 				bool flag4 = !this.pn.PlantView.Selected.AutoChosenPU;
 				bool flag5 = false;
 				// A unit with no GUI groups has nothing to choose automatically. It is forced to
 				// the manual tab and the auto tab is disabled.
-				bool flag6 = this.pn.PlantView.Selected != null && this.pn.PlantView.Selected.Shared.MultiPU.ModelBased.GUIGroups.Count == 0;
-				if (flag6)
+				if (this.pn.PlantView.Selected != null && this.pn.PlantView.Selected.Shared.MultiPU.ModelBased.GUIGroups.Count == 0)
 				{
 					flag5 = true;
 					flag4 = true;
@@ -518,11 +488,9 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B43 RID: 11075 RVA: 0x00105A34 File Offset: 0x00103C34
 		public void FromXML(XmlNode node)
 		{
-			foreach (object obj in node.ChildNodes)
+			foreach (XmlNode xmlNode in node.ChildNodes)
 			{
-				XmlNode xmlNode = (XmlNode)obj;
-				bool flag = xmlNode.Name == "srtdefinition";
-				if (flag)
+				if (xmlNode.Name == "srtdefinition")
 				{
 					GSE.PlantWide.FromXML(node);
 				}
@@ -539,8 +507,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 				{
 					// RichTextBox must be accessed on its UI thread, so calls from other threads
 					// are marshalled.
-					bool invokeRequired = base.InvokeRequired;
-					if (invokeRequired)
+					if (base.InvokeRequired)
 					{
 						base.Invoke(new MethodInvoker(delegate
 						{
@@ -572,12 +539,10 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B45 RID: 11077 RVA: 0x00105BAC File Offset: 0x00103DAC
 		public bool LoadNote(BasicProject project, string filename, bool rtf)
 		{
-			bool result;
 			try
 			{
 				string text = Path.Combine(project.ProjectDataPath, filename);
-				bool flag = SumoFileHandler.Exists(text);
-				if (flag)
+				if (SumoFileHandler.Exists(text))
 				{
 					using (StreamReader streamReader = new StreamReader(text))
 					{
@@ -586,8 +551,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 						// method returns true.
 						GSE.MainForm.Invoke(new MethodInvoker(delegate
 						{
-							bool flag2 = rtf;
-							if (flag2)
+							if (rtf)
 							{
 								this.rtb_notes.Rtf = txt;
 							}
@@ -597,8 +561,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 							}
 						}));
 					}
-					result = true;
-					return result;
+					return true;
 				}
 			}
 			catch (Exception e)
@@ -608,8 +571,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 			// A missing file returns false without reporting anything. A read failure also returns
 			// false and adds a project warning.
-			result = false;
-			return result;
+			return false;
 		}
 
 		// Token: 0x06002B46 RID: 11078 RVA: 0x0000C091 File Offset: 0x0000A291
@@ -641,16 +603,14 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			{
 				// Only units of the same multi-unit that are not already this variant are
 				// switched.
-				bool flag = procUnit2.Shared.MultiPU == procUnit.Shared.MultiPU && procUnit2.Shared.CompName != procUnit.Shared.CompName;
-				if (flag)
+				if (procUnit2.Shared.MultiPU == procUnit.Shared.MultiPU && procUnit2.Shared.CompName != procUnit.Shared.CompName)
 				{
 					list.Add(new ChangeProcessUnitCommand(this._table.Project, procUnit2, procUnit, false));
 				}
 			}
 			// No group is opened when nothing would change, so empty undo steps are never
 			// recorded. Grouping makes the whole multi-unit change undo in one step.
-			bool flag2 = list.Count > 0;
-			if (flag2)
+			if (list.Count > 0)
 			{
 				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
 				foreach (ChangeProcessUnitCommand cmd in list)
@@ -671,14 +631,12 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			bool flag = !this.pn.PlantView.Selected.Attributes.PULevelAttributes[e.Msg2].Value;
 			foreach (ProcUnit procUnit in this.pn.PlantView.SelectedUnits)
 			{
-				bool flag2 = procUnit.Attributes.PULevelAttributes.ContainsKey(e.Msg2) && procUnit.Attributes.PULevelAttributes[e.Msg2].Value != flag;
-				if (flag2)
+				if (procUnit.Attributes.PULevelAttributes.ContainsKey(e.Msg2) && procUnit.Attributes.PULevelAttributes[e.Msg2].Value != flag)
 				{
 					list.Add(new ChangeAttribute(procUnit, e.Msg2, flag));
 				}
 			}
-			bool flag3 = list.Count > 0;
-			if (flag3)
+			if (list.Count > 0)
 			{
 				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
 				foreach (ICommand cmd in list)
@@ -696,14 +654,12 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			foreach (ProcUnit procUnit in this.pn.PlantView.SelectedUnits)
 			{
 				// Only units of the same component as the primary selection get the option.
-				bool flag = procUnit.Shared.CompName == this.pn.PlantView.Selected.Shared.CompName && procUnit.ModelBased.GUIGroups[e.Msg1].Selected.Symbol != e.Msg2;
-				if (flag)
+				if (procUnit.Shared.CompName == this.pn.PlantView.Selected.Shared.CompName && procUnit.ModelBased.GUIGroups[e.Msg1].Selected.Symbol != e.Msg2)
 				{
 					list.Add(new ChangePUOption(this._table.Project, procUnit, e));
 				}
 			}
-			bool flag2 = list.Count > 0;
-			if (flag2)
+			if (list.Count > 0)
 			{
 				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
 				foreach (ICommand cmd in list)
@@ -722,21 +678,18 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			List<ICommand> list = new List<ICommand>();
 			// With units selected but no primary selection, the first selected unit becomes
 			// primary, because the loop compares against it.
-			bool flag = this.pn.PlantView.Selected == null && this.pn.PlantView.SelectedUnits.Any<ProcUnit>();
-			if (flag)
+			if (this.pn.PlantView.Selected == null && this.pn.PlantView.SelectedUnits.Any<ProcUnit>())
 			{
 				this.pn.PlantView.Selected = this.pn.PlantView.SelectedUnits.First<ProcUnit>();
 			}
 			foreach (ProcUnit procUnit in this.pn.PlantView.SelectedUnits)
 			{
-				bool flag2 = procUnit.Shared.CompName == this.pn.PlantView.Selected.Shared.CompName && procUnit.Attributes.AttributeGroups[agname].Selected.Symbol != e.Msg2;
-				if (flag2)
+				if (procUnit.Shared.CompName == this.pn.PlantView.Selected.Shared.CompName && procUnit.Attributes.AttributeGroups[agname].Selected.Symbol != e.Msg2)
 				{
 					list.Add(new ChangeAttributeGroupSelection(procUnit, agname, e.Msg2, this._elementinfoshown.AutoChosenPU));
 				}
 			}
-			bool flag3 = list.Count > 0;
-			if (flag3)
+			if (list.Count > 0)
 			{
 				UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
 				foreach (ICommand cmd in list)
@@ -752,22 +705,19 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		{
 			// Msg1 selects the kind of change. Any value not matched here is treated as a GUI
 			// group name.
-			bool flag = e.Msg1 == "__Manual";
-			if (flag)
+			if (e.Msg1 == "__Manual")
 			{
 				this.AttributeClicked_Manual(e);
 			}
 			else
 			{
-				bool flag2 = e.Msg1 == "__Attributes";
-				if (flag2)
+				if (e.Msg1 == "__Attributes")
 				{
 					this.AttributeClicked_Attribute(e);
 				}
 				else
 				{
-					bool flag3 = e.Msg1.StartsWith("__/");
-					if (flag3)
+					if (e.Msg1.StartsWith("__/"))
 					{
 						this.AttributeClicked_AttributeGroup(e);
 					}
@@ -785,14 +735,11 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B4D RID: 11085 RVA: 0x00106370 File Offset: 0x00104570
 		private void tc_puoptions_TabSelected(object sender, int e)
 		{
-			bool flag = this._elementinfoshown == null;
-			if (!flag)
+			if (this._elementinfoshown != null)
 			{
-				bool flag2 = this.tc_puoptions.SelectedIndex == 0;
-				if (flag2)
+				if (this.tc_puoptions.SelectedIndex == 0)
 				{
-					bool flag3 = this.pn.PlantView.Selected != null;
-					if (flag3)
+					if (this.pn.PlantView.Selected != null)
 					{
 						this._elementinfoshown = this.pn.PlantView.Selected;
 						bool autoChosenPU = this.pn.PlantView.Selected.AutoChosenPU;
@@ -846,8 +793,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B51 RID: 11089 RVA: 0x0000C0F4 File Offset: 0x0000A2F4
 		protected override void Dispose(bool disposing)
 		{
-			bool flag = disposing && this.components != null;
-			if (flag)
+			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
 			}
