@@ -146,7 +146,7 @@ namespace Sumo.GUI.Basic.Buttons
             gr.FillRectangle(SumoSettings.ButtonColors.Br_PressedLeft, pos, 0, Width / 2, Height);
             gr.DrawRectangle(SumoSettings.ButtonColors.Pen_Pressed, pos, 0, Width / 2 - 1, Height - 1);
             DrawIcon(gr, LeftIcon, 0);
-            DrawIcon(gr, RightIcon, (int)Width / 2);
+            DrawIcon(gr, RightIcon, Width / 2);
 
             // Each label starts after a Height-wide icon square. At Width 150 and Height 40 the
             // labels span 40 to 75 and 115 to 150.

@@ -212,12 +212,12 @@ namespace Sumo.GUI.Basic.Drawingboards
             if (_hscrollbar != null)
             {
                 _hscrollbar.AttachedToControl = null;
-                ((AlriBex.Support.Event<EventArgs>)_hscrollbar.ValueChanged).Unregister(BasicDrawingBoard_Scroll);
+                _hscrollbar.ValueChanged.Unregister(BasicDrawingBoard_Scroll);
             }
             if (_vscrollbar != null)
             {
                 _vscrollbar.AttachedToControl = null;
-                ((AlriBex.Support.Event<EventArgs>)_vscrollbar.ValueChanged).Unregister(BasicDrawingBoard_Scroll);
+                _vscrollbar.ValueChanged.Unregister(BasicDrawingBoard_Scroll);
             }
 
             _hscrollbar = hscroll;
@@ -231,7 +231,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 // the preferred range afterwards.
                 _hscrollbar.Bounded = false;
                 _hscrollbar.Value = _plantview.ScrollHorizontal;
-                ((AlriBex.Support.Event<EventArgs>)_hscrollbar.ValueChanged).RegisterPermanent(BasicDrawingBoard_Scroll);
+                _hscrollbar.ValueChanged.RegisterPermanent(BasicDrawingBoard_Scroll);
                 _hscrollbar.WheelShift = true;
             }
             if (_vscrollbar != null)
@@ -240,7 +240,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 _vscrollbar.AttachedToControl = this;
                 _vscrollbar.Bounded = false;
                 _vscrollbar.Value = _plantview.ScrollVertical;
-                ((AlriBex.Support.Event<EventArgs>)_vscrollbar.ValueChanged).RegisterPermanent(BasicDrawingBoard_Scroll);
+                _vscrollbar.ValueChanged.RegisterPermanent(BasicDrawingBoard_Scroll);
                 _vscrollbar.WheelShift = false;
             }
             ForceBoundaryFix();

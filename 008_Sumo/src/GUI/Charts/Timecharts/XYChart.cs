@@ -387,7 +387,7 @@ namespace Sumo.GUI.Charts.Timecharts
 
             // handle data  load from legacy storage format
             if (!String.IsNullOrEmpty(datasrcop) && datasrcop.EndsWith(".dat"))
-                ((ITimeChartSerializer)new SimpleBinaryTimeChartSerializer()).Load(_chart, GSE.Project, Path.Combine(GSE.Project.ProjectDataPath, datasrcop), 1);
+                new SimpleBinaryTimeChartSerializer().Load(_chart, GSE.Project, Path.Combine(GSE.Project.ProjectDataPath, datasrcop), 1);
         }
     }
 }

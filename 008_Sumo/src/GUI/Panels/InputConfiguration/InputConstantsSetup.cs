@@ -440,7 +440,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
 			// After launching, the button takes the same highlight used for tools present for the
 			// unit.
 			if (s != null)
-				(s as Control).BackColor = SumoSettings.CommonColors.Col_Hover;
+				s.BackColor = SumoSettings.CommonColors.Col_Hover;
 		}
         #endregion
         #region Construction

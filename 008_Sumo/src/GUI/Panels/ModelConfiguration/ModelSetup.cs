@@ -446,7 +446,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration
           string com = string.Empty;
           foreach (ProcUnit pu in this.pn.PlantView.SelectedUnits)
           {
-            Parameter gp = (Parameter)table.Tag; // same parameters
+            Parameter gp = table.Tag; // same parameters
             if (pu.CustomParameters.ContainsKey(gp))
             {
               cp = pu.CustomParameters[gp];

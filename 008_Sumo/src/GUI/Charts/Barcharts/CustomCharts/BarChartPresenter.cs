@@ -340,7 +340,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                 hc.startX = (float)(xY0.X + (counter * Spaceing));
                 hc.endX = (float)(xY0.X + (counter * Spaceing) + Spaceing);
                 gr.DrawString(name, SumoGUITools.GUIUtility.DefaultFont, _br, (float)(xY0.X + (counter * Spaceing) + Spaceing / 2 - Size.Width / 2), _height - Size.Height);
-                gr.DrawLine(_pn, (float)hc.endX, XY1.Y - xY0.Y / 2, (float)(xY0.X + (counter * Spaceing)+Spaceing), XY1.Y + xY0.Y / 2);
+                gr.DrawLine(_pn, hc.endX, XY1.Y - xY0.Y / 2, (float)(xY0.X + (counter * Spaceing)+Spaceing), XY1.Y + xY0.Y / 2);
                 if (nullline)
                 {
                     gr.DrawLine(_pn, (float)(xY0.X + counter * Spaceing + Spaceing), xAxleY - xY0.Y / 2, (float)(xY0.X + counter * Spaceing + Spaceing), xAxleY + xY0.Y / 2);
