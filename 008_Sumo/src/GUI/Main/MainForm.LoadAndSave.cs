@@ -154,7 +154,7 @@ namespace Sumo.GUI.Main
 
                 this.Invoke(new MethodInvoker(() => setProjectNameInTitle(_currentProject.Name)));
 
-                _currentProject.Ev_LoadingEvent("Setting Tabs", 49);
+                _currentProject.Ev_LoadingEvent("Setting Tabs", Support.DataManipulation.Constants.Loading.SetTabs);
                 _table = _currentProject.Plant;
                 this.Invoke(new MethodInvoker(() =>
                 {
@@ -164,7 +164,7 @@ namespace Sumo.GUI.Main
                 }));
                 _firstSave = false;
 
-                _currentProject.Ev_LoadingEvent("Setting Charts", 50);
+                _currentProject.Ev_LoadingEvent("Setting Charts", Support.DataManipulation.Constants.Loading.SetCharts);
                 this.Invoke(new MethodInvoker(() =>
                 {
                     foreach (var o in _currentProject.Results.Outputs)
@@ -185,7 +185,7 @@ namespace Sumo.GUI.Main
                     }
                     _currentProject.ErrorManager.AddError(Logic.Projects.BasicErrorTypes.Info,
                         Support.Conversion.LanguageSupport.Instance().Translate("@PROJECTISSUES_SYSTEMCODE_CHANGED", Array.Empty<string>()),
-                        Support.Conversion.LanguageSupport.Instance().Translate("@PROJECTISSUES_SYSTEMCODE_CHANGED_SUGGESTION", Array.Empty<string>()), 110);
+                        Support.Conversion.LanguageSupport.Instance().Translate("@PROJECTISSUES_SYSTEMCODE_CHANGED_SUGGESTION", Array.Empty<string>()), Support.DataManipulation.Constants.IssuePriorities.SystemCode);
                 }
 
                 //Check if plantwide file was changed outside of program
@@ -197,7 +197,7 @@ namespace Sumo.GUI.Main
                     _currentProject.PlantwideMD5 = rrr;
                     _currentProject.IsPlantModified = true;
                     _currentProject.ErrorManager.AddError(Logic.Projects.BasicErrorTypes.Info,
-                        Support.Conversion.LanguageSupport.Instance().Translate("@PROJECTISSUES_PLANTWIDECODE_CHANGED", Array.Empty<string>()), "", 10);
+                        Support.Conversion.LanguageSupport.Instance().Translate("@PROJECTISSUES_PLANTWIDECODE_CHANGED", Array.Empty<string>()), "", Support.DataManipulation.Constants.IssuePriorities.PlantWide);
                 }
 
                 if (!Support.DataManipulation.SumoSettings.GUISettings.PullExamples && AlriBex.Support.SumoFileHandler.Exists(_currentProject.ModelDllPath))
@@ -228,7 +228,7 @@ namespace Sumo.GUI.Main
                         _firstbuild = false;
                         if (!_currentProject.IsPlantModified)
                         {
-                            _currentProject.Ev_LoadingEvent("Loading Model DLL", 51);
+                            _currentProject.Ev_LoadingEvent("Loading Model DLL", Support.DataManipulation.Constants.Loading.LoadModelDLLStart);
                             GSE.Engine.LoadModel(_currentProject.ModelDllPath, _currentProject.Plant);
                         }
                         else
@@ -251,7 +251,7 @@ namespace Sumo.GUI.Main
                         if (_currentProject.ErrorManager.ErrorsList.Count > 0)
                         {
                             _firstbuild = true;
-                            _currentProject.Ev_LoadingEvent("Populating error board", 98);
+                            _currentProject.Ev_LoadingEvent("Populating error board", Support.DataManipulation.Constants.Loading.PopulateErrorBoard);
                             _errorpanel.PopulateProjectInfo(_currentProject);
                             _errorpanel.Show();
                             _firstSave = true;
@@ -313,7 +313,7 @@ namespace Sumo.GUI.Main
                     _currentProject.IsProjectModified = false;
                     setProjectNameInTitle(_currentProject.Name);
 
-                    _currentProject.Ev_LoadingEvent("Load finished", 100);
+                    _currentProject.Ev_LoadingEvent("Load finished", Support.DataManipulation.Constants.Loading.LoadingFinished);
 
                     // An autosave is offered only when it is newer than the stamp of the project
                     // just loaded.
@@ -348,7 +348,7 @@ namespace Sumo.GUI.Main
                 else
                 {
                     _currentProject.IsPlantModified = true;
-                    _currentProject.Ev_LoadingEvent("Load finished", 100);
+                    _currentProject.Ev_LoadingEvent("Load finished", Support.DataManipulation.Constants.Loading.LoadingFinished);
                 }
                 
                 this.Invoke(new MethodInvoker(() =>

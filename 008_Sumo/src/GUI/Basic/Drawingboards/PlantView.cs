@@ -577,8 +577,8 @@ namespace Sumo.GUI.Basic.Drawingboards
         /// </summary>
         public void ZoomAt(float x, float y, float newzoom)
         {
-            if (newzoom < 0.05f) newzoom = 0.05f;
-            else if (newzoom > 8f) newzoom = 8f;
+            if (newzoom < Constants.WorkingTable.MinZoom) newzoom = Constants.WorkingTable.MinZoom;
+            else if (newzoom > Constants.WorkingTable.MaxZoom) newzoom = Constants.WorkingTable.MaxZoom;
             ScrollHorizontal += x * (newzoom - Zoom);
             ScrollVertical += y * (newzoom - Zoom);
             Zoom = newzoom;

@@ -1140,7 +1140,7 @@ namespace Sumo.GUI.Charts.Tables
 											}
 											else
 											{
-												table.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@ERROR_TABLE_LOAD_VARIABLEPARSING", new string[] { row.Attributes["symbol"].Value == null ? "(null)" : row.Attributes["symbol"].Value }), LanguageSupport.Instance().Translate("@ERROR_TABLE_LOAD_VARIABLEPARSING_SUGGESTION"), 0);
+												table.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@ERROR_TABLE_LOAD_VARIABLEPARSING", new string[] { row.Attributes["symbol"].Value == null ? "(null)" : row.Attributes["symbol"].Value }), LanguageSupport.Instance().Translate("@ERROR_TABLE_LOAD_VARIABLEPARSING_SUGGESTION"), Constants.IssuePriorities.Chart);
 											}
 										}
 

@@ -663,7 +663,7 @@ namespace Sumo.GUI.Charts.Timecharts
             {
                 GSE.Project.ErrorManager.AddError(BasicErrorTypes.Warning,
                     LanguageSupport.Instance().Translate("@PROJECTISSUES_XAXLEMISSING", node.ParentNode.Attributes["name"] == null ? "(null)" : node.ParentNode.Attributes["name"].Value, node.Attributes["xaxle"].Value),
-                    LanguageSupport.Instance().Translate("@PROJECTISSUES_XAXLEMISSING_SUGGESTION"), 0);
+                    LanguageSupport.Instance().Translate("@PROJECTISSUES_XAXLEMISSING_SUGGESTION"), Constants.IssuePriorities.Chart);
                 _chart.XAxleConversion = UnitConverter.MasterInstance.GetConversion("ms", xunit);
             }
             if (_chart.XAxleConversion == null)
@@ -725,7 +725,7 @@ namespace Sumo.GUI.Charts.Timecharts
                             {
                                 GSE.Project.ErrorManager.AddError(BasicErrorTypes.Warning,
                                     LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING", node.ParentNode.Attributes["name"] == null ? "(null)" : node.ParentNode.Attributes["name"].Value, child.Attributes["name"].Value),
-                                    LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING_SUGGESTION"), 0);
+                                    LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING_SUGGESTION"), Constants.IssuePriorities.Chart);
                                 break;
                             }
                             item.ArrayIndex = arrayIndex;

@@ -276,7 +276,7 @@ namespace Sumo.GUI.Charts.Timecharts
                     LanguageSupport.Instance().Translate("@PROJECTISSUES_XAXLEMISSING",
                          new[] { node.ParentNode.Attributes["name"] == null ? "(null)" : node.ParentNode.Attributes["name"].Value, node.Attributes["xaxle"].Value }),
                     LanguageSupport.Instance().Translate("@PROJECTISSUES_XAXLEMISSING_SUGGESTION"),
-                    0);
+                    Constants.IssuePriorities.Chart);
             }
             foreach (XmlNode child in node.ChildNodes)
             {
@@ -313,7 +313,7 @@ namespace Sumo.GUI.Charts.Timecharts
                                     LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING",
                                         new[] { node.ParentNode.Attributes["name"] == null ? "(null)" : node.ParentNode.Attributes["name"].Value, child.Attributes["name"].Value }),
                                     LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING_SUGGESTION"),
-                                    0);
+                                    Constants.IssuePriorities.Chart);
 
                         }
                         else

@@ -569,7 +569,7 @@ namespace Sumo.GUI.Panels.PlantWide
               }
             }
           } else {
-            _table.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@PROJECTISSUES_UNKNOWNPLANTWIDE", childNode.Name), LanguageSupport.Instance().Translate("@PROJECTISSUES_UNKNOWNPLANTWIDE_SUGGESTION"), 10);
+            _table.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@PROJECTISSUES_UNKNOWNPLANTWIDE", childNode.Name), LanguageSupport.Instance().Translate("@PROJECTISSUES_UNKNOWNPLANTWIDE_SUGGESTION"), Constants.IssuePriorities.PlantWide);
           }
         }
         catch (Exception e) {
@@ -579,7 +579,7 @@ namespace Sumo.GUI.Panels.PlantWide
             eqName = gt.Title;
             tc.RemoveTab(gt);
           }
-          _table.Project.ErrorManager.AddError(BasicErrorTypes.Error, $"could not load {eqName} in plantwide", "", 10);
+          _table.Project.ErrorManager.AddError(BasicErrorTypes.Error, $"could not load {eqName} in plantwide", "", Constants.IssuePriorities.PlantWide);
           GSE.Logger.LogException(e);
         }
       }

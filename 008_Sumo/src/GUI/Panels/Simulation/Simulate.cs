@@ -1547,7 +1547,7 @@ namespace Sumo.GUI.Panels.Simulation
 
             bt_reset.BackColor = Color.Blue;
 
-            this.StartContinueCore(true, 0, 3600000);
+            this.StartContinueCore(true, 0, Constants.UnitConversion.HOURS_TO_MS);
         }
 
         /// <summary>
@@ -2158,7 +2158,7 @@ namespace Sumo.GUI.Panels.Simulation
         {
             _engine.SendCommand("maptoic");
             _engine.SendCommand("mode steady");
-            StartContinueCore(true, 0, 3600 * 24 * 1000);
+            StartContinueCore(true, 0, Constants.UnitConversion.DAY_TO_MS);
         }
 
         /// <summary>
