@@ -189,12 +189,12 @@ namespace Sumo.GUI.Main
                 }
 
                 //Check if plantwide file was changed outside of program
-                string rrr = Support.Conversion.DConv.MD5ofFile(_currentProject.GetPlantWideCodeFilePathInvariant());
+                string plantwideMD5 = Support.Conversion.DConv.MD5ofFile(_currentProject.GetPlantWideCodeFilePathInvariant());
                 // A plant-wide code file edited outside the program marks the plant as modified.
                 // That stops the existing model DLL from loading below.
-                if (rrr != _currentProject.PlantwideMD5)
+                if (plantwideMD5 != _currentProject.PlantwideMD5)
                 {
-                    _currentProject.PlantwideMD5 = rrr;
+                    _currentProject.PlantwideMD5 = plantwideMD5;
                     _currentProject.IsPlantModified = true;
                     _currentProject.ErrorManager.AddError(Logic.Projects.BasicErrorTypes.Info,
                         Support.Conversion.LanguageSupport.Instance().Translate("@PROJECTISSUES_PLANTWIDECODE_CHANGED", Array.Empty<string>()), "", Support.DataManipulation.Constants.IssuePriorities.PlantWide);
@@ -273,7 +273,7 @@ namespace Sumo.GUI.Main
 
                 // DateTime.MinValue is used so that any found autosave compares as newer. If none
                 // is found, the stamp stays at MinValue and the prompt below is skipped.
-                DateTime chkem = DateTime.MinValue;
+                DateTime newestAutosaveStamp = DateTime.MinValue;
                 //Delete memory copies after trying to open a project
                 try
                 {
@@ -303,9 +303,9 @@ namespace Sumo.GUI.Main
                     foreach (var info in Support.DataManipulation.AutoSaveInfo.RestoreInfosFromDirectory(_currentProject.Name))
                     {
                         GSE.Logger.LogDebug("GUI_OPERATION", "Found autosave: " + info.FileName);
-                        if (info.TimeStamp > chkem)
+                        if (info.TimeStamp > newestAutosaveStamp)
                         {
-                            chkem = info.TimeStamp;
+                            newestAutosaveStamp = info.TimeStamp;
                             newestasi = info;
                         }
                     }
@@ -317,7 +317,7 @@ namespace Sumo.GUI.Main
 
                     // An autosave is offered only when it is newer than the stamp of the project
                     // just loaded.
-                    if (chkem > _loadedProjectStamp)
+                    if (newestAutosaveStamp > _loadedProjectStamp)
                     {
                         DialogResult dres = DialogResult.No;
                         this.Invoke(new MethodInvoker(() =>

@@ -396,9 +396,9 @@ namespace Sumo.GUI.Main
             // Same toggle as EnergyMode, applied to the CFPcalc option table.
             if (e.Message == "CFPMode")
             {
-                GroupCommand newEnergyModeGroup = new GroupCommand();
-                newEnergyModeGroup.Context = Constants.UndoManager.LayoutModifyCommand;
-                UndoManager.Instance.BeginGroupCommandExecution(newEnergyModeGroup);
+                GroupCommand newCFPModeGroup = new GroupCommand();
+                newCFPModeGroup.Context = Constants.UndoManager.LayoutModifyCommand;
+                UndoManager.Instance.BeginGroupCommandExecution(newCFPModeGroup);
                 var ceTable = msetup.ModelOptions.Tables["CFPcalc"];
                 var ceOption = ceTable.Rows[0];
                 for (int i = 1; i < ceTable.Rows.Count; i++)
@@ -522,17 +522,17 @@ namespace Sumo.GUI.Main
             GroupCommand chapeau = new GroupCommand();
             chapeau.AddCommand(new ChangeGlobalModelCommand(_currentProject, e.Table, e.OldModel, e.NewModel));
 
-            string test = ("model " + e.NewModel.Name).ToLowerInvariant();
-            bool test2 = false;
+            string modelOption = ("model " + e.NewModel.Name).ToLowerInvariant();
+            bool modelOptionFound = false;
             foreach (var entry in this.msetup.AdvancedMOP.Table.Rows)
             {
-                if (test == entry.Value.ToLowerInvariant())
+                if (modelOption == entry.Value.ToLowerInvariant())
                 {
-                    test2 = true;
+                    modelOptionFound = true;
                     chapeau.AddCommand(new ChangeModelOptionCommand(_currentProject, msetup.AdvancedMOP.Table, entry));
                 }
             }
-            if (test2 == false)
+            if (modelOptionFound == false)
             {
                 chapeau.AddCommand(new ChangeModelOptionCommand(_currentProject, msetup.AdvancedMOP.Table, msetup.AdvancedMOP));
             }

@@ -446,11 +446,11 @@ namespace Sumo.GUI.Main
             ToolStripMenuItem langitem = (ToolStripMenuItem)sender;
             // The item text is the language name added in SetupLanguage, so it can be passed
             // straight to ChangeLanguage.
-            string science = langitem.Text;
+            string languageName = langitem.Text;
 
             try
             {
-                LanguageSupport.Instance().ChangeLanguage(science);
+                LanguageSupport.Instance().ChangeLanguage(languageName);
                 Refresh();
             }
             catch (Exception ex)

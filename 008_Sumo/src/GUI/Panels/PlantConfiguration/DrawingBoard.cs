@@ -63,10 +63,10 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		// Token: 0x06002B30 RID: 11056 RVA: 0x00104E84 File Offset: 0x00103084
 		internal void ApplyManualOptions()
 		{
-			bool @bool = GSE.Settings.INI.GetBoolean("Configure_ShowManualOptions", false);
+			bool showManualOptions = GSE.Settings.INI.GetBoolean("Configure_ShowManualOptions", false);
 			// The manual tab appears when the INI setting asks for it, or when the shown unit was
 			// not chosen automatically.
-			if (@bool || this._elementinfoshown != null && !this._elementinfoshown.AutoChosenPU)
+			if (showManualOptions || this._elementinfoshown != null && !this._elementinfoshown.AutoChosenPU)
 			{
 				// The tabs are rebuilt only when the count is wrong. pn_locals is always index 0
 				// and pn_puselect index 1, and other methods select tabs by these indexes.
@@ -95,19 +95,19 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 				GSE.Logger.LogDebug("GUI_OPERATION", "RESIZE: plant configuration pn_left");
 				// The scroll range is content height minus visible height, never below 0. For
 				// example, an estimated 600 with a toolbox height of 210 gives 390.
-				float num = this.cv_toolbox.EstimatedHeight - (float)this.cv_toolbox.Height;
-				if (num < 0f)
+				float scrollRange = this.cv_toolbox.EstimatedHeight - (float)this.cv_toolbox.Height;
+				if (scrollRange < 0f)
 				{
-					num = 0f;
+					scrollRange = 0f;
 				}
 				// After a shrink, an offset past the new maximum is pulled back. The scrollbar and
 				// toolbox are updated together so they stay in step.
-				if (num < this.pn_left.VerticalScrollBar.Value)
+				if (scrollRange < this.pn_left.VerticalScrollBar.Value)
 				{
-					this.pn_left.VerticalScrollBar.Value = num;
-					this.cv_toolbox.ScrollUp = num;
+					this.pn_left.VerticalScrollBar.Value = scrollRange;
+					this.cv_toolbox.ScrollUp = scrollRange;
 				}
-				this.pn_left.VerticalScrollBar.PreferredMaximum = num;
+				this.pn_left.VerticalScrollBar.PreferredMaximum = scrollRange;
 				this.pn_left.VerticalScrollBar.ViewArea = (float)this.cv_toolbox.Height;
 				this.pn_left.VerticalScrollBar.Refresh();
 			}
@@ -371,7 +371,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 				this._categoryClosed[keyValuePair.Key] = keyValuePair.Value.Closed;
 			}
 			this.cv_toolbox.Clear();
-			int num = 1;
+			int thumbnailScale = 1;
 			foreach (ProcUnitType wantedType in args)
 			{
 				foreach (MultiProcessUnit multiProcessUnit in UnitPalette.Instance().MultiPUs.Values)
@@ -379,9 +379,9 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 					ProcUnit defaultPrototype = multiProcessUnit.DefaultPrototype;
 					if (defaultPrototype != null && defaultPrototype.Shared.MultiPU.ProcUnitType == wantedType)
 					{
-						// num is the thumbnail scale. At 1, a 40x30 prototype gives a 40x30
+						// At a thumbnailScale of 1, a 40x30 prototype gives a 40x30
 						// bitmap.
-						Bitmap bitmap = new Bitmap((int)defaultPrototype.Width * num, (int)defaultPrototype.Height * num);
+						Bitmap bitmap = new Bitmap((int)defaultPrototype.Width * thumbnailScale, (int)defaultPrototype.Height * thumbnailScale);
 						Graphics graphics = Graphics.FromImage(bitmap);
 						// Only the last image is left in place while the thumbnail is painted. The
 						// full list is restored right after PaintRec.
@@ -398,7 +398,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 						{
 							option |= ProcUnit.PUPaintOptions.Errorous;
 						}
-						defaultPrototype.PaintRec(graphics, bitmap.Width / 2, bitmap.Height / 2, bitmap.Width, bitmap.Height, num, option);
+						defaultPrototype.PaintRec(graphics, bitmap.Width / 2, bitmap.Height / 2, bitmap.Width, bitmap.Height, thumbnailScale, option);
 						graphics.Dispose();
 						defaultPrototype.Shared.Images.Clear();
 						defaultPrototype.Shared.Images.AddRange(list);
@@ -434,20 +434,20 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 			if (this._elementinfoshown != null)
 			{
-				bool flag4 = !this.pn.PlantView.Selected.AutoChosenPU;
-				bool flag5 = false;
+				bool manualTab = !this.pn.PlantView.Selected.AutoChosenPU;
+				bool autoTabDisabled = false;
 				// A unit with no GUI groups has nothing to choose automatically. It is forced to
 				// the manual tab and the auto tab is disabled.
 				if (this.pn.PlantView.Selected != null && this.pn.PlantView.Selected.Shared.MultiPU.ModelBased.GUIGroups.Count == 0)
 				{
-					flag5 = true;
-					flag4 = true;
+					autoTabDisabled = true;
+					manualTab = true;
 				}
 				this.ApplyManualOptions();
 				// Index 1 is the manual tab. It exists only after ApplyManualOptions, which is why
 				// that call comes first.
-				this.tc_puoptions.SelectTab(flag4 ? 1 : 0, true);
-				this.pn_locals.Enabled = !flag5;
+				this.tc_puoptions.SelectTab(manualTab ? 1 : 0, true);
+				this.pn_locals.Enabled = !autoTabDisabled;
 			}
 			else
 			{
@@ -541,10 +541,10 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 		{
 			try
 			{
-				string text = Path.Combine(project.ProjectDataPath, filename);
-				if (SumoFileHandler.Exists(text))
+				string path = Path.Combine(project.ProjectDataPath, filename);
+				if (SumoFileHandler.Exists(path))
 				{
-					using (StreamReader streamReader = new StreamReader(text))
+					using (StreamReader streamReader = new StreamReader(path))
 					{
 						string txt = streamReader.ReadToEnd();
 						// Invoke waits for the UI thread, so the text is in the box before the
@@ -628,12 +628,12 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			// The new value is the opposite of the primary selected unit's value. Every selected
 			// unit that has the attribute is set to it. If the primary is true, all of them become
 			// false.
-			bool flag = !this.pn.PlantView.Selected.Attributes.PULevelAttributes[e.Msg2].Value;
+			bool newValue = !this.pn.PlantView.Selected.Attributes.PULevelAttributes[e.Msg2].Value;
 			foreach (ProcUnit procUnit in this.pn.PlantView.SelectedUnits)
 			{
-				if (procUnit.Attributes.PULevelAttributes.ContainsKey(e.Msg2) && procUnit.Attributes.PULevelAttributes[e.Msg2].Value != flag)
+				if (procUnit.Attributes.PULevelAttributes.ContainsKey(e.Msg2) && procUnit.Attributes.PULevelAttributes[e.Msg2].Value != newValue)
 				{
-					list.Add(new ChangeAttribute(procUnit, e.Msg2, flag));
+					list.Add(new ChangeAttribute(procUnit, e.Msg2, newValue));
 				}
 			}
 			if (list.Count > 0)
