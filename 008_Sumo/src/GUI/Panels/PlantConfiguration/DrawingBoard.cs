@@ -27,10 +27,8 @@ using System.Xml;
 
 namespace Sumo.GUI.Panels.PlantConfiguration
 {
-	// Token: 0x0200097A RID: 2426
 	internal class DrawingBoard : SumoTabPanel
 	{
-		// Token: 0x06002B2D RID: 11053 RVA: 0x0000BD44 File Offset: 0x00009F44
 		public DrawingBoard()
 		{
 			this.InitializeComponent();
@@ -55,12 +53,8 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this.rtb_notes.LostFocus += new EventHandler(this.rtb_notes_LostFocus);
 		}
 
-		// Token: 0x170014DC RID: 5340
-		// (get) Token: 0x06002B2E RID: 11054 RVA: 0x0000BF93 File Offset: 0x0000A193
-		// (set) Token: 0x06002B2F RID: 11055 RVA: 0x0000BF9B File Offset: 0x0000A19B
 		public bool NotesChanged { get; set; }
 
-		// Token: 0x06002B30 RID: 11056 RVA: 0x00104E84 File Offset: 0x00103084
 		internal void ApplyManualOptions()
 		{
 			bool showManualOptions = GSE.Settings.INI.GetBoolean("Configure_ShowManualOptions", false);
@@ -87,7 +81,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B31 RID: 11057 RVA: 0x00104F3C File Offset: 0x0010313C
 		private void pn_left_Resize(object sender, EventArgs e)
 		{
 			try
@@ -119,7 +112,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B32 RID: 11058 RVA: 0x0000BFA4 File Offset: 0x0000A1A4
 		private void VerticalScrollBar_Scroll(object sender, EventArgs e)
 		{
 			ToolTipWindow.HideToolTip();
@@ -128,7 +120,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this.cv_toolbox.Refresh();
 		}
 
-		// Token: 0x06002B33 RID: 11059 RVA: 0x0000BFD9 File Offset: 0x0000A1D9
 		private void DrawingBoard_VisibleChanged(object sender, EventArgs e)
 		{
 			// When shown again, the scroll range and the splitter positions are taken back from
@@ -141,7 +132,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B34 RID: 11060 RVA: 0x0010509C File Offset: 0x0010329C
 		private Bitmap BitmapStr(string text)
 		{
 			Bitmap bitmap = new Bitmap(50, 50);
@@ -201,7 +191,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B36 RID: 11062 RVA: 0x0010511C File Offset: 0x0010331C
 		private void pn_ActivateDragDrop()
 		{
 			if (this.pn != null)
@@ -214,7 +203,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B37 RID: 11063 RVA: 0x001051B4 File Offset: 0x001033B4
 		private void pn_DragOver(object sender, DragEventArgs e)
 		{
 			if (this._unitDraggedOntoTheBoard != null)
@@ -227,7 +215,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B38 RID: 11064 RVA: 0x00105248 File Offset: 0x00103448
 		private void pn_DragLeave(object sender, EventArgs e)
 		{
 			if (this._unitDraggedOntoTheBoard != null)
@@ -246,7 +233,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this._unitDraggedOntoTheBoard = null;
 		}
 
-		// Token: 0x06002B39 RID: 11065 RVA: 0x001052BC File Offset: 0x001034BC
 		private void UnitSelected(object sender, ObjectSelectedEventArgs e)
 		{
 			// The unit is loaded from the palette before dragging starts. If that fails, the drag
@@ -267,7 +253,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B3A RID: 11066 RVA: 0x00105358 File Offset: 0x00103558
 		private void pn_DragEnter(object sender, DragEventArgs e)
 		{
 			// Once a drag is in progress, a repeated DragEnter is ignored, so a second group is
@@ -292,7 +277,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B3B RID: 11067 RVA: 0x001053E4 File Offset: 0x001035E4
 		private void pn_DragDrop(object sender, DragEventArgs e)
 		{
 			if (this._unitDraggedOntoTheBoard != null)
@@ -309,7 +293,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			Cursor.Show();
 		}
 
-		// Token: 0x06002B3C RID: 11068 RVA: 0x00105458 File Offset: 0x00103658
 		private ProcUnit CreateUnit(Point p)
 		{
 			ProcUnit result;
@@ -361,7 +344,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this._categoryClosed["10 Bioreactors"] = false;
 		}
 
-		// Token: 0x06002B3D RID: 11069 RVA: 0x00105554 File Offset: 0x00103754
 		public void FillCategoryViewer(params ProcUnitType[] args)
 		{
 			// The open or closed state is recorded before Clear drops the categories, then put
@@ -416,7 +398,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B3E RID: 11070 RVA: 0x001058D0 File Offset: 0x00103AD0
 		internal void table_SelectionChanged(object sender, EventArgs e)
 		{
 			// The options scroll is reset only when a different unit is selected, not on a refresh
@@ -459,7 +440,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this.pn.Focus();
 		}
 
-		// Token: 0x06002B3F RID: 11071 RVA: 0x0000C014 File Offset: 0x0000A214
 		protected override void OnTabPanelEntered()
 		{
 			// Selection events are handled only while this tab is active. OnTabPanelLeft removes
@@ -469,23 +449,19 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this.table_SelectionChanged(this, EventArgs.Empty);
 		}
 
-		// Token: 0x06002B40 RID: 11072 RVA: 0x0000C053 File Offset: 0x0000A253
 		protected override void OnTabPanelLeft()
 		{
 			this.pn.PlantView.SelectionChanged.Unregister(new EventHandler<EventArgs>(this.table_SelectionChanged));
 		}
 
-		// Token: 0x06002B41 RID: 11073 RVA: 0x00007A2D File Offset: 0x00005C2D
 		public void ClearControl()
 		{
 		}
 
-		// Token: 0x06002B42 RID: 11074 RVA: 0x00007A2D File Offset: 0x00005C2D
 		public void ObjectXML(IStringBuilder sbuilder, string tab)
 		{
 		}
 
-		// Token: 0x06002B43 RID: 11075 RVA: 0x00105A34 File Offset: 0x00103C34
 		public void FromXML(XmlNode node)
 		{
 			foreach (XmlNode xmlNode in node.ChildNodes)
@@ -497,7 +473,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B44 RID: 11076 RVA: 0x00105AAC File Offset: 0x00103CAC
 		public void SaveNote(BasicProject project, string filename, bool rtf)
 		{
 			try
@@ -536,7 +511,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B45 RID: 11077 RVA: 0x00105BAC File Offset: 0x00103DAC
 		public bool LoadNote(BasicProject project, string filename, bool rtf)
 		{
 			try
@@ -574,7 +548,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			return false;
 		}
 
-		// Token: 0x06002B46 RID: 11078 RVA: 0x0000C091 File Offset: 0x0000A291
 		private void fp_SplitterMoved(object sender, EventArgs e)
 		{
 			// Every splitter move writes both positions to the project, so the layout is kept per
@@ -583,7 +556,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this._table.Project.HorizontalSplitterPercentagle = this.fp.HorizontalSplit;
 		}
 
-		// Token: 0x06002B47 RID: 11079 RVA: 0x00105C64 File Offset: 0x00103E64
 		public void DPIChanged(object sender, DPIChangedEventArgs e)
 		{
 			// The base sizes are multiplied by the DPI scale. At 1.5, GridSize becomes 42.
@@ -594,7 +566,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this.rtb_formatter.Height = (int)(20f * Constants.DPI.DPIScale);
 		}
 
-		// Token: 0x06002B48 RID: 11080 RVA: 0x00105D18 File Offset: 0x00103F18
 		private void AttributeClicked_Manual(DoubleStringEventArgs e)
 		{
 			ProcUnit procUnit = UnitPalette.Instance().Units[e.Msg2];
@@ -621,7 +592,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B49 RID: 11081 RVA: 0x00105E58 File Offset: 0x00104058
 		private void AttributeClicked_Attribute(DoubleStringEventArgs e)
 		{
 			List<ICommand> list = new List<ICommand>();
@@ -647,7 +617,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B4A RID: 11082 RVA: 0x00105FAC File Offset: 0x001041AC
 		private void AttributeClicked_GUIGroup(DoubleStringEventArgs e)
 		{
 			List<ICommand> list = new List<ICommand>();
@@ -670,7 +639,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B4B RID: 11083 RVA: 0x0010612C File Offset: 0x0010432C
 		private void AttributeClicked_AttributeGroup(DoubleStringEventArgs e)
 		{
 			// Msg1 carries a three-character "__/" prefix before the attribute group name.
@@ -700,7 +668,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B4C RID: 11084 RVA: 0x001062E4 File Offset: 0x001044E4
 		private void pn_puselect_AttributeClicked(object sender, DoubleStringEventArgs e)
 		{
 			// Msg1 selects the kind of change. Any value not matched here is treated as a GUI
@@ -732,7 +699,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			this.pn.PleaseRefresh();
 		}
 
-		// Token: 0x06002B4D RID: 11085 RVA: 0x00106370 File Offset: 0x00104570
 		private void tc_puoptions_TabSelected(object sender, int e)
 		{
 			if (this._elementinfoshown != null)
@@ -771,26 +737,22 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			}
 		}
 
-		// Token: 0x06002B4E RID: 11086 RVA: 0x0000C0CF File Offset: 0x0000A2CF
 		private void rtb_notes_TextChanged(object sender, EventArgs e)
 		{
 			// This also fires for text set by LoadNote and SetNoteRtf.
 			this.NotesChanged = true;
 		}
 
-		// Token: 0x06002B4F RID: 11087 RVA: 0x0000C0D8 File Offset: 0x0000A2D8
 		public string GetNoteRtf()
 		{
 			return this.rtb_notes.Rtf;
 		}
 
-		// Token: 0x06002B50 RID: 11088 RVA: 0x0000C0E5 File Offset: 0x0000A2E5
 		public void SetNoteRtf(string rtf)
 		{
 			this.rtb_notes.Rtf = rtf;
 		}
 
-		// Token: 0x06002B51 RID: 11089 RVA: 0x0000C0F4 File Offset: 0x0000A2F4
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && this.components != null)
@@ -800,7 +762,6 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			base.Dispose(disposing);
 		}
 
-		// Token: 0x06002B52 RID: 11090 RVA: 0x00106590 File Offset: 0x00104790
 		private void InitializeComponent()
 		{
 			this.fp = new FourPanelControl();
@@ -970,64 +931,44 @@ namespace Sumo.GUI.Panels.PlantConfiguration
 			base.ResumeLayout(false);
 		}
 
-		// Token: 0x04001C7A RID: 7290
 		private BasicDrawingBoard pn;
 
-		// Token: 0x04001C7B RID: 7291
 		private Logic.Plants.WorkingTable _table;
 
-		// Token: 0x04001C7C RID: 7292
 		private ProcUnit _elementinfoshown;
 
-		// Token: 0x04001C7D RID: 7293
 		public static PlantView _debug_test;
 
-		// Token: 0x04001C7E RID: 7294
 		private ProcUnit _unitDraggedOntoTheBoard;
 
-		// Token: 0x04001C7F RID: 7295
 		private IContainer components;
 
-		// Token: 0x04001C80 RID: 7296
 		private DyPanel pn_table;
 
-		// Token: 0x04001C81 RID: 7297
 		private DyPanel pn_left;
 
-		// Token: 0x04001C82 RID: 7298
 		internal CategoryViewer cv_toolbox;
 
-		// Token: 0x04001C84 RID: 7300
 		private Label lb_elementlist;
 
-		// Token: 0x04001C85 RID: 7301
 		private DyPanel pn_right;
 
-		// Token: 0x04001C86 RID: 7302
 		private DyPanel pn_locals;
 
-		// Token: 0x04001C87 RID: 7303
 		private FourPanelControl fp;
 
-		// Token: 0x04001C88 RID: 7304
 		private PUSelectPanel pn_puselect;
 
-		// Token: 0x04001C89 RID: 7305
 		private DyPanelTC tc_puoptions;
 
-		// Token: 0x04001C8A RID: 7306
 		private RichTextBox rtb_notes;
 
-		// Token: 0x04001C8B RID: 7307
 		private RTBFormatter rtb_formatter;
 
-		// Token: 0x04001C8C RID: 7308
 		private Label lb_notes;
 
-		// Token: 0x04001C8D RID: 7309
 		private readonly LanguageSupport _lang = LanguageSupport.Instance();
 
-		// Token: 0x04001C8E RID: 7310
 		private readonly Dictionary<string, bool> _categoryClosed = new Dictionary<string, bool>();
 	}
 }
