@@ -4,6 +4,7 @@ using System.IO;
 using Sumo.Logic.Projects.V1;
 using AlriBex.Support;
 using Sumo.Support.Conversion;
+using Loading = Sumo.Support.DataManipulation.Constants.Loading;
 
 namespace Sumo.Logic.Projects
 {
@@ -84,7 +85,7 @@ namespace Sumo.Logic.Projects
         {
             if (!SumoFileHandler.Exists(projectFilePath))
             {
-                projectforloading.Ev_LoadingEvent("Load aborted", 100);
+                projectforloading.Ev_LoadingEvent("Load aborted", Loading.LoadingFinished);
                 return null;
             }
             // Load
@@ -92,13 +93,13 @@ namespace Sumo.Logic.Projects
             if (newProject == null)
             {
                 GSE.Logger.LogError("PROJECT", "Error during instantiate project");
-                if (projectforloading != null) { projectforloading.Ev_LoadingEvent("Load aborted", 100); }
+                if (projectforloading != null) { projectforloading.Ev_LoadingEvent("Load aborted", Loading.LoadingFinished); }
                 return null;
             }
             // Open
             if (!newProject.Open(projectFilePath, _basicProjectErrorManager))
             {
-                if (projectforloading != null) { projectforloading.Ev_LoadingEvent("Load aborted", 100); }
+                if (projectforloading != null) { projectforloading.Ev_LoadingEvent("Load aborted", Loading.LoadingFinished); }
                 return null;
             }
             bool isOldProject = newProject.Version != "1";
@@ -115,7 +116,7 @@ namespace Sumo.Logic.Projects
         /// <exception cref="Exception">Extraction failed</exception>
         public virtual void ExtractData(string projectFilePath, BasicProject projectforloading)
         {
-            projectforloading.Ev_LoadingEvent("Extracting data", 2);
+            projectforloading.Ev_LoadingEvent("Extracting data", Loading.ExtractDataStart);
             if (!_packager.ExtractArchive(projectFilePath, projectforloading.ProjectDataPath, projectforloading))
             {
                 throw new Exception("Extraction failed");
@@ -132,12 +133,12 @@ namespace Sumo.Logic.Projects
         /// </returns>
         protected virtual BasicProject Load(string projectFilePath, BasicProject projectforloading)
         {
-            projectforloading.Ev_LoadingEvent("Generating Project directory", 1);
+            projectforloading.Ev_LoadingEvent("Generating Project directory", Loading.CreateProjectDirectory);
 
             string projectDataPath = projectforloading.ProjectDataPath;
             if (!Directory.Exists(projectDataPath) || Directory.GetFiles(projectDataPath).Length == 0)
             {
-                projectforloading.Ev_LoadingEvent("Extracting data", 2);
+                projectforloading.Ev_LoadingEvent("Extracting data", Loading.ExtractDataStart);
                 if (!_packager.ExtractArchive(projectFilePath, projectforloading.ProjectDataPath, projectforloading))
                 {
                     return null; // error has already been reported
@@ -148,7 +149,7 @@ namespace Sumo.Logic.Projects
             BasicProject newProject = projectforloading;
             HackToChangeOldPlantWideTemplate(newProject, newProject.GetPlantWideCodeFilePathInvariant());
 
-            projectforloading.Ev_LoadingEvent("Setting Data path", 43);
+            projectforloading.Ev_LoadingEvent("Setting Data path", Loading.SetDataPath);
 
             newProject.SetProjectDataPath(projectDataPath);
 

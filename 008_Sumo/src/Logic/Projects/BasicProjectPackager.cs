@@ -12,6 +12,7 @@ using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
 using Sumo.Support.EventArguments;
 using AlriBex.Support;
+using Loading = Sumo.Support.DataManipulation.Constants.Loading;
 
 namespace Sumo.Logic.Projects
 {
@@ -314,7 +315,7 @@ namespace Sumo.Logic.Projects
                 {
                     if (_projectevents != null)
                     {
-                        _projectevents.Ev_LoadingEvent(null, e.EntriesExtracted * 40 / e.EntriesTotal + 2);
+                        _projectevents.Ev_LoadingEvent(null, e.EntriesExtracted * Loading.ExtractDataLength / e.EntriesTotal + Loading.ExtractDataStart);
                     }
                     lastentry = e.EntriesExtracted;
                 }

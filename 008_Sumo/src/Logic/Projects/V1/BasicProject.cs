@@ -308,7 +308,7 @@ namespace Sumo.Logic.Projects.V1
 			SumoFilePath = projectFilePath;
 			ErrorManager = errorManager;
 
-            Ev_LoadingEvent("Initializing project", 44);
+            Ev_LoadingEvent("Initializing project", Sumo.Support.DataManipulation.Constants.Loading.InitializeProject);
 
             InitProject();
 

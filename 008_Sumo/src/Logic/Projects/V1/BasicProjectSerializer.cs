@@ -416,12 +416,12 @@ namespace Sumo.Logic.Projects.V1
                 // The plant must be loaded before the layout nodes, which refer to it.
                 project.Plant = GSE.WorkingTable;
 
-                project.Ev_LoadingEvent("Loading Plant", 45);
+                project.Ev_LoadingEvent("Loading Plant", Constants.Loading.LoadingPlant);
 
                 project.Plant.NewDocument(project);
                 project.Plant.LoadPlantXML(project.GetPlantFilePath(), project.ProjectDataPath);
 
-                project.Ev_LoadingEvent("Loading Layouts", 46);
+                project.Ev_LoadingEvent("Loading Layouts", Constants.Loading.LoadingLayout);
 
                 project.IsPlantModified = ProjectXmlHelper.ReadParamBool(xml.ChildNodes[0], "NeedsRebuild", true);
                 SumoSettings.WorkingTableSettings.ShowPipeNames = ProjectXmlHelper.ReadParamBool(xml.ChildNodes[0], "ShowPipeNames", false);
@@ -547,7 +547,7 @@ namespace Sumo.Logic.Projects.V1
                 }
 
                 //Get altered model settings
-                project.Ev_LoadingEvent("Loading Model Options", 47);
+                project.Ev_LoadingEvent("Loading Model Options", Constants.Loading.LoadingModelOptions);
                 XmlNodeList modelNodes = xml.SelectNodes("SumoProject/ModelOptions");
                 foreach (XmlNode node in modelNodes)
                 {
@@ -592,7 +592,7 @@ namespace Sumo.Logic.Projects.V1
                     }
                 }
 
-                project.Ev_LoadingEvent("Loading Charts", 48);
+                project.Ev_LoadingEvent("Loading Charts", Constants.Loading.LoadingCharts);
                 if (GSE.OutputSetup.InvokeRequired)
                 {
                     GSE.OutputSetup.Invoke((MethodInvoker)delegate
