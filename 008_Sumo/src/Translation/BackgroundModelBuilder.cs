@@ -374,11 +374,11 @@ namespace Sumo.Translation
 
 
                 // THIS PART OF THE BUILD PROCESS IS SKIPPED IF JUST DEBUGGING XML
-                var yo = _settings.INI.GetString("TranslationOptions", "");
+                var translationOptions = _settings.INI.GetString("TranslationOptions", "");
                 // Any "-" in the translation options means the run ends after translation, leaving
                 // the intermediate file for inspection.
-                XmlReady.Invoke(this, yo.Contains("-"));
-                if (yo.Contains("-"))
+                XmlReady.Invoke(this, translationOptions.Contains("-"));
+                if (translationOptions.Contains("-"))
                 {
                     TextBroadcaster.Broadcast(this, this, BroadCastType.Status, "XML ready");
                     return;

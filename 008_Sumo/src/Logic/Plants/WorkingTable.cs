@@ -320,11 +320,11 @@ namespace Sumo.Logic.Plants
 
     public ProcUnit AddUnit(ProcUnit protoType, bool autochoose)
     {
-      Dictionary<string, Attribute<string>> combiside1;
+      Dictionary<string, Attribute<string>> expandedHandling;
       if (autochoose)
-        protoType = protoType.Shared.MultiPU.ModelBased.ChoosePrototype(this, out combiside1);
+        protoType = protoType.Shared.MultiPU.ModelBased.ChoosePrototype(this, out expandedHandling);
       else
-        protoType.Shared.MultiPU.ModelBased.IsValidModelForUnit(this, protoType, out combiside1);
+        protoType.Shared.MultiPU.ModelBased.IsValidModelForUnit(this, protoType, out expandedHandling);
 
       ProcUnit pu = protoType.Clone(this);
       pu.SameUnit[protoType] = pu;
@@ -333,7 +333,7 @@ namespace Sumo.Logic.Plants
       pu.ShowName = SumoSettings.WorkingTableSettings.ShowProcUnitNames && protoType.ShowName;
       pu.Parent = this;
       AllowedNameResult result = AllowedNameResult.InvalidCharacter;
-      String torz = "";
+      String unitName = "";
       pu.Name = "";
       // Tries numbered names until one is free; the counter per component name starts at 1 and
       // carries on across calls, so names are never handed out twice within a document.
@@ -350,13 +350,13 @@ namespace Sumo.Logic.Plants
           cc = 1;
           _nextuid[pu.Shared.MultiPU.CompName] = 2;
         }
-        torz = HumanToAsciiConversion.Translate(pu.Shared.MultiPU.CompName + cc.ToString(), "_");
+        unitName = HumanToAsciiConversion.Translate(pu.Shared.MultiPU.CompName + cc.ToString(), "_");
         // The underscores inserted by the conversion are removed, so names like "Tank1" never
         // contain the "_" or "__" that AllowedName rejects.
-        torz = torz.Replace("_", "");
-        result = AllowedName(torz, pu);
+        unitName = unitName.Replace("_", "");
+        result = AllowedName(unitName, pu);
       }
-      pu.Name = torz;
+      pu.Name = unitName;
       string prefix = pu.Shared.MultiPU.CompName.Trim();
       string label = _lang.TranslateEntryWithDefault(prefix, prefix);
       pu.Label = FirstAllowedLabel(label, pu.Identifier);
@@ -931,10 +931,10 @@ namespace Sumo.Logic.Plants
       // current directory.
       Directory.SetCurrentDirectory(datapath);
       StreamReader fb = new StreamReader(filename);
-      String tolo = fb.ReadToEnd();
+      String xmlText = fb.ReadToEnd();
       XmlDocument xml = new XmlDocument();
       fb.Close();
-      xml.LoadXml(tolo);
+      xml.LoadXml(xmlText);
       SaveFile = filename;
       // Only version 4.3 is treated as fully compatible; any other version, or none, still loads
       // but is flagged with IncompatibleLoad and a project error.
@@ -1024,14 +1024,14 @@ namespace Sumo.Logic.Plants
       }
       // Pipe units with no pipe under the same id are collected first and removed afterwards,
       // because _units cannot be changed while it is being enumerated.
-      List<int> plank = new List<int>();
+      List<int> pipeUnitsWithoutPipe = new List<int>();
       foreach (var kvp in _units)
       {
         if (this.UnitPalette.IsPipeUnit(kvp.Value))
           if (!_pipes.ContainsKey(kvp.Key))
-            plank.Add(kvp.Key);
+            pipeUnitsWithoutPipe.Add(kvp.Key);
       }
-      foreach (int i in plank)
+      foreach (int i in pipeUnitsWithoutPipe)
       {
         _units.Remove(i);
       }
@@ -1043,27 +1043,27 @@ namespace Sumo.Logic.Plants
         // only collected here and executed near the end of loading.
         if (!pu.IsValidForModel)
         {
-          Dictionary<string, Attribute<string>> combiside;
-          ProcUnit agamemnon = pu.ModelBased.ChoosePrototype(this, out combiside);
-          if (agamemnon.Shared.CompName != pu.Shared.CompName)
+          Dictionary<string, Attribute<string>> expandedHandling;
+          ProcUnit prototype = pu.ModelBased.ChoosePrototype(this, out expandedHandling);
+          if (prototype.Shared.CompName != pu.Shared.CompName)
           {
-            changeunitchoice.Add(new ChangeProcessUnitCommand(_project, pu, agamemnon, true));
+            changeunitchoice.Add(new ChangeProcessUnitCommand(_project, pu, prototype, true));
             Project.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_PROCESSUNIT_OPTIONS_BETTERCHOICE", pu.VisibleName), LanguageSupport.Instance().Translate("@PROJECTISSUES_PROCESSUNIT_OPTIONS_BETTERCHOICE_SUGGESTION"), 5);
           }
         }
       }
 
       // plantwide dynamic input by file
-      var plantwidekip = Plantwide.InputData.ToList();
+      var plantwideInputTables = Plantwide.InputData.ToList();
       // Plantwide input tables are read again from their saved files; tables whose data cannot be
       // parsed are reported and dropped.
       Plantwide.InputData.Clear();
-      foreach (InputDataTable idt in plantwidekip)
+      foreach (InputDataTable idt in plantwideInputTables)
       {
         using (StreamReader srr = new StreamReader(idt.SaveFilename))
         {
-          String alo = srr.ReadToEnd();
-          if (idt.PastedData(alo, true, Plantwide) == false)
+          String tableText = srr.ReadToEnd();
+          if (idt.PastedData(tableText, true, Plantwide) == false)
           {
             Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE", Plantwide.Name, LanguageSupport.Instance().Translate(idt.LastError)), LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE_SUGGESTION"), 5);
             continue;
@@ -1288,8 +1288,8 @@ namespace Sumo.Logic.Plants
     {
       int inputid = -1;
       int outputid = -1;
-      string wtfin = "";
-      string wtfout = "";
+      string inputConn = "";
+      string outputConn = "";
       string name = "";
       try
       {
@@ -1298,13 +1298,13 @@ namespace Sumo.Logic.Plants
 
         outputid = Convert.ToInt32(node.Attributes["outputunit"].Value);
         inputid = Convert.ToInt32(node.Attributes["inputunit"].Value);
-        wtfin = node.Attributes["inputconn"].Value;
-        wtfin = PluginList.PUConverter.CompatibilityPipe(units[inputid], wtfin);
-        wtfout = node.Attributes["outputconn"].Value;
-        wtfout = PluginList.PUConverter.CompatibilityPipe(units[outputid], wtfout);
+        inputConn = node.Attributes["inputconn"].Value;
+        inputConn = PluginList.PUConverter.CompatibilityPipe(units[inputid], inputConn);
+        outputConn = node.Attributes["outputconn"].Value;
+        outputConn = PluginList.PUConverter.CompatibilityPipe(units[outputid], outputConn);
 
-        Connector op = units[outputid].GetConnector(wtfout);
-        Connector ip = units[inputid].GetConnector(wtfin);
+        Connector op = units[outputid].GetConnector(outputConn);
+        Connector ip = units[inputid].GetConnector(inputConn);
 
         if (node.Attributes["name"] != null && node.Attributes["name"].Value != null)
           name = node.Attributes["name"].Value.ToString();
@@ -1381,15 +1381,15 @@ namespace Sumo.Logic.Plants
       catch (Exception ex)
       {
         GSE.Logger.LogException(ex);
-        string anan = _wannabeunits.ContainsKey(inputid) ? _wannabeunits[inputid] : "Unknown unit";
-        string bnan = _wannabeunits.ContainsKey(outputid) ? _wannabeunits[outputid] : "Unknown unit";
+        string inputUnitName = _wannabeunits.ContainsKey(inputid) ? _wannabeunits[inputid] : "Unknown unit";
+        string outputUnitName = _wannabeunits.ContainsKey(outputid) ? _wannabeunits[outputid] : "Unknown unit";
         _project.ErrorManager.AddError(BasicErrorTypes.Error,
         LanguageSupport.Instance().Translate("@PROJECTISSUES_PIPECONNECTION",
 
-          anan,
-          wtfin,
-          bnan,
-          wtfout),
+          inputUnitName,
+          inputConn,
+          outputUnitName,
+          outputConn),
         LanguageSupport.Instance().Translate("@PROJECTISSUES_PIPECONNECTION_SUGGESTION"), 90);
         return null;
       }
@@ -1397,9 +1397,9 @@ namespace Sumo.Logic.Plants
 
     public Models.Model LoadModelFromNode(XmlNode node)
     {
-      string tolo = "@PROJECTISSUES_MODELNOTFOUND";
+      string errorKey = "@PROJECTISSUES_MODELNOTFOUND";
       BasicErrorTypes err = BasicErrorTypes.Error;
-      string tolo2 = "@PROJECTISSUES_MODELFAILURE_SUGGESTION";
+      string suggestionKey = "@PROJECTISSUES_MODELFAILURE_SUGGESTION";
       string name = ProjectXmlHelper.ReadParamString(node, "name", "");
       Models.Model m = null;
       try
@@ -1414,13 +1414,13 @@ namespace Sumo.Logic.Plants
           _project.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_MODEL_CHANGED", name), LanguageSupport.Instance().Translate("@PROJECTISSUES_MODEL_CHANGED_SUGGESTION"), 105);
         }
         
-        tolo = "@PROJECTISSUES_MODELFAILURE";
+        errorKey = "@PROJECTISSUES_MODELFAILURE";
         if (!ModelPalette.Instance().EnsureLoad(m)) throw new IOException("couldn't load model");
       }
       catch (Exception ex)
       {
         GSE.Logger.LogException(ex);
-        _project.ErrorManager.AddError(err, LanguageSupport.Instance().Translate(tolo, name), LanguageSupport.Instance().Translate(tolo2), 105);
+        _project.ErrorManager.AddError(err, LanguageSupport.Instance().Translate(errorKey, name), LanguageSupport.Instance().Translate(suggestionKey), 105);
         return null;
       }
       try
@@ -1428,15 +1428,15 @@ namespace Sumo.Logic.Plants
         // From here on a failure is only a warning about parameters, and the model is still
         // returned.
         err = BasicErrorTypes.Warning;
-        tolo2 = "@PROJECTISSUES_MODELPARAM_SUGGESTION";
-        tolo = "@PROJECTISSUES_MODELPARAM";
+        suggestionKey = "@PROJECTISSUES_MODELPARAM_SUGGESTION";
+        errorKey = "@PROJECTISSUES_MODELPARAM";
         m.FromXML(node, _project.ErrorManager);
         return m;
       }
       catch (Exception ex)
       {
         GSE.Logger.LogException(ex);
-        _project.ErrorManager.AddError(err, LanguageSupport.Instance().Translate(tolo, name), LanguageSupport.Instance().Translate(tolo2), 105);
+        _project.ErrorManager.AddError(err, LanguageSupport.Instance().Translate(errorKey, name), LanguageSupport.Instance().Translate(suggestionKey), 105);
         return m;
       }
     }
@@ -1457,9 +1457,9 @@ namespace Sumo.Logic.Plants
     public List<string> GetInputCommandsForCore(SumoCore core, SCSType scstype, bool reinitTSVs)
     {
       List<string> bg = new List<string>();
-      string tolo = String.Format("script_{0}.scs", scstype);
-      WriteScriptForCore(Project.ProjectDataPath, tolo, core, scstype, reinitTSVs);
-      bg.Add("execute \"" + Project.ProjectDataPath + Path.DirectorySeparatorChar + tolo + "\"");
+      string scriptName = String.Format("script_{0}.scs", scstype);
+      WriteScriptForCore(Project.ProjectDataPath, scriptName, core, scstype, reinitTSVs);
+      bg.Add("execute \"" + Project.ProjectDataPath + Path.DirectorySeparatorChar + scriptName + "\"");
       return bg;
     }
     

@@ -169,13 +169,13 @@ namespace Sumo.Support.DataManipulation {
 							if (pa[key].Rule.Dimensions.Count > 0)
 							{
 								string[] l = val.Split(' ');
-								List<string> eka = new List<string>(l.Length);
+								List<string> elements = new List<string>(l.Length);
 
 								foreach (string s in l) {
-									eka.Add(SumoConverter.ToString(SumoConverter.ToDouble(s, 0d)));
+									elements.Add(SumoConverter.ToString(SumoConverter.ToDouble(s, 0d)));
 								}
 
-								pa[key].Value = string.Join(" ", eka);
+								pa[key].Value = string.Join(" ", elements);
 							}
 							else {
 								pa[key].Value = SumoConverter.ToString(SumoConverter.ToDouble(val));
