@@ -75,7 +75,7 @@ namespace Sumo.GUI.Charts.Timecharts
          // -999 replaces the current run's entry in place. Otherwise the oldest entries are
          // trimmed before a fresh list is appended: with 5 entries and a keep count of 3, 2 are
          // removed and 1 is added.
-         if (GSE.Engine.CurrentMeta.KeepPreviousDataCount == -999)
+         if (GSE.Engine.CurrentMeta.KeepPreviousDataCount == SimRunMeta.KeepLine)
          {
             serie.Points.Clear();
             serie.Data[serie.Data.Count - 1] = (GSE.Engine.CurrentMeta, serie.Points);

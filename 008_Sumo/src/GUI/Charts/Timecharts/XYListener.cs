@@ -215,7 +215,7 @@ namespace Sumo.GUI.Charts.Timecharts
             else 
             {
                 //remove only last if re-simulation - there was no first empty call
-                if (GSE.Engine.CurrentMeta.KeepPreviousDataCount == -999)
+                if (GSE.Engine.CurrentMeta.KeepPreviousDataCount == SimRunMeta.KeepLine)
                 {
                     // -999 reuses the last run's slot instead of adding one, so Data must already
                     // hold at least one entry.

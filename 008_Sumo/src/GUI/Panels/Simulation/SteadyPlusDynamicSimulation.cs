@@ -1,3 +1,4 @@
+using Sumo.Engine;
 using Sumo.Support.EventArguments;
 
 namespace Sumo.GUI.Panels.Simulation
@@ -14,7 +15,7 @@ namespace Sumo.GUI.Panels.Simulation
             else if(_simcount == 1 && !GSE.Engine.ErrorousRun)
             {
                 GSE.Engine.CurrentMeta.Finished = false;
-                GSE.Engine.CurrentMeta.KeepPreviousDataCount = -999;
+                GSE.Engine.CurrentMeta.KeepPreviousDataCount = SimRunMeta.KeepLine;
                 GSE.Simulate.StartDynamicSimulation();
             }
             else
