@@ -403,7 +403,8 @@ namespace Sumo.GUI.Main
                 if (!Support.DataManipulation.SumoSettings.GUISettings.PullExamples)
                 {
                     Support.Logging.SumoMessageBox.Show("Unable to open project:\n\n" + oex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    handleCloseProject(true);
+                    // The plant is cleared on the window's thread, which paints it.
+                    this.Invoke(new MethodInvoker(() => handleCloseProject(true)));
                 }
                 // Only now, with the new project made, may the plant-wide checker look at it.
                 _loadingFile = false;
