@@ -27,7 +27,7 @@ namespace Tests.XlRipper
             string file = Path.Combine(_dir, "out.xlsx");
             using (var wb = new W.Workbook(Path.Combine(_dir, "work"), file))
             {
-                var line = new W.BorderLine(W.LineStyle.THIN, new W.Color(255, 0, 0, 0));
+                var line = new W.BorderLine(W.LineStyle.THIN, new W.Color(255, 255, 0, 0));
                 var none = new W.BorderLine(W.LineStyle.NONE, new W.Color(255, 0, 0, 0));
                 var bold = wb.AddFont();
                 bold.Bold = true;
@@ -69,7 +69,7 @@ namespace Tests.XlRipper
                 {
                     zip["xl/styles.xml"].Extract(ms);
                     string styles = Encoding.UTF8.GetString(ms.ToArray());
-                    Assert.Contains("<left style=\"thin\">", styles);
+                    Assert.Contains("<left style=\"thin\"><color rgb=\"FFFF0000\"/>", styles);
                     Assert.Contains("<left style=\"none\">", styles);
                 }
                 Assert.Contains(zip.Entries, e => e.FileName.StartsWith("xl/media/image1.png"));

@@ -77,7 +77,7 @@ namespace XlRipper.Writer
             sw.FinishStartXmlTagOpen();
 
             sw.StartXmlTagWithParameters("color");
-            sw.AddXmlParameter("auto", "1");
+            sw.AddXmlParameter("rgb", line.Color.ToString());
             sw.FinishStartXmlTagClosed();
 
             sw.CloseXmlTag(name);
