@@ -186,6 +186,7 @@ namespace AlriBex {
                 csumo_license_update_dongle = (csumo_license_update_dongle_f)NativeMethods.GetFunction(pDll, "csumo_license_update_dongle", typeof(csumo_license_update_dongle_f));
                 csumo_license_is_active = (csumo_int_handled_f)NativeMethods.GetFunction(pDll, "csumo_license_is_active", typeof(csumo_int_handled_f));
                 csumo_free_array = (csumo_handled_f)NativeMethods.GetFunction(pDll, "csumo_free_array", typeof(csumo_handled_f));
+                csumo_kill = (csumo_handled_f)NativeMethods.GetFunction(pDll, "csumo_kill", typeof(csumo_handled_f));
                 cguivalidation = (cguivalidation_f)NativeMethods.GetFunction(pDll, "cguivalidation", typeof(cguivalidation_f));
             }
             catch (System.InvalidOperationException ex) {
@@ -836,8 +837,9 @@ namespace AlriBex {
                     }
 
                     // Keeps the text after the last delimiter. With "__", "plant__tank__level"
-                    // becomes "level".
-                    var.FormattedName = var.Name = varname.Substring(varname.LastIndexOf(this.NameSpaceDelimiter) + this.NameSpaceDelimiter.Length);
+                    // becomes "level"; a name without the delimiter is kept whole.
+                    int cut = varname.LastIndexOf(this.NameSpaceDelimiter);
+                    var.FormattedName = var.Name = cut < 0 ? varname : varname.Substring(cut + this.NameSpaceDelimiter.Length);
                     var.NameIndex = nIndex;
                     // Keyed by full name. A repeated name overwrites the earlier entry, but nIndex
                     // still advances.

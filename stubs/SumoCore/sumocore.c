@@ -514,6 +514,7 @@ void csumo_destroy(void *h) {
 }
 
 void csumo_force_quit(void *h) { finish(h); }
+void csumo_kill(void *h) { finish(h); }
 void csumo_wait_for_finished(void *h) { join(h); }
 
 void csumo_start_core_session(void *h, int16_t separate) {

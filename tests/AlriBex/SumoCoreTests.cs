@@ -55,6 +55,8 @@ namespace Tests.AlriBex
             Assert.Equal(CType_e.REAL, v.Type);
             Assert.Equal("V", v.Name);
             Assert.Equal(v.ArrayIndex, _core.GetVariable("Sumo__Plant__V").ArrayIndex);
+            // A name without the namespace delimiter is its own short name.
+            Assert.Equal("Volume", _core.GetVariable("Volume").Name);
             Assert.Equal("m3", v.Unit);
             Assert.Equal("2.5", _core.CSumo_Var_Get("Sumo__Plant__tank__V"));
             Assert.Equal(2.5, _core.CSumo_Var_Get_PVT_Pos(v.ArrayIndex));
@@ -90,6 +92,14 @@ namespace Tests.AlriBex
             Assert.Equal("4", _core.CSumo_Var_Get("Sumo__Plant__tank__V"));
             Assert.Contains("530002", messages);
             Assert.Contains("530004", messages);
+        }
+
+        [Fact]
+        public void KillReachesTheCore()
+        {
+            LoadModel();
+            _core.CSumo_Kill();
+            Assert.Contains("Core killed", File.ReadAllText(Path.Combine(_dir, "log.txt")));
         }
 
         [Fact]
