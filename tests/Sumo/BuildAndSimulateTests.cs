@@ -250,10 +250,11 @@ namespace Tests.Sumo
         }
 
         /// <summary>
-        /// M8: steady, dynamic, paused and continued, reset, and steady then dynamic runs from the
-        /// start button, each datacomm callback feeding a time chart; system states saved and
-        /// loaded; the chart exported; a scenario cloned, renamed, run and deleted; the Excel
-        /// report written with XlRipper and read back by its reader.
+        /// M8: the report and state buttons at the run panel's bottom; steady, dynamic, paused and
+        /// continued, reset, and steady then dynamic runs from the start button, each datacomm
+        /// callback feeding a time chart; system states saved and loaded; the chart exported; a
+        /// scenario cloned, renamed, run and deleted; the Excel report written with XlRipper and
+        /// read back by its reader.
         /// </summary>
         public class Simulate : PanelJob
         {
@@ -262,6 +263,10 @@ namespace Tests.Sumo
                 var project = MainForm.CurrentProject;
                 var sim = GSE.Simulate;
                 BuildAndLoad(form);
+                // The report and state buttons stand at the bottom of the run panel, below the
+                // run settings.
+                var panel = Field<DyVerticalLayout>(sim, "pn_dynamic");
+                Result.Add("report row " + (panel.ClientRectangle.Height - sim.bt_report.Bottom) + " above the panel's bottom");
                 var ends = new List<string>();
                 int callbacks = 0;
                 GSE.Engine.SimulationFinished.RegisterPermanent((s, e) => ends.Add(GSE.Engine.RunningMode + " " + GSE.Engine.GetCurrentSimTimeInMs() + " " + GSE.Engine.Core.CSumo_Var_Get("Sumo__Plant__Influent1__param__Q")));
@@ -361,6 +366,7 @@ namespace Tests.Sumo
         public void RunsFeedTheChartScenariosRunAndTheReportReadsBack()
         {
             Assert.Equal(new[] {
+                "report row 10 above the panel's bottom",
                 "steady steady 0 1000: 1 datacomms, 1 points, state saved True",
                 "dynamic dynamic 86400000 1000: 25 datacomms, 25 points, state saved True",
                 "exported 27 rows, last 1 1000",

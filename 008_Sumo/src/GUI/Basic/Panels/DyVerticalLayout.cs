@@ -71,11 +71,11 @@ namespace Sumo.GUI.Basic.Panels
                     // The two paddings together give the total content height. Example: two
                     // visible rows of unscaled height 20, DPIScale 1.5 and padding 5 give 5 + 5 +
                     // 2 * (30 + 5) = 80.
-                    bottomPadding += (int)(row.UnscaledHeight * DPI.DPIScale) + this.LayoutPaddingBetween;
+                    topPadding += (int)(row.UnscaledHeight * DPI.DPIScale) + this.LayoutPaddingBetween;
                 }
                 else
                 {
-                    topPadding += (int)(row.UnscaledHeight * DPI.DPIScale) + this.LayoutPaddingBetween;
+                    bottomPadding += (int)(row.UnscaledHeight * DPI.DPIScale) + this.LayoutPaddingBetween;
                 }
             }
 
