@@ -40,9 +40,9 @@ namespace Tests.Sumo
         /// <summary>
         /// M9: the output tree of the built model; the Monitor panel's eight add buttons; the
         /// tree's variables and a unit of the board dropped on the charts; a table shown on the
-        /// pipes; a dynamic run feeding them; measured data imported; the x axis set; data and
-        /// image exported; the chart layout saved, reopened (its pie painted) and saved again
-        /// unchanged.
+        /// pipes; a dynamic run feeding them; a line's settings taken, and undone once measured
+        /// data has been imported; the x axis set; data and image exported; the chart layout
+        /// saved, reopened (its pie painted) and saved again unchanged.
         /// </summary>
         public class Charts : PanelJob
         {
@@ -112,6 +112,20 @@ namespace Tests.Sumo
                 }
                 Result.Add(opened + ", exported " + (File.Exists(flat) ? File.ReadAllLines(flat).Length : 0));
 
+                // A line's settings taken with OK from the menu of its legend row.
+                RectangleF row = time.Chart.Chart.TimeLines[0].LegendPosition;
+                User.Mouse(time.Chart, new Point((int)(row.X + row.Width / 2), (int)(row.Y + row.Height / 2)), 3);
+                WaitFor(() => lineMenu.Visible, 5);
+                User.Answer(window =>
+                {
+                    if (!(window is LineSettingsForm))
+                        return false;
+                    ((Button)window.Controls.Find("bt_ok", true).Single()).PerformClick();
+                    return true;
+                });
+                Choose(Field<ToolStripMenuItem>(time.Chart, "mi_settings"));
+                var settings = UndoManager.Instance.LastExecutedCommand;
+
                 ClipboardWrapper.SetText("time\tLab S_S\nd\tg/m3\n0\t5\n0.5\t6\n");
                 User.Answer(window =>
                 {
@@ -121,6 +135,9 @@ namespace Tests.Sumo
                 });
                 TabMenu(2, "mi_import");
                 Result.Add("measured " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count)));
+                // The settings undone on the chart that has gained the measured line since.
+                settings.Undo();
+                Result.Add("settings " + settings.GetType().Name + " undone, lines " + time.Chart.Chart.TimeLines.Count);
 
                 // Measured data imported into the table shown on the pipes: a row that names no
                 // model variable.
@@ -194,6 +211,7 @@ namespace Tests.Sumo
                 "run True points 25,25 table 1000",
                 "flat chart menu True, line menu False, exported 28",
                 "measured Sumo__Plant__Tank1__S_S:25,Sumo__Plant__Tank1__X_B:25,Lab S_S:2",
+                "settings CommandCopyTimechartSettings undone, lines 3",
                 "table measured V:1000+NaN,Measured COD:NaN+300",
                 "x axis 12 h None",
                 "exported 28 Time \tS_S (Tank1)\tX_B (Tank1)\tLab S_S | h\tg/m3\tg/m3\tg/m3 | 0\t0\t0\t5, image True",

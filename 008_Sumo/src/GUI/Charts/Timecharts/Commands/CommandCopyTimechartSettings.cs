@@ -55,8 +55,9 @@ namespace Sumo.GUI.Charts.Timecharts.Commands
             // Cloned so the target does not share the source's conversion object.
             _chart.XAxleConversion = tc.XAxleConversion.Clone();
 
-            // Series are matched by index. tc must have at least as many series as the target.
-            for (int i = 0; i < _chart.TimeLines.Count; i++)
+            // Series are matched by index. Series that one of the two has beyond the other's
+            // count, such as measured data imported since, keep their settings.
+            for (int i = 0; i < _chart.TimeLines.Count && i < tc.TimeLines.Count; i++)
             {
                 _chart.TimeLines[i].Color = tc.TimeLines[i].Color;
                 _chart.TimeLines[i].Line = tc.TimeLines[i].Line;
