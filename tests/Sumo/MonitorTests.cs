@@ -225,7 +225,8 @@ namespace Tests.Sumo
         /// The Monitor panel's tab rules: a drop on the tab strip makes a table of what was
         /// dropped; a rename is committed by Enter, and a blank name or Escape keeps the old one;
         /// a clone copies the chart; a deleted tab comes back on undo, at the end; a tab dragged
-        /// to the front reorders the project's outputs, which the frozen fake page stays out of.
+        /// to the front reorders the project's outputs, which the frozen fake page stays out of;
+        /// a deleted unit's series leave the cloned time and XY charts as they leave the charts.
         /// </summary>
         public class Tabs : PanelJob
         {
@@ -264,6 +265,25 @@ namespace Tests.Sumo
                 Raise(strip, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X + 1, to.Y + to.Height / 2, 0));
                 Raise(strip, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X + 1, to.Y + to.Height / 2, 0));
                 Result.Add("reordered outputs " + string.Join(",", MainForm.CurrentProject.Results.Outputs.Select(t => t.Text)));
+
+                // A time and an XY chart of the tank, each cloned: deleting the tank on the board
+                // takes its series off the clones as off the charts.
+                User.Click(monitor, "bt_xychart_Click");
+                var tank = new VariableItemsArgs(new List<VariableItem> { VariableItem.Create(GSE.Engine, GSE.WorkingTable, "Sumo__Plant__Tank1__S_S") });
+                foreach (var chart in strip.TabPages.OfType<OutputTab>().Where(t => t is TimeChartTab || t is XYChartTab).ToList())
+                {
+                    int index = strip.TabPages.IndexOf(chart);
+                    strip.SelectTab(index);
+                    Drop(chart, tank, new Point(chart.Width / 2, chart.Height / 4));
+                    TabMenu(index, "mi_clone");
+                }
+                Func<string> series = () => string.Join(",", strip.TabPages.Select(t => t is TimeChartTab time ? time.Chart.Chart.TimeLines.Count.ToString() : t is XYChartTab xy ? xy.Chart.Chart.TimeLines.Count.ToString() : null).Where(n => n != null));
+                Result.Add("chart series " + series());
+                Enter(form, DyTabNames.DrawingBoard);
+                GSE.DrawingBoard.PlantView.ClearUnitSelection();
+                GSE.DrawingBoard.PlantView.AddUnitToSelection(GSE.WorkingTable.Units[2]);
+                User.Click(form, "mi_delete_Click");
+                Result.Add("tank deleted " + !GSE.WorkingTable.Units.ContainsKey(2) + ", chart series " + series());
             }
         }
 
@@ -278,7 +298,9 @@ namespace Tests.Sumo
                 "cloned Tank:Tank1,Timechart,Tank:Tank1 selected 3",
                 "deleted Timechart,Tank:Tank1",
                 "undone Timechart,Tank:Tank1,Tank:Tank1 outputs Timechart,Tank,Tank",
-                "reordered outputs Tank,Timechart,Tank" }, SumoJob.Start<Tabs>());
+                "reordered outputs Tank,Timechart,Tank",
+                "chart series 1,1,1,1",
+                "tank deleted True, chart series 0,0,0,0" }, SumoJob.Start<Tabs>());
         }
     }
 }

@@ -50,8 +50,8 @@ namespace Sumo.GUI.Charts.Timecharts
 
 		public TimeChartTab(double stoptime) : base("time")
 		{
-			// Only the stoptime constructor subscribes to unit deletion, so copies made by Clone
-			// do not remove curves when a unit is deleted.
+			// Both constructors subscribe to unit deletion, so copies made by Clone also remove
+			// the curves of a deleted unit.
 			GSE.WorkingTable.UnitBeingDeleted.RegisterProject(UnitDeleted);
 
 			Init(LanguageSupport.Instance().Translate("@TR_MONITOR_LABEL_TIMECHART_TITLE"), new TimeChart(stoptime));
@@ -62,6 +62,7 @@ namespace Sumo.GUI.Charts.Timecharts
 
 		public TimeChartTab(string name, TimeChart chart, double stoptime) : base("time")
 		{
+			GSE.WorkingTable.UnitBeingDeleted.RegisterProject(UnitDeleted);
 			if (chart != null)
 			{
 				Init(name, chart);

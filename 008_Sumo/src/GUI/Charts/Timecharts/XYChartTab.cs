@@ -32,8 +32,8 @@ namespace Sumo.GUI.Charts.Timecharts
 
         public XYChartTab(double stoptime) : base("xy")
         {
-            // Only this constructor subscribes to unit deletion; tabs built with the other
-            // constructor, as Clone does, do not remove series for deleted units.
+            // Both constructors subscribe to unit deletion, so a tab built by Clone also removes
+            // the series of a deleted unit.
             GSE.WorkingTable.UnitBeingDeleted.RegisterProject(UnitDeleted);
             Init(LanguageSupport.Instance().Translate("@TR_MONITOR_LABEL_XYCHART_TITLE"), new XYChart(stoptime));
             DoubleBuffered = true;
@@ -42,6 +42,7 @@ namespace Sumo.GUI.Charts.Timecharts
 
         public XYChartTab(string name, XYChart chart, double stoptime) : base("xy")
         {
+            GSE.WorkingTable.UnitBeingDeleted.RegisterProject(UnitDeleted);
             if (chart != null)
                 Init(name, chart);
             else
