@@ -749,8 +749,9 @@ namespace Sumo.Engine
                     var.ArrayIndex = -1;
                 }
                 // The short name is the part after the last namespace delimiter. Example: with
-                // "__", "my__submodel__myvariable" becomes "myvariable".
-                var.FormattedName = var.Name = item.Substring(item.LastIndexOf(this.NameSpaceDelimiter) + this.NameSpaceDelimiter.Length);
+                // "__", "my__submodel__myvariable" becomes "myvariable"; a name without the delimiter is kept whole.
+                int cut = item.LastIndexOf(this.NameSpaceDelimiter);
+                var.FormattedName = var.Name = cut < 0 ? item : item.Substring(cut + this.NameSpaceDelimiter.Length);
                 var.NameIndex = i;
 
                 Variables[item] = var;
@@ -836,6 +837,7 @@ namespace Sumo.Engine
                 csumo_model_load = (csumo_model_load_f)AlriBex.Support.NativeMethods.GetFunction(pDll, "csumo_model_load", typeof(csumo_model_load_f));
                 csumo_model_unload = (csumo_model_unload_f)AlriBex.Support.NativeMethods.GetFunction(pDll, "csumo_model_unload", typeof(csumo_model_unload_f));
                 csumo_force_quit = (csumo_handled_f)AlriBex.Support.NativeMethods.GetFunction(pDll, "csumo_force_quit", typeof(csumo_handled_f));
+                csumo_kill = (csumo_handled_f)AlriBex.Support.NativeMethods.GetFunction(pDll, "csumo_kill", typeof(csumo_handled_f));
                 csumo_model_intact = (csumo_model_intact_f)AlriBex.Support.NativeMethods.GetFunction(pDll, "csumo_model_intact", typeof(csumo_model_intact_f));
 
                 // GUI Helper Commands
