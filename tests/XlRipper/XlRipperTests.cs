@@ -169,6 +169,7 @@ namespace Tests.XlRipper
 
             string epc = Path.Combine(_dir, "code.epc");
             W.EPCFcryptor.Encrypt(xlc, epc, 4711);
+            using (var zip = ZipFile.Read(epc)) Assert.Equal(EncryptionAlgorithm.WinZipAes256, zip["content"].Encryption);
             var dec = new R.Workbook();
             dec.LoadEPCF(epc, 4711);
             Assert.Equal(new[] { "AA1=Name" }, dec.Sheets["Second"].Select(c => c.Ref + "=" + c.Value));

@@ -24,6 +24,7 @@ namespace XlRipper.Writer
                 long pass2 = tm.Year * 21321L + tm.Month * 1321654L + tm.Day * 6543217L - pass + fi.Length * 2347;
 
                 zip.Password = Utilities.GetStringCRC(pass2.ToString());
+                zip.Encryption = EncryptionAlgorithm.WinZipAes256;
                 zip.AddFile(fileName).FileName = "content";
                 zip.Save(outputFile);
             }
