@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Ionic.Zip;
 using Sumo;
 using Sumo.GUI.Basic.Buttons;
 using Sumo.GUI.Basic.EquationDefinitions;
@@ -426,6 +427,88 @@ namespace Tests.Sumo
                 "h 1 2.5 1, core 1;2.5;1",
                 "matrix True: Index Settling velocity Solids fraction/- m/d -/#1 5.000 0.500/#2 5.000 0.500/#3 5.000 0.500",
                 "v_s 5 5 7, core 5;5;7" }, PanelJob.Outcome<ArraysAndMatrices>());
+        }
+
+        /// <summary>
+        /// M6: a time table pasted for the plant itself (its icon selected on the board) takes an
+        /// element of an array parameter that the project's plant-wide code declares: k[2] of the
+        /// array k[] of dimension N.
+        /// </summary>
+        public class PlantWideArray : PanelJob
+        {
+            protected override bool OpenExample => false;
+
+            /// <summary>Adds a parameter table, N stages and a rate per stage, to a plant-wide workbook.</summary>
+            static string AddStages(string workbook)
+            {
+                using (var zip = ZipFile.Read(workbook))
+                {
+                    Func<string, string> read = name => { using (var reader = new StreamReader(zip[name].OpenReader())) return reader.ReadToEnd(); };
+                    string strings = read("xl/sharedStrings.xml"), sheet = read("xl/worksheets/sheet1.xml");
+                    var added = new List<string>();
+                    int first = System.Text.RegularExpressions.Regex.Matches(strings, "<si>").Count;
+                    string rows = "";
+                    var table = new[] {
+                        new[] { "$type", "Parameters", "$name", "Stages" },
+                        new[] { "Symbol", "Name", "Default", "Unit", "Low limit", "High limit", "Rule" },
+                        new[] { "N", "Number of stages", "3", "-", "1", "10", "Dimension" },
+                        new[] { "k[]", "Stage rate", "1", "-", "0", "10", "[N]" } };
+                    for (int row = 5; row < 5 + table.Length; row++)
+                    {
+                        rows += "<row r=\"" + row + "\">";
+                        for (int column = 0; column < table[row - 5].Length; column++)
+                        {
+                            string value = table[row - 5][column], at = (char)('A' + column) + row.ToString();
+                            if (double.TryParse(value, out _))
+                                rows += "<c r=\"" + at + "\"><v>" + value + "</v></c>";
+                            else
+                            {
+                                rows += "<c r=\"" + at + "\" t=\"s\"><v>" + (first + added.Count) + "</v></c>";
+                                added.Add("<si><t>" + value + "</t></si>");
+                            }
+                        }
+                        rows += "</row>";
+                    }
+                    zip.UpdateEntry("xl/worksheets/sheet1.xml", sheet.Replace("</sheetData>", rows + "</sheetData>"));
+                    zip.UpdateEntry("xl/sharedStrings.xml", strings.Replace("</sst>", string.Concat(added) + "</sst>"));
+                    zip.Save();
+                }
+                return workbook;
+            }
+
+            private protected override void Job(MainForm form)
+            {
+                // A copy of the example whose plant-wide code has a parameter table of its own.
+                string project = Path.Combine(Root, "Stages.mizu"), code = Path.Combine(Root, "plantwide.xlsx");
+                File.Copy(Path.Combine(Install, "Examples", "Demo plant", "Demo plant.mizu"), project);
+                using (var mizu = ZipFile.Read(project))
+                {
+                    using (var file = File.Create(code))
+                        mizu["plantwide.xlsx"].Extract(file);
+                    mizu.UpdateEntry("plantwide.xlsx", File.ReadAllBytes(AddStages(code)));
+                    mizu.Save();
+                }
+                form.LoadNewProject(form, new global::Sumo.Support.EventArguments.StringEventArgs(project));
+                WaitFor(() => Field<int>(form, "_lcount") > 0 && !Field<bool>(form, "_loadingFile"));
+                BuildAndLoad(form);
+                Enter(form, DyTabNames.Input);
+                Enter(form, DyTabNames.Input, false);
+                var plant = GSE.WorkingTable.Plantwide;
+                var view = GSE.DrawingBoard.PlantView;
+                view.ClearUnitSelection();
+                view.Selected = plant;
+                view.AddUnitToSelection(plant);
+                view.Ev_SelectionChanged(true);
+                Clipboard.SetText("time\tk[2]\nd\t-\n0\t1.5\n1\t2.5\n");
+                Press(Field<Control>(Field<object>(GSE.InputSetup, "dif_data"), "bt_paste"));
+                Result.Add("plant tables " + plant.InputData.Count + ": " + string.Join(",", plant.InputData.SelectMany(t => t.Columns.Skip(1)).Select(c => c.ITTC_GetString(0) + " " + c.GetCoreHeader() + " " + c.GetNativeValue(0) + " " + c.GetNativeValue(1))));
+            }
+        }
+
+        [Fact]
+        public void APlantTimeTableTakesAnElementOfAPlantWideArray()
+        {
+            Assert.Equal(new[] { "plant tables 1: k[2] Sumo__Plant__param__k(1) 1.5 2.5" }, PanelJob.Outcome<PlantWideArray>());
         }
 
         /// <summary>

@@ -292,7 +292,7 @@ namespace Sumo.Logic.Plants
             if (param == null && nameSpace == WTable.Plantwide)
             {
                 GSE.UnitExpander.UpdatePlantwideParameters(WTable);
-                if (WTable.Plantwide.Parameters.ParameterBySymbol.ContainsKey(header))
+                if (WTable.Plantwide.Parameters.ParameterBySymbol.ContainsKey(parameter))
                 {
                     param = WTable.Plantwide.Parameters.ParameterBySymbol[parameter];
                     // A plantwide match clears the unit and model owners, so later header and host
@@ -300,8 +300,8 @@ namespace Sumo.Logic.Plants
                     OwnerUnit = -1;
                     OwnerModel = null;
                     SymbolCompatibilty = new Sumo.Plugins.PUConverter.SymbolCompatibilty(parameter, parameter, "", "");
-                    ParameterSymbol = WTable.Plantwide.Parameters.ParameterBySymbol[header].Symbol;
-                    UnitConversion = new UnitConverter.Conversion(WTable.Plantwide.Parameters.ParameterBySymbol[header].Unit, WTable.Plantwide.Parameters.ParameterBySymbol[header].Unit, "", 1.0);
+                    ParameterSymbol = WTable.Plantwide.Parameters.ParameterBySymbol[parameter].Symbol;
+                    UnitConversion = new UnitConverter.Conversion(WTable.Plantwide.Parameters.ParameterBySymbol[parameter].Unit, WTable.Plantwide.Parameters.ParameterBySymbol[parameter].Unit, "", 1.0);
                 }
             }
                     
