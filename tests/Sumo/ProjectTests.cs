@@ -349,6 +349,23 @@ namespace Tests.Sumo
         }
 
         /// <summary>
+        /// The custom-code selection filled by its text-based add method: OK returns the checked
+        /// entries, named by their text.
+        /// </summary>
+        [Fact]
+        public void TheTextFilledCodeSelectionReturnsTheCheckedEntries()
+        {
+            using (var form = new CustomCodeSelectionForm())
+            {
+                form.AddInfoToSTV(new List<(string, bool)> { ("Process units/MyTank.xlsx", true), ("Process units/Tank.png", false), ("Models/Mine.xlsm", true) });
+                form.Show();
+                // OK is the panel's first button.
+                form.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Button>()).First().PerformClick();
+                Assert.Equal(new[] { "Process units/MyTank.xlsx", "Models/Mine.xlsm" }, form.SelectedCode.Select(c => c?.File));
+            }
+        }
+
+        /// <summary>
         /// An autosave of the changed project, offered when the project is opened again and taken,
         /// after which File › Save updates the opened file; and the save made when the program
         /// crashes, into an autosave folder that doesn't exist yet.

@@ -113,8 +113,8 @@ namespace Sumo.Logic.Projects
 				SumoTreeNode stn = new SumoTreeNode();
 				stn.Text = item.Item1;
 				stn.Checked = item.Item2 ? SumoCheckState.True : SumoCheckState.False;
-				// The Tag is the text itself, not a CustomCodeFileInfo.
-				stn.Tag = item.Item1;
+				// The Tag is a file info named by the text, so OK returns it as it does the others.
+				stn.Tag = new CustomCodeFileInfo(item.Item1, null, null, null, item.Item2);
 				stv.Root.AddChildren(stn);
 			}
 		}
