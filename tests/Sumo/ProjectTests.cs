@@ -136,6 +136,12 @@ namespace Tests.Sumo
                 Open(form, () => User.DropFile(file, GSE.DrawingBoard));
                 Result.Add(MainForm.CurrentProject.Name + " " + Plant());
 
+                // New on a changed project, answered No, closes it unsaved for the new project.
+                GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
+                PanelJob.Reply(Result, "No");
+                User.Click(form, "mi_newProject_Click");
+                Result.Add("No: " + MainForm.CurrentProject.Name + " " + GSE.WorkingTable.RealUnitCount + ", saved " + User.Text(file, "sumoproject.plant").Contains("name=\"Reactor\""));
+
                 string legacy = Path.Combine(Root, "Legacy.mizu");
                 User.Rewrite(file, legacy, "sumoproject.plant", plant => plant.Replace("class=\"Tank\"", "class=\"CSTR\""));
                 User.AnswerFile(legacy);
@@ -167,6 +173,7 @@ namespace Tests.Sumo
                 plant + " modified True",
                 "True Normal: Round trip sumoproject.plant,sumoproject.proj",
                 "Round trip " + plant,
+                "box Quit: " + QuitBox, "No: Unnamed_plant 0, saved False",
                 "Legacy " + plant,
                 "box Quit: " + QuitBox, "cancelled False, autosave True",
                 "box Quit: " + QuitBox, "quit True True" }, SumoJob.Start<RoundTrip>());

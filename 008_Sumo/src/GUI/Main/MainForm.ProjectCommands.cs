@@ -339,7 +339,6 @@ namespace Sumo.GUI.Main
                             else if (DialogResult.No == answer || DialogResult.None == answer)
                             {
                                 AlriBex.Support.EventHandling.ClearProject();
-                                return true;
                             }
                             else if (DialogResult.Cancel == answer)
                             {
