@@ -136,11 +136,18 @@ namespace Tests.Sumo
                 Open(form, () => User.DropFile(file, GSE.DrawingBoard));
                 Result.Add(MainForm.CurrentProject.Name + " " + Plant());
 
-                // New on a changed project, answered No, closes it unsaved for the new project.
-                GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
-                PanelJob.Reply(Result, "No");
-                User.Click(form, "mi_newProject_Click");
-                Result.Add("No: " + MainForm.CurrentProject.Name + " " + GSE.WorkingTable.RealUnitCount + ", saved " + User.Text(file, "sumoproject.plant").Contains("name=\"Reactor\""));
+                // New on a changed project: No closes it unsaved, Yes saves it first; the new project follows.
+                string copy = Path.Combine(Root, "Copy.mizu");
+                File.Copy(file, copy);
+                foreach (string answer in new[] { "No", "Yes" })
+                {
+                    User.AnswerFile(copy);
+                    Open(form, () => User.Click(form, "mi_openProject_Click"));
+                    GSE.DrawingBoard.ChangeUnitName(GSE.WorkingTable.Units.Values.Single(u => u.Name == "Tank1"), "Reactor");
+                    PanelJob.Reply(Result, answer);
+                    User.Click(form, "mi_newProject_Click");
+                    Result.Add(answer + ": " + MainForm.CurrentProject.Name + " " + GSE.WorkingTable.RealUnitCount + ", saved " + User.Text(copy, "sumoproject.plant").Contains("name=\"Reactor\"") + " " + User.Get<SaveState>(form, "_savestate"));
+                }
 
                 string legacy = Path.Combine(Root, "Legacy.mizu");
                 User.Rewrite(file, legacy, "sumoproject.plant", plant => plant.Replace("class=\"Tank\"", "class=\"CSTR\""));
@@ -173,7 +180,8 @@ namespace Tests.Sumo
                 plant + " modified True",
                 "True Normal: Round trip sumoproject.plant,sumoproject.proj",
                 "Round trip " + plant,
-                "box Quit: " + QuitBox, "No: Unnamed_plant 0, saved False",
+                "box Quit: " + QuitBox, "No: Unnamed_plant 0, saved False None",
+                "box Quit: " + QuitBox, "Yes: Unnamed_plant 0, saved True None",
                 "Legacy " + plant,
                 "box Quit: " + QuitBox, "cancelled False, autosave True",
                 "box Quit: " + QuitBox, "quit True True" }, SumoJob.Start<RoundTrip>());

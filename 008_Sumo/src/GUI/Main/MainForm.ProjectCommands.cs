@@ -327,8 +327,10 @@ namespace Sumo.GUI.Main
                             {
                                 try
                                 {
-                                    AlriBex.Support.EventHandling.ClearProject();
-                                    return save(true, null);
+                                    // The project's handlers stay until the save has finished (it
+                                    // clears the save state); the reset below then closes it.
+                                    if (!save(true, null))
+                                        return false;
                                 }
                                 catch (Exception ex)
                                 {
