@@ -432,8 +432,7 @@ namespace Sumo.GUI.Main
 
         private void _builder_BuildStarted(object sender, EventArgs e)
         {
-            // _firstbuild is only ever set to false inside this branch, so the chart tabs are
-            // reset on every build once it is false, and never while it is true.
+            // The first build keeps the chart tabs as they are; every later build resets them.
             if (_firstbuild == false)
             {
                 // because the model also on a rebuild is accually filling and emptying 
@@ -443,9 +442,8 @@ namespace Sumo.GUI.Main
                 {
                     tab.Reset();
                 }
-
-                _firstbuild = false;
             }
+            _firstbuild = false;
         }
 
         private void _builder_BuildFinished(object sender, BuildFinishedArgs e)
