@@ -120,11 +120,12 @@ namespace Sumo.GUI.Panels.PlantConfiguration.Commands
 			_newprocunit.ControlData = _oldprocunit.ControlData;
 
 			// All connectors are checked before any pipe moves, so an incompatible swap leaves
-			// pipes on the old unit; the unit table was already updated above.
+			// pipes on the old unit, and the table gets the old unit back.
 			foreach (Connector c in _oldprocunit.Connectors)
 			{
 				if (_newprocunit.GetConnector(c.OriginalName) == null)
 				{
+					_table.Units[_oldprocunit.Identifier] = _oldprocunit;
 					WasIncompatible = true;
 					return;
 				}
