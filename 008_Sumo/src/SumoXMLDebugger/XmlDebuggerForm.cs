@@ -410,7 +410,7 @@ namespace SumoXMLDebugger
                     float maxheight = 0;
                     foreach (var entry in EqVarPair.Key.Entries)
                     {
-                        string val = entry.Variable == null ? "" : Engine.Core.CSumo_Var_Get(entry.Variable.FullName);
+                        string val = entry.Variable == null || !Engine.IsModelLoaded ? "" : Engine.Core.CSumo_Var_Get(entry.Variable.FullName);
                         w = entry.Paint(gr, bold, sb, w, h, _sumoxml, sv, vs, vsb, val);
                         maxheight = Math.Max(maxheight, entry.Size.Height);
                     }
