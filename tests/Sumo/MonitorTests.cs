@@ -135,7 +135,8 @@ namespace Tests.Sumo
                 });
                 TabMenu(2, "mi_import");
                 Result.Add("measured " + string.Join(",", time.Chart.Chart.TimeLines.Select(l => l.Name + ":" + l.Points.Count)));
-                // The settings undone on the chart that has gained the measured line since.
+                // The settings undone on the chart that has gained the measured line since, past
+                // Edit › Undo's licence check as the other undo steps here.
                 settings.Undo();
                 Result.Add("settings " + settings.GetType().Name + " undone, lines " + time.Chart.Chart.TimeLines.Count);
 
